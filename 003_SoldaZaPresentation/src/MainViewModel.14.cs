@@ -1,0 +1,213 @@
+using System.Diagnostics.CodeAnalysis;
+using System.Net.NetworkInformation;
+using System.Threading.Channels;
+using System.Text.Json;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using SoldaZa.IpcClient;
+using SoldaZa.Presentation.Monitoring;
+using SoldaZa.Presentation.Network;
+using GpuPriorityTarget = SoldaZa.Contracts.V1.GpuPriorityTarget;
+using SoldaZa.Presentation.UI;
+using SoldaZa.Contracts.V1;
+using SoldaZa.Presentation.Localization;
+using SoldaZa.Presentation.Configuration;
+using SoldaZa.Presentation.Graphics;
+using Google.Protobuf;
+using Microsoft.Win32;
+using System.Windows.Threading;
+using UiStrings = SoldaZa.Presentation.Localization.UiStrings;
+using System.Net.Http;
+using System.Net.Http.Json;
+using SoldaZa.Presentation.Security;
+using SoldaZa.Presentation.Assistant;
+using System.Security.Cryptography;
+using SoldaZa.Presentation.Telemetry;
+
+namespace SoldaZa.Presentation;
+
+public sealed partial class MainViewModel : ObservableObject
+    , IAssistantAppContext
+    , Assistant.IAssistantHost
+    , Tweaks.ITweakHost
+    , Network.INetAccelHost
+    , Monitoring.IMonitorHost
+    , IAiChatHost
+{
+    [ObservableProperty]
+    public partial string TimelineStartText { get; set; }
+
+    [ObservableProperty]
+    public partial string TimelineEndText { get; set; }
+
+    [ObservableProperty]
+    public partial LanguageInfo SelectedLanguage { get; set; }
+
+    [ObservableProperty]
+    public partial string SelectedImagePath { get; set; }
+
+    /// <summary>
+    /// Changing the selected rule re-evaluates whether a rule can be deleted.
+    /// </summary>
+    [ObservableProperty]
+    [NotifyCanExecuteChangedFor(nameof(DeleteRuleCommand))]
+    public partial RuleRow SelectedRule { get; set; }
+
+    /// <summary>
+    /// Saving depends on the match name, so edits to it re-evaluate the save command.
+    /// </summary>
+    [ObservableProperty]
+    [NotifyCanExecuteChangedFor(nameof(SaveRuleCommand))]
+    public partial string RuleMatchName { get; set; }
+
+    [ObservableProperty]
+    public partial string RuleMatchPath { get; set; }
+
+    [ObservableProperty]
+    public partial PriorityClass RulePriority { get; set; } = PriorityClass.AboveNormal;
+
+    [ObservableProperty]
+    public partial bool RuleManageCpuSets { get; set; }
+
+    [ObservableProperty]
+    public partial bool RuleEnabled { get; set; }
+
+    [ObservableProperty]
+    public partial string RuleStatusText { get; set; }
+
+    [ObservableProperty]
+    public partial bool RuleExcludeFromAutoBalance { get; set; }
+
+    [ObservableProperty]
+    public partial SystemNetworkThroughput SystemNetwork { get; set; }
+
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(HasNetEventsDropped))]
+    public partial ulong NetEventsDropped { get; set; }
+
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(FeaturePreferenceError))]
+    public partial bool FeaturePreferenceSaveFailed { get; set; }
+
+    [ObservableProperty]
+    public partial string GpuCalibrationText { get; set; }
+
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(IsGpuCalibrationReady))]
+    public partial string GpuCalibrationButtonText { get; set; }
+
+    /// <summary>
+    /// Running state drives the attention banner and whether calibration can be skipped.
+    /// </summary>
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(HasGpuAttention))]
+    [NotifyPropertyChangedFor(nameof(GpuAttentionText))]
+    [NotifyCanExecuteChangedFor(nameof(SkipGpuCalibrationCommand))]
+    public partial bool IsGpuCalibrationRunning { get; set; }
+
+    [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(GpuCalibrationSkipText))]
+    [NotifyCanExecuteChangedFor(nameof(SkipGpuCalibrationCommand))]
+    public partial bool IsBoostWaitingForGpuCalibration { get; set; }
+
+    /// <summary>
+    /// The attribute above already refreshes the skip command; this repeats the refresh through the
+    /// async command interface.
+    /// </summary>
+    partial void OnIsBoostWaitingForGpuCalibrationChanged(bool value)
+    {
+        ((IAsyncRelayCommand)SkipGpuCalibrationCommand).NotifyCanExecuteChanged();
+    }
+
+    [ObservableProperty]
+    public partial bool IsGpuProfileMissingForBoost { get; set; }
+
+    [ObservableProperty]
+    public partial double GpuCalibrationProgress { get; set; }
+
+    [ObservableProperty]
+    public partial string GpuCalibrationRemainingText { get; set; }
+
+    [ObservableProperty]
+    public partial bool IsAccountOpen { get; set; }
+
+    [ObservableProperty]
+    public partial string SessionGameName { get; set; }
+
+    [ObservableProperty]
+    public partial bool IsUpgradePromptOpen { get; set; }
+
+    [ObservableProperty]
+    public partial string UpgradeFeatureName { get; set; }
+
+    [ObservableProperty]
+    public partial bool CanRetryProductAccess { get; set; }
+
+    [ObservableProperty]
+    public partial bool UltraBoostEnabled { get; set; }
+
+    partial void OnIsBusyChanged(bool value)
+    {
+        NotifyActionCommandsCanExecute();
+        NotifyGpuCalibrationCommands();
+        if (!value)
+        {
+            // Feature startup resumes only once the busy state clears, so it never overlaps a
+            // running action.
+            ResumeFeatureStartup();
+        }
+    }
+
+    partial void OnUltraBoostEnabledChanged(bool value)
+    {
+        // Before the product state has loaded, the property is being initialised rather than
+        // changed by the user, so no preference save is queued.
+        if (_productLoaded)
+        {
+            QueuePreferenceSave(() => GpuAccelerationService.SetUltraFlash(value));
+        }
+    }
+
+    /// <summary>
+    /// Order matters: old per-process state is cleared and command availability refreshed before
+    /// the new selection's rule flag and state are loaded, so nothing from the previous process
+    /// leaks into the new one.
+    /// </summary>
+    partial void OnSelectedProcessChanged(ProcessRow value)
+    {
+        ResetSelectedProcessState();
+        NotifyActionCommandsCanExecute();
+
+        if (value is not null)
+        {
+            // The flag brackets the sync so handlers reading it can tell this write comes from
+            // loading the selection rather than from the user; the finally clears it even if rule
+            // lookup throws, so later user edits are never mistaken for a sync.
+            _isSyncingSelectedState = true;
+            try
+            {
+                // With no matching rule the exclusion defaults to false.
+                IsExcludeFromAutoBalanceRequested = FindRuleForSelected()?.ExcludeFromAutoBalance ?? false;
+            }
+            finally
+            {
+                _isSyncingSelectedState = false;
+            }
+
+            // Runs only for a non-null selection; clearing the selection just resets state.
+            LoadSelectedStateCommand.Execute(null);
+        }
+    }
+
+    /// <summary>
+    /// Each selector change applies immediately through its matching command via AutoApply.
+    /// </summary>
+    partial void OnSelectedPriorityChanged(PriorityClass value) => AutoApply(SetPriorityCommand);
+    partial void OnSelectedIoPriorityChanged(IoPriority value) => AutoApply(SetIoPriorityCommand);
+    partial void OnSelectedMemoryPriorityChanged(MemoryPriority value) => AutoApply(SetMemoryPriorityCommand);
+
+    partial void OnSelectedGpuPriorityChanged(GpuPriority value) => AutoApply(SetGpuPriorityCommand);
+
+    partial void OnIsEfficiencyModeRequestedChanged(bool value) => AutoApply(SetEfficiencyModeCommand);
+    partial void OnIsPreventSleepRequestedChanged(bool value) => AutoApply(SetPreventSleepCommand);
+}
