@@ -30,16 +30,6 @@ public enum UiDensity
     Compact,
 }
 
-public enum NetAccelEmblemStage { Off, Armed, On }
-
-public enum RuleTransferStatus
-{
-    Ok,
-    Empty,
-    Invalid,
-    TooMany,
-}
-
 /// <summary>
 /// Explicit values start at 1, so a default of 0 matches no kind. Keep the numbers stable if they
 /// are stored or sent elsewhere.

@@ -29,8 +29,3 @@ public interface IGpuPreferenceStore
 
     ShellActionResult Write(string imagePath, GpuPreferenceMode mode);
 }
-
-public interface IGpuClockSampler
-{
-    GpuClockInfo Sample();
-}

@@ -594,7 +594,6 @@ public sealed partial class MainViewModel
             return UltraRead.Failed;
         }
     }
-    private DesktopTelemetryState? _desktopTelemetry;
 
     /// <summary>
     /// Attaches the shared telemetry state.

@@ -22,106 +22,21 @@ public sealed partial class MainViewModel : ObservableObject
 {
     [ObservableProperty] private string _startupLaunchError = string.Empty;
     [ObservableProperty] private string _statusText = Loc.Instance["App.Starting"];
-    [ObservableProperty] private bool _isBusy;
-
-    /// <summary>
-    /// The toolbar backup command depends on IsBusy for CanExecute, so it must be re-evaluated on
-    /// every change.
-    /// </summary>
-    partial void OnIsBusyChanged(bool value) => BackupToolbarCommand.NotifyCanExecuteChanged();
-    [ObservableProperty] private ProcessRow? _selectedProcess;
-
-    partial void OnSelectedProcessChanged(ProcessRow? value)
-        => TerminateCommand.NotifyCanExecuteChanged();
 
     [ObservableProperty] private PriorityClass _selectedPriority = PriorityClass.Normal;
 
-    partial void OnSelectedPriorityChanged(PriorityClass value)
-        => SetPriorityCommand.NotifyCanExecuteChanged();
-
     [ObservableProperty] private IoPriority _selectedIoPriority = IoPriority.Normal;
-
-    partial void OnSelectedIoPriorityChanged(IoPriority value)
-        => SetIoPriorityCommand.NotifyCanExecuteChanged();
 
     [ObservableProperty] private MemoryPriority _selectedMemoryPriority = MemoryPriority.Normal;
 
-    partial void OnSelectedMemoryPriorityChanged(MemoryPriority value)
-        => SetMemoryPriorityCommand.NotifyCanExecuteChanged();
-
     [ObservableProperty] private GpuPriority _selectedGpuPriority = GpuPriority.Normal;
 
-    partial void OnSelectedGpuPriorityChanged(GpuPriority value)
-        => SetGpuPriorityCommand.NotifyCanExecuteChanged();
-
-    [ObservableProperty] private bool _isEfficiencyModeRequested;
-
-    partial void OnIsEfficiencyModeRequestedChanged(bool value)
-        => SetEfficiencyCommand.NotifyCanExecuteChanged();
-
-    [ObservableProperty] private bool _isTerminateConfirmOpen;
-
-    [ObservableProperty] private bool _isRestartConfirmOpen;
-    [ObservableProperty] private bool _isRestartElevatedConfirmOpen;
-
-    [ObservableProperty] private bool _isRemoveRulesConfirmOpen;
-
-    [ObservableProperty] private BoostDuration _selectedBoostDuration = BoostDuration.Minutes30;
-
     [ObservableProperty] private PriorityClass _selectedBoostPriority = PriorityClass.High;
-
-    [ObservableProperty] private bool _isPreventSleepRequested;
-
-    partial void OnIsPreventSleepRequestedChanged(bool value)
-        => SetPreventSleepCommand.NotifyCanExecuteChanged();
-
-    [ObservableProperty] private bool _isPerformanceModeRequested;
-    [ObservableProperty] private bool _isPerformanceModeConfirmOpen;
-    [ObservableProperty] private bool _isPowerProfileConfirmOpen;
-
-    /// <summary>
-    /// Both the apply and request commands depend on a selected profile, so each must be notified
-    /// when the selection changes.
-    /// </summary>
-    [ObservableProperty]
-    [NotifyCanExecuteChangedFor(nameof(ApplyPowerProfileCommand))]
-    [NotifyCanExecuteChangedFor(nameof(RequestPowerProfileCommand))]
-    private PowerSchemeRow? _selectedPowerProfile;
 
     [ObservableProperty] private string _activePowerProfileText = Loc.Instance["Tweaks.Power.NoProfileLoaded"];
     [ObservableProperty] private string _activeEffectsSummary = Loc.Instance["Tweaks.Effects.NoneLoaded"];
 
-    [ObservableProperty] private GpuPreferenceMode _selectedGpuPreference = GpuPreferenceMode.Default;
-
-    partial void OnSelectedGpuPreferenceChanged(GpuPreferenceMode value)
-        => SetGpuPreferenceCommand.NotifyCanExecuteChanged();
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(ReadGpuPreferenceText))]
-    private GpuPreferenceMode? _readGpuPreference;
-
-    [ObservableProperty] private bool _isExcludeFromAutoBalanceRequested;
-
-    partial void OnIsExcludeFromAutoBalanceRequestedChanged(bool value)
-    {
-        AddExclusionCommand.NotifyCanExecuteChanged();
-        RemoveExclusionCommand.NotifyCanExecuteChanged();
-    }
-
-    [ObservableProperty] private string _entitlementHex = string.Empty;
-
-    /// <summary>
-    /// Activation is enabled or disabled from the entered text, so the command re-checks on each
-    /// edit.
-    /// </summary>
-    partial void OnEntitlementHexChanged(string value)
-        => ActivateCommand.NotifyCanExecuteChanged();
-
     [ObservableProperty] private LicenseStatus _licenseStatus = NoLicense();
-
-    [ObservableProperty] private string _openRouterApiKey = string.Empty;
-
-    [ObservableProperty] private string _aiModel = AssistantChatService.DefaultModel;
 
     public bool UpdateWidgetContext()
     {

@@ -15,7 +15,6 @@ using SoldaZa.Presentation.Configuration;
 using SoldaZa.Presentation.Graphics;
 using Google.Protobuf;
 using Microsoft.Win32;
-using System.Windows.Threading;
 using UiStrings = SoldaZa.Presentation.Localization.UiStrings;
 using System.Net.Http;
 using System.Net.Http.Json;
@@ -35,116 +34,7 @@ public sealed partial class MainViewModel : ObservableObject
     , IAiChatHost
 {
     [ObservableProperty]
-    public partial string TimelineStartText { get; set; }
-
-    [ObservableProperty]
-    public partial string TimelineEndText { get; set; }
-
-    [ObservableProperty]
-    public partial LanguageInfo SelectedLanguage { get; set; }
-
-    [ObservableProperty]
-    public partial string SelectedImagePath { get; set; }
-
-    /// <summary>
-    /// Changing the selected rule re-evaluates whether a rule can be deleted.
-    /// </summary>
-    [ObservableProperty]
-    [NotifyCanExecuteChangedFor(nameof(DeleteRuleCommand))]
-    public partial RuleRow SelectedRule { get; set; }
-
-    /// <summary>
-    /// Saving depends on the match name, so edits to it re-evaluate the save command.
-    /// </summary>
-    [ObservableProperty]
-    [NotifyCanExecuteChangedFor(nameof(SaveRuleCommand))]
-    public partial string RuleMatchName { get; set; }
-
-    [ObservableProperty]
-    public partial string RuleMatchPath { get; set; }
-
-    [ObservableProperty]
     public partial PriorityClass RulePriority { get; set; } = PriorityClass.AboveNormal;
-
-    [ObservableProperty]
-    public partial bool RuleManageCpuSets { get; set; }
-
-    [ObservableProperty]
-    public partial bool RuleEnabled { get; set; }
-
-    [ObservableProperty]
-    public partial string RuleStatusText { get; set; }
-
-    [ObservableProperty]
-    public partial bool RuleExcludeFromAutoBalance { get; set; }
-
-    [ObservableProperty]
-    public partial SystemNetworkThroughput SystemNetwork { get; set; }
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(HasNetEventsDropped))]
-    public partial ulong NetEventsDropped { get; set; }
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(FeaturePreferenceError))]
-    public partial bool FeaturePreferenceSaveFailed { get; set; }
-
-    [ObservableProperty]
-    public partial string GpuCalibrationText { get; set; }
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(IsGpuCalibrationReady))]
-    public partial string GpuCalibrationButtonText { get; set; }
-
-    /// <summary>
-    /// Running state drives the attention banner and whether calibration can be skipped.
-    /// </summary>
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(HasGpuAttention))]
-    [NotifyPropertyChangedFor(nameof(GpuAttentionText))]
-    [NotifyCanExecuteChangedFor(nameof(SkipGpuCalibrationCommand))]
-    public partial bool IsGpuCalibrationRunning { get; set; }
-
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(GpuCalibrationSkipText))]
-    [NotifyCanExecuteChangedFor(nameof(SkipGpuCalibrationCommand))]
-    public partial bool IsBoostWaitingForGpuCalibration { get; set; }
-
-    /// <summary>
-    /// The attribute above already refreshes the skip command; this repeats the refresh through the
-    /// async command interface.
-    /// </summary>
-    partial void OnIsBoostWaitingForGpuCalibrationChanged(bool value)
-    {
-        ((IAsyncRelayCommand)SkipGpuCalibrationCommand).NotifyCanExecuteChanged();
-    }
-
-    [ObservableProperty]
-    public partial bool IsGpuProfileMissingForBoost { get; set; }
-
-    [ObservableProperty]
-    public partial double GpuCalibrationProgress { get; set; }
-
-    [ObservableProperty]
-    public partial string GpuCalibrationRemainingText { get; set; }
-
-    [ObservableProperty]
-    public partial bool IsAccountOpen { get; set; }
-
-    [ObservableProperty]
-    public partial string SessionGameName { get; set; }
-
-    [ObservableProperty]
-    public partial bool IsUpgradePromptOpen { get; set; }
-
-    [ObservableProperty]
-    public partial string UpgradeFeatureName { get; set; }
-
-    [ObservableProperty]
-    public partial bool CanRetryProductAccess { get; set; }
-
-    [ObservableProperty]
-    public partial bool UltraBoostEnabled { get; set; }
 
     partial void OnIsBusyChanged(bool value)
     {
@@ -155,16 +45,6 @@ public sealed partial class MainViewModel : ObservableObject
             // Feature startup resumes only once the busy state clears, so it never overlaps a
             // running action.
             ResumeFeatureStartup();
-        }
-    }
-
-    partial void OnUltraBoostEnabledChanged(bool value)
-    {
-        // Before the product state has loaded, the property is being initialised rather than
-        // changed by the user, so no preference save is queued.
-        if (_productLoaded)
-        {
-            QueuePreferenceSave(() => GpuAccelerationService.SetUltraFlash(value));
         }
     }
 

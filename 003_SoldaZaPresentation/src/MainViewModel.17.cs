@@ -5,7 +5,6 @@ namespace SoldaZa.Presentation;
 
 public sealed partial class MainViewModel
 {
-    private sealed partial record ProcessSnapshotContext(long Filetime, long Ticks, bool DetectionGateOpen, HashSet<(uint Pid, long StartTime)> LiveIdentities);
     private sealed record HiddenBindingProbe(SelectedGame Previous, SelectedGame Candidate);
     /// <summary>
     /// Pid with StartTime identifies a process, so a reused pid is not mistaken for the same game.

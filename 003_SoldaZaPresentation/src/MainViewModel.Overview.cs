@@ -51,8 +51,6 @@ public sealed partial class MainViewModel
     /// window, and once it ages out the value snaps to zero entirely. The counter
     /// never resets; the visible value is deliberately not cumulative.
     /// </summary>
-    private ulong? _netEventsDroppedTotal;
-
     private void UpdateNetEventsDropped(bool netMonitorActive, ulong total, long nowTicks)
     {
         var previousTotal = _netEventsDroppedTotal;

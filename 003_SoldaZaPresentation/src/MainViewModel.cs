@@ -33,7 +33,6 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
     private readonly BasicBoostSession _basicBoostSession;
     private bool _basicBoostEnabled;
     private bool _boostOffRequested;
-    [ObservableProperty] private string? _startupLaunchError;
     private readonly SoldaZaPipeClient _client;
     private readonly GpuBoostSession _gpuBoostSession;
     private readonly ISystemTelemetrySampler _systemTelemetrySampler;
@@ -49,16 +48,8 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
     private GpuThrottleFlags? _gpuThrottle;
     private readonly IInterruptLoadSampler _interruptLoadSampler;
     private readonly bool _measuredQuarantine;
-    [ObservableProperty] private string _statusText = string.Empty;
     [ObservableProperty] private bool _isBusy;
     [ObservableProperty] private ProcessRow? _selectedProcess;
-    [ObservableProperty] private PriorityClass _selectedPriority = PriorityClass.NORMAL;
-    /// <summary>
-    /// UNKNOWN as the default means no I/O priority has been chosen yet.
-    /// </summary>
-    [ObservableProperty] private IoPriority _selectedIoPriority = IoPriority.IOPRIO_UNKNOWN;
-    [ObservableProperty] private MemoryPriority _selectedMemoryPriority = MemoryPriority.MEMORY_UNKNOWN;
-    [ObservableProperty] private GpuPriority _selectedGpuPriority = GpuPriority.GPU_PRIORITY_UNKNOWN;
     [ObservableProperty] private bool _isEfficiencyModeRequested;
     [ObservableProperty] private bool _isTerminateConfirmOpen;
     [ObservableProperty] private bool _isRestartConfirmOpen;
@@ -68,7 +59,6 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
     /// Left at the enum default until settings or the user pick a duration.
     /// </summary>
     [ObservableProperty] private BoostDuration _selectedBoostDuration;
-    [ObservableProperty] private PriorityClass _selectedBoostPriority;
     [ObservableProperty] private bool _isPreventSleepRequested;
     [ObservableProperty] private bool _isPerformanceModeRequested;
     [ObservableProperty] private bool _isPerformanceModeConfirmOpen;
@@ -81,8 +71,6 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
     [NotifyCanExecuteChangedFor(nameof(ApplyPowerProfileCommand))]
     [NotifyCanExecuteChangedFor(nameof(RequestPowerProfileCommand))]
     private PowerSchemeRow? _selectedPowerProfile;
-    [ObservableProperty] private string? _activePowerProfileText;
-    [ObservableProperty] private string? _activeEffectsSummary;
     /// <summary>The per-app GPU preference being edited/applied.</summary>
     [ObservableProperty] private GpuPreferenceMode _selectedGpuPreference = GpuPreferenceMode.Unchanged;
     /// <summary>
@@ -95,14 +83,6 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
     [ObservableProperty] private string _entitlementHex = string.Empty;
     private CancellationTokenSource? _licenseCheckCts;
     private Task? _licenseCheckTask;
-    /// <summary>
-    /// Starts in the Missing state until a license check replaces it. Paid features should read
-    /// this value rather than assume access.
-    /// </summary>
-    [ObservableProperty] private LicenseStatus _licenseStatus = new(
-        Feature: ProFeatureId.FluidMode, State: LicenseState.Missing,
-        Description: "", UpgradeUrl: "",
-        SubscriptionId: "sub_fluid_boost", ProductName: "Ultra App", KeyId: "");
     [ObservableProperty] private string _openRouterApiKey = string.Empty;
     /// <summary>
     /// Defaults to the GLM Flash model option.
@@ -229,7 +209,6 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
     [NotifyCanExecuteChangedFor(nameof(SaveRuleCommand))]
     private string _ruleMatchName = "";
     [ObservableProperty] private string _ruleMatchPath = "";
-    [ObservableProperty] private PriorityClass _rulePriority = PriorityClass.NORMAL;
     [ObservableProperty] private bool _ruleManageCpuSets;
     [ObservableProperty] private bool _ruleEnabled = true;
     [ObservableProperty] private string _ruleStatusText = "";
@@ -312,7 +291,6 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
     private HiddenBindingProbe _hiddenBindingProbe;
     private ResolvedGameImage _resolvedGameImage;
     private readonly BoostProfilePathResolver _boostProfilePaths;
-    private Task<IReadOnlyDictionary<uint, double>>? _gpuSampleInFlight;
     private bool _isSyncingSelectedState;
     private (string Key, object[] Args)? _pendingJournalNotice;
     /// <summary>
@@ -503,7 +481,6 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
 
     private readonly SoldaZa.Presentation.Boost.UltraBoostSession _ultraBoostSession;
     private long _ultraObservedConnection;
-    private long _ultraUnsupportedConnection;
     private string? _ultraNoticeKey;
     /// <summary>
     /// Two sets of keys, one for notices already announced and one for notices the user dismissed.

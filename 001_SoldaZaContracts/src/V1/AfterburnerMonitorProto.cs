@@ -319,15 +319,10 @@ namespace SoldaZa.Contracts.V1 {
   }
 
   public enum OnlineContextKind {
-    /// <summary>
-    /// These names keep the ONLINE_CONTEXT prefix in the C# member, so callers write
-    /// OnlineContextKind.OnlineContextGame; renaming the proto values would change every C#
-    /// reference.
-    /// </summary>
-    [pbr::OriginalName("ONLINE_CONTEXT_UNSPECIFIED")] OnlineContextUnspecified = 0,
-    [pbr::OriginalName("ONLINE_CONTEXT_SYSTEM")] OnlineContextSystem = 1,
-    [pbr::OriginalName("ONLINE_CONTEXT_GAME")] OnlineContextGame = 2,
-    [pbr::OriginalName("ONLINE_CONTEXT_RELAY")] OnlineContextRelay = 3,
+    [pbr::OriginalName("ONLINE_CONTEXT_UNSPECIFIED")] Unspecified = 0,
+    [pbr::OriginalName("ONLINE_CONTEXT_SYSTEM")] System = 1,
+    [pbr::OriginalName("ONLINE_CONTEXT_GAME")] Game = 2,
+    [pbr::OriginalName("ONLINE_CONTEXT_RELAY")] Relay = 3,
   }
 
   public enum OnlineIdentityIntent {

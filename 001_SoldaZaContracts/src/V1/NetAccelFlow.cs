@@ -270,7 +270,7 @@ namespace SoldaZa.Contracts.V1 {
 
     /// <summary>Field number for the "evidence" field.</summary>
     public const int EvidenceFieldNumber = 14;
-    private global::SoldaZa.Contracts.V1.NetAccelEvidence evidence_ = global::SoldaZa.Contracts.V1.NetAccelEvidence.NAEV_NONE;
+    private global::SoldaZa.Contracts.V1.NetAccelEvidence evidence_ = global::SoldaZa.Contracts.V1.NetAccelEvidence.Unspecified;
     /// <summary>
     /// Where this flow's path comes from. A relayed flow can ride a relay rented
     /// WITHOUT its UDP booster, and that makes it a path no other user has walked
@@ -426,7 +426,7 @@ namespace SoldaZa.Contracts.V1 {
       // This uses presence rather than non-zero, which matches the serialization rule for this
       // field.
       if (HasUserChoiceRelayId) hash ^= UserChoiceRelayId.GetHashCode();
-      if (Evidence != global::SoldaZa.Contracts.V1.NetAccelEvidence.NAEV_NONE) hash ^= Evidence.GetHashCode();
+      if (Evidence != global::SoldaZa.Contracts.V1.NetAccelEvidence.Unspecified) hash ^= Evidence.GetHashCode();
       if (EvidenceRegion.Length != 0) hash ^= EvidenceRegion.GetHashCode();
       if (HasHandshakeRttUs) hash ^= HandshakeRttUs.GetHashCode();
       if (RoutedPrefixLen != 0) hash ^= RoutedPrefixLen.GetHashCode();
@@ -507,7 +507,7 @@ namespace SoldaZa.Contracts.V1 {
         output.WriteRawTag(104);
         output.WriteUInt32(UserChoiceRelayId);
       }
-      if (Evidence != global::SoldaZa.Contracts.V1.NetAccelEvidence.NAEV_NONE) {
+      if (Evidence != global::SoldaZa.Contracts.V1.NetAccelEvidence.Unspecified) {
         output.WriteRawTag(112);
         output.WriteEnum((int) Evidence);
       }
@@ -574,7 +574,7 @@ namespace SoldaZa.Contracts.V1 {
       if (HasUserChoiceRelayId) {
         size += 1 + pb::CodedOutputStream.ComputeUInt32Size(UserChoiceRelayId);
       }
-      if (Evidence != global::SoldaZa.Contracts.V1.NetAccelEvidence.NAEV_NONE) {
+      if (Evidence != global::SoldaZa.Contracts.V1.NetAccelEvidence.Unspecified) {
         size += 1 + pb::CodedOutputStream.ComputeEnumSize((int) Evidence);
       }
       if (EvidenceRegion.Length != 0) {
@@ -645,7 +645,7 @@ namespace SoldaZa.Contracts.V1 {
         UserChoiceRelayId = other.UserChoiceRelayId;
       }
       // NAEV_NONE counts as "not set", so a merge can never move Evidence back to NAEV_NONE.
-      if (other.Evidence != global::SoldaZa.Contracts.V1.NetAccelEvidence.NAEV_NONE) {
+      if (other.Evidence != global::SoldaZa.Contracts.V1.NetAccelEvidence.Unspecified) {
         Evidence = other.Evidence;
       }
       if (other.EvidenceRegion.Length != 0) {

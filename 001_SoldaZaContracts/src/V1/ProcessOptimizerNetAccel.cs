@@ -144,7 +144,7 @@ public sealed partial class NetAccelLearnedPrefix : pb::IMessage<NetAccelLearned
   /// The default is NetAccelVerdictUnknown, which is treated as absent in serialization, size,
   /// hashing and merge.
   /// </summary>
-  private global::SoldaZa.Contracts.V1.NetAccelLearnedVerdict verdict_ = global::SoldaZa.Contracts.V1.NetAccelLearnedVerdict.NetAccelVerdictUnknown;
+  private global::SoldaZa.Contracts.V1.NetAccelLearnedVerdict verdict_ = global::SoldaZa.Contracts.V1.NetAccelLearnedVerdict.Unspecified;
   [global::System.Diagnostics.DebuggerNonUserCodeAttribute, global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
   public global::SoldaZa.Contracts.V1.NetAccelLearnedVerdict Verdict {
     get { return verdict_; }
@@ -277,7 +277,7 @@ public sealed partial class NetAccelLearnedPrefix : pb::IMessage<NetAccelLearned
     if (LastSeenUnixMs != 0L) hash ^= LastSeenUnixMs.GetHashCode();
     if (SessionCount != 0) hash ^= SessionCount.GetHashCode();
     if (DirectRttUs != 0) hash ^= DirectRttUs.GetHashCode();
-    if (Verdict != global::SoldaZa.Contracts.V1.NetAccelLearnedVerdict.NetAccelVerdictUnknown) hash ^= Verdict.GetHashCode();
+    if (Verdict != global::SoldaZa.Contracts.V1.NetAccelLearnedVerdict.Unspecified) hash ^= Verdict.GetHashCode();
     if (VerdictRelayId != 0) hash ^= VerdictRelayId.GetHashCode();
     hash ^= terms_.GetHashCode();
     if (CarriedSessions != 0) hash ^= CarriedSessions.GetHashCode();
@@ -330,7 +330,7 @@ public sealed partial class NetAccelLearnedPrefix : pb::IMessage<NetAccelLearned
     }
     // Verdict is omitted when unknown, so a reader cannot tell an explicit unknown from a missing
     // field.
-    if (Verdict != global::SoldaZa.Contracts.V1.NetAccelLearnedVerdict.NetAccelVerdictUnknown) {
+    if (Verdict != global::SoldaZa.Contracts.V1.NetAccelLearnedVerdict.Unspecified) {
       output.WriteRawTag(56);
       output.WriteEnum((int) Verdict);
     }
@@ -380,7 +380,7 @@ public sealed partial class NetAccelLearnedPrefix : pb::IMessage<NetAccelLearned
     if (DirectRttUs != 0) {
       size += 1 + pb::CodedOutputStream.ComputeUInt32Size(DirectRttUs);
     }
-    if (Verdict != global::SoldaZa.Contracts.V1.NetAccelLearnedVerdict.NetAccelVerdictUnknown) {
+    if (Verdict != global::SoldaZa.Contracts.V1.NetAccelLearnedVerdict.Unspecified) {
       size += 1 + pb::CodedOutputStream.ComputeEnumSize((int) Verdict);
     }
     if (VerdictRelayId != 0) {
@@ -430,7 +430,7 @@ public sealed partial class NetAccelLearnedPrefix : pb::IMessage<NetAccelLearned
     if (other.DirectRttUs != 0) {
       DirectRttUs = other.DirectRttUs;
     }
-    if (other.Verdict != global::SoldaZa.Contracts.V1.NetAccelLearnedVerdict.NetAccelVerdictUnknown) {
+    if (other.Verdict != global::SoldaZa.Contracts.V1.NetAccelLearnedVerdict.Unspecified) {
       Verdict = other.Verdict;
     }
     if (other.VerdictRelayId != 0) {

@@ -82,7 +82,8 @@ public enum AccountFailure
     RemoteLogoutUncertain,
     DeviceProofTimeInvalid,
     IdentityProviderUnavailable,
-    RequestRejected
+    RequestRejected,
+    AccountNotReady, SessionInvalid, PayloadTooLarge
 }
 
 /// <summary>

@@ -27,7 +27,7 @@ public interface IDesktopAccountApi : IDisposable
         CancellationToken token);
 
     /// <summary>Obtains a ticket or refresh lifecycle proof challenge for an existing desktop session.</summary>
-    Task<DesktopChallenge> ChallengeAsync(string purpose, string sessionId, string bootNonce, CancellationToken token);
+    Task<DesktopChallenge> ChallengeAsync(string purpose, string sessionId, string? bootNonce, CancellationToken token);
 
     /// <summary>Refreshes the permanent token; each successful response contains a one-time successor.</summary>
     Task<DesktopTokens> RefreshAsync(

@@ -5,32 +5,6 @@ using SoldaZa.Presentation.Accounts;
 
 namespace SoldaZa.Presentation.Assistant;
 
-/// <summary>One wire message in the conversation history the desktop sends.</summary>
-public sealed record AssistantWireMessage
-{
-    [JsonPropertyName("role")] [JsonRequired] public string Role { get; init; } = "";
-    [JsonPropertyName("content")] public string? Content { get; init; }
-    [JsonPropertyName("tool_calls")] public IReadOnlyList<AssistantWireToolCall>? ToolCalls { get; init; }
-    [JsonPropertyName("tool_call_id")] public string? ToolCallId { get; init; }
-
-    public AssistantWireMessage(string role, string? content, IReadOnlyList<AssistantWireToolCall>? toolCalls, string? toolCallId)
-    {
-        Role = role;
-        Content = content;
-        ToolCalls = toolCalls;
-        ToolCallId = toolCallId;
-    }
-
-    public static AssistantWireMessage FromUser(string text) => new("user", text, null, null);
-    public static AssistantWireMessage ToolResult(string callId, string json) => new("tool", json, null, callId);
-}
-
-/// <summary>A requested tool invocation.</summary>
-public sealed record AssistantWireToolCall(
-    [property: JsonPropertyName("id")] [property: JsonRequired] string Id,
-    [property: JsonPropertyName("name")] [property: JsonRequired] string Name,
-    [property: JsonPropertyName("arguments")] string? Arguments);
-
 /// <summary>The service's reply. <c>content</c> may be null on tool-call turns.</summary>
 public sealed record AssistantReply(
     [property: JsonPropertyName("type")] [property: JsonRequired] string Type,
@@ -79,20 +53,6 @@ public sealed record AssistantSession(
 
     /// Keeps the access token out of any text the session is printed into.
     public override string ToString() => "AssistantSession";
-}
-
-/// <summary>How an invocation failed.</summary>
-public enum AssistantFailure
-{
-    Busy,
-    SignedOut,
-    SessionExpired,
-    RateLimited,
-    TooManyActive,
-    Malformed,
-    Unavailable,
-    Disabled,
-    Transport,
 }
 
 /// <summary>Carries the coded reply so the panel can state which reason it got.</summary>

@@ -1025,10 +1025,5 @@ public sealed record BoostSessionTickResult(
     public static readonly BoostSessionTickResult Empty = new(Array.Empty<BoostBatch>(), Array.Empty<string>());
 }
 
-public sealed record BoostBatchOutcome(
-    int Applied, int Failed, bool TargetChanged,
-    IReadOnlyList<string> ApplyLines, IReadOnlyList<string> MonitoringLines,
-    IReadOnlyList<AppliedBoostStep> AppliedSteps);
-
 // Başarılı uygulanan adım ve uygulayıcının yanıtı.
 public sealed record AppliedBoostStep(BoostPlanStep Step, PlannedBoostActionResult Response);

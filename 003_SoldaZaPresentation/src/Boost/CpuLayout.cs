@@ -182,10 +182,3 @@ public sealed class CpuLayout
 /// One physical core, identified by (group, coreIndex).
 /// </summary>
 public readonly record struct PhysicalCoreKey(uint Group, uint CoreIndex);
-
-public readonly record struct CoreFrequencyReading(uint Group, uint CoreIndex, double AchievedMhz);
-
-/// <summary>
-/// Cache size for one physical last-level-cache instance (group, lastLevelCacheIndex).
-/// </summary>
-public readonly record struct LlcCacheSize(uint Group, uint LastLevelCacheIndex, ulong SizeBytes);

@@ -28,26 +28,3 @@ public enum AiChatRowKind
     Assistant,
     Error
 }
-
-/// <summary>
-/// Runtime configuration owned by the AI Help presentation state. It is deliberately
-/// not a general app configuration object (SPEC.md AI-R24).
-/// </summary>
-public interface IAiChatHost
-{
-    /// <summary>
-    /// The key is read from the host on each use rather than kept by the client.
-    /// </summary>
-    string ApiKey { get; }
-    string Model { get; }
-}
-
-public interface IAiChatClient
-{
-    /// <summary>
-    /// Streamed text arrives through onContentDelta, which can be awaited; the returned reply comes
-    /// after the stream ends.
-    /// </summary>
-    Task<AiChatReply> CompleteAsync(AiChatRequest request, string apiKey,
-        Func<string, CancellationToken, ValueTask> onContentDelta, CancellationToken cancellationToken);
-}

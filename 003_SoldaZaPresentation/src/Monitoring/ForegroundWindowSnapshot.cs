@@ -22,11 +22,3 @@ public sealed record ForegroundWindowSnapshot(uint Pid, ScreenRect? Window, Scre
         ? GameDetectionPolicy.CoversFully(window, monitor)
         : null;
 }
-
-public enum ForegroundKind
-{
-    None,
-    NoWindow,
-    Unreadable,
-    Readable,
-}

@@ -11,19 +11,3 @@ public interface IForegroundWindowProbe
 {
     ForegroundWindowSnapshot Read();
 }
-
-public enum HiddenGameDetectionResult
-{
-    /// <summary>
-    /// None is 0, before any detection attempt.
-    /// </summary>
-    None,
-    Waiting,
-    BindingAttempted,
-    NoWork,
-    Rejected,
-    IdentityChanged,
-    Exhausted,
-    Cancelled,
-    Failed
-}

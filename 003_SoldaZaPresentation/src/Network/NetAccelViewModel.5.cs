@@ -346,25 +346,6 @@ public sealed partial class NetAccelViewModel : ObservableObject
         OnPropertyChanged(nameof(OverviewPathText));
     }
 
-    private enum PreparationStep
-    {
-        None,
-        Opening,
-        AwaitingAuthority,
-        Verifying,
-        Discovering,
-        Connecting,
-        Measuring,
-        Ready,
-        ReadyWithoutTarget,
-        FailedStart,
-        FailedDiscovery,
-        FailedConnection,
-        FailedMeasurement,
-        FailedAuthority,
-        ObservationStopped
-    }
-
     private PreparationStep Step
     {
         get

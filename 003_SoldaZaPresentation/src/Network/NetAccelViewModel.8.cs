@@ -6,34 +6,7 @@ namespace SoldaZa.Presentation.Network;
 
 public sealed partial class NetAccelViewModel : ObservableObject
 {
-    /// <summary>
-    /// Every command that talks to the service is disabled while an operation is in progress.
-    /// </summary>
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(CanToggleEnabled), nameof(CanRetryRelaySetup), nameof(CanToggleOptions))]
-    [NotifyCanExecuteChangedFor(
-        nameof(RetryRelaySetupCommand), nameof(ImportConfigCommand), nameof(SetEnabledCommand),
-        nameof(SetOptionsCommand), nameof(RefreshNowCommand), nameof(RemoveRelayCommand),
-        nameof(LoadDemoRelaysCommand), nameof(SetPinnedRelayCommand), nameof(SetPinnedFlowCommand),
-        nameof(SetRegionPinCommand))]
-    private bool _isWorking;
-
-    [ObservableProperty]
-    [NotifyCanExecuteChangedFor(nameof(ImportConfigCommand))]
-    private string _configDraft = "";
-
-    [ObservableProperty] private string _displayNameDraft = "";
-    [ObservableProperty] private string _errorText = "";
-    [ObservableProperty] private bool _recoveryPending;
-
-    [ObservableProperty]
-    private int _workspaceTab;
-
     partial void OnWorkspaceTabChanged(int value) => UpdateCatalogVisibility(_catalogShellVisible);
-
-    [ObservableProperty] private NetAccelFlowRow? _selectedFlow;
-    [ObservableProperty] private NetAccelRegionEntry? _selectedRegion;
-    [ObservableProperty] private NetAccelRelayRow? _selectedRelay;
 
     partial void OnSelectedRelayChanged(NetAccelRelayRow? value)
     {
@@ -156,20 +129,6 @@ public sealed partial class NetAccelViewModel : ObservableObject
         }
 
         SetPinnedRelayCommand.Execute(null);
-    }
-
-    [RelayCommand]
-    private void CloseFlowDetails() => SelectedFlow = null;
-
-    [RelayCommand(CanExecute = nameof(CanRetryPreparation))]
-    private async Task RetryPreparationAsync(CancellationToken cancellationToken)
-    {
-        ErrorText = "";
-        // Captures the UI context so the refresh and property updates that follow run on the UI
-        // thread.
-        await _host.RetryAccountConnectionAsync(withHelper: false, cancellationToken)
-            .ConfigureAwait(true);
-        await RefreshAccountFetchAsync(cancellationToken).ConfigureAwait(true);
     }
 
 }

@@ -84,36 +84,4 @@ public sealed partial class NetAccelViewModel : ObservableObject
     /// tiles render, so a tier, game or settings change repaints while an unchanged report does not.
     /// </summary>
     private readonly record struct ChartIdentity(string GameProcess, string FlowKey, uint MeasurementRelayId, bool RouteActive, NetAccelEvidence Evidence, string EvidenceRegion);
-
-    [GeneratedCode("CommunityToolkit.Mvvm.SourceGenerators.RelayCommandGenerator", "8.4.0.0")]
-    [ExcludeFromCodeCoverage]
-    public IRelayCommand CloseRegionDetailsCommand
-    {
-        get
-        {
-            RelayCommand relayCommand = closeRegionDetailsCommand;
-            if (relayCommand == null)
-            {
-                relayCommand = (closeRegionDetailsCommand = new RelayCommand(CloseRegionDetails));
-            }
-
-            return relayCommand;
-        }
-    }
-
-    [GeneratedCode("CommunityToolkit.Mvvm.SourceGenerators.RelayCommandGenerator", "8.4.0.0")]
-    [ExcludeFromCodeCoverage]
-    public IRelayCommand CloseRelayDetailsCommand
-    {
-        get
-        {
-            RelayCommand relayCommand = closeRelayDetailsCommand;
-            if (relayCommand == null)
-            {
-                relayCommand = (closeRelayDetailsCommand = new RelayCommand(CloseRelayDetails));
-            }
-
-            return relayCommand;
-        }
-    }
 }

@@ -1454,28 +1454,28 @@ public sealed class SoldaZaPipeClient : IAsyncDisposable
     {
         var map = _onlineRevisions;
         if (map is null) return;
-        var kind = OnlineContextKind.OnlineContextNone; uint relay = 0;
+        var kind = OnlineContextKind.Unspecified; uint relay = 0;
         switch (request.CommandCase)
         {
             case RequestEnvelope.CommandOneofCase.ApplyBoostPlan:
-            case RequestEnvelope.CommandOneofCase.SetMonitorEnabled: kind = OnlineContextKind.OnlineContextGame; break;
+            case RequestEnvelope.CommandOneofCase.SetMonitorEnabled: kind = OnlineContextKind.Game; break;
             case RequestEnvelope.CommandOneofCase.OptimizeMemory:
             case RequestEnvelope.CommandOneofCase.SetBoostResourceProtection:
-            case RequestEnvelope.CommandOneofCase.ApplyUltraBoost: kind = OnlineContextKind.OnlineContextSystem; break;
+            case RequestEnvelope.CommandOneofCase.ApplyUltraBoost: kind = OnlineContextKind.System; break;
             case RequestEnvelope.CommandOneofCase.GpuCalibration:
             case RequestEnvelope.CommandOneofCase.GetMonitorState:
             case RequestEnvelope.CommandOneofCase.ReadMonitorSamples:
             case RequestEnvelope.CommandOneofCase.GetMemoryOptimizationStatus:
             case RequestEnvelope.CommandOneofCase.StopMemoryOptimization: return;
-            case RequestEnvelope.CommandOneofCase.SetNetAccelPinnedRelay: kind = OnlineContextKind.OnlineContextRelay; relay = request.SetNetAccelPinnedRelay.RelayId; break;
-            case RequestEnvelope.CommandOneofCase.SwitchNetAccelFlow: kind = OnlineContextKind.OnlineContextRelay; relay = request.SwitchNetAccelFlow.RelayId; break;
-            case RequestEnvelope.CommandOneofCase.SetNetAccelRegionRelay: kind = OnlineContextKind.OnlineContextRelay; relay = request.SetNetAccelRegionRelay.RelayId; break;
+            case RequestEnvelope.CommandOneofCase.SetNetAccelPinnedRelay: kind = OnlineContextKind.Relay; relay = request.SetNetAccelPinnedRelay.RelayId; break;
+            case RequestEnvelope.CommandOneofCase.SwitchNetAccelFlow: kind = OnlineContextKind.Relay; relay = request.SwitchNetAccelFlow.RelayId; break;
+            case RequestEnvelope.CommandOneofCase.SetNetAccelRegionRelay: kind = OnlineContextKind.Relay; relay = request.SetNetAccelRegionRelay.RelayId; break;
             case RequestEnvelope.CommandOneofCase.RetryNetAccelRelay:
-                kind = OnlineContextKind.OnlineContextRelay; relay = request.RetryNetAccelRelay.RelayId; break;
+                kind = OnlineContextKind.Relay; relay = request.RetryNetAccelRelay.RelayId; break;
             case RequestEnvelope.CommandOneofCase.SetNetAccelEnabled:
             case RequestEnvelope.CommandOneofCase.SetNetAccelOptions:
             case RequestEnvelope.CommandOneofCase.SetNetAccelPinnedFlow:
-            case RequestEnvelope.CommandOneofCase.NetAccelCatalog: kind = OnlineContextKind.OnlineContextRelay; break;
+            case RequestEnvelope.CommandOneofCase.NetAccelCatalog: kind = OnlineContextKind.Relay; break;
             default: return;
         }
         // This replaces the entitlement and revision that the public method stamped, because
@@ -1484,7 +1484,7 @@ public sealed class SoldaZaPipeClient : IAsyncDisposable
         // A relay command with relay 0 names no relay, so it uses the revision of the lowest relay
         // id of that kind. For example, map entries for relays 7 and 3 give relay 3's revision. A
         // missing key or an empty map yields 0.
-        request.AccessRevision = kind == OnlineContextKind.OnlineContextRelay && relay == 0
+        request.AccessRevision = kind == OnlineContextKind.Relay && relay == 0
             ? map.Where(p => p.Key.Kind == kind).OrderBy(p => p.Key.RelayId).Select(p => p.Value).FirstOrDefault()
             : map.GetValueOrDefault((kind, relay));
     }
