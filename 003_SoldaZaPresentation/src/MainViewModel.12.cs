@@ -4,16 +4,12 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using SoldaZa.Contracts.V1;
 using SoldaZa.IpcClient;
-using SoldaZa.Presentation.Controls;
-using SoldaZa.Presentation.Models;
 using SoldaZa.Presentation.Monitoring;
 using SoldaZa.Presentation.Assistant;
 using SoldaZa.Presentation.Network;
-using SoldaZa.Presentation.Shell;
 using SoldaZa.Presentation.Tweaks;
 using SoldaZa.Presentation.Localization;
 using SoldaZa.Presentation.Licensing;
-using SoldaZa.Presentation.Hardware;
 using SoldaZa.Presentation.Widget;
 
 namespace SoldaZa.Presentation;

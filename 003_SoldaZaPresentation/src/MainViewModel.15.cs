@@ -7,18 +7,12 @@ using WsPowerMode = SoldaZa.Contracts.V1.PowerMode;
 using System.Windows;
 using System.Diagnostics.CodeAnalysis;
 using CommunityToolkit.Mvvm.Input;
-using SoldaZa.Assistant;
-using SoldaZa.Boost;
-using SoldaZa.Boost.Services.GameDetection;
-using SoldaZa.Network;
 using SoldaZa.Presentation.Assistant;
 using SoldaZa.Presentation.Feedback;
 using SoldaZa.Presentation.Localization;
 using SoldaZa.Presentation.Tweaks;
 using SoldaZa.Presentation.Monitoring;
 using SoldaZa.Presentation.Network;
-using SoldaZa.Presentation.W11;
-using SoldaZa.Presentation.Admin;
 using SoldaZa.Presentation.Services;
 using SoldaZa.Tweaks;
 

@@ -29,7 +29,6 @@ using SoldaZa.Presentation.Tweaks;
 using SoldaZa.Presentation.Accounts;
 using SoldaZa.Presentation.Localization;
 using SoldaZa.Presentation.Startup;
-using SoldaZa.Presentation.SmartRoute;
 using IoPriority = SoldaZa.Contracts.V1.IoPriority;
 using MemoryPriority = SoldaZa.Contracts.V1.MemoryPriority;
 using PriorityClass = SoldaZa.Contracts.V1.PriorityClass;

@@ -4,12 +4,9 @@ using CommunityToolkit.Mvvm.Input;
 using SoldaZa.Contracts.V1;
 using SoldaZa.IpcClient;
 using SoldaZa.Presentation.Assistant;
-using SoldaZa.Presentation.Logging;
 using SoldaZa.Presentation.Localization;
 using SoldaZa.Presentation.Monitoring;
 using SoldaZa.Presentation.Network;
-using SoldaZa.Presentation.Optimizations;
-using SoldaZa.Presentation.Rules;
 using SoldaZa.Presentation.Tweaks;
 
 namespace SoldaZa.Presentation;

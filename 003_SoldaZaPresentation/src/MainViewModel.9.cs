@@ -7,7 +7,6 @@ using SoldaZa.IpcClient;
 using SoldaZa.Presentation.Accounts;
 using SoldaZa.Presentation.Assistant;
 using SoldaZa.Presentation.Boost;
-using SoldaZa.Presentation.Ipc;
 using SoldaZa.Presentation.Licensing;
 using SoldaZa.Presentation.Monitoring;
 using SoldaZa.Presentation.Network;
