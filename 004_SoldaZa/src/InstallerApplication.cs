@@ -64,7 +64,7 @@ internal sealed class InstallerApplication : BootstrapperApplication
 
     internal static bool CanOfferUninstall(LaunchAction action, Display display, InstallerMode mode, RelationType relation, bool system, bool elevated)
     {
-        return action == LaunchAction.Uninstall && display == Display.Full && mode == InstallerMode.Standard && relation == RelationType.None && !system && !elevated;
+        return action == LaunchAction.Uninstall && display == Display.Full && mode == InstallerMode.Interactive && relation == RelationType.None && !system && !elevated;
     }
 
     internal static bool CanOfferUninstall(LaunchAction action, Display display, InstallerMode mode, RelationType relation, Func<(bool System, bool Elevated)> userContext)
@@ -123,7 +123,7 @@ internal sealed class InstallerApplication : BootstrapperApplication
         engine.Log(LogLevel.Verbose, $"SoldaZa BA UI apartment: {Thread.CurrentThread.GetApartmentState()}");
         Application.SetHighDpiMode(HighDpiMode.PerMonitorV2);
         Application.EnableVisualStyles();
-        progress = CreateProgress(command.Action, InstallerMode.Standard, tr);
+        progress = CreateProgress(command.Action, InstallerMode.Interactive, tr);
         productVersion = engine.GetVariableString("ProductVersion");
         window = new InstallerWindow(tr, productVersion, false);
         Render();
@@ -285,7 +285,7 @@ internal sealed class InstallerApplication : BootstrapperApplication
             {
                 return;
             }
-            ready = check.State == ApplicationCheckState.Ready;
+            ready = check.State == ApplicationCheckState.Clear;
             if (!ready)
             {
                 progress.ApplicationBlocked(check);

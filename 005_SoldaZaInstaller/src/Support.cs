@@ -41,7 +41,7 @@ public static class Policy
     public static InstallerPresentation Presentation(string arguments, InstallerDisplay display)
     {
         // Passive display is treated as silent, so Hidden is true for None, Passive, or --update.
-        var silent = IsSilentRequested(arguments, display is InstallerDisplay.None or InstallerDisplay.Passive);
+        var silent = IsSilentRequested(arguments, display is InstallerDisplay.Quiet or InstallerDisplay.Passive);
         return new InstallerPresentation(silent || display == InstallerDisplay.Passive, silent)
         {
             ShowDialogs = Tokens(arguments).Contains("--show-dialogs", StringComparer.Ordinal),

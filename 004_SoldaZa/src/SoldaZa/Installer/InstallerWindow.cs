@@ -425,8 +425,8 @@ internal sealed class InstallerWindow : Form
             var color = state switch
             {
                 InstallerStepState.Completed => InstallerTheme.Completed,
-                InstallerStepState.Active or InstallerStepState.Current => InstallerTheme.Accent,
-                InstallerStepState.Failed or InstallerStepState.Stopped => InstallerTheme.Error,
+                InstallerStepState.Active or InstallerStepState.RollingBack => InstallerTheme.Accent,
+                InstallerStepState.Failed or InstallerStepState.Cancelled => InstallerTheme.Error,
                 _ => InstallerTheme.Muted
             };
             // Throws if progress.Steps has fewer than four names.
@@ -435,7 +435,7 @@ internal sealed class InstallerWindow : Form
             markers[index].SetState(state);
             markers[index].AccessibleName = names[index] + ": " + stepStates[index].Text;
             markers[index].ForeColor = color;
-            steps[index].ForeColor = state is InstallerStepState.Active or InstallerStepState.Current
+            steps[index].ForeColor = state is InstallerStepState.Active or InstallerStepState.RollingBack
                 ? InstallerTheme.Accent : InstallerTheme.Muted;
         }
 
