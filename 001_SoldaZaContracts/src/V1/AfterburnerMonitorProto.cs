@@ -235,6 +235,8 @@ namespace SoldaZa.Contracts.V1 {
     [pbr::OriginalName("NET_ACCEL_REASON_FLOW_WATCH_UNAVAILABLE")] FlowWatchUnavailable = 11,
     [pbr::OriginalName("NET_ACCEL_REASON_PROBE_PATH_UNAVAILABLE")] ProbePathUnavailable = 12,
     [pbr::OriginalName("NET_ACCEL_REASON_ROUTE_ALL")] RouteAll = 13,
+    [pbr::OriginalName("NET_ACCEL_REASON_CHOICE_CHANGED")] ChoiceChanged = 14,
+    [pbr::OriginalName("NET_ACCEL_REASON_TIMED_OUT")] TimedOut = 15,
   }
 
   public enum NetAccelRegionEligibility {

@@ -12,3 +12,19 @@ public interface IDemoRelayConfigSource
 
     IReadOnlyList<DemoRelayConfig> Load();
 }
+
+/// <summary>One demo relay: the display name and the wg-quick text imported for it.</summary>
+public sealed record DemoRelayConfig(
+    [property: JsonPropertyName("name")] string Name,
+    [property: JsonPropertyName("wgQuickConf")] string WgQuickConf);
+
+/// <summary>Source used when the host gives none: no folder, no configs.</summary>
+public sealed class NullDemoRelayConfigSource : IDemoRelayConfigSource
+{
+    public static NullDemoRelayConfigSource Instance { get; } = new();
+    private NullDemoRelayConfigSource() { }
+
+    public string FolderPath => string.Empty;
+
+    public IReadOnlyList<DemoRelayConfig> Load() => [];
+}

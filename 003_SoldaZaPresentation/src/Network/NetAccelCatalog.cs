@@ -37,3 +37,34 @@ public enum NetAccelCatalogFailure
     Invalid,
     Stale
 }
+
+/// <summary>A catalog step that failed; Retryable marks failures a later attempt may clear.</summary>
+public sealed class NetAccelCatalogException(NetAccelCatalogFailure failure, bool retryable)
+    : Exception($"NetAccel catalog: {failure}.")
+{
+    public NetAccelCatalogFailure Failure { get; } = failure;
+    public bool Retryable { get; } = retryable;
+}
+
+internal static class NetAccelPolicy
+{
+    /// <summary>Deadline of one whole catalog download, headers and body.</summary>
+    public static readonly TimeSpan TotalTimeout = TimeSpan.FromSeconds(30);
+}
+
+/// <summary>The validated catalog package (JSON); OfferedFlags is what the account is offered.</summary>
+public sealed record NetAccelPackage(
+    [property: JsonPropertyName("version")] int Version,
+    [property: JsonPropertyName("offeredFlags")] ulong OfferedFlags)
+{
+    public const int CurrentVersion = 1;
+}
+
+public sealed record NetAccelCatalogSelection(NetAccelPackage Package);
+
+/// <summary>While the service is briefly unreachable the cached package stands in; without one, nothing does.</summary>
+internal static class NetAccelTransientCatalog
+{
+    public static NetAccelCatalogSelection Select(NetAccelPackage? cached, NetAccelPackage? fresh) =>
+        new(fresh ?? cached ?? throw new NetAccelCatalogException(NetAccelCatalogFailure.Unavailable, true));
+}

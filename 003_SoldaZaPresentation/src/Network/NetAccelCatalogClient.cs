@@ -119,7 +119,7 @@ public sealed class NetAccelCatalogClient
     {
         token.ThrowIfCancellationRequested();
         var s = _session();
-        if (s is null) throw new NetAccelCatalogException(NetAccelCatalogFailure.Unauthenticated, false);
+        if (s is null) throw new NetAccelCatalogException(NetAccelCatalogFailure.Account, false);
         // Cleared before any await so a failed attempt never leaves an earlier cache flag in
         // place.
         UsingCache = false;
@@ -173,5 +173,63 @@ public sealed class NetAccelCatalogClient
         // EnsureCurrent fails until a full prepare completes.
         _accepted = s;
         return remote;
+    }
+}
+
+/// <summary>
+/// Per-owner package cache under the local data folder. The ETag of a cached package is its quoted
+/// SHA-256, the same strong validator the catalog service sends.
+/// </summary>
+internal static class NetAccelCatalogCache
+{
+    public static DirectoryInfo DataDirectory() => Directory.CreateDirectory(Path.Combine(
+        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SoldaZa", "NetAccel"));
+
+    private static string PathFor(GameTelemetrySession session) =>
+        Path.Combine(DataDirectory().FullName, session.OwnerKey + ".catalog.json");
+
+    public static string? Match(GameTelemetrySession session)
+    {
+        var path = PathFor(session);
+        return File.Exists(path)
+            ? "\"" + Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(File.ReadAllBytes(path))).ToLowerInvariant() + "\""
+            : null;
+    }
+
+    public static void Touch(GameTelemetrySession session)
+    {
+        var path = PathFor(session);
+        if (File.Exists(path)) File.SetLastWriteTimeUtc(path, DateTime.UtcNow);
+    }
+
+    /// <summary>A missing or damaged cache file reads as no cache.</summary>
+    public static NetAccelPackage? Read(GameTelemetrySession session)
+    {
+        var path = PathFor(session);
+        if (!File.Exists(path)) return null;
+        try { return Validate(File.ReadAllBytes(path)); }
+        catch (NetAccelCatalogException) { return null; }
+    }
+
+    public static NetAccelPackage Validate(byte[] package)
+    {
+        NetAccelPackage? parsed;
+        try { parsed = System.Text.Json.JsonSerializer.Deserialize<NetAccelPackage>(package); }
+        catch (System.Text.Json.JsonException) { parsed = null; }
+        return parsed is { Version: NetAccelPackage.CurrentVersion }
+            ? parsed
+            : throw new NetAccelCatalogException(NetAccelCatalogFailure.Invalid, false);
+    }
+
+    /// <summary>Validates, then replaces the cached file whole (write aside, then move).</summary>
+    public static NetAccelCatalogSelection Store(GameTelemetrySession session, byte[] package, CancellationToken token)
+    {
+        var validated = Validate(package);
+        var path = PathFor(session);
+        var temporary = path + ".tmp";
+        File.WriteAllBytes(temporary, package);
+        token.ThrowIfCancellationRequested();
+        File.Move(temporary, path, true);
+        return new(validated);
     }
 }

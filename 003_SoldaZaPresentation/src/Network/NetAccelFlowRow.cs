@@ -164,7 +164,7 @@ public sealed partial class NetAccelFlowRow : ObservableObject
 
     public string GainText => NetAccelFormat.SignedMilliseconds(GainUs, HasMeasurement);
 
-    public bool IsRegionEvidence => Evidence == NetAccelEvidence.Region;
+    public bool IsRegionEvidence => Evidence == NetAccelEvidence.RegionBeacon;
 
     /// <summary>
     /// Falls back to the target-probe label only when no note applies.

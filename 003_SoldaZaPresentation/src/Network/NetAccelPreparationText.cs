@@ -12,9 +12,9 @@ internal static class NetAccelPreparationText
     /// </summary>
     public static string Phase(NetAccelPreparationPhase phase) => Loc.Instance[phase switch
     {
-        NetAccelPreparationPhase.DirectMeasurement => "NetAccel.PreparationDirect",
-        NetAccelPreparationPhase.RelayMeasurement => "NetAccel.PreparationRelay",
-        NetAccelPreparationPhase.ReadyToInstall => "NetAccel.PreparationComplete",
+        NetAccelPreparationPhase.Direct => "NetAccel.PreparationDirect",
+        NetAccelPreparationPhase.Relay => "NetAccel.PreparationRelay",
+        NetAccelPreparationPhase.Complete => "NetAccel.PreparationComplete",
         _ => "NetAccel.PreparationPending",
     }];
 
@@ -24,18 +24,18 @@ internal static class NetAccelPreparationText
     /// </summary>
     public static string Reason(NetAccelPreparationReason reason) => Loc.Instance[reason switch
     {
-        NetAccelPreparationReason.OutsideLimit => "NetAccel.PreparationOutsideLimit",
+        NetAccelPreparationReason.OutsideLatencyLimit => "NetAccel.PreparationOutsideLimit",
         NetAccelPreparationReason.InsufficientReplies => "NetAccel.PreparationInsufficientReplies",
         NetAccelPreparationReason.NoEndpoint => "NetAccel.PreparationNoEndpoint",
         NetAccelPreparationReason.LocalError => "NetAccel.PreparationLocalError",
         NetAccelPreparationReason.Deadline => "NetAccel.PreparationDeadline",
         NetAccelPreparationReason.Stale => "NetAccel.PreparationStale",
-        NetAccelPreparationReason.NoReadyRelay => "NetAccel.PreparationNoRelay",
+        NetAccelPreparationReason.NoUsableRelay => "NetAccel.PreparationNoRelay",
         NetAccelPreparationReason.NoGain => "NetAccel.PreparationNoGain",
-        NetAccelPreparationReason.FlowUserChoice => "NetAccel.FlowUserChoiceDirect",
+        NetAccelPreparationReason.UserDirect => "NetAccel.FlowUserChoiceDirect",
         NetAccelPreparationReason.PinnedUnavailable => "NetAccel.PreparationPinnedUnavailable",
-        NetAccelPreparationReason.InstallPending => "NetAccel.PreparationInstallPending",
-        NetAccelPreparationReason.Ready => "NetAccel.PreparationComplete",
+        NetAccelPreparationReason.RelaySelected => "NetAccel.PreparationInstallPending",
+        NetAccelPreparationReason.Completed => "NetAccel.PreparationComplete",
         NetAccelPreparationReason.Cancelled => "NetAccel.PreparationCancelled",
         _ => "NetAccel.PreparationPending",
     }];
@@ -46,34 +46,34 @@ internal static class NetAccelPreparationText
     /// </summary>
     public static string Blocker(NetAccelInstallBlocker blocker) => blocker switch
     {
-        NetAccelInstallBlocker.Ready => string.Empty,
-        NetAccelInstallBlocker.Capability =>
+        NetAccelInstallBlocker.None => string.Empty,
+        NetAccelInstallBlocker.CapabilityMissing =>
             Loc.Instance["NetAccel.PreparationCapability"],
-        NetAccelInstallBlocker.SourceIsolation =>
+        NetAccelInstallBlocker.WeakHostSend =>
             Loc.Instance["NetAccel.PreparationSourceIsolation"],
         NetAccelInstallBlocker.AllowedIps =>
             Loc.Instance["NetAccel.PreparationAllowedIps"],
-        NetAccelInstallBlocker.Tunnel =>
+        NetAccelInstallBlocker.TunnelUnavailable =>
             Loc.Instance["NetAccel.PreparationTunnel"],
-        NetAccelInstallBlocker.NetworkIdentityUnknown =>
+        NetAccelInstallBlocker.NetworkUnknown =>
             Loc.Instance["NetAccel.PreparationNetworkUnknown"],
-        NetAccelInstallBlocker.NetworkIdentityChanged =>
+        NetAccelInstallBlocker.NetworkChanged =>
             Loc.Instance["NetAccel.PreparationNetworkChanged"],
-        NetAccelInstallBlocker.LiveFlowRestartRequired =>
+        NetAccelInstallBlocker.BlockedByLiveFlow =>
             Loc.Instance["NetAccel.PreparationLiveFlow"],
-        NetAccelInstallBlocker.RouteOwnershipConflict =>
+        NetAccelInstallBlocker.ConflictingRegionPolicy =>
             Loc.Instance["NetAccel.PreparationConflict"],
-        NetAccelInstallBlocker.RouteCapacity =>
+        NetAccelInstallBlocker.Capacity =>
             Loc.Instance["NetAccel.PreparationCapacity"],
-        NetAccelInstallBlocker.RouteWrite =>
+        NetAccelInstallBlocker.RouteWriteFailed =>
             Loc.Instance["NetAccel.PreparationRouteWrite"],
-        NetAccelInstallBlocker.RouteVerification =>
+        NetAccelInstallBlocker.RouteVerificationFailed =>
             Loc.Instance["NetAccel.PreparationRouteVerification"],
-        NetAccelInstallBlocker.StaleMeasurement =>
+        NetAccelInstallBlocker.StaleEvidence =>
             Loc.Instance["NetAccel.PreparationStale"],
-        NetAccelInstallBlocker.VoluntaryRouteDisabled =>
+        NetAccelInstallBlocker.Disabled =>
             Loc.Instance["NetAccel.PreparationDisabled"],
-        NetAccelInstallBlocker.SmartRouteNotAuthorized =>
+        NetAccelInstallBlocker.NotAuthorized =>
             Loc.Instance["NetAccel.PreparationNotAuthorized"],
         _ => Loc.Instance["NetAccel.PreparationInstallPending"],
     };

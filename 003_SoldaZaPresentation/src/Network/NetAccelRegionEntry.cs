@@ -168,17 +168,17 @@ public sealed partial class NetAccelRegionEntry : ObservableObject
         ? PreparationStatusText
         : !IsRelayDecided && !IsUserDirect ? Reason switch
         {
-            NetAccelReason.RegionReasonFlowProbe => Loc.Instance["NetAccel.FlowMeasuring"],
-            NetAccelReason.RegionReasonNoGain => Loc.Instance["NetAccel.RegionReasonNoGain"],
-            NetAccelReason.RegionReasonLowerLoss => Loc.Instance["NetAccel.RegionReasonHigherLoss"],
+            NetAccelReason.ProbePending => Loc.Instance["NetAccel.FlowMeasuring"],
+            NetAccelReason.NoGain => Loc.Instance["NetAccel.RegionReasonNoGain"],
+            NetAccelReason.HigherLoss => Loc.Instance["NetAccel.RegionReasonHigherLoss"],
             _ => string.Empty,
         } : string.Empty;
 
     public string SourceText => Source switch
     {
-        NetAccelEvidence.EvidenceGameProbe => Loc.Instance["NetAccel.RegionSourceGameProbe"],
-        NetAccelEvidence.EvidenceBeacon => Loc.Instance["NetAccel.RegionSourceBeacon"],
-        NetAccelEvidence.EvidenceConfiguredProbe => Loc.Instance["NetAccel.RegionSourceDark"],
+        NetAccelEvidence.GameProbe => Loc.Instance["NetAccel.RegionSourceGameProbe"],
+        NetAccelEvidence.RegionBeacon => Loc.Instance["NetAccel.RegionSourceBeacon"],
+        NetAccelEvidence.Dark => Loc.Instance["NetAccel.RegionSourceDark"],
         _ => string.Empty,
     };
 
@@ -199,7 +199,7 @@ public sealed partial class NetAccelRegionEntry : ObservableObject
         _preparation?.Direct is { HasRttUs: true, SessionValid: true };
     public bool HasPreparation => _preparation is not null;
     public bool IsOutsideLatencyLimit =>
-        _preparation?.CompletionReason == NetAccelPreparationReason.PreparationReasonOutsideLatencyLimit;
+        _preparation?.CompletionReason == NetAccelPreparationReason.OutsideLatencyLimit;
     public uint SelectedRelayId => _preparation?.SelectedRelayId ?? BestRelayId;
     public uint BestMeasuredRelayId => _preparation?.BestMeasuredRelayId ?? BestRelayId;
     /// <summary>
@@ -225,7 +225,7 @@ public sealed partial class NetAccelRegionEntry : ObservableObject
         {
             var prep = _preparation;
             if (prep is null) return string.Empty;
-            if (prep.Phase != NetAccelPreparationPhase.PreparationPhaseComplete)
+            if (prep.Phase != NetAccelPreparationPhase.Complete)
                 return NetAccelPreparationText.Phase(prep.Phase);
             if (prep.SelectedRelayId == 0)
                 return NetAccelPreparationText.Reason(prep.CompletionReason);
@@ -233,7 +233,7 @@ public sealed partial class NetAccelRegionEntry : ObservableObject
             // readiness; prefixes left from another relay do not.
             int verified = prep.AppliedPrefixes.Count(prefix =>
                 prefix.Verified && prefix.RelayId == prep.SelectedRelayId
-                && prefix.Blocker == NetAccelInstallBlocker.BlockerNone);
+                && prefix.Blocker == NetAccelInstallBlocker.None);
             // A request for zero prefixes is never ready; both verified and ready counts must
             // reach the requested number.
             bool ready = prep.RequestedPrefixCount > 0
@@ -265,8 +265,8 @@ public sealed partial class NetAccelRegionEntry : ObservableObject
     public string PreparationDetailsText => !HasPreparation ? string.Empty : string.Join(
         System.Environment.NewLine,
         new[] { MeasurementDetailsText, RelayMeasurementHint, AppliedRelayText, InstallationText,
-            _preparation!.InstallBlocker is NetAccelInstallBlocker.BlockerUnspecified
-            or NetAccelInstallBlocker.BlockerNone
+            _preparation!.InstallBlocker is NetAccelInstallBlocker.Unspecified
+            or NetAccelInstallBlocker.None
             ? string.Empty : _preparation.InstallBlocker.ToString() }
         .Where(text => text.Length > 0));
     public string UserChoiceText => HasUserRelay

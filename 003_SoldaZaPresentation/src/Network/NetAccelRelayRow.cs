@@ -182,7 +182,7 @@ public sealed partial class NetAccelRelayRow : ObservableObject
         bool isSelected,
         NetAccelFlowLeg? targetLeg = null,
         uint targetDirectRttUs = 0,
-        NetAccelEvidence targetEvidence = NetAccelEvidence.Unknown,
+        NetAccelEvidence targetEvidence = NetAccelEvidence.Unspecified,
         string targetEvidenceRegion = "")
     {
         RelayId = relay.RelayId;
@@ -201,7 +201,7 @@ public sealed partial class NetAccelRelayRow : ObservableObject
         bool isSelected,
         NetAccelFlowLeg? targetLeg = null,
         uint targetDirectRttUs = 0,
-        NetAccelEvidence targetEvidence = NetAccelEvidence.Unknown,
+        NetAccelEvidence targetEvidence = NetAccelEvidence.Unspecified,
         string targetEvidenceRegion = "")
     {
         SetupError = relay.SetupError;
@@ -227,7 +227,7 @@ public sealed partial class NetAccelRelayRow : ObservableObject
         // Without a target leg, the direct RTT, evidence and region are reset, so values passed
         // for an absent leg are never shown.
         TargetDirectRttUs = targetLeg == null ? 0 : targetDirectRttUs;
-        TargetEvidence = targetLeg == null ? NetAccelEvidence.Unknown : targetEvidence;
+        TargetEvidence = targetLeg == null ? NetAccelEvidence.Unspecified : targetEvidence;
         TargetEvidenceRegion = targetLeg == null ? string.Empty : targetEvidenceRegion;
         RaiseDerived();
     }
@@ -262,9 +262,9 @@ public sealed partial class NetAccelRelayRow : ObservableObject
                     ? Presentation.Localization.Loc.Instance["Account.RelayExhausted"]
                     : Presentation.Localization.Loc.Instance.Format(
                         "Account.RelaySetupFailed", SetupRetriesRemaining);
-            if (Active && SetupStage == NetAccelSetupStage.EgressPending)
+            if (Active && SetupStage == NetAccelSetupStage.WaitingAuthority)
                 return Presentation.Localization.Loc.Instance["Account.RelayWaitingAuthority"];
-            if (Active && SetupStage == NetAccelSetupStage.Established && !TunnelUp)
+            if (Active && SetupStage == NetAccelSetupStage.Ready && !TunnelUp)
                 return Presentation.Localization.Loc.Instance["Account.RelayWaitingHandshake"];
             string stateKey = Active ? TunnelCarry switch
             {
@@ -293,7 +293,7 @@ public sealed partial class NetAccelRelayRow : ObservableObject
     public bool HasTargetMeasurement => TargetSampleCount != 0;
     public string TargetRttText =>
         NetAccelFormat.Milliseconds(HasTargetMeasurement ? NetAccelFormat.DisplayedRelayRttUs(TargetRttUs) : 0, HasTargetMeasurement);
-    public bool IsTargetRegionEvidence => TargetEvidence == NetAccelEvidence.RegionRepresentative;
+    public bool IsTargetRegionEvidence => TargetEvidence == NetAccelEvidence.RegionBeacon;
     public string TargetSummaryText => IsTargetRegionEvidence
         ? Presentation.Localization.Loc.Instance.Format("NetAccel.RelayTargetRegionFormat", TargetRttText, TargetEvidenceRegion)
         : Presentation.Localization.Loc.Instance.Format("NetAccel.RelayTargetFormat", TargetRttText);

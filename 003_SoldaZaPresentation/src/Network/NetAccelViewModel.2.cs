@@ -5,9 +5,7 @@ using CommunityToolkit.Mvvm.Input;
 using SoldaZa.Contracts.V1;
 using SoldaZa.IpcClient;
 using SoldaZa.Presentation.Accounts;
-using SoldaZa.Presentation.Games;
 using SoldaZa.Presentation.Localization;
-using SoldaZa.Presentation.Services;
 using SoldaZa.Presentation.Startup;
 namespace SoldaZa.Presentation.Network;
 public sealed partial class NetAccelViewModel : ObservableObject
@@ -45,7 +43,7 @@ public sealed partial class NetAccelViewModel : ObservableObject
                 _catalogOverlay?.SelectedRelayId == entry.RelayId,
                 leg,
                 activeFlow?.DirectRttUs ?? 0,
-                activeFlow?.Evidence ?? NetAccelEvidence.Missing,
+                activeFlow?.Evidence ?? NetAccelEvidence.Unspecified,
                 activeFlow?.EvidenceRegion ?? string.Empty);
             row.UpdateCatalog(entry, _timeProvider.GetUtcNow(), overlays.ContainsKey(entry.RelayId));
         }
@@ -420,8 +418,8 @@ public sealed partial class NetAccelViewModel : ObservableObject
     public ObservableCollection<NetAccelRegionEntry> VisibleRegions { get; } = [];
     public bool HasPreparation => _preparation is not null;
     private bool HasPregamePreparation => !GameRunning
-        && _preparation is { Target: SoldaZa.Contracts.V1.NetAccelPreparationTarget.Active
-            or SoldaZa.Contracts.V1.NetAccelPreparationTarget.Completed,
+        && _preparation is { Target: SoldaZa.Contracts.V1.NetAccelPreparationTarget.LearnedGame
+            or SoldaZa.Contracts.V1.NetAccelPreparationTarget.DiscoveredGame,
             GameName.Length: > 0 };
     public string PreparedGameText => HasPregamePreparation
         ? Loc.Instance.Format("NetAccel.Ui.PreparedGameFormat", _preparation!.GameName)
@@ -429,7 +427,7 @@ public sealed partial class NetAccelViewModel : ObservableObject
     public string PreparationSummaryText => _preparation is { } summary
         ? Loc.Instance.Format(
             "NetAccel.PreparationSummaryFormat",
-            summary.Phase == NetAccelPreparationPhase.Completed
+            summary.Phase == NetAccelPreparationPhase.Complete
                 ? NetAccelPreparationText.Reason(summary.CompletionReason)
                 : NetAccelPreparationText.Phase(summary.Phase),
             summary.DirectCompleted,
@@ -457,7 +455,7 @@ public sealed partial class NetAccelViewModel : ObservableObject
                     IsRouting ? NetAccelStatus.Active : Status)];
     public string ReasonText => Loc.Instance[
         HasLiveRouteQualityWarning
-            ? Reason == NetAccelReason.NoRouteGain
+            ? Reason == NetAccelReason.NoGain
                 ? "NetAccel.Ui.LiveRouteNoGain"
                 : "NetAccel.Ui.LiveRouteProbeLoss"
         : Step == PreparationStep.FailedAuthority && IsWaitReason(Reason)
@@ -474,12 +472,12 @@ public sealed partial class NetAccelViewModel : ObservableObject
     public bool IsRouting =>
         IsRouteStateVerified && (Status == NetAccelStatus.Active
         || ServiceEnabled && GameRunning && !RecoveryPending
-        && (Status is NetAccelStatus.Healthy or NetAccelStatus.Degraded
+        && (Status is NetAccelStatus.Armed or NetAccelStatus.Degraded
             || HasLiveRouteQualityWarning)
         && Flows.Any(flow => flow.RouteActive && flow.IsGainPositive));
     public bool NeedsAttention => !IsRouting
-        && Status is NetAccelStatus.AttentionNeeded
-            or NetAccelStatus.Degraded or NetAccelStatus.BlockedByDirectPath;
+        && Status is NetAccelStatus.WaitingRestart
+            or NetAccelStatus.Degraded or NetAccelStatus.BypassedNoGain;
     public string GameProcessText => GameProcess.Length == 0
         ? Loc.Instance["NetAccel.Unknown"] : GameProcess;
     public string GameStateText =>

@@ -648,7 +648,7 @@ public sealed partial class NetAccelViewModel : ObservableObject
                     _host.Entitlement,
                     relayId,
                     cancellationToken,
-                    migrateActiveSessions: false)
+                    migrateLiveFlows: false)
                 .ConfigureAwait(true);
             ApplyState(state, epoch);
             // Relay id 0 is described as the automatic option.
@@ -828,7 +828,7 @@ public sealed partial class NetAccelViewModel : ObservableObject
                         _host.Entitlement,
                         pending.RelayId,
                         cancellationToken,
-                        migrateActiveSessions: true)
+                        migrateLiveFlows: true)
                     .ConfigureAwait(true);
             }
             else

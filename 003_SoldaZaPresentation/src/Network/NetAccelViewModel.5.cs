@@ -21,7 +21,7 @@ public sealed partial class NetAccelViewModel : ObservableObject
         && SelectedRelay is { Active: true } relay
         && (relay.RecoveryPending
             || relay.SetupError != ErrorCode.Unspecified
-            || (relay.SetupStage == NetAccelSetupStage.NetAccelVerifyPending && !relay.TunnelUp));
+            || (relay.SetupStage == NetAccelSetupStage.Handshake && !relay.TunnelUp));
 
     internal void InvalidateRouteReadback() => MarkStateReadFailed();
 
@@ -379,7 +379,7 @@ public sealed partial class NetAccelViewModel : ObservableObject
     /// The Fallback status counts as having no tunnel, even if a relay row still reports its tunnel
     /// as up.
     /// </summary>
-    private bool HasRelayTunnel => Status != NetAccelStatus.Fallback
+    private bool HasRelayTunnel => Status != NetAccelStatus.TunnelDown
         && Relays.Any(relay => relay.Active && relay.TunnelUp);
     /// <summary>
     /// The order of checks is significant. Authority failure outranks a pending authorization, and
@@ -398,8 +398,8 @@ public sealed partial class NetAccelViewModel : ObservableObject
         if (!ServiceEnabled) return PreparationStep.Verifying;
         // Once a game is running or traffic is already being protected, the preparation panel is
         // no longer shown.
-        if (GameRunning || Status is NetAccelStatus.Protecting or NetAccelStatus.Degraded) return PreparationStep.None;
-        var continuity = Status is not NetAccelStatus.Fallback;
+        if (GameRunning || Status is NetAccelStatus.Active or NetAccelStatus.Degraded) return PreparationStep.None;
+        var continuity = Status is not NetAccelStatus.TunnelDown;
         // A completed preparation counts as Ready only while the status is not Fallback; otherwise
         // it drops back to Connecting.
         if (_preparation is { Phase: not NetAccelPreparationPhase.Unspecified and var phase })
@@ -408,9 +408,9 @@ public sealed partial class NetAccelViewModel : ObservableObject
                 : PreparationStep.Measuring;
         return _targetDiscovery switch
         {
-            NetAccelTargetDiscovery.Unreadable => PreparationStep.FailedDiscovery,
-            NetAccelTargetDiscovery.Searching => PreparationStep.Discovering,
-            NetAccelTargetDiscovery.NoTarget when HasRelayTunnel => PreparationStep.ReadyWithoutTarget,
+            NetAccelTargetDiscovery.Failed => PreparationStep.FailedDiscovery,
+            NetAccelTargetDiscovery.Running => PreparationStep.Discovering,
+            NetAccelTargetDiscovery.NoneFound when HasRelayTunnel => PreparationStep.ReadyWithoutTarget,
             _ => PreparationStep.Connecting
         };
     }
@@ -462,7 +462,7 @@ public sealed partial class NetAccelViewModel : ObservableObject
     {
         PreparationStep.Opening or PreparationStep.AwaitingAuthority or PreparationStep.Verifying or PreparationStep.Discovering or PreparationStep.Connecting or PreparationStep.Measuring => Loc.Instance["NetAccel.Prep.NotReadyYet"],
         PreparationStep.Ready => Loc.Instance[_preparation is
-            { CompletionReason: NetAccelPreparationReason.RelayCampaignIncomplete }
+            { CompletionReason: NetAccelPreparationReason.Deadline }
             ? "NetAccel.Prep.ReadyPartialNote"
             : _preparation is { RelayAdvantageRegions: > 0 }
                 ? "NetAccel.Prep.ReadyRelayNote"

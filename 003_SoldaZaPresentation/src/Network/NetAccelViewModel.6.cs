@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using SoldaZa.Contracts.V1;
-using SoldaZa.Presentation.Core;
 using SoldaZa.Presentation.Localization;
 
 namespace SoldaZa.Presentation.Network;
@@ -157,7 +156,7 @@ public sealed partial class NetAccelViewModel : ObservableObject
         {
             ResetPreparationAttempt();
         }
-        else if (step is PreparationStep.Verifying or PreparationStep.SmartRouteOff)
+        else if (step is PreparationStep.Verifying)
         {
             _preparationObservationStartedAt = null;
             _preparationFinalReadAttempted = false;
@@ -169,14 +168,14 @@ public sealed partial class NetAccelViewModel : ObservableObject
             _preparationFinalReadAttempted = false;
             _preparationObservationSuspended = false;
         }
-        else if (step is not (PreparationStep.Unknown or PreparationStep.FailedAuthority))
+        else if (step is not (PreparationStep.None or PreparationStep.FailedAuthority))
         {
             // The observation window starts once, at the first in-progress step. Repeated
             // observations keep the original start.
             _preparationObservationStartedAt ??= _timeProvider.GetTimestamp();
         }
 
-        if (step == PreparationStep.Unknown)
+        if (step == PreparationStep.None)
         {
             _progressCampaignId = 0;
             _progressHighWater = 0;
@@ -211,12 +210,11 @@ public sealed partial class NetAccelViewModel : ObservableObject
 
         // The wait timer runs only across discovery and measurement. Any later step clears it, and
         // other steps leave it untouched.
-        if (step is PreparationStep.Discovering or PreparationStep.DirectMeasurement or PreparationStep.RelayMeasurement)
+        if (step is PreparationStep.Discovering or PreparationStep.Connecting or PreparationStep.Measuring)
         {
             _preparationWaitStartedAt ??= _timeProvider.GetTimestamp();
         }
-        else if (step is PreparationStep.AwaitingAuthority or PreparationStep.Preparing or PreparationStep.Verifying
-            or PreparationStep.SmartRouteOff)
+        else if (step is PreparationStep.AwaitingAuthority or PreparationStep.Opening or PreparationStep.Verifying)
         {
             _preparationWaitStartedAt = null;
         }
@@ -344,8 +342,8 @@ public sealed partial class NetAccelViewModel : ObservableObject
         // relay total gives 1.
         return summary.Phase switch
         {
-            NetAccelPreparationPhase.PreparationComplete => 1,
-            NetAccelPreparationPhase.RelayMeasurement => 0.5 + 0.5 *
+            NetAccelPreparationPhase.Complete => 1,
+            NetAccelPreparationPhase.Relay => 0.5 + 0.5 *
                 (summary.RelayTotal == 0 ? 1 : Part(summary.RelayCompleted, summary.RelayTotal)),
             _ => 0.5 * Part(summary.DirectCompleted, summary.DirectTotal),
         };
@@ -402,7 +400,7 @@ public sealed partial class NetAccelViewModel : ObservableObject
                 _ => !RequestedEnabled ? Loc.Instance["NetAccel.Off"]
                     : IsRouting ? Loc.Instance["NetAccel.Quick.Active"]
                     : !IsRouteStateVerified || !GameRunning || HasConnectionBlocker || HasLiveRouteQualityWarning ? StatusText
-                    : _preparation?.Phase is NetAccelPreparationPhase.DirectMeasurement or NetAccelPreparationPhase.RelayMeasurement
+                    : _preparation?.Phase is NetAccelPreparationPhase.Direct or NetAccelPreparationPhase.Relay
                         ? Loc.Instance["NetAccel.Quick.Measuring"]
                         : !HasChartTarget
                             ? Loc.Instance["NetAccel.Quick.WaitingConnection"]
@@ -474,7 +472,7 @@ public sealed partial class NetAccelViewModel : ObservableObject
             if (!IsPrimaryRouted)
             {
                 var preparation = _preparation?.Phase;
-                if (preparation is NetAccelPreparationPhase.DirectMeasurement or NetAccelPreparationPhase.RelayMeasurement)
+                if (preparation is NetAccelPreparationPhase.Direct or NetAccelPreparationPhase.Relay)
                 {
                     return NetAccelPreparationText.Phase(_preparation!.Phase);
                 }
@@ -503,7 +501,7 @@ public sealed partial class NetAccelViewModel : ObservableObject
     /// </summary>
     private bool HasLiveRouteQualityWarning =>
         IsEnabled && GameRunning && !RecoveryPending && Status == NetAccelStatus.Degraded
-        && Reason is NetAccelReason.PreparationNoGain or NetAccelReason.RegionAutomaticTooSlow
+        && Reason is NetAccelReason.NoGain or NetAccelReason.HigherLoss
         && Flows.Any(flow => flow.RouteActive);
 
     /// <summary>
@@ -511,8 +509,8 @@ public sealed partial class NetAccelViewModel : ObservableObject
     /// when it is not one of the quality warnings.
     /// </summary>
     private bool HasConnectionBlocker =>
-        RecoveryPending || Status is NetAccelStatus.NotConnected or NetAccelStatus.DisabledByUser
-            or NetAccelStatus.NoRelayConfirmed
+        RecoveryPending || Status is NetAccelStatus.TunnelDown or NetAccelStatus.Disabled
+            or NetAccelStatus.NoConfig
         || Status == NetAccelStatus.Degraded && !HasLiveRouteQualityWarning;
 
     public string ConnectionRelayNameText => HasChartTarget
@@ -588,10 +586,10 @@ public sealed partial class NetAccelViewModel : ObservableObject
         }
         return Reason switch
         {
-            NetAccelReason.PreparationNoGain => Loc.Instance["NetAccel.PreparationNoGain"],
-            NetAccelReason.RegionAutomaticTooSlow => Loc.Instance["NetAccel.RegionReasonHigherLoss"],
-            NetAccelReason.Measuring => Loc.Instance["NetAccel.FlowMeasuring"],
-            NetAccelReason.BestRouteActive or NetAccelReason.RegionRelayActive => ReasonText,
+            NetAccelReason.NoGain => Loc.Instance["NetAccel.PreparationNoGain"],
+            NetAccelReason.HigherLoss => Loc.Instance["NetAccel.RegionReasonHigherLoss"],
+            NetAccelReason.ProbePending => Loc.Instance["NetAccel.FlowMeasuring"],
+            NetAccelReason.Ok => ReasonText,
             _ => string.Empty,
         };
         }

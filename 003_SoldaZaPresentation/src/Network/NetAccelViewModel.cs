@@ -72,7 +72,7 @@ public sealed partial class NetAccelViewModel : ObservableObject
     private NetAccelStatus _status = NetAccelStatus.Disabled;
 
     [ObservableProperty]
-    private NetAccelReason _reason = NetAccelReason.UserDisabled;
+    private NetAccelReason _reason = NetAccelReason.Disabled;
 
     [ObservableProperty]
     private bool _isEnabled;
@@ -418,8 +418,8 @@ public sealed partial class NetAccelViewModel : ObservableObject
             MergeCatalogPage();
         }
         catch (NotSupportedException) { _catalogSupported = false; MergeCatalogPage(); }
-        catch (SoldaZaServiceException ex) when (ex.Code is DataErrorCode.TimeoutExpired
-            or DataErrorCode.AuthorizationRejected)
+        catch (SoldaZaServiceException ex) when (ex.Code is DataErrorCode.Timeout
+            or DataErrorCode.PermissionDenied)
         { _catalogSupported = false; MergeCatalogPage(); }
         catch (OperationCanceledException) when (token.IsCancellationRequested) { }
         catch (Exception ex) when (_catalogVisible && version == _catalogViewVersion)
