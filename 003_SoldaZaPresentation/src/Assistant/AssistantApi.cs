@@ -51,85 +51,58 @@ public sealed class AssistantApi : IAssistantApi, IDisposable
         var linked = timeout.Token;
         // The scheme check runs before anything is sent, so the token never travels over plain
         // http to another host.
-        if (session.Origin.Scheme != Uri.UriSchemeHttps && !(_allowLoopbackHttp && IsLoopbackHttp(session.Origin)))
-            throw new AssistantFailureException(AssistantFailure.InvalidResponse);
-        var tools = request.Tools.Select(tool => new JsonObject
-        {
-            ["type"] = "function",
-            ["function"] = new JsonObject
-            {
-                ["name"] = tool.Name,
-                ["description"] = tool.Description,
-                ["parameters"] = JsonParser.Parse(tool.Parameters),
-            },
-        }).ToArray();
+        if (session.ApiOrigin.Scheme != Uri.UriSchemeHttps && !(_allowLoopbackHttp && IsLoopbackHttp(session.ApiOrigin)))
+            throw new AssistantException(AssistantFailure.InvalidResponse, null);
         var body = new JsonObject
         {
-            ["model"] = request.Model,
+            ["locale"] = request.Locale,
             ["messages"] = JsonSerializer.SerializeToNode(request.Messages, Json)!.AsArray(),
-            ["tools"] = new JsonArray(tools),
-            ["tool_choice"] = "auto",
-            ["max_tokens"] = request.MaxOutputTokens,
-            ["temperature"] = request.Temperature,
-            ["parallel_tool_calls"] = false,
         };
         // The absolute path replaces any path on the origin, so the endpoint is always origin plus
         // /api/v1/assistant/chat.
-        var endpoint = new Uri(session.Origin, "/api/v1/assistant/chat");
+        var endpoint = new Uri(session.ApiOrigin, "/api/v1/assistant/chat");
         using var message = new HttpRequestMessage(HttpMethod.Post, endpoint) { Content = JsonContent.Create(body, options: Json) };
-        message.Headers.Authorization = new AuthenticationHeaderValue("Bearer", session.Token);
+        message.Headers.Authorization = new AuthenticationHeaderValue("Bearer", session.AccessToken);
         message.Headers.Accept.ParseAdd("application/json");
         // Reading the body with the linked token keeps the whole exchange, download included,
         // inside the timeout.
-        using var response = await _http.SendAsync(message, HttpCompletionOption.ResponseHeadersRead, linked).ConfigureAwait(false);
-        var bytes = await response.Content.ReadAsByteArrayAsync(linked).ConfigureAwait(false);
+        HttpResponseMessage? response = null;
+        byte[] bytes;
+        try
+        {
+            response = await _http.SendAsync(message, HttpCompletionOption.ResponseHeadersRead, linked).ConfigureAwait(false);
+            bytes = await response.Content.ReadAsByteArrayAsync(linked).ConfigureAwait(false);
+        }
+        // A transport failure, or the timeout rather than the caller's own cancel, is a network
+        // failure.
+        catch (Exception ex) when (ex is HttpRequestException || ex is OperationCanceledException && !token.IsCancellationRequested)
+        {
+            response?.Dispose();
+            throw new AssistantException(AssistantFailure.Network, null);
+        }
+        using var _ = response;
         if (!response.IsSuccessStatusCode)
         {
             string? code = ErrorCode(bytes);
-            string? retryRaw = response.Headers.TryGetValues("Retry-After", out var values) ? values.FirstOrDefault() : null;
-            // A Retry-After that is missing, negative or not whole seconds becomes 60. An HTTP
-            // date is also treated this way. The value is capped at 3600, so 7200 gives one hour.
-            if (retryRaw is null || !int.TryParse(retryRaw, out var retryAfter) || retryAfter < 0) retryAfter = 60;
-            throw new AssistantFailureException(Classify(response.StatusCode, code), TimeSpan.FromSeconds(Math.Min(retryAfter, 3600)));
+            throw new AssistantException(Classify(response.StatusCode, code), code);
         }
         try
         {
             using var document = JsonDocument.Parse(bytes, new JsonDocumentOptions { MaxDepth = 16 });
-            var root = document.RootElement;
-            // The reply must match the shape exactly: unknown keys, ok that is not true, or
-            // content that is not a string are all rejected.
-            if (root.ValueKind != JsonValueKind.Object || root.EnumerateObject().Any(p => p.Name is not ("ok" or "message" or "request_id"))
-                || !root.TryGetProperty("ok", out var ok) || ok.ValueKind != JsonValueKind.True || !root.TryGetProperty("message", out var messageElement)
-                || messageElement.ValueKind != JsonValueKind.Object || messageElement.EnumerateObject().Any(p => p.Name is not ("content" or "tool_calls"))
-                || !messageElement.TryGetProperty("content", out var contentElement) || contentElement.ValueKind != JsonValueKind.String
-                || messageElement.TryGetProperty("tool_calls", out var callsElement) && callsElement.ValueKind != JsonValueKind.Array
-                || root.TryGetProperty("request_id", out var requestId) && requestId.ValueKind is not JsonValueKind.String and not JsonValueKind.Null)
-                throw new AssistantFailureException(AssistantFailure.InvalidResponse);
-            var messageCalls = messageElement.TryGetProperty("tool_calls", out var callsValue) ? callsValue : default;
-            int callCount = messageCalls.ValueKind == JsonValueKind.Array ? messageCalls.GetArrayLength() : 0;
+            // The reply must match the protocol's shape: a missing type or tool_calls, or a value of
+            // the wrong kind, is rejected.
+            var reply = document.RootElement.Deserialize<AssistantReply>(Json)
+                ?? throw new AssistantException(AssistantFailure.InvalidResponse, null);
             // No more than 4 tool calls are accepted in one reply.
-            if (callCount > 4) throw new AssistantFailureException(AssistantFailure.InvalidResponse);
-            var wire = messageCalls.ValueKind != JsonValueKind.Array ? Array.Empty<AssistantWireToolCall>() : messageCalls.EnumerateArray().Select(call =>
-            {
-                // Each call must hold only id, name and arguments, with id up to 128 characters,
-                // name up to 64, and arguments as a JSON string.
-                if (call.ValueKind != JsonValueKind.Object || call.EnumerateObject().Any(p => p.Name is not ("id" or "name" or "arguments"))
-                    || !call.TryGetProperty("id", out var id) || id.ValueKind != JsonValueKind.String || id.GetString() is not { Length: <= 128 } idText
-                    || !call.TryGetProperty("name", out var name) || name.ValueKind != JsonValueKind.String || name.GetString() is not { Length: <= 64 } toolName
-                    || !call.TryGetProperty("arguments", out var arguments) || arguments.ValueKind != JsonValueKind.String)
-                    throw new AssistantFailureException(AssistantFailure.InvalidResponse);
-                return new AssistantWireToolCall(idText, toolName, arguments.GetString()!);
-            }).ToArray();
-            // An empty id or name cannot be matched to a tool result, so it is rejected.
-            if (wire.Any(call => string.IsNullOrEmpty(call.Id) || string.IsNullOrEmpty(call.Name)))
-                throw new AssistantFailureException(AssistantFailure.InvalidResponse);
-            var calls = wire.Select(call => new ToolCallRequest(call.Id, call.Name, ToolJson.Parse(call.Arguments))).ToArray();
-            // The raw wire calls are kept so the assistant turn can be sent back in the history.
-            // An empty list is sent as null.
-            var messageObject = new AssistantWireMessage("assistant", contentElement.GetString()!, wire.Length == 0 ? null : wire, null);
-            return new AssistantReply(contentElement.GetString()!, calls, messageObject);
+            if (reply.ToolCalls is null || reply.ToolCalls.Count > 4) throw new AssistantException(AssistantFailure.InvalidResponse, null);
+            // Each call must hold an id up to 128 characters, a name up to 64 and arguments as a
+            // JSON string. An empty id or name cannot be matched to a tool result, so it is
+            // rejected.
+            if (reply.ToolCalls.Any(call => call is not { Id: { Length: > 0 and <= 128 }, Name: { Length: > 0 and <= 64 }, Arguments: not null }))
+                throw new AssistantException(AssistantFailure.InvalidResponse, null);
+            return reply;
         }
-        catch (JsonException ex) { throw new AssistantFailureException(AssistantFailure.InvalidResponse, innerException: ex); }
+        catch (JsonException) { throw new AssistantException(AssistantFailure.InvalidResponse, null); }
     }
 
     /// <summary>

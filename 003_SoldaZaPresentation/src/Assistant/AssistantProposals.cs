@@ -141,7 +141,7 @@ public static partial class AssistantToolCatalog
     }
     private static AssistantToolParse? Priority(JsonElement root, out PriorityClass priority)
     {
-        priority = PriorityClass.Unknown;
+        priority = PriorityClass.Unspecified;
         // A missing key or a non-string value falls through to Unknown, so priority is effectively
         // required.
         var raw = root.TryGetProperty("priority", out var value) && value.ValueKind == JsonValueKind.String
@@ -150,9 +150,9 @@ public static partial class AssistantToolCatalog
         {
             "idle" => PriorityClass.Idle, "below_normal" => PriorityClass.BelowNormal,
             "normal" => PriorityClass.Normal, "above_normal" => PriorityClass.AboveNormal,
-            "high" => PriorityClass.High, _ => PriorityClass.Unknown,
+            "high" => PriorityClass.High, _ => PriorityClass.Unspecified,
         };
-        return priority == PriorityClass.Unknown ? AssistantToolParse.Fail("invalid_priority") : null;
+        return priority == PriorityClass.Unspecified ? AssistantToolParse.Fail("invalid_priority") : null;
     }
     private static AssistantToolParse? Part(JsonElement root, out AssistantRulePart part)
     {

@@ -92,10 +92,10 @@ public sealed class PipeAssistantSystemGateway : IAssistantSystemGateway
         // A chat turn is a one-shot inventory without paths, GPU data or frame timing.
         var result = await _client.ListProcessesAsync(
             cancellationToken,
-            includePaths: false,
-            includeGpu: false,
-            raw: false,
-            protocolVersionOverride: null,
+            includeCpuThermal: false,
+            includeGpuOverclock: false,
+            includeNetCounters: false,
+            displayRefreshMillihertz: null,
             timing: null).ConfigureAwait(true);
         // CpuSetIds is copied to an array so the snapshot does not share the message's repeated
         // field.
@@ -162,10 +162,10 @@ public sealed class PipeAssistantSystemGateway : IAssistantSystemGateway
         // a full inventory just to read that field.
         var result = await _client.ListProcessesAsync(
             cancellationToken,
-            includePaths: false,
-            includeGpu: true,
-            raw: false,
-            protocolVersionOverride: null,
+            includeCpuThermal: false,
+            includeGpuOverclock: true,
+            includeNetCounters: false,
+            displayRefreshMillihertz: null,
             timing: null).ConfigureAwait(true);
         return result.GpuOverclock;
     }
@@ -175,7 +175,7 @@ public sealed class PipeAssistantSystemGateway : IAssistantSystemGateway
         await _ensureConnected(cancellationToken).ConfigureAwait(true);
         // The calibration call with the GetState action reads state without starting calibration.
         return await _client.GpuCalibrationAsync(
-            new GpuCalibrationRequest { Action = GpuCalibrationAction.GetState },
+            new GpuCalibrationRequest { Action = GpuCalibrationAction.Status },
             ReadOnlyMemory<byte>.Empty,
             cancellationToken).ConfigureAwait(true);
     }

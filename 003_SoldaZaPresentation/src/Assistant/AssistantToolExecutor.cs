@@ -195,7 +195,7 @@ public sealed partial class AssistantToolExecutor
                     .Select(effect => new { change = Wire(effect.Kind.ToString()), pid = effect.Pid })
                     .ToArray(),
                 recoveredOrphanCount = watcher?.RecoveredOrphanCount,
-                lastGpuRevertReason = gpu is { LastRevertReason: not GpuRevertReason.None } ? Wire(gpu.LastRevertReason.ToString()) : null,
+                lastGpuRevertReason = gpu is { LastRevertReason: not GpuRevertReason.Unspecified } ? Wire(gpu.LastRevertReason.ToString()) : null,
             };
         }
 
@@ -319,7 +319,7 @@ public sealed partial class AssistantToolExecutor
         var coreFloorMhz = coreDecoded is null ? (int?)null : coreDecoded.AppliedKhz / 1000;
         var selectedCoreMhz = profile?.SelectedCoreKhz / 1000;
         var targetCoreMhz = coreFloorMhz ?? selectedCoreMhz;
-        bool gpuAvailable = live is { Status: not GpuOverclockStatus.Blocked };
+        bool gpuAvailable = live is { Status: not GpuOverclockStatus.Unsupported };
         // Offered only when the preference exists, tuning is not already skipped and the service
         // reports the GPU as not blocked.
         bool canLower = _app.SupportsGpuPreference && !_app.SkipGpuTuning && gpuAvailable;
@@ -340,7 +340,7 @@ public sealed partial class AssistantToolExecutor
                 selectedCoreMhz,
                 // What the requested reduction would mean for the core offset; nothing is applied.
                 reducedCoreMhz = targetCoreMhz is int core ? (int)Math.Round(core * (100 - percent) / 100d) : (int?)null,
-                lastRevertReason = live is { LastRevertReason: not GpuRevertReason.None } ? Wire(live.LastRevertReason.ToString()) : null,
+                lastRevertReason = live is { LastRevertReason: not GpuRevertReason.Unspecified } ? Wire(live.LastRevertReason.ToString()) : null,
                 skipGpuTuning = _app.SkipGpuTuning,
             },
             coreOffsetKnown = targetCoreMhz.HasValue,
@@ -372,7 +372,7 @@ public sealed partial class AssistantToolExecutor
 
         var details = new List<string>
         {
-            existing is null || existing.Priority == PriorityClass.Unchanged
+            existing is null || existing.Priority == PriorityClass.Unspecified
                 ? Loc.Instance.Format("Assistant.Card.Priority.RuleNew", name)
                 : Loc.Instance.Format("Assistant.Card.Priority.RuleUpdate", name, PriorityText(existing.Priority), PriorityText(request.Priority)),
             running > 0 ? Loc.Instance.Format("Assistant.Card.Running", running, name) : Loc.Instance.Format("Assistant.Card.NotRunning", name),
@@ -502,7 +502,7 @@ public sealed partial class AssistantToolExecutor
         // Cores-only removals never reset priority, and priority-only removals never reset cores.
         // The card text is chosen from these two flags.
         bool resetsPriority = request.Part != AssistantRulePart.CpuCores
-            && matching.Any(rule => rule.Priority != PriorityClass.Unchanged);
+            && matching.Any(rule => rule.Priority != PriorityClass.Unspecified);
         bool resetsCores = request.Part != AssistantRulePart.Priority && matching.Any(rule => rule.ManageCpuSets);
 
         details.Add(running == 0
@@ -538,7 +538,7 @@ public sealed partial class AssistantToolExecutor
             var updated = rule.Clone();
             if (part is AssistantRulePart.All or AssistantRulePart.Priority)
             {
-                updated.Priority = PriorityClass.Unchanged;
+                updated.Priority = PriorityClass.Unspecified;
             }
 
             if (part is AssistantRulePart.All or AssistantRulePart.CpuCores)
@@ -551,7 +551,7 @@ public sealed partial class AssistantToolExecutor
 
             // A rule left with neither a priority nor managed cores does nothing, so it is deleted
             // instead of kept as an empty rule.
-            if (updated.Priority == PriorityClass.Unchanged && !updated.ManageCpuSets)
+            if (updated.Priority == PriorityClass.Unspecified && !updated.ManageCpuSets)
             {
                 await _gateway.DeleteRuleAsync(rule.RuleId, cancellationToken).ConfigureAwait(true);
                 removed.Add(new { ruleId = rule.RuleId, removed = "whole_rule" });
@@ -575,7 +575,7 @@ public sealed partial class AssistantToolExecutor
         {
             foreach (var rule in matching)
             {
-                if (part != AssistantRulePart.CpuCores && rule.Priority != PriorityClass.Unchanged
+                if (part != AssistantRulePart.CpuCores && rule.Priority != PriorityClass.Unspecified
                     && process.Priority == rule.Priority && rule.Priority != PriorityClass.Normal)
                 {
                     // One process can match several rules. The Pid check resets it, and records it
@@ -817,7 +817,7 @@ public sealed partial class AssistantToolExecutor
             var current = live.FirstOrDefault(p => p.Pid == process.Pid && p.StartTime == process.StartTime);
             // Skipped when the process no longer holds the applied value. A later change by
             // someone else is left alone, and Unchanged is not a priority that can be set back.
-            if (current is null || current.Priority != applied || previous == PriorityClass.Unchanged)
+            if (current is null || current.Priority != applied || previous == PriorityClass.Unspecified)
             {
                 continue;
             }
@@ -922,14 +922,14 @@ public sealed partial class AssistantToolExecutor
             // Whole MHz; `floorMhz` is present only once applied.
             core = Wire(state.Status.ToString()),
             floorMhz = state.Status == GpuOverclockStatus.Applied ? state.Core?.AppliedKhz / 1000 : (int?)null,
-            lastRevertReason = state.LastRevertReason == GpuRevertReason.None ? null : Wire(state.LastRevertReason.ToString()),
+            lastRevertReason = state.LastRevertReason == GpuRevertReason.Unspecified ? null : Wire(state.LastRevertReason.ToString()),
             skipGpuTuning = skip,
         };
     }
 
     private static bool Covers(Rule rule, AssistantRulePart part) => part switch
     {
-        AssistantRulePart.Priority => rule.Priority != PriorityClass.Unchanged,
+        AssistantRulePart.Priority => rule.Priority != PriorityClass.Unspecified,
         AssistantRulePart.CpuCores => rule.ManageCpuSets,
         _ => true,
     };
@@ -947,7 +947,7 @@ public sealed partial class AssistantToolExecutor
 
     private static IEnumerable<string> DescribeRemoved(Rule rule, AssistantRulePart part, CpuLayout layout, string name)
     {
-        if (part != AssistantRulePart.CpuCores && rule.Priority != PriorityClass.Unchanged)
+        if (part != AssistantRulePart.CpuCores && rule.Priority != PriorityClass.Unspecified)
         {
             yield return Loc.Instance.Format("Assistant.Card.Remove.RulePriority", name, PriorityText(rule.Priority));
         }

@@ -20,10 +20,10 @@ public sealed class AssistantNoticeRow : AssistantChatRow
     /// <summary>
     /// IsError only flags the row for styling; the text is kept exactly as passed.
     /// </summary>
-    public AssistantNoticeRow(string text, bool isError)
+    public AssistantNoticeRow(string text, bool isWarning)
     {
         Text = text;
-        IsError = isError;
+        IsError = isWarning;
     }
 
     public string Text { get; }

@@ -1,5 +1,4 @@
 using SoldaZa.Presentation.Boost;
-using SoldaZa.Presentation.GpuPolicy;
 
 namespace SoldaZa.Presentation.Assistant;
 

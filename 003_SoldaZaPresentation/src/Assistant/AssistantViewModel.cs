@@ -164,6 +164,9 @@ public sealed partial class AssistantViewModel : ObservableObject, IAssistantTur
         }
     }
 
+    /// <summary>Set while the service's Pro rejection still covers the current access.</summary>
+    public bool IsLocked => _rejected is not null;
+
     /// <summary>True while the current snapshot still matches the rejected one. Checking is a transition.</summary>
     private static bool Covers(AssistantAccessSnapshot rejected, AssistantAccessSnapshot current) =>
         current.Owner == rejected.Owner
@@ -285,7 +288,7 @@ public sealed partial class AssistantViewModel : ObservableObject, IAssistantTur
             _conversation.AddNote(pageContext);
             _sentPageContext = pageContext;
         }
-        Add(new AssistantMessageRow(isFromUser: true, trimmed));
+        Add(new AssistantMessageRow(isUser: true, trimmed));
 
         // The snapshot at send time is what later plan changes and a ProRequired failure are
         // compared against.
@@ -449,7 +452,7 @@ public sealed partial class AssistantViewModel : ObservableObject, IAssistantTur
 
     void IAssistantTurnObserver.OnAssistantText(string text)
     {
-        Add(new AssistantMessageRow(isFromUser: false, text));
+        Add(new AssistantMessageRow(isUser: false, text));
         TalkFor(text);
     }
 

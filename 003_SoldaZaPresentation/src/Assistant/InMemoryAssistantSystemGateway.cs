@@ -126,7 +126,7 @@ public sealed class InMemoryAssistantSystemGateway : IAssistantSystemGateway
         Calls.Add($"DeleteRule {ruleId}");
         // Deleting an unknown id throws RuleNotFound instead of doing nothing.
         if (_rules.RemoveAll(rule => rule.RuleId == ruleId) == 0)
-            throw Error(ErrorCode.RuleNotFound);
+            throw Error(ErrorCode.InvalidArgument);
         return Task.CompletedTask;
     }
 
@@ -176,7 +176,7 @@ public sealed class InMemoryAssistantSystemGateway : IAssistantSystemGateway
         if (index < 0)
             throw Error(ErrorCode.ProcessNotFound);
         if (DeniedPids.Contains(process.Pid))
-            throw Error(ErrorCode.AccessDenied);
+            throw Error(ErrorCode.PermissionDenied);
         // The change gets the stored entry. Returning null removes the process, which is how
         // TerminateAsync works.
         var updated = change(_processes[index]);
