@@ -14,7 +14,6 @@ using SoldaZa.Presentation.Tweaks;
 using SoldaZa.Presentation.Monitoring;
 using SoldaZa.Presentation.Network;
 using SoldaZa.Presentation.Services;
-using SoldaZa.Tweaks;
 
 namespace SoldaZa.Presentation;
 

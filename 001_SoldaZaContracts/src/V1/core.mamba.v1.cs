@@ -109,6 +109,7 @@ namespace SoldaZa.Contracts.V1 {
     [Google.Protobuf.Reflection.OriginalName("TWEAK_EFFECT_UNSPECIFIED")] Unspecified = 0,
     [Google.Protobuf.Reflection.OriginalName("TWEAK_EFFECT_LIVE")] Live = 1,
     [Google.Protobuf.Reflection.OriginalName("TWEAK_EFFECT_PENDING_REBOOT")] PendingReboot = 2,
+    [Google.Protobuf.Reflection.OriginalName("TWEAK_EFFECT_SAVED_TO_DISK")] SavedToDisk = 3,
   }
 
   /// <summary>
@@ -123,12 +124,14 @@ namespace SoldaZa.Contracts.V1 {
     [Google.Protobuf.Reflection.OriginalName("TWEAK_ID_MMCSS_SYSTEM_RESPONSIVENESS")] MmcssSystemResponsiveness = 2,
     [Google.Protobuf.Reflection.OriginalName("TWEAK_ID_MMCSS_GAMES_PROFILE")] MmcssGamesProfile = 3,
     [Google.Protobuf.Reflection.OriginalName("TWEAK_ID_NETWORK_THROTTLING_INDEX")] NetworkThrottlingIndex = 4,
+    [Google.Protobuf.Reflection.OriginalName("TWEAK_ID_POWER_THROTTLING")] PowerThrottling = 5,
     /// <summary>
     /// The jump from 4 to 20 starts a new block. The numbers are sparse, so do not index arrays by
     /// TweakId or assume the values are contiguous.
     /// </summary>
     [Google.Protobuf.Reflection.OriginalName("TWEAK_ID_DISABLE_PAGING_EXECUTIVE")] DisablePagingExecutive = 20,
     [Google.Protobuf.Reflection.OriginalName("TWEAK_ID_CLEAR_PAGEFILE_AT_SHUTDOWN")] ClearPagefileAtShutdown = 21,
+    [Google.Protobuf.Reflection.OriginalName("TWEAK_ID_MEMORY_COMPRESSION")] MemoryCompression = 22,
     [Google.Protobuf.Reflection.OriginalName("TWEAK_ID_NTFS_LAST_ACCESS_UPDATE")] NtfsLastAccessUpdate = 40,
     [Google.Protobuf.Reflection.OriginalName("TWEAK_ID_NTFS_8DOT3_NAME_CREATION")] Ntfs8Dot3NameCreation = 41,
     [Google.Protobuf.Reflection.OriginalName("TWEAK_ID_AUTORUN_ALL_DRIVES")] AutorunAllDrives = 43,
@@ -138,6 +141,8 @@ namespace SoldaZa.Contracts.V1 {
     [Google.Protobuf.Reflection.OriginalName("TWEAK_ID_EDGE_PERSONALIZATION")] EdgePersonalization = 103,
     [Google.Protobuf.Reflection.OriginalName("TWEAK_ID_ACTIVITY_FEED")] ActivityFeed = 104,
     [Google.Protobuf.Reflection.OriginalName("TWEAK_ID_ERROR_REPORTING_POLICY")] ErrorReportingPolicy = 105,
+    [Google.Protobuf.Reflection.OriginalName("TWEAK_ID_DIAGNOSTIC_TRACKING")] DiagnosticTracking = 106,
+    [Google.Protobuf.Reflection.OriginalName("TWEAK_ID_CLOUD_CONTENT")] CloudContent = 107,
     [Google.Protobuf.Reflection.OriginalName("TWEAK_ID_DNS_NEGATIVE_CACHE")] DnsNegativeCache = 120,
     [Google.Protobuf.Reflection.OriginalName("TWEAK_ID_MENU_SHOW_DELAY")] MenuShowDelay = 140,
     [Google.Protobuf.Reflection.OriginalName("TWEAK_ID_TASKBAR_PREVIEW_DELAY")] TaskbarPreviewDelay = 141,
@@ -203,6 +208,7 @@ namespace SoldaZa.Contracts.V1 {
     [Google.Protobuf.Reflection.OriginalName("TWEAK_STATUS_OPTIMIZED")] Optimized = 1,
     [Google.Protobuf.Reflection.OriginalName("TWEAK_STATUS_NOT_OPTIMIZED")] NotOptimized = 2,
     [Google.Protobuf.Reflection.OriginalName("TWEAK_STATUS_NOT_APPLICABLE")] NotApplicable = 3,
+    [Google.Protobuf.Reflection.OriginalName("TWEAK_STATUS_ERROR")] Error = 4,
   }
 
   /// <summary>

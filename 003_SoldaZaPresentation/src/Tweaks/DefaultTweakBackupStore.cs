@@ -22,7 +22,7 @@ public sealed class NullTweakBackupStore : ITweakBackupStore
     /// Reporting false lets callers hide backup and restore rather than offer an empty list.
     /// </summary>
     public bool IsAvailable => false;
-    public TweakStoreHealth Health => TweakStoreHealth.Unavailable;
+    public TweakStoreHealth Health => TweakStoreHealth.Unwritable;
     public IReadOnlyList<TweakBackup> Load() => Array.Empty<TweakBackup>();
     public bool TrySave(TweakBackup backup) => false;
     public bool TryRemove(TweakId id) => false;
@@ -65,7 +65,7 @@ public sealed class FileTweakBackupStore : ITweakBackupStore
             // A missing file is a normal first run: no backups and a ready store.
             if (!File.Exists(_filePath))
             {
-                Health = TweakStoreHealth.Ready;
+                Health = TweakStoreHealth.Ok;
                 return Array.Empty<TweakBackup>();
             }
 
@@ -85,7 +85,7 @@ public sealed class FileTweakBackupStore : ITweakBackupStore
                 return Array.Empty<TweakBackup>();
             }
 
-            Health = TweakStoreHealth.Ready;
+            Health = TweakStoreHealth.Ok;
             return records.Backups.ToList();
         }
         catch (InvalidProtocolBufferException)
@@ -98,7 +98,7 @@ public sealed class FileTweakBackupStore : ITweakBackupStore
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
             //Unreadable store: report it unavailable instead of pretending no backups existed.
-            Health = TweakStoreHealth.Unavailable;
+            Health = TweakStoreHealth.Unwritable;
             return Array.Empty<TweakBackup>();
         }
     }
@@ -112,7 +112,7 @@ public sealed class FileTweakBackupStore : ITweakBackupStore
         // Reloading first means a quarantined file yields an empty list, so saving then starts a
         // fresh store.
         var current = Load();
-        if (Health == TweakStoreHealth.Unavailable)
+        if (Health == TweakStoreHealth.Unwritable)
         {
             return false;
         }
@@ -129,7 +129,7 @@ public sealed class FileTweakBackupStore : ITweakBackupStore
     public bool TryRemove(TweakId id)
     {
         var current = Load();
-        if (Health == TweakStoreHealth.Unavailable)
+        if (Health == TweakStoreHealth.Unwritable)
         {
             return false;
         }
@@ -162,13 +162,13 @@ public sealed class FileTweakBackupStore : ITweakBackupStore
             var tempPath = _filePath + ".tmp";
             File.WriteAllBytes(tempPath, bytes);
             File.Move(tempPath, _filePath, overwrite: true);
-            Health = TweakStoreHealth.Ready;
+            Health = TweakStoreHealth.Ok;
             return true;
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
             //Not repaired: Restore must not offer a session it cannot trust.
-            Health = TweakStoreHealth.Unavailable;
+            Health = TweakStoreHealth.Unwritable;
             return false;
         }
     }

@@ -147,7 +147,7 @@ public sealed partial class SystemTweaksViewModel : ObservableObject
             ? TweakStoreHealth.Unwritable
             : StoreHealth == TweakStoreHealth.Quarantined || UserStoreHealth == TweakStoreHealth.Quarantined
                 ? TweakStoreHealth.Quarantined
-                : TweakStoreHealth.Healthy;
+                : TweakStoreHealth.Ok;
 
     /// <summary>
     /// Servisin bildirdiği, hiçbir tanıma bağlanamayan yedek kaydı sayısı.
@@ -206,9 +206,9 @@ public sealed partial class SystemTweaksViewModel : ObservableObject
         ApplyFilter();
     }
 
-    public int IssueCount => _rows.Count(row => row.Status == TweakStatus.NeedsChange);
+    public int IssueCount => _rows.Count(row => row.Status == TweakStatus.NotOptimized);
     public int OptimizedCount => _rows.Count(row => row.Status == TweakStatus.Optimized);
-    public int UnknownCount => _rows.Count(row => row.Status == TweakStatus.Unknown);
+    public int UnknownCount => _rows.Count(row => row.Status == TweakStatus.Unspecified);
     public int NotApplicableCount => _rows.Count(row => row.Status == TweakStatus.NotApplicable);
 
     public int SelectedCount => _rows.Count(row => row.IsSelected);
@@ -299,7 +299,7 @@ public sealed partial class SystemTweaksViewModel : ObservableObject
                 return;
             }
 
-            _host.SetStatus(_rows.Any(row => row.Status == TweakStatus.Unknown) ? "Status.TweaksScanPartial" : "Status.TweaksScanned", _rows.Count, IssueCount, UnknownCount);
+            _host.SetStatus(_rows.Any(row => row.Status == TweakStatus.Unspecified) ? "Status.TweaksScanPartial" : "Status.TweaksScanned", _rows.Count, IssueCount, UnknownCount);
         }
         catch (OperationCanceledException)
         {
@@ -406,6 +406,78 @@ public sealed partial class SystemTweaksViewModel : ObservableObject
 
             RefreshStoreHealth();
         });
+    }
+
+    /// <summary>
+    /// Reads the machine-scoped rows through the service. Returns true when the service call
+    /// failed; the failure status is then set when the results are revealed.
+    /// </summary>
+    private async Task<bool> ScanMachineRowsAsync(List<Action> reveal, CancellationToken cancellationToken)
+    {
+        var machineRows = _rows.Where(row => row.Definition.IsMachineScoped).ToList();
+        if (machineRows.Count == 0)
+        {
+            return false;
+        }
+
+        if (!_gateway.IsAvailable)
+        {
+            reveal.Add(() =>
+            {
+                foreach (var row in machineRows)
+                {
+                    row.MarkUnavailable("Tweaks.Lock.NoService");
+                }
+            });
+            return false;
+        }
+
+        ScanTweaksResult result;
+        try
+        {
+            result = await _gateway.ScanAsync(machineRows.Select(row => row.Id).ToList(), cancellationToken);
+        }
+        catch (Exception ex) when (ex is not OperationCanceledException)
+        {
+            var code = ex is SoldaZaServiceException service ? service.Code : ErrorCode.Internal;
+            var detail = ex is SoldaZaServiceException known ? known.Detail : ex.Message;
+            reveal.Add(() =>
+            {
+                foreach (var row in machineRows)
+                {
+                    row.MarkUnavailable("Tweaks.Lock.ScanFailed");
+                }
+
+                _host.SetStatusError("Status.TweaksScanFailed", code, detail);
+            });
+            return true;
+        }
+
+        // Results are matched to rows by id; a row the service did not report stays locked.
+        var states = new Dictionary<TweakId, TweakState>();
+        foreach (var state in result.Tweaks)
+        {
+            states[state.Id] = state;
+        }
+
+        reveal.Add(() =>
+        {
+            StoreHealth = result.StoreHealth;
+            _serviceOrphanCount = result.OrphanBackupCount;
+            RefreshOrphanCount();
+            foreach (var row in machineRows)
+            {
+                if (states.TryGetValue(row.Id, out var state))
+                {
+                    row.ApplyServiceState(state);
+                }
+                else
+                {
+                    row.MarkUnavailable("Tweaks.Lock.ScanFailed");
+                }
+            }
+        });
+        return false;
     }
 
     [RelayCommand]
@@ -622,7 +694,7 @@ public sealed partial class SystemTweaksViewModel : ObservableObject
 
             // Yalnızca başarılı olan öğelerin güncel değerleri servisten yeniden okunur.
             var applied = ids
-                .Where(id => results.TryGetValue(id, out var result) && result.Error == ErrorCode.None)
+                .Where(id => results.TryGetValue(id, out var result) && result.Error == ErrorCode.Unspecified)
                 .ToList();
             if (applied.Count > 0)
             {
@@ -730,7 +802,7 @@ public sealed partial class SystemTweaksViewModel : ObservableObject
             {
                 return new UserApplyOutcome(
                     previous,
-                    Error: reason == TweakReason.ValueUnreadable ? ErrorCode.Internal : ErrorCode.PartialSuccess,
+                    Error: reason == TweakReason.ReadFailed ? ErrorCode.Internal : ErrorCode.FailedPrecondition,
                     Reason: reason,
                     Win32Code: 0u,
                     Detail: BlockerDetail(reason),
@@ -747,8 +819,8 @@ public sealed partial class SystemTweaksViewModel : ObservableObject
         {
             return new UserApplyOutcome(
                 previous,
-                ErrorCode.None,
-                Reason: TweakReason.AlreadyDesired,
+                ErrorCode.Unspecified,
+                Reason: TweakReason.AlreadyInDesiredState,
                 Win32Code: 0u,
                 Detail: string.Empty,
                 Revertible: hadBackup);
@@ -760,7 +832,7 @@ public sealed partial class SystemTweaksViewModel : ObservableObject
             return new UserApplyOutcome(
                 previous,
                 ErrorCode.Internal,
-                Reason: TweakReason.BackupUnavailable,
+                Reason: TweakReason.BackupWriteFailed,
                 Win32Code: 0u,
                 Detail: "geri alma kaydı yazılamadı; geri alınamayacak bir yazma yapılmaz",
                 Revertible: hadBackup);
@@ -792,8 +864,8 @@ public sealed partial class SystemTweaksViewModel : ObservableObject
         {
             return new UserApplyOutcome(
                 current,
-                failure.Outcome == TweakWriteOutcome.AccessDenied ? ErrorCode.Blocked : ErrorCode.Internal,
-                Reason: TweakReason.WriteRejected,
+                failure.Outcome == TweakWriteOutcome.AccessDenied ? ErrorCode.PermissionDenied : ErrorCode.Internal,
+                Reason: TweakReason.WriteFailed,
                 Win32Code: failure.Win32Code,
                 Detail: $"{failingValueName}: {failure.Detail}",
                 Revertible: true);
@@ -801,8 +873,8 @@ public sealed partial class SystemTweaksViewModel : ObservableObject
 
         return new UserApplyOutcome(
             current,
-            Error: ErrorCode.None,
-            Reason: TweakReason.None,
+            Error: ErrorCode.Unspecified,
+            Reason: TweakReason.Unspecified,
             Win32Code: 0u,
             Detail: string.Empty,
             Revertible: true);
@@ -815,31 +887,31 @@ public sealed partial class SystemTweaksViewModel : ObservableObject
     {
         // Değer var ama türü katalogdakinden farklı
         TweakReadOutcome.Present when reading.Value is { } present && !present.SameKind(op.Desired) =>
-            TweakReason.TypeMismatch,
+            TweakReason.ValueTypeMismatch,
 
         TweakReadOutcome.Present => null,
 
-        TweakReadOutcome.TypeMismatch => TweakReason.TypeMismatch,
+        TweakReadOutcome.TypeMismatch => TweakReason.ValueTypeMismatch,
 
         // Katalog yokluğun anlamını tanımlıyorsa eksik değer engel değildir.
-        TweakReadOutcome.Absent when op.Absence != TweakAbsence.Undeclared =>
+        TweakReadOutcome.Absent when op.Absence != TweakAbsence.Unknown =>
             null,
 
         TweakReadOutcome.Absent =>
             TweakReason.ValueAbsent,
 
-        TweakReadOutcome.KeyMissing when op.Absence != TweakAbsence.Undeclared =>
+        TweakReadOutcome.KeyMissing when op.Absence != TweakAbsence.Unknown =>
             null,
 
         TweakReadOutcome.KeyMissing =>
             TweakReason.KeyAbsent,
 
-        _ => TweakReason.ValueUnreadable,
+        _ => TweakReason.ReadFailed,
     };
 
     private static string BlockerDetail(TweakReason blocker) => blocker switch
     {
-        TweakReason.TypeMismatch => "değerin registry tipi katalogun beklediğinden farklı",
+        TweakReason.ValueTypeMismatch => "değerin registry tipi katalogun beklediğinden farklı",
         TweakReason.KeyAbsent => "registry anahtarı bu makinede yok",
         TweakReason.ValueAbsent => "değer yok ve katalog yokluk için bir karşılık beyan etmiyor",
         _ => "önceki değer okunamadı; yazma yapılmadı",
@@ -897,7 +969,7 @@ public sealed partial class SystemTweaksViewModel : ObservableObject
         return entry;
     }
 
-    private static TweakValue ToWire(TweakSetting setting) => setting.Kind == RegistryType.Dword
+    private static TweakValue ToWire(TweakSetting setting) => setting.Kind == TweakValueKind.Dword
         ? new TweakValue { Dword = setting.Dword }
         : new TweakValue { Text = setting.Text };
 
@@ -933,6 +1005,14 @@ public sealed partial class SystemTweaksViewModel : ObservableObject
     private static bool Matches(TweakDefinition definition, TweakBackup record) =>
         record.Values.Count == definition.Values.Count
             && definition.Values.Select((op, index) => op.Target == record.Values[index].Target && IsRestorable(record.Values[index])).All(match => match);
+
+    /// <summary>
+    /// A recorded absence can always be restored (by deleting); a recorded value only when it
+    /// converts to a setting.
+    /// </summary>
+    private static bool IsRestorable(TweakBackupValue recorded) =>
+        recorded.Presence == TweakValuePresence.Absent
+            || (recorded.Presence == TweakValuePresence.Present && FromWire(recorded.Previous) is not null);
 
     private void ReportApplyOutcome(ApplyTally tally, bool cancelled, int notAttempted)
     {
@@ -1176,8 +1256,8 @@ public sealed partial class SystemTweaksViewModel : ObservableObject
         {
             return new UserApplyOutcome(
                 current,
-                ErrorCode.PartialSuccess,
-                Reason: TweakReason.RollbackUnrecognized,
+                ErrorCode.FailedPrecondition,
+                Reason: TweakReason.NoBackup,
                 Win32Code: 0u,
                 Detail: "bu tweak'i biz uygulamamışız; okumadığımız bir değeri yazmayız",
                 Revertible: false);
@@ -1190,7 +1270,7 @@ public sealed partial class SystemTweaksViewModel : ObservableObject
             return new UserApplyOutcome(
                 current,
                 ErrorCode.Internal,
-                Reason: TweakReason.ValueUnreadable,
+                Reason: TweakReason.ReadFailed,
                 Win32Code: 0u,
                 Detail: "mevcut değer okunamadı; yazma yapılmadı",
                 Revertible: true);
@@ -1204,7 +1284,7 @@ public sealed partial class SystemTweaksViewModel : ObservableObject
             {
                 return new UserApplyOutcome(
                     current,
-                    ErrorCode.PartialSuccess,
+                    ErrorCode.FailedPrecondition,
                     Reason: TweakReason.ValueDrifted,
                     Win32Code: 0u,
                     Detail: $"{values[index].Name}: mevcut değeri biz yazmadık, geri almıyoruz",
@@ -1240,8 +1320,8 @@ public sealed partial class SystemTweaksViewModel : ObservableObject
         {
             return new UserApplyOutcome(
                 after,
-                failure.Outcome == TweakWriteOutcome.AccessDenied ? ErrorCode.Blocked : ErrorCode.Internal,
-                Reason: TweakReason.WriteRejected,
+                failure.Outcome == TweakWriteOutcome.AccessDenied ? ErrorCode.PermissionDenied : ErrorCode.Internal,
+                Reason: TweakReason.WriteFailed,
                 Win32Code: failure.Win32Code,
                 Detail: $"{failingValueName}: {failure.Detail}",
                 Revertible: true);
@@ -1253,8 +1333,8 @@ public sealed partial class SystemTweaksViewModel : ObservableObject
 
         return new UserApplyOutcome(
             after,
-            ErrorCode.None,
-            Reason: TweakReason.None,
+            ErrorCode.Unspecified,
+            Reason: TweakReason.Unspecified,
             Win32Code: 0u,
             Detail: string.Empty,
             Revertible: !backupClosed);

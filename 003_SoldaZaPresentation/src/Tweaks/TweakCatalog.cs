@@ -26,19 +26,19 @@ public static class TweakCatalog
     static TweakDefinition User(TweakId id, TweakGroupKind group, TweakPriority priority, TweakRisk risk,
         params TweakUserValue[] values)
     {
-        return new TweakDefinition(id, group, TweakProvider.RegistryHkcu, priority, risk, false, values, null);
+        return new TweakDefinition(id, group, TweakProvider.RegistryUser, priority, risk, false, values, null);
     }
 
     static TweakDefinition User(TweakId id, TweakGroupKind group, TweakPriority priority, TweakRisk risk,
         TweakUserValue[] values, string warningKey)
     {
-        return new TweakDefinition(id, group, TweakProvider.RegistryHkcu, priority, risk, false, values, warningKey);
+        return new TweakDefinition(id, group, TweakProvider.RegistryUser, priority, risk, false, values, warningKey);
     }
 
     static TweakDefinition User(TweakId id, TweakGroupKind group, TweakPriority priority, TweakRisk risk,
         TweakUserValue value, string warningKey)
     {
-        return new TweakDefinition(id, group, TweakProvider.RegistryHkcu, priority, risk, false, new[] { value }, warningKey);
+        return new TweakDefinition(id, group, TweakProvider.RegistryUser, priority, risk, false, new[] { value }, warningKey);
     }
 
     /// <summary>
@@ -47,7 +47,7 @@ public static class TweakCatalog
     static TweakDefinition Machine(TweakId id, TweakGroupKind group, TweakPriority priority, TweakRisk risk,
         bool requiresReboot = false)
     {
-        return new TweakDefinition(id, group, TweakProvider.RegistryHklm, priority, risk, requiresReboot, null, null);
+        return new TweakDefinition(id, group, TweakProvider.RegistryMachine, priority, risk, requiresReboot, null, null);
     }
 
     /// <summary>
@@ -87,13 +87,13 @@ public static class TweakCatalog
             TweakRisk.Safe,
             Text(Desktop, "MenuShowDelay", "0", "400")),
         User(
-            TweakId.ExplorerHoverTime,
+            TweakId.TaskbarPreviewDelay,
             TweakGroupKind.ResponseDelays,
             TweakPriority.Low,
             TweakRisk.Safe,
             Dword(ExplorerAdvanced, "ExtendedUIHoverTime", 100u, 400u)),
         User(
-            TweakId.StartupDelay,
+            TweakId.StartupAppDelay,
             TweakGroupKind.ResponseDelays,
             TweakPriority.Low,
             TweakRisk.Safe,
@@ -124,7 +124,7 @@ public static class TweakCatalog
             Text(Desktop, "HungAppTimeout", "2000", "5000")),
 
         User(
-            TweakId.VisualFxCustom,
+            TweakId.VisualEffectsPerformance,
             TweakGroupKind.VisualEffects,
             TweakPriority.Low,
             TweakRisk.Safe,
@@ -143,7 +143,7 @@ public static class TweakCatalog
             TweakRisk.Safe,
             Dword(Personalize, "EnableTransparency", 0u, 1u)),
         User(
-            TweakId.ListviewShadow,
+            TweakId.IconLabelShadow,
             TweakGroupKind.VisualEffects,
             TweakPriority.Low,
             TweakRisk.Safe,
@@ -162,13 +162,13 @@ public static class TweakCatalog
             TweakRisk.Safe,
             Dword(ExplorerAdvanced, "TaskbarMn", 0u, 1u)),
         User(
-            TweakId.TaskViewButton,
+            TweakId.TaskbarTaskView,
             TweakGroupKind.ShellPrivacy,
             TweakPriority.Low,
             TweakRisk.Safe,
             Dword(ExplorerAdvanced, "ShowTaskViewButton", 0u, 1u)),
         User(
-            TweakId.BingSearch,
+            TweakId.StartWebSearch,
             TweakGroupKind.ShellPrivacy,
             TweakPriority.Medium,
             TweakRisk.Safe,
@@ -182,7 +182,7 @@ public static class TweakCatalog
             Dword(ContentDelivery, "SubscribedContent-353694Enabled", 0u, 1u),
             Dword(ContentDelivery, "SubscribedContent-353696Enabled", 0u, 1u)),
         User(
-            TweakId.SilentAppInstalls,
+            TweakId.SilentAppInstall,
             TweakGroupKind.ShellPrivacy,
             TweakPriority.Medium,
             TweakRisk.Safe,
@@ -210,7 +210,7 @@ public static class TweakCatalog
             Dword(GameConfigStore, "GameDVR_Enabled", 0u, 1u),
             Dword(GameDvrKey, "AppCaptureEnabled", 0u, 1u)),
         User(
-            TweakId.AutoGameMode,
+            TweakId.GameMode,
             TweakGroupKind.GamingInput,
             TweakPriority.Low,
             TweakRisk.Safe,
@@ -227,21 +227,21 @@ public static class TweakCatalog
             "Tweaks.Warning.Accessibility"),
 
         Machine(TweakId.Win32PrioritySeparation, TweakGroupKind.CpuScheduling, TweakPriority.Medium, TweakRisk.Safe, true),
-        Machine(TweakId.SystemResponsiveness, TweakGroupKind.CpuScheduling, TweakPriority.Medium, TweakRisk.Safe, true),
-        Machine(TweakId.GamesTaskPriority, TweakGroupKind.CpuScheduling, TweakPriority.Low, TweakRisk.Safe, true),
+        Machine(TweakId.MmcssSystemResponsiveness, TweakGroupKind.CpuScheduling, TweakPriority.Medium, TweakRisk.Safe, true),
+        Machine(TweakId.MmcssGamesProfile, TweakGroupKind.CpuScheduling, TweakPriority.Low, TweakRisk.Safe, true),
         Machine(TweakId.PowerThrottling, TweakGroupKind.CpuScheduling, TweakPriority.Medium, TweakRisk.Advanced, true),
-        Machine(TweakId.PagingExecutive, TweakGroupKind.MemoryKernel, TweakPriority.Low, TweakRisk.Safe, true),
+        Machine(TweakId.DisablePagingExecutive, TweakGroupKind.MemoryKernel, TweakPriority.Low, TweakRisk.Safe, true),
         Machine(TweakId.MemoryCompression, TweakGroupKind.MemoryKernel, TweakPriority.Medium, TweakRisk.Safe, false),
-        Machine(TweakId.NtfsLastAccess, TweakGroupKind.StorageAutoPlay, TweakPriority.Medium, TweakRisk.Safe, true),
-        Machine(TweakId.NtfsShortNames, TweakGroupKind.StorageAutoPlay, TweakPriority.Low, TweakRisk.Safe, true),
-        Machine(TweakId.AutoPlay, TweakGroupKind.StorageAutoPlay, TweakPriority.Medium, TweakRisk.Safe, true),
-        Machine(TweakId.Telemetry, TweakGroupKind.PolicyTelemetry, TweakPriority.Medium, TweakRisk.Safe, true),
+        Machine(TweakId.NtfsLastAccessUpdate, TweakGroupKind.StorageAutoPlay, TweakPriority.Medium, TweakRisk.Safe, true),
+        Machine(TweakId.Ntfs8Dot3NameCreation, TweakGroupKind.StorageAutoPlay, TweakPriority.Low, TweakRisk.Safe, true),
+        Machine(TweakId.AutorunAllDrives, TweakGroupKind.StorageAutoPlay, TweakPriority.Medium, TweakRisk.Safe, true),
+        Machine(TweakId.TelemetryLevel, TweakGroupKind.PolicyTelemetry, TweakPriority.Medium, TweakRisk.Safe, true),
         Machine(TweakId.DiagnosticTracking, TweakGroupKind.PolicyTelemetry, TweakPriority.Medium, TweakRisk.Safe, true),
         Machine(TweakId.ConsumerFeatures, TweakGroupKind.PolicyTelemetry, TweakPriority.Medium, TweakRisk.Safe, false),
-        Machine(TweakId.ActivityHistory, TweakGroupKind.PolicyTelemetry, TweakPriority.Low, TweakRisk.Safe, false),
-        Machine(TweakId.ErrorReporting, TweakGroupKind.PolicyTelemetry, TweakPriority.Low, TweakRisk.Safe, true),
+        Machine(TweakId.ActivityFeed, TweakGroupKind.PolicyTelemetry, TweakPriority.Low, TweakRisk.Safe, false),
+        Machine(TweakId.ErrorReportingPolicy, TweakGroupKind.PolicyTelemetry, TweakPriority.Low, TweakRisk.Safe, true),
         Machine(TweakId.CloudContent, TweakGroupKind.PolicyTelemetry, TweakPriority.Low, TweakRisk.Safe, false),
-        Machine(TweakId.NetworkThrottling, TweakGroupKind.Network, TweakPriority.Low, TweakRisk.Safe, true)
+        Machine(TweakId.NetworkThrottlingIndex, TweakGroupKind.Network, TweakPriority.Low, TweakRisk.Safe, true)
     };
 
     /// <summary>

@@ -66,7 +66,7 @@ public sealed class TweakRow : ObservableObject
 
     /// <summary>Neden yoksa boş metin.</summary>
     public string ReasonText =>
-        Reason == TweakReason.TweakReasonNone
+        Reason == TweakReason.Unspecified
             ? string.Empty
             : Loc.Instance[LocKeys.ForTweakReason(Reason)];
 
@@ -123,10 +123,10 @@ public sealed class TweakRow : ObservableObject
         }
     }
 
-    public bool HasReason => Reason != TweakReason.TweakReasonNone;
+    public bool HasReason => Reason != TweakReason.Unspecified;
 
     /// <summary>Değişiklik yeniden başlatma bekliyor.</summary>
-    public bool IsPendingReboot => Effect == TweakEffect.EffectPendingReboot;
+    public bool IsPendingReboot => Effect == TweakEffect.PendingReboot;
 
     /// <summary>Ham Win32 kodu; sıfır kod yok demektir.</summary>
     public uint Win32Code
@@ -179,7 +179,7 @@ public sealed class TweakRow : ObservableObject
     /// ErrorUnknown means "no error" here, which is why every clearing path writes ErrorUnknown and
     /// never some other code.
     /// </summary>
-    public bool HasError => LastError != ErrorCode.ErrorUnknown;
+    public bool HasError => LastError != ErrorCode.Unspecified;
 
     public string ErrorText => HasError
         ? Loc.Instance[LocKeys.ForErrorCode(LastError)]
@@ -267,9 +267,9 @@ public sealed class TweakRow : ObservableObject
     /// <summary>
     /// Only an unlocked, idle row whose status is NeedsChange can be selected.
     /// </summary>
-    public bool IsSelectable => !IsLocked && !IsWorking && Status == TweakStatus.TweakNeedsChange;
+    public bool IsSelectable => !IsLocked && !IsWorking && Status == TweakStatus.NotOptimized;
 
-    public bool NeedsAttention => Status == TweakStatus.TweakNeedsChange;
+    public bool NeedsAttention => Status == TweakStatus.NotOptimized;
 
     /// <summary>Doğrulanmamış veya işlem gören satır seçilemez.</summary>
     public bool IsSelected
@@ -319,7 +319,7 @@ public sealed class TweakRow : ObservableObject
         Status = state.Status;
         Effect = state.Effect;
         // Kesin okuma önceki sonucun hatasını ve ayrıntısını temizler.
-        LastError = ErrorCode.ErrorUnknown;
+        LastError = ErrorCode.Unspecified;
         Detail = string.Empty;
         IsWorking = false;
         // A definite service reading removes any lock, including the initial not-scanned lock.
@@ -329,7 +329,7 @@ public sealed class TweakRow : ObservableObject
 
     public void BeginApply()
     {
-        LastError = ErrorCode.ErrorUnknown;
+        LastError = ErrorCode.Unspecified;
         Detail = string.Empty;
         // IsWorking is set last so the row turns unselectable only after the old error and detail
         // are cleared.
@@ -378,9 +378,9 @@ public sealed class TweakRow : ObservableObject
         Win32Code = 0;
         // With no answer the outcome is unknown, so the status is reset to unknown and the row is
         // deselected instead of keeping a possibly stale state.
-        Reason = TweakReason.TweakReasonNone;
-        Status = TweakStatus.TweakStateUnknown;
-        Effect = TweakEffect.EffectNone;
+        Reason = TweakReason.Unspecified;
+        Status = TweakStatus.Unspecified;
+        Effect = TweakEffect.Unspecified;
         LastError = ErrorCode.Internal;
         Detail = detail;
         IsWorking = false;
@@ -389,7 +389,7 @@ public sealed class TweakRow : ObservableObject
 
     /// <summary>Satırı bilinmeyen duruma getirir; katalogdaki hedef değerler
     /// gösterilir ve satır verilen kilit anahtarıyla kilitlenir.</summary>
-    public void MarkUnavailable(string lockKey, TweakReason reason = TweakReason.TweakReasonNone)
+    public void MarkUnavailable(string lockKey, TweakReason reason = TweakReason.Unspecified)
     {
         // Any earlier readings are replaced by the catalogue's desired values because the current
         // values can no longer be trusted.
@@ -398,9 +398,9 @@ public sealed class TweakRow : ObservableObject
         IsRevertible = false;
         Win32Code = 0;
         Reason = reason;
-        Status = TweakStatus.TweakStateUnknown;
-        Effect = TweakEffect.EffectNone;
-        LastError = ErrorCode.ErrorUnknown;
+        Status = TweakStatus.Unspecified;
+        Effect = TweakEffect.Unspecified;
+        LastError = ErrorCode.Unspecified;
         Detail = string.Empty;
         IsWorking = false;
         LockKey = lockKey;
@@ -412,7 +412,7 @@ public sealed class TweakRow : ObservableObject
     public void ApplyUserReadings(IReadOnlyList<TweakValueReading> readings, bool revertible = false)
     {
         WriteUserState(readings, revertible);
-        LastError = ErrorCode.ErrorUnknown;
+        LastError = ErrorCode.Unspecified;
         Detail = string.Empty;
         IsWorking = false;
         Unselect();
@@ -432,7 +432,7 @@ public sealed class TweakRow : ObservableObject
         LastError = error;
         Detail = detail;
         Win32Code = win32Code;
-        if (reason != TweakReason.TweakReasonNone)
+        if (reason != TweakReason.Unspecified)
             Reason = reason;
         IsWorking = false;
         ReleaseSelectionAfterApply(error);
@@ -447,7 +447,7 @@ public sealed class TweakRow : ObservableObject
 
         var lines = new List<TweakValueLine>(readings.Count);
         // Only the first escalation reason is kept (see Escalate); later ones never overwrite it.
-        var escalation = TweakReason.TweakReasonNone;
+        var escalation = TweakReason.Unspecified;
         var pending = false;
         var protectedValue = false;
         for (var index = 0; index < readings.Count; index++)
@@ -456,9 +456,9 @@ public sealed class TweakRow : ObservableObject
             var reading = readings[index];
             var presence = reading.Outcome switch
             {
-                TweakReadOutcome.Present => TweakValuePresence.TweakPresent,
-                TweakReadOutcome.Absent or TweakReadOutcome.KeyMissing => TweakValuePresence.TweakAbsent,
-                _ => TweakValuePresence.TweakUnknown,
+                TweakReadOutcome.Present => TweakValuePresence.Present,
+                TweakReadOutcome.Absent or TweakReadOutcome.KeyMissing => TweakValuePresence.Absent,
+                _ => TweakValuePresence.Unspecified,
             };
             lines.Add(new TweakValueLine(operation.Target, presence, reading.Value?.Display ?? string.Empty, operation.Desired.Display));
 
@@ -472,7 +472,7 @@ public sealed class TweakRow : ObservableObject
                         // A value of a different kind is an error, while the same kind with a
                         // different value only needs a change.
                         if (!current.SameKind(operation.Desired))
-                            escalation = Escalate(escalation, TweakReason.TweakReasonValueMismatch);
+                            escalation = Escalate(escalation, TweakReason.ValueTypeMismatch);
                         else if (current != operation.Desired)
                             pending = true;
                     }
@@ -480,7 +480,7 @@ public sealed class TweakRow : ObservableObject
                         protectedValue = true;
                     break;
                 case TweakReadOutcome.TypeMismatch:
-                    escalation = Escalate(escalation, TweakReason.TweakReasonValueMismatch);
+                    escalation = Escalate(escalation, TweakReason.ValueTypeMismatch);
                     break;
                 case TweakReadOutcome.Absent or TweakReadOutcome.KeyMissing
                     when operation.Absence == TweakAbsence.NotDesired:
@@ -499,8 +499,8 @@ public sealed class TweakRow : ObservableObject
                 // missing key or value is an error.
                 case TweakReadOutcome.Absent or TweakReadOutcome.KeyMissing:
                     escalation = Escalate(escalation, reading.Outcome == TweakReadOutcome.KeyMissing
-                        ? TweakReason.TweakReasonKeyMissing
-                        : TweakReason.TweakReasonValueMissing);
+                        ? TweakReason.KeyAbsent
+                        : TweakReason.ValueAbsent);
                     break;
                 default:
                     // Failed, and any other outcome, cannot be judged, so it counts as protected.
@@ -515,31 +515,31 @@ public sealed class TweakRow : ObservableObject
         Win32Code = 0;
         // Precedence: an error beats a needed change, which beats a protected value; verified only
         // when none of these occurred.
-        if (escalation != TweakReason.TweakReasonNone)
+        if (escalation != TweakReason.Unspecified)
         {
             Reason = escalation;
-            Status = TweakStatus.TweakError;
-            Effect = TweakEffect.EffectNone;
+            Status = TweakStatus.Error;
+            Effect = TweakEffect.Unspecified;
         }
         else if (pending)
         {
-            Reason = TweakReason.TweakReasonNone;
-            Status = TweakStatus.TweakNeedsChange;
+            Reason = TweakReason.Unspecified;
+            Status = TweakStatus.NotOptimized;
             // A row that needs a change still gets the saved-to-disk effect, the same effect as a
             // verified row.
-            Effect = TweakEffect.EffectSavedToDisk;
+            Effect = TweakEffect.SavedToDisk;
         }
         else if (protectedValue)
         {
-            Reason = TweakReason.TweakReasonProtected;
-            Status = TweakStatus.TweakStateUnknown;
-            Effect = TweakEffect.EffectNone;
+            Reason = TweakReason.ReadFailed;
+            Status = TweakStatus.Unspecified;
+            Effect = TweakEffect.Unspecified;
         }
         else
         {
-            Reason = TweakReason.TweakReasonNone;
-            Status = TweakStatus.TweakVerified;
-            Effect = TweakEffect.EffectSavedToDisk;
+            Reason = TweakReason.Unspecified;
+            Status = TweakStatus.Optimized;
+            Effect = TweakEffect.SavedToDisk;
         }
         LockKey = null;
     }
@@ -548,7 +548,7 @@ public sealed class TweakRow : ObservableObject
     {
         // The selection survives only a failed apply on a row that is still selectable, so the
         // user can retry it.
-        if (error == ErrorCode.ErrorUnknown || !IsSelectable)
+        if (error == ErrorCode.Unspecified || !IsSelectable)
             Unselect();
     }
 
@@ -567,14 +567,14 @@ public sealed class TweakRow : ObservableObject
     /// <summary>Okuma öncesi satırlar: mevcut değer bilinmez, yalnız
     /// katalogdaki hedef değer gösterilir.</summary>
     private static IReadOnlyList<TweakValueLine> BuildDeclaredValues(TweakDefinition definition) =>
-        definition.Values.Select(op => new TweakValueLine(op.Target, TweakValuePresence.TweakUnknown, string.Empty, op.Desired.Display)).ToList();
+        definition.Values.Select(op => new TweakValueLine(op.Target, TweakValuePresence.Unspecified, string.Empty, op.Desired.Display)).ToList();
 
     /// <summary>
     /// The first non-None reason wins; for example KeyMissing followed by ValueMismatch stays
     /// KeyMissing.
     /// </summary>
     private static TweakReason Escalate(TweakReason current, TweakReason candidate) =>
-        current == TweakReason.TweakReasonNone ? candidate : current;
+        current == TweakReason.Unspecified ? candidate : current;
 
     private static string Format(TweakValue? value) => value?.ValueCase switch
     {
