@@ -15,7 +15,7 @@ public static class GpuCalibrationDisplay
     /// from HasAmdBlock applies. Non-AMD providers and a null capability record always give false.
     /// </summary>
     public static bool IsAmdUnavailable(GpuCalibrationState state) =>
-        state.ProviderCapabilities is { Provider: GpuTuningProvider.Amd } providers &&
+        state.ProviderCapabilities is { Provider: GpuTuningProvider.AmdAdlx } providers &&
         ((!providers.ReleaseWriteEnabled && !DevMode.IsDevBuild) || HasAmdBlock(providers));
 
     public static bool IsAmdUnsupportedHardware(GpuCalibrationState state)
@@ -23,7 +23,7 @@ public static class GpuCalibrationDisplay
         // While a run is in progress, capabilities are ignored, so the unsupported caption can
         // never replace the running caption.
         var providers = IsRunning(state) ? null : state.ProviderCapabilities;
-        return providers?.Provider == GpuTuningProvider.Amd &&
+        return providers?.Provider == GpuTuningProvider.AmdAdlx &&
                ((!providers.ReleaseWriteEnabled && !DevMode.IsDevBuild) ||
                 (providers.HasCoreWritable && !providers.CoreWritable) ||
                 providers.UnsupportedReason is "AMD_PLATFORM_UNSUPPORTED" or "AMD_DOMAIN_READ_ONLY" or "AMD_WRITE_BUILD_DISABLED");
@@ -35,7 +35,7 @@ public static class GpuCalibrationDisplay
     /// block when explicitly present and false; when absent they do not block.
     /// </summary>
     private static bool HasAmdBlock(GpuProviderCapabilities capabilities) =>
-        capabilities.Eligibility is GpuCalibrationEligibility.Application ||
+        capabilities.Eligibility is GpuCalibrationEligibility.Unsupported ||
         capabilities.UnsupportedReason.Length != 0 ||
         (capabilities.HasCoreWritable && !capabilities.CoreWritable) ||
         (capabilities.HasSafetyEvidenceAvailable && !capabilities.SafetyEvidenceAvailable);
@@ -69,7 +69,7 @@ public static class GpuCalibrationDisplay
         // The NVIDIA path is taken for any provider except AMD, including a missing capability
         // record. It requires a raised core clock, an unchanged memory clock and a valid combined
         // verification at exactly those clocks.
-        if (state.ProviderCapabilities?.Provider != GpuTuningProvider.Amd &&
+        if (state.ProviderCapabilities?.Provider != GpuTuningProvider.AmdAdlx &&
             state.Profile is
             {
                 SchemaVersion: 12, Invalidated: false, ReadyForUse: true,
@@ -84,10 +84,10 @@ public static class GpuCalibrationDisplay
         // The AMD path is taken for any provider except NVIDIA. It requires a positive core delta
         // and a memory delta that is either absent or zero. The edge temperature must be set
         // because it is used as the verification limit.
-        return state.ProviderCapabilities?.Provider != GpuTuningProvider.Nvidia &&
+        return state.ProviderCapabilities?.Provider != GpuTuningProvider.NvidiaNvapi &&
                state.AmdProfile is
                {
-                   SchemaVersion: 13, Provider: GpuTuningProvider.Amd, Ready: true,
+                   SchemaVersion: 13, Provider: GpuTuningProvider.AmdAdlx, Ready: true,
                    HasSelectedCoreDeltaKhz: true, InvalidationReason: "",
                    ThermalPolicy: not null, TechnicalSource.Length: > 0
                } amd &&
@@ -102,8 +102,8 @@ public static class GpuCalibrationDisplay
     }
 
     public static bool IsRunning(GpuCalibrationState state) =>
-        state.Phase is GpuCalibrationPhase.Warmup or GpuCalibrationPhase.Soak
-            or GpuCalibrationPhase.Game or GpuCalibrationPhase.Combined;
+        state.Phase is GpuCalibrationPhase.Warmup or GpuCalibrationPhase.Measuring
+            or GpuCalibrationPhase.GameBaseline or GpuCalibrationPhase.GameCandidate;
 
     /// <summary>
     /// Stopped and RestorePending normally mean "tried before". They count as uncalibrated only
@@ -122,7 +122,7 @@ public static class GpuCalibrationDisplay
     private static bool IsNeverMeasuredAmd(GpuCalibrationState state) =>
         state.Phase == GpuCalibrationPhase.Stopped &&
         state.Reason == "CALIBRATION_REQUIRED" &&
-        state.ProviderCapabilities is { Provider: GpuTuningProvider.Amd } amd &&
+        state.ProviderCapabilities is { Provider: GpuTuningProvider.AmdAdlx } amd &&
         !HasAmdBlock(amd) &&
         state.AmdProfile is null;
 
@@ -170,11 +170,11 @@ public static class GpuCalibrationDisplay
         var reasonKey = ReasonKey(state);
         // With details shown, a release-write-disabled AMD build is not treated as unavailable, so
         // developers reach the normal AMD status. Hard blocks still apply.
-        if (state.ProviderCapabilities is { Provider: GpuTuningProvider.Amd } providers &&
+        if (state.ProviderCapabilities is { Provider: GpuTuningProvider.AmdAdlx } providers &&
             (!providers.ReleaseWriteEnabled && !showDetails || HasAmdBlock(providers)))
             return Localization.Loc.Instance[AmdUnavailableKey(state)] +
                    (showDetails && providers.UnsupportedReason.Length != 0 ? " · " + providers.UnsupportedReason : string.Empty);
-        if (state.ProviderCapabilities is { Provider: GpuTuningProvider.Amd } amdProviders)
+        if (state.ProviderCapabilities is { Provider: GpuTuningProvider.AmdAdlx } amdProviders)
         {
             // A reason-derived key always wins over the phase-based choice.
             var amd = reasonKey ?? (IsReady(state) ? "GpuCalibration.Ready" :
@@ -202,11 +202,11 @@ public static class GpuCalibrationDisplay
         var key = reasonKey ?? state.Phase switch
         {
             GpuCalibrationPhase.Warmup => "GpuCalibration.Warmup",
-            GpuCalibrationPhase.Soak when state.Reason is "PAIR_SOAK_COMPUTE" or "PAIR_SOAK_VRAM" => "GpuCalibration.Soak",
-            GpuCalibrationPhase.Soak => "GpuCalibration.Measuring",
-            GpuCalibrationPhase.Confirming when state.Reason == "MEASUREMENT_COMPLETE_BELOW_TARGET" => "GpuCalibration.BelowTarget",
-            GpuCalibrationPhase.Confirming => "GpuCalibration.PendingGame",
-            GpuCalibrationPhase.Game or GpuCalibrationPhase.Combined => "GpuCalibration.Game",
+            GpuCalibrationPhase.Measuring when state.Reason is "PAIR_SOAK_COMPUTE" or "PAIR_SOAK_VRAM" => "GpuCalibration.Soak",
+            GpuCalibrationPhase.Measuring => "GpuCalibration.Measuring",
+            GpuCalibrationPhase.PendingGame when state.Reason == "MEASUREMENT_COMPLETE_BELOW_TARGET" => "GpuCalibration.BelowTarget",
+            GpuCalibrationPhase.PendingGame => "GpuCalibration.PendingGame",
+            GpuCalibrationPhase.GameBaseline or GpuCalibrationPhase.GameCandidate => "GpuCalibration.Game",
             GpuCalibrationPhase.Stopped when state.Reason is "EXTERNAL_CHANGE" or "PROFILE_ENVIRONMENT_CHANGED" => "GpuCalibration.ExternalChange",
             GpuCalibrationPhase.Stopped when state.Reason == "DRIVER_LOST" => "GpuCalibration.DriverLost",
             GpuCalibrationPhase.Stopped when state.Reason == "SEARCH_BUDGET_EXHAUSTED" => "GpuCalibration.SearchBudget",
@@ -236,8 +236,8 @@ public static class GpuCalibrationDisplay
         var clocks = resultReady && nvidiaProfile is not null
             ? $" · Core {nvidiaProfile.SelectedCoreKhz / 1000.0:+0.##;-0.##;0} MHz · Memory {nvidiaProfile.SelectedMemoryKhz / 1000.0:+0.##;-0.##;0} MHz"
             : string.Empty;
-        var phaseDomain = state.Phase is GpuCalibrationPhase.Game or GpuCalibrationPhase.Combined ? " · Core + Memory" :
-            IsRunning(state) && state.Domain != GpuCalibrationDomain.None ? $" · {state.Domain}" : string.Empty;
+        var phaseDomain = state.Phase is GpuCalibrationPhase.GameBaseline or GpuCalibrationPhase.GameCandidate ? " · Core + Memory" :
+            IsRunning(state) && state.Domain != GpuCalibrationDomain.Unspecified ? $" · {state.Domain}" : string.Empty;
         var alternate = nvidiaProfile is { Invalidated: false, MeasurementCompleted: true, HasAlternateCoreKhz: true }
             ? $" · {Localization.Loc.Instance["GpuCalibration.Alternate"]} {nvidiaProfile.AlternateCoreKhz / 1000.0:+0.##;-0.##;0} MHz" : string.Empty;
         // The thermal note is added if any verification or measured point hit a thermal limit for

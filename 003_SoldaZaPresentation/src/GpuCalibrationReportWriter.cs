@@ -68,7 +68,7 @@ public sealed class GpuCalibrationReportWriter
                 exception.GetType().Name,
                 exception.HResult);
             return exception is UnauthorizedAccessException
-                ? GpuCalibrationReportWriteResult.Unauthorized
+                ? GpuCalibrationReportWriteResult.AccessDenied
                 : GpuCalibrationReportWriteResult.IoError;
         }
         finally
@@ -97,12 +97,12 @@ public sealed class GpuCalibrationReportWriter
         var provider = state.ProviderCapabilities;
         // AMD wins if either the provider or an AMD profile says so, even if an NVIDIA profile is
         // also present.
-        var provenAmd = provider?.Provider == GpuTuningProvider.Amd || amd is not null;
+        var provenAmd = provider?.Provider == GpuTuningProvider.AmdAdlx || amd is not null;
         // Each provider accepts only its own schema range; outside it no offsets are reported and
         // the readiness line is "Hayır".
         var profileSchemaSupported = provenAmd
             ? amd?.SchemaVersion is >= 12 and <= 13
-                && amd.Provider == GpuTuningProvider.Amd
+                && amd.Provider == GpuTuningProvider.AmdAdlx
             : nvidia is { SchemaVersion: >= 1 and <= 12 };
         var ready = profileSchemaSupported && GpuCalibrationDisplay.IsReady(state);
         var amdUnavailable = GpuCalibrationDisplay.IsAmdUnavailable(state);
@@ -118,7 +118,7 @@ public sealed class GpuCalibrationReportWriter
                 : ((decimal)value / 1000m).ToString("+0.###;-0.###;+0", CultureInfo.InvariantCulture)
                     + " MHz";
         static string Native(GpuNativeSetting? setting) =>
-            setting?.HasValue == true && setting.Coordinate is GpuNativeCoordinate.MegaHertz or GpuNativeCoordinate.KiloHertz
+            setting?.HasValue == true && setting.Coordinate is GpuNativeCoordinate.AbsoluteMhz or GpuNativeCoordinate.OffsetMhz
                 ? $"{setting.Value.ToString(CultureInfo.InvariantCulture)} MHz ({setting.Coordinate}; {Safe(setting.InterfaceId)})"
                 : "Bilinmiyor";
         // Caps untrusted service text at 192 characters and turns control characters into spaces

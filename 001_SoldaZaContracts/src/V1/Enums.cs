@@ -112,6 +112,10 @@ public enum ErrorCode
     [OriginalName("ERROR_CODE_IDENTITY_PROVIDER_UNAVAILABLE")] IdentityProviderUnavailable = 19,
     [OriginalName("ERROR_CODE_UPDATE_REQUIRED")] UpdateRequired = 20,
     [OriginalName("ERROR_CODE_ONLINE_UNAVAILABLE")] OnlineUnavailable = 21,
+    [OriginalName("ERROR_CODE_BUSY")] Busy = 22,
+    [OriginalName("ERROR_CODE_CONFLICT")] Conflict = 23,
+    [OriginalName("ERROR_CODE_UNAVAILABLE")] Unavailable = 24,
+    [OriginalName("ERROR_CODE_UNAUTHENTICATED")] Unauthenticated = 25,
 }
 
 public enum FeedbackComponent
@@ -236,6 +240,7 @@ public enum GpuCalibrationPhase
     [OriginalName("GPU_CALIBRATION_PHASE_STOPPED")] Stopped = 8,
     [OriginalName("GPU_CALIBRATION_PHASE_RESTORE_PENDING")] RestorePending = 9,
     [OriginalName("GPU_CALIBRATION_PHASE_READY")] Ready = 10,
+    [OriginalName("GPU_CALIBRATION_PHASE_VALIDATION_REQUIRED")] ValidationRequired = 11,
 }
 
 /// <summary>

@@ -291,6 +291,8 @@ namespace SoldaZa.Contracts.V1 {
     [Google.Protobuf.Reflection.OriginalName("ULTRA_REASON_IN_GAME_SCALER")] UltraReasonInGameScaler = 23,
     [Google.Protobuf.Reflection.OriginalName("ULTRA_REASON_WINDOW_MODE")] UltraReasonWindowMode = 24,
     [Google.Protobuf.Reflection.OriginalName("ULTRA_REASON_CONFIG_PENDING")] UltraReasonConfigPending = 25,
+    [Google.Protobuf.Reflection.OriginalName("ULTRA_REASON_NON_RETRYABLE")] UltraReasonNonRetryable = 26,
+    [Google.Protobuf.Reflection.OriginalName("ULTRA_REASON_RECOVERY_PENDING")] UltraReasonRecoveryPending = 27,
   }
 
   /// <summary>
@@ -305,6 +307,8 @@ namespace SoldaZa.Contracts.V1 {
     [Google.Protobuf.Reflection.OriginalName("ULTRA_GAME_SKIPPED")] UltraGameSkipped = 4,
     [Google.Protobuf.Reflection.OriginalName("ULTRA_GAME_RESTORED")] UltraGameRestored = 5,
     [Google.Protobuf.Reflection.OriginalName("ULTRA_GAME_RECOVERY_PENDING")] UltraGameRecoveryPending = 6,
+    [Google.Protobuf.Reflection.OriginalName("ULTRA_GAME_NON_RETRYABLE")] UltraGameNonRetryable = 7,
+    [Google.Protobuf.Reflection.OriginalName("ULTRA_GAME_TIMEOUT")] UltraGameTimeout = 8,
   }
 
   /// <summary>

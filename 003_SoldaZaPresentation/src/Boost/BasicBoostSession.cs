@@ -2,7 +2,6 @@ namespace SoldaZa.Presentation.Boost;
 
 using SoldaZa.Contracts.V1;
 using Google.Protobuf;
-using SoldaZa.Core;
 using System.Security.Cryptography;
 
 /// <summary>

@@ -43,8 +43,7 @@ public static class BoostBenchmarkPolicy
         BoostBenchmarkCase.CpuPriority => kind is BoostStepKind.Priority,
         BoostBenchmarkCase.GpuPriority => kind is BoostStepKind.GpuPriority,
         BoostBenchmarkCase.Priorities => kind is BoostStepKind.Priority or BoostStepKind.GpuPriority,
-        BoostBenchmarkCase.Affinity => kind is BoostStepKind.Priority or BoostStepKind.Affinity
-            or BoostStepKind.Ideal,
+        BoostBenchmarkCase.Affinity => kind is BoostStepKind.Priority or BoostStepKind.Affinity,
         _ => false
     };
 

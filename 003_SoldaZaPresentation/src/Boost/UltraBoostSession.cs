@@ -200,8 +200,8 @@ public sealed class UltraBoostSession
     /// non-retryable markers on the state, its games or its providers.
     /// </summary>
     private static bool CanAutomaticallyApply(UltraBoostState state) =>
-        state.Phase == UltraBoostPhase.Off && !state.RecoveryPending && state.Reason == UltraBoostReason.None
-            && !state.Games.Any(g => g.Status is UltraGameStatus.NonRetryable or UltraGameStatus.Timeout
-                || g.Reason is UltraBoostReason.NonRetryable or UltraBoostReason.Timeout or UltraBoostReason.RecoveryPending)
+        state.Phase == UltraBoostPhase.UltraBoostOff && !state.RecoveryPending && state.Reason == UltraBoostReason.UltraReasonNone
+            && !state.Games.Any(g => g.Status is UltraGameStatus.UltraGameNonRetryable or UltraGameStatus.UltraGameTimeout
+                || g.Reason is UltraBoostReason.UltraReasonNonRetryable or UltraBoostReason.UltraReasonProviderTimeout or UltraBoostReason.UltraReasonRecoveryPending)
             && !state.Providers.Any(p => p.RecoveryPending);
 }

@@ -39,7 +39,7 @@ public sealed class VerifiedBoostPolicy
     /// reused pid with a different start time does not match.
     /// </summary>
     public bool Matches(BoostTarget game) =>
-        _context.Kind == ContextKind.RealtimeGame && game.Pid == GamePid && game.StartTime == GameStartTime;
+        _context.Kind == ContextKind.Game && game.Pid == GamePid && game.StartTime == GameStartTime;
 
     /// <summary>Returns null for a malformed, unbound or out-of-range policy.</summary>
     public static VerifiedBoostPolicy? FromNative(WireV1.VerifiedOnlinePolicy policy)
@@ -55,8 +55,8 @@ public sealed class VerifiedBoostPolicy
             BoostStrategyClaims claims = BoostStrategyClaims.Parser.ParseFrom(policy.StrategyClaims);
             ContextKind expectedKind = policy.Kind switch
             {
-                WireV1.OnlineContextKind.RealtimeGame => ContextKind.RealtimeGame,
-                WireV1.OnlineContextKind.Service => ContextKind.Service,
+                WireV1.OnlineContextKind.Game => ContextKind.Game,
+                WireV1.OnlineContextKind.System => ContextKind.System,
                 _ => ContextKind.Unspecified
             };
             // Every check must pass or the whole policy is rejected; any one failure returns null
