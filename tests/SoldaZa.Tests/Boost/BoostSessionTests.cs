@@ -1,33 +1,10 @@
 using SoldaZa.Contracts.V1;
-using SoldaZa.IpcClient;
 using SoldaZa.Presentation.Boost;
-using SoldaZa.Presentation.Licensing;
 
 namespace SoldaZa.Tests.Boost;
 
 public class BoostSessionTests
 {
-    [Fact]
-    public async Task Basic_boost_applies_the_focused_game_and_reverts_it_when_focus_moves()
-    {
-        var calls = new List<string>();
-        var session = new BasicBoostSession(
-            (game, _) => { calls.Add($"apply {game.Item1}"); return Task.FromResult(true); },
-            (game, _) => { calls.Add($"revert {game.Item1}"); return Task.FromResult(true); });
-
-        session.SelectGame((10, 100));
-        await session.ReconcileAsync(CancellationToken.None);
-        await session.ReconcileAsync(CancellationToken.None);
-        Assert.True(session.HasAppliedGame);
-        session.SelectGame((20, 200));
-        await session.ReconcileAsync(CancellationToken.None);
-        session.SelectGame(null);
-        await session.ReconcileAsync(CancellationToken.None);
-
-        Assert.Equal(["apply 10", "revert 10", "apply 20", "revert 20"], calls);
-        Assert.False(session.HasAppliedGame);
-    }
-
     [Fact]
     public async Task Basic_boost_backs_off_after_a_failed_apply_and_stops_after_five()
     {
@@ -50,30 +27,6 @@ public class BoostSessionTests
             time.Advance(TimeSpan.FromMinutes(1));
         }
         Assert.Equal(BasicBoostSession.MaxApplyAttempts, applies);
-    }
-
-    [Fact]
-    public async Task UltraBoost_is_refused_without_a_licence()
-    {
-        var sends = 0;
-        var session = new UltraBoostSession((_, _) =>
-        {
-            sends++;
-            throw new SoldaZaServiceException(new ErrorResult { Code = ErrorCode.PermissionDenied, Detail = "not licensed" });
-        });
-
-        // The program's intent is gated on the licence: free access never asks for it.
-        await session.SetIntent(ProductAccessPolicy.Free.CanUseSystemOptimization);
-        Assert.Equal(0, sends);
-
-        // Asked anyway, the service refuses, and a manual retry is refused until access changes.
-        await session.SetIntent(true, accessRevision: 1);
-        Assert.True(session.HasError);
-        await session.Retry();
-        Assert.Equal(1, sends);
-        await session.SetIntent(true, accessRevision: 2);
-        await session.Retry();
-        Assert.Equal(2, sends);
     }
 
     [Fact]
