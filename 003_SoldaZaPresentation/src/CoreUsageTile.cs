@@ -74,6 +74,8 @@ public sealed partial class CoreUsageTile : ObservableObject
     /// fabricated 0 °C.</summary>
     public string TemperatureText => TemperatureMath.Format(TemperatureCelsius) ?? string.Empty;
 
+    public bool HasTemperature => TemperatureText.Length > 0;
+
     /// <summary>
     /// The value is stored as given; range filtering happens when TemperatureText formats it, so an
     /// out-of-range value renders as empty.

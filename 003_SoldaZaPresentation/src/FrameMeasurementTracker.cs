@@ -17,8 +17,8 @@ public sealed class FrameMeasurementTracker
 
     public static bool IsUsable(FrameStats frames) =>
         frames.Active
-            && frames.Quality == FrameMeasurementQuality.Measured
-            && frames.Source is FrameMeasurementSource.Dxgi or FrameMeasurementSource.Etw
+            && frames.Quality == FrameMeasurementQuality.Valid
+            && frames.Source is FrameMeasurementSource.DxgiPresent or FrameMeasurementSource.D3D9Present
             && frames.MeasurementEpoch > 0
             && frames.LastPresentAgeMs <= MaximumAgeMs
             && frames.FrameCount >= 2
@@ -55,7 +55,7 @@ public sealed class FrameMeasurementTracker
     public void Reset()
     {
         _epoch = 0;
-        _source = FrameMeasurementSource.Unknown;
+        _source = FrameMeasurementSource.Unspecified;
         _losses = default;
         _counters.Reset();
     }
@@ -69,8 +69,8 @@ public sealed class FrameMeasurementTracker
             FrameMeasurementQuality.Incomplete => "Monitor.Boost.Frames.Incomplete",
             FrameMeasurementQuality.Ambiguous => "Monitor.Boost.Frames.Ambiguous",
             FrameMeasurementQuality.Stale => "Monitor.Boost.Frames.Stale",
-            FrameMeasurementQuality.Waiting => "Monitor.Boost.Frames.Waiting",
-            FrameMeasurementQuality.Measured when frames.LastPresentAgeMs > MaximumAgeMs => "Monitor.Boost.Frames.Stale",
+            FrameMeasurementQuality.WarmingUp => "Monitor.Boost.Frames.Waiting",
+            FrameMeasurementQuality.Valid when frames.LastPresentAgeMs > MaximumAgeMs => "Monitor.Boost.Frames.Stale",
             _ => "Monitor.Boost.Frames.Unverified"
         };
         return Loc.Instance[key];

@@ -19,11 +19,11 @@ public sealed record GpuOverclockInfo(
     /// memory reported.
     /// </summary>
     public static GpuOverclockInfo None { get; } = new(
-        GpuOverclockStatus.NotCalibrated,
+        GpuOverclockStatus.Unspecified,
         0, 0, false, false,
-        GpuOffsetOutcome.NotAttempted,
-        GpuOffsetOutcome.NotAttempted,
-        GpuRevertReason.None);
+        GpuOffsetOutcome.Unspecified,
+        GpuOffsetOutcome.Unspecified,
+        GpuRevertReason.Unspecified);
 
     public bool RetryPending { get; init; }
 
@@ -43,8 +43,8 @@ public sealed record GpuOverclockInfo(
             state.Memory?.AppliedKhz ?? 0,
             state.Core is not null,
             state.Memory is not null,
-            state.Core?.Outcome ?? GpuOffsetOutcome.NotAttempted,
-            state.Memory?.Outcome ?? GpuOffsetOutcome.NotAttempted,
+            state.Core?.Outcome ?? GpuOffsetOutcome.Unspecified,
+            state.Memory?.Outcome ?? GpuOffsetOutcome.Unspecified,
             state.LastRevertReason)
         {
             RetryPending = state.RetryPending,
@@ -52,7 +52,7 @@ public sealed record GpuOverclockInfo(
             RetryReason = state.RetryReason,
         };
     public bool IsApplied => Status == GpuOverclockStatus.Applied;
-    public bool HasReport => Status is GpuOverclockStatus.Applied or GpuOverclockStatus.Skipped
+    public bool HasReport => Status is GpuOverclockStatus.Applied or GpuOverclockStatus.Idle
                                or GpuOverclockStatus.Reverted or GpuOverclockStatus.RestorePending;
 
     public string OffsetText
@@ -100,9 +100,9 @@ public sealed record GpuOverclockInfo(
             if (Status == GpuOverclockStatus.Reverted)
                 return LastRevertReason switch
                 {
-                    GpuRevertReason.None or GpuRevertReason.UserStopped
+                    GpuRevertReason.Unspecified or GpuRevertReason.Requested
                         => string.Empty,
-                    GpuRevertReason.Temperature or GpuRevertReason.NvmlError
+                    GpuRevertReason.Temperature or GpuRevertReason.ReadFailed
                         => Loc.Instance["Overview.ClockOffsetThermalReverted"],
                     _ => Loc.Instance["Overview.ClockOffsetReverted"],
                 };
@@ -115,11 +115,11 @@ public sealed record GpuOverclockInfo(
                 if (!hasReport) continue;
                 var reason = outcome switch
                 {
-                    GpuOffsetOutcome.SkippedUserHigher => Loc.Instance["Overview.ClockOffsetSkippedUserHigher"],
+                    GpuOffsetOutcome.UserOffsetHigher => Loc.Instance["Overview.ClockOffsetSkippedUserHigher"],
                     GpuOffsetOutcome.UserIntervened => Loc.Instance["Overview.ClockOffsetUserIntervened"],
-                    GpuOffsetOutcome.RefusedByDriver or GpuOffsetOutcome.VerificationFailed
+                    GpuOffsetOutcome.DriverRejected or GpuOffsetOutcome.WatchdogReverted
                         => Loc.Instance["Overview.ClockOffsetDriverRefused"],
-                    GpuOffsetOutcome.EmptyRange => Loc.Instance["Overview.ClockOffsetRangeEmpty"],
+                    GpuOffsetOutcome.SafeRangeEmpty => Loc.Instance["Overview.ClockOffsetRangeEmpty"],
                     _ => string.Empty,
                 };
                 if (reason.Length > 0 && !reasons.Contains(reason))

@@ -2,8 +2,6 @@ using System;
 using CommunityToolkit.Mvvm.ComponentModel;
 using SoldaZa.IpcClient;
 using SoldaZa.Contracts.V1;
-using WsCalibrationStatus = SoldaZa.Contracts.V1.CalibrationStatus;
-using WsPowerMode = SoldaZa.Contracts.V1.PowerMode;
 using System.Windows;
 using System.Diagnostics.CodeAnalysis;
 using CommunityToolkit.Mvvm.Input;

@@ -65,7 +65,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
             SoldaZa.Presentation.Widget.WidgetMetric current,
             SoldaZa.Presentation.Widget.WidgetMetric shortMean,
             SoldaZa.Presentation.Widget.WidgetMetric longMean,
-            in SoldaZa.Presentation.Widget.WidgetReadingsSnapshot snapshot) {
+            in SoldaZa.Presentation.Telemetry.DesktopTelemetrySnapshot snapshot) {
             // With no current reading there is no trend; missing means are passed on as null
             // instead.
             if (snapshot[current].Value is not { } celsius) {

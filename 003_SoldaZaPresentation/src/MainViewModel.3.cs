@@ -586,7 +586,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
             _ => decision.IsCoreReleased
                 ? Loc.Instance.Format(
                     "Monitor.Boost.CoreTrade.ReleasedFormat", interrupt.CoreIndex)
-                : interrupt.Origin == InterruptCoreOrigin.Measured
+                : interrupt.Origin == InterruptQuarantineOrigin.Measured
                   && interrupt.LoadPercent is { } loadPercent
                     ? Loc.Instance.Format(
                         "Monitor.Boost.CoreTrade.QuarantinedFormat",

@@ -26,7 +26,7 @@ public sealed class OptimizationLedger
         string previousText, PriorityClass applied) =>
         Put(pid, startTime, new ProcessOptimization(
             OptimizationKind.Priority, source, previousText, ProcessValueText.PriorityText(applied)),
-            info => info.Priority == PriorityClass.Undefined || info.Priority == applied);
+            info => info.Priority == PriorityClass.Unspecified || info.Priority == applied);
 
     /// <summary>
     /// A reading that cannot see CPU sets is treated as confirming, not refuting.
@@ -59,13 +59,13 @@ public sealed class OptimizationLedger
         string previousText, IoPriority applied) =>
         Put(pid, startTime, new ProcessOptimization(
             OptimizationKind.IoPriority, source, previousText, ProcessValueText.IoPriorityText(applied)),
-            info => info.IoPriority == IoPriority.Undefined || info.IoPriority == applied);
+            info => info.IoPriority == IoPriority.Unspecified || info.IoPriority == applied);
 
     public void RecordMemoryPriority(uint pid, long startTime, OptimizationSource source,
         string previousText, MemoryPriority applied) =>
         Put(pid, startTime, new ProcessOptimization(
             OptimizationKind.MemoryPriority, source, previousText, ProcessValueText.MemoryPriorityText(applied)),
-            info => info.MemoryPriority == MemoryPriority.Undefined || info.MemoryPriority == applied);
+            info => info.MemoryPriority == MemoryPriority.Unspecified || info.MemoryPriority == applied);
 
     /// <summary>
     /// No readback check, so only pruning or ClearSource removes it.

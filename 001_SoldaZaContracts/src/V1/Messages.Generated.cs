@@ -14234,6 +14234,8 @@ namespace SoldaZa.Contracts.V1 {
       netSendBytes_ = other.netSendBytes_;
       netUdpRecvBytes_ = other.netUdpRecvBytes_;
       netUdpSendBytes_ = other.netUdpSendBytes_;
+      parentPid_ = other.parentPid_;
+      threadCount_ = other.threadCount_;
       _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
     }
 
@@ -14482,6 +14484,30 @@ namespace SoldaZa.Contracts.V1 {
       }
     }
 
+    /// <summary>Field number for the "parent_pid" field.</summary>
+    public const int ParentPidFieldNumber = 21;
+    private uint parentPid_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public uint ParentPid {
+      get { return parentPid_; }
+      set {
+        parentPid_ = value;
+      }
+    }
+
+    /// <summary>Field number for the "thread_count" field.</summary>
+    public const int ThreadCountFieldNumber = 22;
+    private uint threadCount_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public uint ThreadCount {
+      get { return threadCount_; }
+      set {
+        threadCount_ = value;
+      }
+    }
+
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public override bool Equals(object other) {
@@ -14517,6 +14543,8 @@ namespace SoldaZa.Contracts.V1 {
       if (NetSendBytes != other.NetSendBytes) return false;
       if (NetUdpRecvBytes != other.NetUdpRecvBytes) return false;
       if (NetUdpSendBytes != other.NetUdpSendBytes) return false;
+      if (ParentPid != other.ParentPid) return false;
+      if (ThreadCount != other.ThreadCount) return false;
       return Equals(_unknownFields, other._unknownFields);
     }
 
@@ -14544,6 +14572,8 @@ namespace SoldaZa.Contracts.V1 {
       if (NetSendBytes != 0UL) hash ^= NetSendBytes.GetHashCode();
       if (NetUdpRecvBytes != 0UL) hash ^= NetUdpRecvBytes.GetHashCode();
       if (NetUdpSendBytes != 0UL) hash ^= NetUdpSendBytes.GetHashCode();
+      if (ParentPid != 0) hash ^= ParentPid.GetHashCode();
+      if (ThreadCount != 0) hash ^= ThreadCount.GetHashCode();
       if (_unknownFields != null) {
         hash ^= _unknownFields.GetHashCode();
       }
@@ -14642,6 +14672,14 @@ namespace SoldaZa.Contracts.V1 {
         output.WriteRawTag(160, 1);
         output.WriteUInt64(NetUdpSendBytes);
       }
+      if (ParentPid != 0) {
+        output.WriteRawTag(168, 1);
+        output.WriteUInt32(ParentPid);
+      }
+      if (ThreadCount != 0) {
+        output.WriteRawTag(176, 1);
+        output.WriteUInt32(ThreadCount);
+      }
       if (_unknownFields != null) {
         _unknownFields.WriteTo(ref output);
       }
@@ -14708,6 +14746,12 @@ namespace SoldaZa.Contracts.V1 {
       }
       if (NetUdpSendBytes != 0UL) {
         size += 2 + pb::CodedOutputStream.ComputeUInt64Size(NetUdpSendBytes);
+      }
+      if (ParentPid != 0) {
+        size += 2 + pb::CodedOutputStream.ComputeUInt32Size(ParentPid);
+      }
+      if (ThreadCount != 0) {
+        size += 2 + pb::CodedOutputStream.ComputeUInt32Size(ThreadCount);
       }
       if (_unknownFields != null) {
         size += _unknownFields.CalculateSize();
@@ -14778,6 +14822,12 @@ namespace SoldaZa.Contracts.V1 {
       }
       if (other.NetUdpSendBytes != 0UL) {
         NetUdpSendBytes = other.NetUdpSendBytes;
+      }
+      if (other.ParentPid != 0) {
+        ParentPid = other.ParentPid;
+      }
+      if (other.ThreadCount != 0) {
+        ThreadCount = other.ThreadCount;
       }
       _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
     }
@@ -14880,6 +14930,14 @@ namespace SoldaZa.Contracts.V1 {
           }
           case 160: {
             NetUdpSendBytes = input.ReadUInt64();
+            break;
+          }
+          case 168: {
+            ParentPid = input.ReadUInt32();
+            break;
+          }
+          case 176: {
+            ThreadCount = input.ReadUInt32();
             break;
           }
         }

@@ -27,14 +27,14 @@ public static class AlertGate
         // Absence of evidence about the foreground is Unknown, never Safe.
         switch (desktop.Foreground)
         {
-            case ForegroundKind.Normal:
+            case ForegroundKind.Window:
                 if (desktop.ForegroundCoversMonitor is null)
                     return new AlertGateDecision(AlertGateState.Unknown, "foreground_unknown");
                 if (desktop.ForegroundCoversMonitor.Value)
                     return new AlertGateDecision(AlertGateState.Busy, "fullscreen");
                 break;
-            case ForegroundKind.Transient:
-            case ForegroundKind.SecureDesktop:
+            case ForegroundKind.NoWindow:
+            case ForegroundKind.Unreadable:
                 return new AlertGateDecision(AlertGateState.Unknown, "foreground_unknown");
         }
 

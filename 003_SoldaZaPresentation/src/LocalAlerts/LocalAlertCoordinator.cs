@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using SoldaZa.IpcClient.Subscription;
 
 namespace SoldaZa.Presentation.LocalAlerts;
 
@@ -330,7 +329,7 @@ public sealed class LocalAlertCoordinator : IDisposable
             // While a card is shown, the gate is rechecked; if it turns bad the card is withdrawn
             // and a settle period is required before the next card.
             var state = ReadGate(now, ref nextDue);
-            if (state.State != AlertGateState.Good)
+            if (state.State != AlertGateState.Safe)
             {
                 Withdraw(current, state.Reason);
                 _needsSettle = true;
@@ -350,7 +349,7 @@ public sealed class LocalAlertCoordinator : IDisposable
         }
 
         var gate = ReadGate(now, ref nextDue);
-        if (gate.State != AlertGateState.Good)
+        if (gate.State != AlertGateState.Safe)
         {
             // Settle time starts counting only once the gate is good again, so _settleUntil is
             // cleared here.

@@ -1,7 +1,6 @@
 using SoldaZa.Contracts.V1;
 using SoldaZa.Presentation.Boost;
 using SoldaZa.Presentation.Monitoring;
-using SoldaZa.Presentation.StatusBar;
 using SoldaZa.Presentation.Telemetry;
 using SoldaZa.Presentation.Tweaks;
 using SoldaZa.Presentation.Widget;

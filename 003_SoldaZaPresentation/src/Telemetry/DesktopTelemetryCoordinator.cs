@@ -70,7 +70,7 @@ public sealed class DesktopTelemetryCoordinator
                     // Clearing the last start makes the next tick read at once with the new fields
                     // rather than waiting out the interval.
                     slot.LastStart = null;
-                    Publish(new SourceReading(source, ++_sequence, Environment.TickCount64, fields == TelemetryFields.None ? MetricState.Idle : MetricState.None));
+                    Publish(new SourceReading(source, ++_sequence, Environment.TickCount64, fields == TelemetryFields.None ? MetricState.Paused : MetricState.Unavailable));
                 }
                 // Fastest interval among consumers of this source wins; with no consumers it falls
                 // back to two seconds.

@@ -90,7 +90,7 @@ public sealed class DesktopTelemetryState
                     _cpu = reading.Cpu is null ? null : new([.. reading.Cpu.ProcessorUsagePercent.Select(v =>
                         v is >= 0 and <= 100 && double.IsFinite(v.Value) ? v : (double?)null)],
                         [.. reading.Cpu.ProcessorPerformancePercent.Select(v =>
-                            v is > 0 and var x && double.IsFinite(x) ? v : (double?)null)]);
+                            v is > 0 and var x && double.IsFinite(x) ? v : (double?)null)], reading.Cpu.UiDispatchLatencyMilliseconds);
                     Set(WidgetMetric.CpuUsage, reading.Cpu?.ProcessorUsagePercent is { Count: > 0 } u &&
                         u.All(v => v is >= 0 and <= 100 && double.IsFinite(v.Value)) ? u.Average(v => v!.Value) : null, received);
                     // Raw performance values are kept unfiltered so SetClocks can be rerun when
@@ -200,7 +200,7 @@ public sealed class DesktopTelemetryState
                 thermalState = MetricState.Unavailable;
             return new(values, _service?.Clone(),
                 SourceFresh(TelemetrySource.Cpu) && _cpu is { } cpu
-                    ? new(cpu.ProcessorUsagePercent.ToArray(), cpu.ProcessorPerformancePercent.ToArray()) : null,
+                    ? new(cpu.ProcessorUsagePercent.ToArray(), cpu.ProcessorPerformancePercent.ToArray(), cpu.UiDispatchLatencyMilliseconds) : null,
                 SourceFresh(TelemetrySource.Gpu) ? _gpu : null,
                 SourceFresh(TelemetrySource.Network) ? _networkReading : SystemNetworkThroughput.Unknown,
                 values.GetValueOrDefault(WidgetMetric.Fps)?.State == MetricState.Fresh ||
@@ -212,7 +212,7 @@ public sealed class DesktopTelemetryState
 
     private void AcceptThermal(DesktopTelemetryResult? service, long receivedAt, long now)
     {
-        var issueState = FieldState(service, DesktopTelemetryField.Thermal);
+        var issueState = FieldState(service, DesktopTelemetryField.CpuThermal);
         var thermal = service?.CpuThermal;
         if (issueState != MetricState.Fresh || thermal is null ||
             !ValidServiceTime(thermal.SampledMonotonicMs, receivedAt, now))
@@ -264,13 +264,13 @@ public sealed class DesktopTelemetryState
         var used = memory.TotalBytes - memory.AvailableBytes;
         // Example: 16 GiB total with 4 GiB available gives 75% and 12 GiB used.
         _values[WidgetMetric.MemoryUsage] = new(new(100.0 * used / memory.TotalBytes,
-            MetricState.Fresh, UsedGiB: used / (1024.0 * 1024 * 1024),
-            TotalGiB: memory.TotalBytes / (1024.0 * 1024 * 1024)), sampled);
+            MetricState.Fresh, UsedGigabytes: used / (1024.0 * 1024 * 1024),
+            TotalGigabytes: memory.TotalBytes / (1024.0 * 1024 * 1024)), sampled);
     }
 
     private void AcceptFrames(DesktopTelemetryResult? service, long at)
     {
-        var issueState = FieldState(service, DesktopTelemetryField.Presentation);
+        var issueState = FieldState(service, DesktopTelemetryField.Frames);
         var frames = service?.Frames;
         // Frames must belong to the current game, matched on both pid and process start time, so a
         // reused pid does not show another process's rate.
@@ -338,7 +338,7 @@ public sealed class DesktopTelemetryState
         var issues = result?.Issues.Where(i => i.Field == field).ToArray();
         // Unsupported only when every issue for the field is UnsupportedTelemetry; any other issue
         // code makes the field an error.
-        return issues is { Length: > 0 } && issues.All(i => i.Code == ErrorCode.UnsupportedTelemetry)
+        return issues is { Length: > 0 } && issues.All(i => i.Code == ErrorCode.Unsupported)
             ? MetricState.Unsupported
             : issues is { Length: > 0 } ? MetricState.Error : MetricState.Fresh;
     }

@@ -15,6 +15,13 @@ public static partial class WidgetLayoutPolicy {
   public static WidgetTableRow[] NormalizeTable(IEnumerable<WidgetTableRow> order) =>
     Normalize(order, DefaultTableOrder());
 
+  /// <summary>
+  /// Keeps the saved order of the known entries, once each, then appends the known entries the
+  /// saved order lacks in their default order; a missing order gives the default.
+  /// </summary>
+  private static T[] Normalize<T>(IEnumerable<T>? order, T[] defaults) =>
+    (order ?? []).Where(defaults.Contains).Concat(defaults).Distinct().ToArray();
+
   /// <summary>CPU/GPU columns; memory clock is GPU-only in the table view.</summary>
   public static (WidgetMetric Cpu, WidgetMetric Gpu) Metrics(WidgetTableRow row) => row switch {
     WidgetTableRow.Usage => (WidgetMetric.CpuUsage, WidgetMetric.GpuUsage),
