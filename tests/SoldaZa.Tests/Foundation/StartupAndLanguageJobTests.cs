@@ -1,0 +1,82 @@
+using SoldaZa.Presentation;
+using SoldaZa.Presentation.Localization;
+using SoldaZa.Presentation.Startup;
+
+namespace SoldaZa.Tests.Foundation;
+
+/// <summary>Job 21: start with Windows and the language choice.</summary>
+public sealed class StartupAndLanguageJobTests
+{
+    private sealed class Registration(StartupRegistrationState state) : IStartupRegistration
+    {
+        public List<bool> Calls { get; } = [];
+        public StartupRegistrationResult Read() => new(state);
+        public StartupRegistrationResult SetEnabled(bool enabled)
+        {
+            Calls.Add(enabled);
+            state = enabled ? StartupRegistrationState.Enabled : StartupRegistrationState.Disabled;
+            return new(state);
+        }
+    }
+
+    [Fact]
+    public void FirstRunRegistersOnceAndTheUsersChoiceStands()
+    {
+        using var dir = new TempDirectory();
+        var store = new UiSettingsStore(dir.File("settings.json"));
+        var registration = new Registration(StartupRegistrationState.Disabled);
+
+        var first = new StartupSettingsViewModel(registration, store);
+        first.Initialize();
+        Assert.True(first.StartWithWindows);
+        Assert.True(store.Load().StartupRegistrationInitialized);
+
+        first.StartWithWindows = false;
+        // The next start finds the first-run step done and leaves the user's "off" alone.
+        var next = new StartupSettingsViewModel(registration, store);
+        next.Initialize();
+        Assert.False(next.StartWithWindows);
+        Assert.Equal([true, false], registration.Calls);
+        Assert.Equal(string.Empty, next.ErrorText);
+    }
+
+    [Fact]
+    public void EntryDisabledByWindowsIsShownAndNotOverridden()
+    {
+        using var dir = new TempDirectory();
+        var store = new UiSettingsStore(dir.File("settings.json"));
+        var registration = new Registration(StartupRegistrationState.DisabledByWindows);
+
+        var startup = new StartupSettingsViewModel(registration, store);
+        startup.Initialize();
+
+        // Windows' own "off" is not turned back on by the first-run default.
+        Assert.Empty(registration.Calls);
+        Assert.False(startup.StartWithWindows);
+        Assert.Equal(Loc.Instance["Startup.DisabledByWindows"], startup.ErrorText);
+    }
+
+    [Fact]
+    public void SavedLanguageIsTheOneTheStringsComeFrom()
+    {
+        using var dir = new TempDirectory();
+        File.WriteAllText(dir.File("en.json"), "{ \"Nav.Widget\": \"Widget\" }");
+        File.WriteAllText(dir.File("de.json"), "{ \"_displayName\": \"Deutsch\", \"Nav.Widget\": \"Minianzeige\" }");
+        var store = new UiSettingsStore(dir.File("settings.json"));
+        var strings = new LocalizationService([dir.Path]);
+
+        // Settings page: switch, then save the code the service reports.
+        strings.SetLanguage("de");
+        var settings = store.Load();
+        settings.Language = strings.CurrentLanguage;
+        store.Save(settings);
+
+        // Next start: the stored code is applied before any window reads a string.
+        var restarted = new LocalizationService([dir.Path]);
+        restarted.SetLanguage(store.Load().Language ?? "en");
+        Assert.Equal("Minianzeige", restarted[LocKeys.NavWidget]);
+        // A stored code with no strings falls back to English.
+        restarted.SetLanguage("xx");
+        Assert.Equal("Widget", restarted[LocKeys.NavWidget]);
+    }
+}
