@@ -336,6 +336,7 @@ namespace SoldaZa.Contracts.V1 {
     [pbr::OriginalName("ONLINE_IDENTITY_CANCEL_RECOVERY")] OnlineIdentityCancelRecovery = 3,
     [pbr::OriginalName("ONLINE_IDENTITY_REPLACE_UNAVAILABLE_RECOVERY")] OnlineIdentityReplaceUnavailableRecovery = 4,
     [pbr::OriginalName("ONLINE_IDENTITY_BEGIN_GUIDED_RECOVERY")] OnlineIdentityBeginGuidedRecovery = 5,
+    [pbr::OriginalName("ONLINE_IDENTITY_MANAGE_DEVICES")] OnlineIdentityManageDevices = 6,
   }
 
   public enum OnlineReconnectState {

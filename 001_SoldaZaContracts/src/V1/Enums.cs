@@ -112,6 +112,11 @@ public enum ErrorCode
     [OriginalName("ERROR_CODE_IDENTITY_PROVIDER_UNAVAILABLE")] IdentityProviderUnavailable = 19,
     [OriginalName("ERROR_CODE_UPDATE_REQUIRED")] UpdateRequired = 20,
     [OriginalName("ERROR_CODE_ONLINE_UNAVAILABLE")] OnlineUnavailable = 21,
+    [OriginalName("ERROR_CODE_BUSY")] Busy = 22,
+    [OriginalName("ERROR_CODE_CONFLICT")] Conflict = 23,
+    [OriginalName("ERROR_CODE_UNAVAILABLE")] Unavailable = 24,
+    [OriginalName("ERROR_CODE_UNAUTHENTICATED")] Unauthenticated = 25,
+    [OriginalName("ERROR_CODE_CANCELLED")] Cancelled = 26,
 }
 
 public enum FeedbackComponent

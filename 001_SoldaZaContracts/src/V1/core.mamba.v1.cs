@@ -63,6 +63,7 @@ namespace SoldaZa.Contracts.V1 {
     [Google.Protobuf.Reflection.OriginalName("RESOURCE_PROTECTION_REASON_ENTITLEMENT_REJECTED")] EntitlementRejected = 12,
     [Google.Protobuf.Reflection.OriginalName("RESOURCE_PROTECTION_REASON_PENDING_RECOVERY")] PendingRecovery = 13,
     [Google.Protobuf.Reflection.OriginalName("RESOURCE_PROTECTION_REASON_WINDOWS_ERROR")] WindowsError = 14,
+    [Google.Protobuf.Reflection.OriginalName("RESOURCE_PROTECTION_REASON_RESTART_REQUIRED")] RestartRequired = 15,
   }
 
   /// <summary>

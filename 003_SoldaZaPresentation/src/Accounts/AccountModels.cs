@@ -83,7 +83,8 @@ public enum AccountFailure
     DeviceProofTimeInvalid,
     IdentityProviderUnavailable,
     RequestRejected,
-    AccountNotReady, SessionInvalid, PayloadTooLarge
+    AccountNotReady, SessionInvalid, PayloadTooLarge,
+    TenantUnavailable
 }
 
 /// <summary>

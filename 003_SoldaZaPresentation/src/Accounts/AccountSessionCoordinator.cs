@@ -87,13 +87,13 @@ public sealed partial class AccountSessionCoordinator : IAsyncDisposable
       _time = time; }
 
     /// <summary>Starts an interactive browser login, account switch, recovery, or device management.</summary>
-    public Task LoginAsync(string locale, OnlineIdentityIntent intent = OnlineIdentityIntent.Normal)
+    public Task LoginAsync(string locale, OnlineIdentityIntent intent = OnlineIdentityIntent.OnlineIdentityNormal)
     {
         var generation = BeginOperation();
         ResetRetry();
         _restorePending = false;
         _requiresLogin = false;
-        Operation = intent == OnlineIdentityIntent.Normal ? AccountOperation.LogIn : AccountOperation.SwitchAccount;
+        Operation = intent == OnlineIdentityIntent.OnlineIdentityNormal ? AccountOperation.Login : AccountOperation.Recovery;
         _loginGeneration = generation;
         // Recovery and switch intents clear both the local and stored session before any new
         // identity is used.
@@ -101,9 +101,9 @@ public sealed partial class AccountSessionCoordinator : IAsyncDisposable
         {
             // Guided recovery must consume and delete the only remembered session before
             // or as part of using native identity. A missing job safely rejects recovery.
-            if (intent != OnlineIdentityIntent.Normal)
+            if (intent != OnlineIdentityIntent.OnlineIdentityNormal)
             {
-                if (intent == OnlineIdentityIntent.RecoverAccount &&
+                if (intent == OnlineIdentityIntent.OnlineIdentityBeginGuidedRecovery &&
                     !(await Current(_native.StatusAsync(token), generation, token)).GuidedRecoverySupported)
                     throw new AccountException(AccountFailure.ServiceUpdateRequired);
                 ClearLocal(); await ClearStoreAsync(token);
@@ -112,11 +112,11 @@ public sealed partial class AccountSessionCoordinator : IAsyncDisposable
             // intents try once.
             for (var attempt = 0; ; attempt++)
                 try { await PrepareAsync(intent, generation, token); break; }
-                catch (AccountException error) when (intent == OnlineIdentityIntent.RecoverAccount &&
+                catch (AccountException error) when (intent == OnlineIdentityIntent.OnlineIdentityBeginGuidedRecovery &&
                     attempt < 2 && IsTransient(error.Failure))
                 { await Task.Delay(attempt == 0 ? TimeSpan.FromSeconds(2) : TimeSpan.FromSeconds(5),
                       _time, token); Check(generation, token); }
-            if (intent == OnlineIdentityIntent.ManageDevices) return;
+            if (intent == OnlineIdentityIntent.OnlineIdentityManageDevices) return;
             using var callback = new LoopbackLogin(token);
             var request = await Current(_api!.CreateAsync(_identity!, callback, locale, token), generation, token);
             var authorization = DesktopAuthProtocol.ValidateAuthorizationUrl(
@@ -127,7 +127,7 @@ public sealed partial class AccountSessionCoordinator : IAsyncDisposable
             var challenge = await Current(_api.CodeProofAsync(request.RequestId, callback, token), generation, token);
             var proof = await Current(_native.ProveAsync(new DeviceProofRequest
             {
-                Purpose = DeviceProofPurpose.ExchangeCode,
+                Purpose = DeviceProofPurpose.DeviceProofCodeExchange,
                 ChallengeId = challenge.ChallengeId,
                 Challenge = challenge.Challenge,
                 RequestId = request.RequestId,
@@ -195,7 +195,7 @@ public sealed partial class AccountSessionCoordinator : IAsyncDisposable
         }
         _absence = AccountAbsence.Lost;
         ValidateRememberedSession(remembered);
-        await PrepareAsync(OnlineIdentityIntent.Normal, generation, token);
+        await PrepareAsync(OnlineIdentityIntent.OnlineIdentityNormal, generation, token);
         if (remembered.ApiOrigin != _api!.ApiOrigin.AbsoluteUri)
         {
             await ClearStoreAsync(token);
@@ -340,7 +340,7 @@ public sealed partial class AccountSessionCoordinator : IAsyncDisposable
             // A reattachable native stop is handled by the bootstrap retry schedule. Status polls
             // do not attach early, but a connectivity wake may.
             if (status.BackgroundReconnectSupported &&
-                status.ReconnectState == OnlineReconnectState.Recovering &&
+                status.ReconnectState == OnlineReconnectState.OnlineReconnectExhausted &&
                 status.StatusCode != "bootstrap_required" &&
                 (!explicitRetry || connectivityWake))
             {
@@ -366,7 +366,7 @@ public sealed partial class AccountSessionCoordinator : IAsyncDisposable
                 attempt.Connection == attachKey.Item2 &&
                 status.DesktopSessionId == tokens.DesktopSessionId)
             {
-                if (status.Connected || status.ReconnectState == OnlineReconnectState.Reconnecting)
+                if (status.Connected || status.ReconnectState == OnlineReconnectState.OnlineReconnectInProgress)
                 {
                     _attachedConnection = attachKey.Item2;
                     if (_retryWork == RetryWork.Bootstrap) { ResetRetry(status.Connected); Failure = AccountFailure.None; }
@@ -380,7 +380,7 @@ public sealed partial class AccountSessionCoordinator : IAsyncDisposable
             // A generated session has a supervisor; the App observes it quietly.
             // This must happen for every settled generated status if no binding
             // is adopted yet, including the first lost-socket poll after launch.
-            if (status.ReconnectState == OnlineReconnectState.Reconnecting &&
+            if (status.ReconnectState == OnlineReconnectState.OnlineReconnectInProgress &&
                 status.DesktopSessionId == tokens.DesktopSessionId)
             { Publish(); return; }
             // An attach is needed when the connection generation changed without adoption, the
@@ -403,7 +403,7 @@ public sealed partial class AccountSessionCoordinator : IAsyncDisposable
                         $"attach reason={AttachReason(status, needsAttach, explicitRetry)} " +
                         $"generation={attachKey.Item2} native={status.ReconnectState}/{status.StatusCode}");
                     _attemptWork = RetryWork.Bootstrap;
-                    await PrepareAsync(OnlineIdentityIntent.Normal, generation, ct);
+                    await PrepareAsync(OnlineIdentityIntent.OnlineIdentityNormal, generation, ct);
                     // Re-read after PrepareAsync, because the tokens or connection generation may
                     // have changed while it ran.
                     _bootstrapAttempt = (_tokens!.DesktopSessionId, _native.ConnectionGeneration);
@@ -628,7 +628,7 @@ public sealed partial class AccountSessionCoordinator : IAsyncDisposable
         var challenge = await Current(_api!.ChallengeAsync("refresh", sessionId, null, token), generation, token);
         var proof = await Current(_native.ProveAsync(new DeviceProofRequest
         {
-            Purpose = DeviceProofPurpose.RefreshSession,
+            Purpose = DeviceProofPurpose.DeviceProofRefresh,
             ChallengeId = challenge.ChallengeId,
             Challenge = challenge.Challenge,
             DesktopSessionId = sessionId
@@ -686,7 +686,7 @@ public sealed partial class AccountSessionCoordinator : IAsyncDisposable
             generation, token);
         var proof = await Current(_native.ProveAsync(new DeviceProofRequest
         {
-            Purpose = DeviceProofPurpose.RefreshSession,
+            Purpose = DeviceProofPurpose.DeviceProofRefresh,
             ChallengeId = challenge.ChallengeId,
             Challenge = challenge.Challenge,
             DesktopSessionId = pending.DesktopSessionId
@@ -783,7 +783,7 @@ public sealed partial class AccountSessionCoordinator : IAsyncDisposable
             nonce, token), generation, token);
         var proof = await Current(_native.ProveAsync(new DeviceProofRequest
         {
-            Purpose = DeviceProofPurpose.AttachSession,
+            Purpose = DeviceProofPurpose.DeviceProofBootstrap,
             ChallengeId = challenge.ChallengeId,
             Challenge = challenge.Challenge,
             DesktopSessionId = tokens.DesktopSessionId
@@ -838,7 +838,7 @@ public sealed partial class AccountSessionCoordinator : IAsyncDisposable
         expected.DesktopSession == tokens.DesktopSessionId &&
         status.LicenseSessionId == expected.LicenseSession &&
         status.DeviceId == expected.Device && status.Subject == expected.Subject &&
-        (status.Connected || status.ReconnectState == OnlineReconnectState.Reconnecting) &&
+        (status.Connected || status.ReconnectState == OnlineReconnectState.OnlineReconnectInProgress) &&
         !IsEndedAuthority(status) &&
         status.StatusCode is not ("signed_out" or "identity_required" or "bootstrap_required");
 
@@ -1051,7 +1051,7 @@ public sealed partial class AccountSessionCoordinator : IAsyncDisposable
             // App still keeps its own in-flight get_status work and re-armed timers.
             // A verified recovery note keeps App maintenance enabled without asking
             // the waiting Native supervisor to schedule a generated retry.
-            if (HasSession && NativeStatus.ReconnectState != OnlineReconnectState.Recovering &&
+            if (HasSession && NativeStatus.ReconnectState != OnlineReconnectState.OnlineReconnectExhausted &&
                 Failure is AccountFailure.None or AccountFailure.Network or AccountFailure.ServiceUnavailable &&
                 _contextRetryAt is { } context) Include(context);
             // The authority verification is included only when no retry is scheduled, because a
@@ -1204,6 +1204,7 @@ public sealed partial class AccountSessionCoordinator : IAsyncDisposable
     public AccountOperation Operation { get; private set; }
     public bool IsInteractive => _loginGeneration == _generation;
     public bool IsSessionRestorePending => _restorePending;
+    public bool IsAutomaticRetryPending => _retryAt is not null;
     public AccountAbsence Absence => HasSession || _restorePending || IsBusy || IsInteractive ||
         Operation != AccountOperation.None ? AccountAbsence.Unknown : _absence;
     /// <summary>
@@ -1226,9 +1227,9 @@ public sealed partial class AccountSessionCoordinator : IAsyncDisposable
             if (DeviceAvailableAt > _time.GetUtcNow()) return AccountDisplayState.WaitingForDevice;
             // Controls may already disable, but an active reconnect is a Native fact.
             if (_retryAt is not null || HasSession &&
-                NativeStatus.ReconnectState == OnlineReconnectState.Reconnecting) return AccountDisplayState.Reconnecting;
+                NativeStatus.ReconnectState == OnlineReconnectState.OnlineReconnectInProgress) return AccountDisplayState.Reconnecting;
             if (_retryWork != RetryWork.None || _contextFailure || Failure == AccountFailure.SessionInUse ||
-                HasSession && NativeStatus.ReconnectState == OnlineReconnectState.Recovering)
+                HasSession && NativeStatus.ReconnectState == OnlineReconnectState.OnlineReconnectExhausted)
                 return AccountDisplayState.RetryAvailable;
             if (!HasSession) return AccountDisplayState.SignedOut;
             return NativeStatus.Connected ? AccountDisplayState.SignedIn : AccountDisplayState.Reconnecting;
@@ -1338,7 +1339,7 @@ public sealed partial class AccountSessionCoordinator : IAsyncDisposable
         code != "integrity_temporary" && code.StartsWith("integrity_", StringComparison.Ordinal);
     private static bool IsReattachableStop(OnlineLicenseStatusResult status) =>
         status.BackgroundReconnectSupported &&
-        status.ReconnectState == OnlineReconnectState.Recovering &&
+        status.ReconnectState == OnlineReconnectState.OnlineReconnectExhausted &&
         status.StatusCode != "bootstrap_required" &&
         !IsNativeTerminal(status.StatusCode);
     /// <summary>

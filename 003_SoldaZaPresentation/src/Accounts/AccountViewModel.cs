@@ -202,7 +202,7 @@ public sealed partial class AccountViewModel : ObservableObject
 
     [RelayCommand(CanExecute = nameof(CanRecover))]
     private Task RecoverAsync() => CanRecover
-        ? _session.LoginAsync(Loc.Instance.CurrentLanguage, OnlineIdentityIntent.RecoverAccount)
+        ? _session.LoginAsync(Loc.Instance.CurrentLanguage, OnlineIdentityIntent.OnlineIdentityBeginGuidedRecovery)
         : Task.CompletedTask;
 
     [RelayCommand(CanExecute = nameof(CanRetry))]
@@ -213,7 +213,7 @@ public sealed partial class AccountViewModel : ObservableObject
         // already see a state without it.
         _session.SetContextFailure(false);
         RetryRequested?.Invoke(this, EventArgs.Empty);
-        return _session.RetryAsync();
+        return _session.RetryAsync(CancellationToken.None);
     }
 
     public void RefreshDisplay() => OnChanged(this, EventArgs.Empty);

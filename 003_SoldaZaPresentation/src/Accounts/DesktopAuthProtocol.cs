@@ -92,4 +92,14 @@ public static class DesktopAuthProtocol
         return true;
     }
     internal static bool IsSecret(string? value) => value is { Length: 43 } && value.All(c => char.IsAsciiLetterOrDigit(c) || c is '-' or '_');
+
+    /// <summary>
+    /// Sends the UI language as Accept-Language so the service answers in it; a value that is not a
+    /// plain language tag (letters, digits and hyphens, at most 35 characters) is left out.
+    /// </summary>
+    public static void AddLanguage(System.Net.Http.Headers.HttpRequestHeaders headers, string locale)
+    {
+        if (locale.Length is > 0 and <= 35 && locale.All(c => char.IsAsciiLetterOrDigit(c) || c == '-'))
+            headers.AcceptLanguage.Add(new System.Net.Http.Headers.StringWithQualityHeaderValue(locale));
+    }
 }

@@ -53,7 +53,7 @@ public sealed class PipeOnlineLicenseGateway : IOnlineLicenseGateway, IOnlineSta
         timeout.CancelAfter(TimeSpan.FromSeconds(15));
         try
         {
-            if (!_client.IsConnected) await _client.ConnectAsync(token: timeout.Token).ConfigureAwait(false);
+            if (!_client.IsConnected) await _client.ConnectAsync(Timeout.InfiniteTimeSpan, timeout.Token).ConfigureAwait(false);
             return await send(timeout.Token).ConfigureAwait(false);
         }
         catch (OperationCanceledException) when (token.IsCancellationRequested) { throw; }

@@ -16,12 +16,12 @@ public static class AccessRecoveryDisplay
         var suffixes = new List<string>();
         // Only actions still awaiting recovery count, grouped by reason so targets sharing a
         // reason fold into one sentence; a null resource yields no groups.
-        foreach (var group in (resource?.Actions ?? []).Where(a => a.Outcome is ResourceProtectionOutcome.RecoveryPending).GroupBy(a => a.Reason))
+        foreach (var group in (resource?.Actions ?? []).Where(a => a.Outcome is ResourceProtectionOutcome.RestorePending).GroupBy(a => a.Reason))
         {
             var targets = string.Join(", ", group.Select(a => Loc.Instance[LocKeys.ForResourceProtectionTarget(a.Target)]));
             suffixes.Add(group.Key switch
             {
-                ResourceProtectionReason.JournalInvalid => Loc.Instance.Format("Freemium.RecoveryPending.Journal", targets),
+                ResourceProtectionReason.JournalUnavailable => Loc.Instance.Format("Freemium.RecoveryPending.Journal", targets),
                 ResourceProtectionReason.RestartRequired => Loc.Instance.Format("Freemium.RecoveryPending.Restart", targets),
                 var reason => Loc.Instance.Format("Freemium.RecoveryPending.Target", targets, Loc.Instance[LocKeys.ForResourceProtectionReason(reason)]),
             });
