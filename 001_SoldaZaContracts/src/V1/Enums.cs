@@ -116,6 +116,7 @@ public enum ErrorCode
     [OriginalName("ERROR_CODE_CONFLICT")] Conflict = 23,
     [OriginalName("ERROR_CODE_UNAVAILABLE")] Unavailable = 24,
     [OriginalName("ERROR_CODE_UNAUTHENTICATED")] Unauthenticated = 25,
+    [OriginalName("ERROR_CODE_CANCELLED")] Cancelled = 26,
 }
 
 public enum FeedbackComponent
