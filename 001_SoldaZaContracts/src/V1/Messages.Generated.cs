@@ -43163,6 +43163,13 @@ namespace SoldaZa.Contracts.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public MonitorStateResult(MonitorStateResult other) : this() {
+      enabled_ = other.enabled_;
+      health_ = other.health_;
+      sessions_ = other.sessions_.Clone();
+      activeSessionId_ = other.activeSessionId_;
+      watchedNames_ = other.watchedNames_.Clone();
+      watchedNameCapacity_ = other.watchedNameCapacity_;
+      gameBinding_ = other.gameBinding_ != null ? other.gameBinding_.Clone() : null;
       _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
     }
 
@@ -43170,6 +43177,88 @@ namespace SoldaZa.Contracts.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public MonitorStateResult Clone() {
       return new MonitorStateResult(this);
+    }
+
+    /// <summary>Field number for the "enabled" field.</summary>
+    public const int EnabledFieldNumber = 1;
+    private bool enabled_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool Enabled {
+      get { return enabled_; }
+      set {
+        enabled_ = value;
+      }
+    }
+
+    /// <summary>Field number for the "health" field.</summary>
+    public const int HealthFieldNumber = 2;
+    private global::SoldaZa.Contracts.V1.MonitorStoreHealth health_ = global::SoldaZa.Contracts.V1.MonitorStoreHealth.Unspecified;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public global::SoldaZa.Contracts.V1.MonitorStoreHealth Health {
+      get { return health_; }
+      set {
+        health_ = value;
+      }
+    }
+
+    /// <summary>Field number for the "sessions" field.</summary>
+    public const int SessionsFieldNumber = 3;
+    private static readonly pb::FieldCodec<global::SoldaZa.Contracts.V1.MonitorSessionInfo> _repeated_sessions_codec
+        = pb::FieldCodec.ForMessage(26, global::SoldaZa.Contracts.V1.MonitorSessionInfo.Parser);
+    private readonly pbc::RepeatedField<global::SoldaZa.Contracts.V1.MonitorSessionInfo> sessions_ = new pbc::RepeatedField<global::SoldaZa.Contracts.V1.MonitorSessionInfo>();
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public pbc::RepeatedField<global::SoldaZa.Contracts.V1.MonitorSessionInfo> Sessions {
+      get { return sessions_; }
+    }
+
+    /// <summary>Field number for the "active_session_id" field.</summary>
+    public const int ActiveSessionIdFieldNumber = 4;
+    private long activeSessionId_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public long ActiveSessionId {
+      get { return activeSessionId_; }
+      set {
+        activeSessionId_ = value;
+      }
+    }
+
+    /// <summary>Field number for the "watched_names" field.</summary>
+    public const int WatchedNamesFieldNumber = 5;
+    private static readonly pb::FieldCodec<string> _repeated_watchedNames_codec
+        = pb::FieldCodec.ForString(42);
+    private readonly pbc::RepeatedField<string> watchedNames_ = new pbc::RepeatedField<string>();
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public pbc::RepeatedField<string> WatchedNames {
+      get { return watchedNames_; }
+    }
+
+    /// <summary>Field number for the "watched_name_capacity" field.</summary>
+    public const int WatchedNameCapacityFieldNumber = 6;
+    private uint watchedNameCapacity_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public uint WatchedNameCapacity {
+      get { return watchedNameCapacity_; }
+      set {
+        watchedNameCapacity_ = value;
+      }
+    }
+
+    /// <summary>Field number for the "game_binding" field.</summary>
+    public const int GameBindingFieldNumber = 7;
+    private global::SoldaZa.Contracts.V1.MonitorGameBinding gameBinding_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public global::SoldaZa.Contracts.V1.MonitorGameBinding GameBinding {
+      get { return gameBinding_; }
+      set {
+        gameBinding_ = value;
+      }
     }
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -43187,6 +43276,13 @@ namespace SoldaZa.Contracts.V1 {
       if (ReferenceEquals(other, this)) {
         return true;
       }
+      if (Enabled != other.Enabled) return false;
+      if (Health != other.Health) return false;
+      if(!sessions_.Equals(other.sessions_)) return false;
+      if (ActiveSessionId != other.ActiveSessionId) return false;
+      if(!watchedNames_.Equals(other.watchedNames_)) return false;
+      if (WatchedNameCapacity != other.WatchedNameCapacity) return false;
+      if (!object.Equals(GameBinding, other.GameBinding)) return false;
       return Equals(_unknownFields, other._unknownFields);
     }
 
@@ -43194,6 +43290,13 @@ namespace SoldaZa.Contracts.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public override int GetHashCode() {
       int hash = 1;
+      if (Enabled != false) hash ^= Enabled.GetHashCode();
+      if (Health != global::SoldaZa.Contracts.V1.MonitorStoreHealth.Unspecified) hash ^= Health.GetHashCode();
+      hash ^= sessions_.GetHashCode();
+      if (ActiveSessionId != 0L) hash ^= ActiveSessionId.GetHashCode();
+      hash ^= watchedNames_.GetHashCode();
+      if (WatchedNameCapacity != 0) hash ^= WatchedNameCapacity.GetHashCode();
+      if (gameBinding_ != null) hash ^= GameBinding.GetHashCode();
       if (_unknownFields != null) {
         hash ^= _unknownFields.GetHashCode();
       }
@@ -43215,6 +43318,28 @@ namespace SoldaZa.Contracts.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
+      if (Enabled != false) {
+        output.WriteRawTag(8);
+        output.WriteBool(Enabled);
+      }
+      if (Health != global::SoldaZa.Contracts.V1.MonitorStoreHealth.Unspecified) {
+        output.WriteRawTag(16);
+        output.WriteEnum((int) Health);
+      }
+      sessions_.WriteTo(ref output, _repeated_sessions_codec);
+      if (ActiveSessionId != 0L) {
+        output.WriteRawTag(32);
+        output.WriteInt64(ActiveSessionId);
+      }
+      watchedNames_.WriteTo(ref output, _repeated_watchedNames_codec);
+      if (WatchedNameCapacity != 0) {
+        output.WriteRawTag(48);
+        output.WriteUInt32(WatchedNameCapacity);
+      }
+      if (gameBinding_ != null) {
+        output.WriteRawTag(58);
+        output.WriteMessage(GameBinding);
+      }
       if (_unknownFields != null) {
         _unknownFields.WriteTo(ref output);
       }
@@ -43224,6 +43349,23 @@ namespace SoldaZa.Contracts.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public int CalculateSize() {
       int size = 0;
+      if (Enabled != false) {
+        size += 1 + 1;
+      }
+      if (Health != global::SoldaZa.Contracts.V1.MonitorStoreHealth.Unspecified) {
+        size += 1 + pb::CodedOutputStream.ComputeEnumSize((int) Health);
+      }
+      size += sessions_.CalculateSize(_repeated_sessions_codec);
+      if (ActiveSessionId != 0L) {
+        size += 1 + pb::CodedOutputStream.ComputeInt64Size(ActiveSessionId);
+      }
+      size += watchedNames_.CalculateSize(_repeated_watchedNames_codec);
+      if (WatchedNameCapacity != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeUInt32Size(WatchedNameCapacity);
+      }
+      if (gameBinding_ != null) {
+        size += 1 + pb::CodedOutputStream.ComputeMessageSize(GameBinding);
+      }
       if (_unknownFields != null) {
         size += _unknownFields.CalculateSize();
       }
@@ -43235,6 +43377,26 @@ namespace SoldaZa.Contracts.V1 {
     public void MergeFrom(MonitorStateResult other) {
       if (other == null) {
         return;
+      }
+      if (other.Enabled != false) {
+        Enabled = other.Enabled;
+      }
+      if (other.Health != global::SoldaZa.Contracts.V1.MonitorStoreHealth.Unspecified) {
+        Health = other.Health;
+      }
+      sessions_.Add(other.sessions_);
+      if (other.ActiveSessionId != 0L) {
+        ActiveSessionId = other.ActiveSessionId;
+      }
+      watchedNames_.Add(other.watchedNames_);
+      if (other.WatchedNameCapacity != 0) {
+        WatchedNameCapacity = other.WatchedNameCapacity;
+      }
+      if (other.gameBinding_ != null) {
+        if (gameBinding_ == null) {
+          GameBinding = new global::SoldaZa.Contracts.V1.MonitorGameBinding();
+        }
+        GameBinding.MergeFrom(other.GameBinding);
       }
       _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
     }
@@ -43258,6 +43420,205 @@ namespace SoldaZa.Contracts.V1 {
           default:
             _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, ref input);
             break;
+          case 8: {
+            Enabled = input.ReadBool();
+            break;
+          }
+          case 16: {
+            Health = (global::SoldaZa.Contracts.V1.MonitorStoreHealth) input.ReadEnum();
+            break;
+          }
+          case 26: {
+            sessions_.AddEntriesFrom(ref input, _repeated_sessions_codec);
+            break;
+          }
+          case 32: {
+            ActiveSessionId = input.ReadInt64();
+            break;
+          }
+          case 42: {
+            watchedNames_.AddEntriesFrom(ref input, _repeated_watchedNames_codec);
+            break;
+          }
+          case 48: {
+            WatchedNameCapacity = input.ReadUInt32();
+            break;
+          }
+          case 58: {
+            if (gameBinding_ == null) {
+              GameBinding = new global::SoldaZa.Contracts.V1.MonitorGameBinding();
+            }
+            input.ReadMessage(GameBinding);
+            break;
+          }
+        }
+      }
+    }
+
+  }
+  [global::System.Diagnostics.DebuggerDisplayAttribute("{ToString(),nq}")]
+  public sealed partial class MonitorGameBinding : pb::IMessage<MonitorGameBinding>
+      , pb::IBufferMessage
+  {
+    private static readonly pb::MessageParser<MonitorGameBinding> _parser = new pb::MessageParser<MonitorGameBinding>(() => new MonitorGameBinding());
+    private pb::UnknownFieldSet _unknownFields;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public static pb::MessageParser<MonitorGameBinding> Parser { get { return _parser; } }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public static pbr::MessageDescriptor Descriptor {
+      get { return global::SoldaZa.Contracts.V1.ProcessOptimizerReflection.Descriptor.MessageTypes[375]; }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    pbr::MessageDescriptor pb::IMessage.Descriptor {
+      get { return Descriptor; }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public MonitorGameBinding() {
+      OnConstruction();
+    }
+
+    partial void OnConstruction();
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public MonitorGameBinding(MonitorGameBinding other) : this() {
+      target_ = other.target_ != null ? other.target_.Clone() : null;
+      _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public MonitorGameBinding Clone() {
+      return new MonitorGameBinding(this);
+    }
+
+    /// <summary>Field number for the "target" field.</summary>
+    public const int TargetFieldNumber = 1;
+    private global::SoldaZa.Contracts.V1.MonitorGameTarget target_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public global::SoldaZa.Contracts.V1.MonitorGameTarget Target {
+      get { return target_; }
+      set {
+        target_ = value;
+      }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override bool Equals(object other) {
+      return Equals(other as MonitorGameBinding);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool Equals(MonitorGameBinding other) {
+      if (ReferenceEquals(other, null)) {
+        return false;
+      }
+      if (ReferenceEquals(other, this)) {
+        return true;
+      }
+      if (!object.Equals(Target, other.Target)) return false;
+      return Equals(_unknownFields, other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override int GetHashCode() {
+      int hash = 1;
+      if (target_ != null) hash ^= Target.GetHashCode();
+      if (_unknownFields != null) {
+        hash ^= _unknownFields.GetHashCode();
+      }
+      return hash;
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public override string ToString() {
+      return pb::JsonFormatter.ToDiagnosticString(this);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void WriteTo(pb::CodedOutputStream output) {
+      output.WriteRawMessage(this);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    void pb::IBufferMessage.InternalWriteTo(ref pb::WriteContext output) {
+      if (target_ != null) {
+        output.WriteRawTag(10);
+        output.WriteMessage(Target);
+      }
+      if (_unknownFields != null) {
+        _unknownFields.WriteTo(ref output);
+      }
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public int CalculateSize() {
+      int size = 0;
+      if (target_ != null) {
+        size += 1 + pb::CodedOutputStream.ComputeMessageSize(Target);
+      }
+      if (_unknownFields != null) {
+        size += _unknownFields.CalculateSize();
+      }
+      return size;
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void MergeFrom(MonitorGameBinding other) {
+      if (other == null) {
+        return;
+      }
+      if (other.target_ != null) {
+        if (target_ == null) {
+          Target = new global::SoldaZa.Contracts.V1.MonitorGameTarget();
+        }
+        Target.MergeFrom(other.Target);
+      }
+      _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public void MergeFrom(pb::CodedInputStream input) {
+      input.ReadRawMessage(this);
+    }
+
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    void pb::IBufferMessage.InternalMergeFrom(ref pb::ParseContext input) {
+      uint tag;
+      while ((tag = input.ReadTag()) != 0) {
+      if ((tag & 7) == 4) {
+        // Abort on any end group tag.
+        return;
+      }
+      switch(tag) {
+          default:
+            _unknownFields = pb::UnknownFieldSet.MergeFieldFrom(_unknownFields, ref input);
+            break;
+          case 10: {
+            if (target_ == null) {
+              Target = new global::SoldaZa.Contracts.V1.MonitorGameTarget();
+            }
+            input.ReadMessage(Target);
+            break;
+          }
         }
       }
     }
@@ -43276,7 +43637,7 @@ namespace SoldaZa.Contracts.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public static pbr::MessageDescriptor Descriptor {
-      get { return global::SoldaZa.Contracts.V1.ProcessOptimizerReflection.Descriptor.MessageTypes[375]; }
+      get { return global::SoldaZa.Contracts.V1.ProcessOptimizerReflection.Descriptor.MessageTypes[376]; }
     }
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -43639,7 +44000,7 @@ namespace SoldaZa.Contracts.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public static pbr::MessageDescriptor Descriptor {
-      get { return global::SoldaZa.Contracts.V1.ProcessOptimizerReflection.Descriptor.MessageTypes[376]; }
+      get { return global::SoldaZa.Contracts.V1.ProcessOptimizerReflection.Descriptor.MessageTypes[377]; }
     }
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -43772,7 +44133,7 @@ namespace SoldaZa.Contracts.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public static pbr::MessageDescriptor Descriptor {
-      get { return global::SoldaZa.Contracts.V1.ProcessOptimizerReflection.Descriptor.MessageTypes[377]; }
+      get { return global::SoldaZa.Contracts.V1.ProcessOptimizerReflection.Descriptor.MessageTypes[378]; }
     }
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -43793,6 +44154,8 @@ namespace SoldaZa.Contracts.V1 {
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public MonitorGameTarget(MonitorGameTarget other) : this() {
       name_ = other.name_;
+      pid_ = other.pid_;
+      startTime_ = other.startTime_;
       _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
     }
 
@@ -43814,6 +44177,30 @@ namespace SoldaZa.Contracts.V1 {
       }
     }
 
+    /// <summary>Field number for the "pid" field.</summary>
+    public const int PidFieldNumber = 2;
+    private uint pid_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public uint Pid {
+      get { return pid_; }
+      set {
+        pid_ = value;
+      }
+    }
+
+    /// <summary>Field number for the "start_time" field.</summary>
+    public const int StartTimeFieldNumber = 3;
+    private long startTime_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public long StartTime {
+      get { return startTime_; }
+      set {
+        startTime_ = value;
+      }
+    }
+
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public override bool Equals(object other) {
@@ -43830,6 +44217,8 @@ namespace SoldaZa.Contracts.V1 {
         return true;
       }
       if (Name != other.Name) return false;
+      if (Pid != other.Pid) return false;
+      if (StartTime != other.StartTime) return false;
       return Equals(_unknownFields, other._unknownFields);
     }
 
@@ -43838,6 +44227,8 @@ namespace SoldaZa.Contracts.V1 {
     public override int GetHashCode() {
       int hash = 1;
       if (Name.Length != 0) hash ^= Name.GetHashCode();
+      if (Pid != 0) hash ^= Pid.GetHashCode();
+      if (StartTime != 0L) hash ^= StartTime.GetHashCode();
       if (_unknownFields != null) {
         hash ^= _unknownFields.GetHashCode();
       }
@@ -43863,6 +44254,14 @@ namespace SoldaZa.Contracts.V1 {
         output.WriteRawTag(10);
         output.WriteString(Name);
       }
+      if (Pid != 0) {
+        output.WriteRawTag(16);
+        output.WriteUInt32(Pid);
+      }
+      if (StartTime != 0L) {
+        output.WriteRawTag(24);
+        output.WriteInt64(StartTime);
+      }
       if (_unknownFields != null) {
         _unknownFields.WriteTo(ref output);
       }
@@ -43874,6 +44273,12 @@ namespace SoldaZa.Contracts.V1 {
       int size = 0;
       if (Name.Length != 0) {
         size += 1 + pb::CodedOutputStream.ComputeStringSize(Name);
+      }
+      if (Pid != 0) {
+        size += 1 + pb::CodedOutputStream.ComputeUInt32Size(Pid);
+      }
+      if (StartTime != 0L) {
+        size += 1 + pb::CodedOutputStream.ComputeInt64Size(StartTime);
       }
       if (_unknownFields != null) {
         size += _unknownFields.CalculateSize();
@@ -43889,6 +44294,12 @@ namespace SoldaZa.Contracts.V1 {
       }
       if (other.Name.Length != 0) {
         Name = other.Name;
+      }
+      if (other.Pid != 0) {
+        Pid = other.Pid;
+      }
+      if (other.StartTime != 0L) {
+        StartTime = other.StartTime;
       }
       _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
     }
@@ -43916,6 +44327,14 @@ namespace SoldaZa.Contracts.V1 {
             Name = input.ReadString();
             break;
           }
+          case 16: {
+            Pid = input.ReadUInt32();
+            break;
+          }
+          case 24: {
+            StartTime = input.ReadInt64();
+            break;
+          }
         }
       }
     }
@@ -43934,7 +44353,7 @@ namespace SoldaZa.Contracts.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public static pbr::MessageDescriptor Descriptor {
-      get { return global::SoldaZa.Contracts.V1.ProcessOptimizerReflection.Descriptor.MessageTypes[378]; }
+      get { return global::SoldaZa.Contracts.V1.ProcessOptimizerReflection.Descriptor.MessageTypes[379]; }
     }
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -44560,7 +44979,7 @@ namespace SoldaZa.Contracts.V1 {
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public static pbr::MessageDescriptor Descriptor {
-      get { return global::SoldaZa.Contracts.V1.ProcessOptimizerReflection.Descriptor.MessageTypes[379]; }
+      get { return global::SoldaZa.Contracts.V1.ProcessOptimizerReflection.Descriptor.MessageTypes[380]; }
     }
 
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]

@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using SoldaZa.Presentation.Localization;
-using SoldaZa.Presentation.Messaging;
 using SoldaZa.Presentation.Monitoring;
 
 namespace SoldaZa.Presentation.Monitoring;

@@ -165,10 +165,10 @@ public sealed class GameDetector
     /// network threshold is 8192 bytes per second and the CPU threshold is 5%.
     /// </summary>
     private static GameEvidence EvidenceOf(GameObservation observation) => new(
-        CoversScreen: observation.CoversScreen == true,
-        GameLibraryPath: GameDetectionPolicy.IsGameLibraryPath(observation.ImagePath),
-        NetworkActive: observation.UdpBytesPerSecond >= 8192,
-        CpuActive: observation.CpuPercent >= 5,
+        ForegroundCoversScreen: observation.CoversScreen == true,
+        InGameLibraryPath: GameDetectionPolicy.IsGameLibraryPath(observation.ImagePath),
+        SustainedUdp: observation.UdpBytesPerSecond >= 8192,
+        SustainedCpu: observation.CpuPercent >= 5,
         KnownNonGame: GameDetectionPolicy.IsKnownNonGame(observation.Name));
 
     private void ResetStreak()

@@ -39,7 +39,7 @@ internal static class MonitorFormat
         // None entries are dropped and duplicates collapse; a measured empty set shows the none
         // label, not Unknown.
         var labels = reasons
-            .Where(reason => reason != MonitorThrottleReason.None)
+            .Where(reason => reason != MonitorThrottleReason.Unspecified)
             .Distinct()
             .Select(reason => Loc.Instance[LocKeys.ForMonitorThrottleReason(reason)])
             .ToArray();

@@ -88,7 +88,7 @@ public sealed record ConfirmedNeighbor(
     bool GpuRival)
 {
     /// <summary>命中類別目錄。</summary>
-    public bool InCatalog => Category != SideAppCategory.NotACategory;
+    public bool InCatalog => Category != SideAppCategory.Unknown;
 
     public bool IsResourceRival => CpuRival || MemoryRival || GpuRival;
 }

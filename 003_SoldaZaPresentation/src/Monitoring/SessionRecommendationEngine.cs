@@ -120,7 +120,7 @@ public static class SessionRecommendationEngine
         // memory pressure; otherwise the biggest consumer is just how RAM is
         // spent and listing it would be noise on a healthy session.
         var hasMemoryPressure = report.Episodes.Any(
-            episode => episode.Code is AdvisoryCode.MemoryHighUsage or AdvisoryCode.MemoryPressureEvents);
+            episode => episode.Code is AdvisoryCode.MemoryPressure or AdvisoryCode.CommitNearLimit);
         if (!hasMemoryPressure)
         {
             return;

@@ -155,25 +155,25 @@ public sealed class SessionRetrospective
 
         return new SessionRetrospectiveReport(
             SampleCount: _sampleCount,
-            FirstUnixMs: _firstUnixMs,
-            LastUnixMs: _lastUnixMs,
+            FirstSampleUnixMs: _firstUnixMs,
+            LastSampleUnixMs: _lastUnixMs,
             TotalElapsedMs: _totalElapsedMs,
             MemoryTotalBytes: _memoryTotalBytes,
-            CpuUsage: SeriesStats(_cpuPercents),
-            MemoryUsage: SeriesStats(_memoryPercents),
-            CommitUsage: SeriesStats(_commitPercents),
-            Advisories: episodes,
-            AdvisoryCoverage: coverage,
+            Cpu: SeriesStats(_cpuPercents),
+            Memory: SeriesStats(_memoryPercents),
+            Commit: SeriesStats(_commitPercents),
+            Episodes: episodes,
+            Coverage: coverage,
             Processes: processes,
             NicRecvBytes: _nicRecvBytes,
             NicSendBytes: _nicSendBytes,
             NicMeasured: _nicMeasured,
             Thermal: new ThermalRetrospective(
-                PackageCelsius: SeriesStats(_packageCelsius),
+                Package: SeriesStats(_packageCelsius),
                 TjMaxCelsius: _thermalTjMaxCelsius > 0 ? _thermalTjMaxCelsius : null,
-                ThermalSamples: _thermalSamples,
+                MeasuredSamples: _thermalSamples,
                 ThrottledMs: _throttledMs,
-                Reasons: _throttleReasons));
+                ThrottleReasons: _throttleReasons));
     }
 
     private void ObserveSystemSeries(MonitorSystemSample system)
@@ -210,13 +210,13 @@ public sealed class SessionRetrospective
             return;
         }
 
-        if (MonitorMath.Celsius(system.CpuPackageCelsius) is { } packageCelsius)
+        if (MonitorMath.Celsius(system.CpuPackageCelsius, system.CpuThermalActive) is { } packageCelsius)
         {
             _packageCelsius.Add(packageCelsius);
             _thermalSamples++;
         }
 
-        if (MonitorMath.Celsius(system.CpuTjmaxCelsius) is { } tjMax)
+        if (MonitorMath.Celsius(system.CpuTjmaxCelsius, system.CpuThermalActive) is { } tjMax)
         {
             // Keeps the highest TjMax seen.
             _thermalTjMaxCelsius = Math.Max(_thermalTjMaxCelsius, tjMax);
@@ -405,7 +405,7 @@ public sealed class SessionRetrospective
                 Name: name,
                 Pid: pid,
                 StartTime: startTime,
-                Samples: _sampleCount,
+                SampleCount: _sampleCount,
                 AverageCpuPercent: average,
                 PeakSingleCorePercent: _hasWindow ? _peakSingleCorePercent : null,
                 PeakWorkingSetBytes: _peakWorkingSetBytes,

@@ -15,5 +15,5 @@ public interface ISpeedTestClient
     /// <summary>
     /// Progress is reported through the given reporter during the run.
     /// </summary>
-    Task<SpeedTestResult> RunAsync(IProgress<SpeedTestProgress> progress, CancellationToken cancellationToken);
+    Task<SpeedTestResult?> RunAsync(IProgress<SpeedTestProgress>? progress, CancellationToken cancellationToken);
 }

@@ -15,4 +15,4 @@ public sealed record SpeedTestResult(double DownloadMbps, double UploadMbps, lon
 /// <summary>
 /// Progress of the test: the current phase and, when known, the measured rate in Mbit/s.
 /// </summary>
-public sealed record SpeedTestProgress(SpeedTestPhase Phase, double? Mbps);
+public sealed record SpeedTestProgress(SpeedTestPhase Phase, double? Rate);

@@ -17,11 +17,11 @@ public static class SpeedTestMath
     {
         // Either rate may be null. Math.Max runs only when both are present, so a missing value
         // never counts as zero.
-        var average = SoldaZa.Presentation.Optimization.NetworkThroughputMath.MegabitsPerSecond(totalBytes, totalSeconds);
+        var average = NetworkThroughputMath.MegabitsPerSecond(totalBytes, totalSeconds);
         // A zero-byte tail is treated as having no window, not as a 0 Mbit/s window that could
         // only lose the comparison anyway.
         var window = tailBytes > 0
-            ? SoldaZa.Presentation.Optimization.NetworkThroughputMath.MegabitsPerSecond(tailBytes, tailSeconds)
+            ? NetworkThroughputMath.MegabitsPerSecond(tailBytes, tailSeconds)
             : null;
         // Example: an average of 80 and a window of 160 give 160. An average of null and a window
         // of 160 also give 160.
