@@ -1,5 +1,4 @@
 using System.Globalization;
-using SoldaZa.IpcClient.Grpc;
 using SoldaZa.Presentation.Localization;
 
 namespace SoldaZa.Presentation.Memory;

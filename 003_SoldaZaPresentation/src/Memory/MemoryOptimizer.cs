@@ -129,7 +129,7 @@ public sealed class MemoryOptimizer : IMemoryOptimizer
             }
             BrowserMemoryResult? browserResult = null;
             MemoryOptimizationResult? windowsResult = null;
-            bool browserScope = scope is MemoryScope.BrowserUntouched or MemoryScope.BrowserFrozen;
+            bool browserScope = scope is MemoryScope.Browser or MemoryScope.All;
             bool windowsScope = scope is MemoryScope.Windows or MemoryScope.All;
             // Automatic mode alternates: one cycle discards browser tabs, and trimming waits for
             // the next sample so the discard's effect is measured first.

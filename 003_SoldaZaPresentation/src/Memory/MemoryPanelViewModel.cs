@@ -22,7 +22,7 @@ public sealed partial class MemoryPanelViewModel : ObservableObject {
     public void AttachTelemetry(DesktopTelemetryState state) => _sharedTelemetry = state;
     public void RefreshSharedTelemetry(DesktopTelemetrySnapshot snapshot) {
         if (!_cardVisible) return;
-        if (snapshot[WidgetMetric.MemoryUsage].State == MetricState.Available
+        if (snapshot[WidgetMetric.MemoryUsage].State == MetricState.Fresh
             && snapshot.Service?.Memory is { } measured) {
             // The service's monotonic stamp deduplicates snapshots: the same measurement delivered
             // twice is accepted only once.
@@ -284,7 +284,7 @@ public sealed partial class MemoryPanelViewModel : ObservableObject {
             if (!WindowsEnabled && !BrowserEnabled) {
                 outcome = new("DISABLED", null, null, null, null); Show(outcome); return;
             }
-            var scope = WindowsEnabled ? BrowserEnabled ? MemoryScope.Both : MemoryScope.WindowsProcesses : MemoryScope.Browser;
+            var scope = WindowsEnabled ? BrowserEnabled ? MemoryScope.All : MemoryScope.Windows : MemoryScope.Browser;
             outcome = await _optimizer.OptimizeMemory(scope, trigger, Context(trigger == MemoryTrigger.Automatic), token).ConfigureAwait(true);
             Show(outcome, trigger == MemoryTrigger.Manual);
         } catch (OperationCanceledException) { outcome = new("CANCELLED", null, null, null, null); Show(outcome); }
