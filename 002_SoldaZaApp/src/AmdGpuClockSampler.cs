@@ -130,17 +130,13 @@ public sealed class AmdGpuClockSampler : IGpuClockSampler, IAsyncDisposable
 
             return new GpuClockInfo(
                 ModelName: _modelName,
-                CoreClockMhz: reading.Core,
-                CoreBaseClockMhz: null,
-                MemoryClockMhz: reading.Memory,
-                MemoryBaseClockMhz: null,
-                Power: null,
-                FanPercent: null,
-                Temperature: reading.TemperatureCelsius,
+                CoreMhz: reading.Core,
+                CoreMaxMhz: null,
+                MemoryMhz: reading.Memory,
+                MemoryMaxMhz: null,
+                TemperatureCelsius: reading.TemperatureCelsius,
                 Throttle: reading.Throttle,
-                Utilization: reading.UtilizationPercent,
-                FanSpeedRpm: null,
-                OpenCapOfTempPercent: null);
+                UtilizationPercent: reading.UtilizationPercent);
         }
     }
 

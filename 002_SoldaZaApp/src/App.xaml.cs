@@ -9,21 +9,14 @@ using System.Windows;
 using System.Windows.Threading;
 using SoldaZa.Presentation;
 using SoldaZa.Presentation.Boost;
-using SoldaZa.Presentation.Commands;
 using SoldaZa.Presentation.Localization;
 using SoldaZa.Presentation.Licensing;
-using SoldaZa.Presentation.Subscription;
-using SoldaZa.Presentation.Support;
 using SoldaZa.Presentation.Tweaks;
-using SoldaZa.Presentation.Update;
 using SoldaZa.Presentation.Widget;
 using SoldaZa.App.AssistantDemo;
-using SoldaZa.App.Benchmark;
 using SoldaZa.App.BoostWorkshop;
 using SoldaZa.App.Commands;
-using SoldaZa.App.Diagnostics;
 using SoldaZa.App.Startup;
-using SoldaZa.App.Update;
 using SoldaZa.App.Widget;
 
 namespace SoldaZa.App

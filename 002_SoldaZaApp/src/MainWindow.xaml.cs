@@ -956,7 +956,7 @@ public partial class MainWindow : Window {
                 }
                 _minimizeTarget = target;
             }
-            if (_minimizeTarget == MinimizeTarget.Tray) {
+            if (_minimizeTarget == MinimizeTarget.SystemTray) {
                 HideToTray();
             } else {
                 WindowState = WindowState.Minimized;

@@ -31,7 +31,7 @@ public partial class MinimizeChoiceDialog : Window
 
     private void OnTaskbarClick(object sender, RoutedEventArgs e) => Select(MinimizeTarget.Taskbar);
 
-    private void OnTrayClick(object sender, RoutedEventArgs e) => Select(MinimizeTarget.Tray);
+    private void OnTrayClick(object sender, RoutedEventArgs e) => Select(MinimizeTarget.SystemTray);
 
     private void Select(MinimizeTarget target)
     {
