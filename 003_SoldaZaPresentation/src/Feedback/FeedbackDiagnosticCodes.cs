@@ -35,20 +35,20 @@ public static class FeedbackDiagnosticCodes
     };
     public static FeedbackDiagnosticCode? FromUltra(UltraBoostReason reason) => reason switch
     {
-        UltraBoostReason.UnknownSchema => FeedbackDiagnosticCode.UltraUnknownSchema,
-        UltraBoostReason.DiscoveryIncomplete => FeedbackDiagnosticCode.UltraDiscoveryIncomplete,
-        UltraBoostReason.AmbiguousAccount => FeedbackDiagnosticCode.UltraAmbiguousAccount,
-        UltraBoostReason.FileUnavailable => FeedbackDiagnosticCode.UltraFileUnavailable,
-        UltraBoostReason.NoResolution => FeedbackDiagnosticCode.UltraNoResolution,
-        UltraBoostReason.ProviderUnavailable => FeedbackDiagnosticCode.UltraProviderUnavailable,
-        UltraBoostReason.ProviderConflict => FeedbackDiagnosticCode.UltraProviderConflict,
-        UltraBoostReason.ProviderTimeout => FeedbackDiagnosticCode.UltraProviderTimeout,
-        UltraBoostReason.ProviderCrashed => FeedbackDiagnosticCode.UltraProviderCrashed,
-        UltraBoostReason.JournalUnavailable => FeedbackDiagnosticCode.UltraJournalUnavailable,
-        UltraBoostReason.ReadbackMismatch => FeedbackDiagnosticCode.UltraReadbackMismatch,
-        UltraBoostReason.AtomicWriteUnavailable => FeedbackDiagnosticCode.UltraAtomicWriteUnavailable,
-        UltraBoostReason.OutputResolution => FeedbackDiagnosticCode.UltraOutputResolution,
-        UltraBoostReason.InternalError => FeedbackDiagnosticCode.UltraInternalError,
+        UltraBoostReason.UltraReasonUnknownSchema => FeedbackDiagnosticCode.UltraUnknownSchema,
+        UltraBoostReason.UltraReasonDiscoveryIncomplete => FeedbackDiagnosticCode.UltraDiscoveryIncomplete,
+        UltraBoostReason.UltraReasonAmbiguousAccount => FeedbackDiagnosticCode.UltraAmbiguousAccount,
+        UltraBoostReason.UltraReasonFileUnavailable => FeedbackDiagnosticCode.UltraFileUnavailable,
+        UltraBoostReason.UltraReasonNoResolution => FeedbackDiagnosticCode.UltraNoResolution,
+        UltraBoostReason.UltraReasonProviderUnavailable => FeedbackDiagnosticCode.UltraProviderUnavailable,
+        UltraBoostReason.UltraReasonProviderConflict => FeedbackDiagnosticCode.UltraProviderConflict,
+        UltraBoostReason.UltraReasonProviderTimeout => FeedbackDiagnosticCode.UltraProviderTimeout,
+        UltraBoostReason.UltraReasonProviderCrashed => FeedbackDiagnosticCode.UltraProviderCrashed,
+        UltraBoostReason.UltraReasonJournalUnavailable => FeedbackDiagnosticCode.UltraJournalUnavailable,
+        UltraBoostReason.UltraReasonReadbackMismatch => FeedbackDiagnosticCode.UltraReadbackMismatch,
+        UltraBoostReason.UltraReasonAtomicWriteUnavailable => FeedbackDiagnosticCode.UltraAtomicWriteUnavailable,
+        UltraBoostReason.UltraReasonOutputResolution => FeedbackDiagnosticCode.UltraOutputResolution,
+        UltraBoostReason.UltraReasonInternalError => FeedbackDiagnosticCode.UltraInternalError,
         _ => null
     };
     /// <summary>
@@ -68,12 +68,12 @@ public static class FeedbackDiagnosticCodes
     /// UltraRestoreJournalUnavailable.
     /// </summary>
     internal static bool IsUltra(FeedbackDiagnosticCode code)
-        => code is >= FeedbackDiagnosticCode.UltraUnknownSchema and <= FeedbackDiagnosticCode.UltraRestoreJournalUnavailable;
+        => code is >= FeedbackDiagnosticCode.UltraUnknownSchema and <= FeedbackDiagnosticCode.UltraInternalError;
     /// <summary>
     /// Every member declared at or after GpuEligible counts as a GPU code, so new non-GPU codes
     /// must be placed before it.
     /// </summary>
-    internal static bool IsGpu(FeedbackDiagnosticCode code) => code >= FeedbackDiagnosticCode.GpuEligible;
+    internal static bool IsGpu(FeedbackDiagnosticCode code) => code >= FeedbackDiagnosticCode.GpuRestorePending;
     public static IReadOnlyList<FeedbackDiagnosticCode> FromGpu(
         GpuCalibrationState? calibration,
         bool overclockRestorePending)
@@ -89,7 +89,7 @@ public static class FeedbackDiagnosticCodes
         // non-empty unsupported reason.
         if (capabilities is
             {
-                Provider: GpuTuningProvider.AmdOcLib or GpuTuningProvider.AmdOverdrive,
+                Provider: GpuTuningProvider.AmdAdlx,
                 Eligibility: GpuCalibrationEligibility.Unsupported
             } || capabilities?.UnsupportedReason.Length > 0)
             codes.Add(FeedbackDiagnosticCode.GpuAmdUnavailable);
@@ -107,7 +107,7 @@ public static class FeedbackDiagnosticCodes
     internal static bool Fits(FeedbackDiagnosticCode code, FeedbackEventCode eventCode, FeedbackComponent component)
         => Enum.IsDefined(code) && (IsUltra(code) || IsGpu(code)
             ? eventCode is FeedbackEventCode.NativeError && component is FeedbackComponent.Service
-            : eventCode is FeedbackEventCode.NativeError or FeedbackEventCode.UltraUnavailable);
+            : eventCode is FeedbackEventCode.NativeError or FeedbackEventCode.IpcError);
     /// <summary>
     /// Strips the "Ultra" or "Gpu" prefix before adding a family prefix, so UltraNoResolution
     /// becomes "ultra." plus the wire form of "NoResolution".

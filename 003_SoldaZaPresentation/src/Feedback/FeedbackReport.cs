@@ -17,7 +17,7 @@ public sealed partial record FeedbackReport(
     public string Type => IsAutomatic ? "automatic" : "manual";
 
     [JsonIgnore]
-    public string Severity => EventCode is FeedbackEventCode.AppCrashed or FeedbackEventCode.IpcWarning
+    public string Severity => EventCode is FeedbackEventCode.NativeWarning or FeedbackEventCode.IpcWarning
         ? "warning" : "error";
 
     public static FeedbackReport Manual(

@@ -58,7 +58,7 @@ public sealed class GameTelemetryApi : IGameTelemetryApi, IDisposable
             accessToken.Any(char.IsWhiteSpace))
         {
             return Task.FromResult(new GameTelemetryDeliveryResult(
-                GameTelemetryDelivery.AuthCleared));
+                GameTelemetryDelivery.AuthRequired));
         }
         return PostAsync("/api/v1/game-telemetry", accessToken, null, batch, token);
     }
@@ -71,7 +71,7 @@ public sealed class GameTelemetryApi : IGameTelemetryApi, IDisposable
         return IsInstallId(installId)
             ? PostAsync("/api/v1/game-telemetry/guest", null, installId, batch, token)
             : Task.FromResult(new GameTelemetryDeliveryResult(
-                GameTelemetryDelivery.GuestRejected));
+                GameTelemetryDelivery.Rejected));
     }
 
     /// <summary>
@@ -98,7 +98,7 @@ public sealed class GameTelemetryApi : IGameTelemetryApi, IDisposable
         }
         catch (ArgumentException)
         {
-            return new GameTelemetryDeliveryResult(GameTelemetryDelivery.InvalidRequest);
+            return new GameTelemetryDeliveryResult(GameTelemetryDelivery.Rejected);
         }
         using var linked = CancellationTokenSource.CreateLinkedTokenSource(token);
         linked.CancelAfter(TimeSpan.FromSeconds(15));
@@ -132,13 +132,13 @@ public sealed class GameTelemetryApi : IGameTelemetryApi, IDisposable
                 linked.Token).ConfigureAwait(false);
         }
         catch (HttpRequestException error) when (error.HttpRequestError is
-            HttpRequestError.ConnectionError or HttpRequestError.Timeout)
+            HttpRequestError.ConnectionError or HttpRequestError.NameResolutionError)
         {
-            return new GameTelemetryDeliveryResult(GameTelemetryDelivery.Network);
+            return new GameTelemetryDeliveryResult(GameTelemetryDelivery.Transient);
         }
         catch (OperationCanceledException) when (!token.IsCancellationRequested)
         {
-            return new GameTelemetryDeliveryResult(GameTelemetryDelivery.Network);
+            return new GameTelemetryDeliveryResult(GameTelemetryDelivery.Transient);
         }
         catch (OperationCanceledException)
         {
@@ -146,7 +146,7 @@ public sealed class GameTelemetryApi : IGameTelemetryApi, IDisposable
         }
         catch (Exception) when (!token.IsCancellationRequested)
         {
-            return new GameTelemetryDeliveryResult(GameTelemetryDelivery.Unknown);
+            return new GameTelemetryDeliveryResult(GameTelemetryDelivery.Transient);
         }
 
         using (response)
@@ -157,7 +157,7 @@ public sealed class GameTelemetryApi : IGameTelemetryApi, IDisposable
             // A declared length over the limit is rejected before any of the body is read.
             if (response.Content.Headers.ContentLength > ResponseLimit)
             {
-                return new GameTelemetryDeliveryResult(GameTelemetryDelivery.ServiceError);
+                return new GameTelemetryDeliveryResult(GameTelemetryDelivery.Unavailable);
             }
             byte[] raw;
             try
@@ -167,7 +167,7 @@ public sealed class GameTelemetryApi : IGameTelemetryApi, IDisposable
             }
             catch (OperationCanceledException) when (!token.IsCancellationRequested)
             {
-                return new GameTelemetryDeliveryResult(GameTelemetryDelivery.Network);
+                return new GameTelemetryDeliveryResult(GameTelemetryDelivery.Transient);
             }
             catch (OperationCanceledException)
             {
@@ -175,7 +175,7 @@ public sealed class GameTelemetryApi : IGameTelemetryApi, IDisposable
             }
             catch (Exception) when (!token.IsCancellationRequested)
             {
-                return new GameTelemetryDeliveryResult(GameTelemetryDelivery.Unknown);
+                return new GameTelemetryDeliveryResult(GameTelemetryDelivery.Transient);
             }
             GameTelemetryDelivery? delivery = null;
             if (raw.Length <= ResponseLimit)
@@ -196,15 +196,15 @@ public sealed class GameTelemetryApi : IGameTelemetryApi, IDisposable
                         // below.
                         delivery = (int)response.StatusCode switch
                         {
-                            200 when result == "recorded" => GameTelemetryDelivery.Recorded,
+                            200 when result == "recorded" => GameTelemetryDelivery.Accepted,
                             429 when result == "rate_limited" => GameTelemetryDelivery.RateLimited,
                             (401 or 419 or 428) when
                                 result is "invalid_request" or "authentication_failed" or
                                     "origin_forbidden" or "authentication_unavailable"
-                                => GameTelemetryDelivery.AuthCleared,
-                            403 when result == "origin_forbidden" => GameTelemetryDelivery.AuthCleared,
+                                => GameTelemetryDelivery.AuthRequired,
+                            403 when result == "origin_forbidden" => GameTelemetryDelivery.AuthRequired,
                             403 when result is "missing_origin" or "csrf_failed" =>
-                                GameTelemetryDelivery.ServiceError,
+                                GameTelemetryDelivery.Unavailable,
                             _ => null,
                         };
                     }
@@ -221,9 +221,9 @@ public sealed class GameTelemetryApi : IGameTelemetryApi, IDisposable
                     HttpStatusCode.TooManyRequests => GameTelemetryDelivery.RateLimited,
                     HttpStatusCode.Unauthorized or HttpStatusCode.Forbidden or
                         (HttpStatusCode)419 or (HttpStatusCode)428
-                        => GameTelemetryDelivery.AuthCleared,
-                    >= HttpStatusCode.InternalServerError => GameTelemetryDelivery.ServiceError,
-                    _ => GameTelemetryDelivery.Unknown,
+                        => GameTelemetryDelivery.AuthRequired,
+                    >= HttpStatusCode.InternalServerError => GameTelemetryDelivery.Unavailable,
+                    _ => GameTelemetryDelivery.Transient,
                 }),
                 retryAfter);
         }
