@@ -16,6 +16,7 @@ using SoldaZa.Presentation.Boost;
 using SoldaZa.Presentation.Monitoring;
 using SoldaZa.Presentation.Network;
 using SoldaZa.Presentation.GameTelemetry;
+using SoldaZa.Presentation.ViewModels;
 using SoldaZa.Presentation.Accounts;
 using SoldaZa.Presentation.Assistant;
 using SoldaZa.Presentation.Licensing;

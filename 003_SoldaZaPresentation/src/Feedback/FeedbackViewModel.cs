@@ -98,7 +98,7 @@ public sealed class FeedbackViewModel : ObservableObject, IDisposable
         await Coordinator.SubmitManualAsync(Category, Message).ConfigureAwait(true);
         // Only a success or duplicate clears the text, so the user keeps the message after any
         // other outcome.
-        if (Coordinator.Submission is FeedbackSubmission.Success or FeedbackSubmission.Duplicate)
+        if (Coordinator.Submission is FeedbackSubmission.Sent)
             Message = string.Empty;
         Publish();
     }

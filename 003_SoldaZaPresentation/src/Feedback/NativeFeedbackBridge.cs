@@ -154,8 +154,8 @@ public sealed class NativeFeedbackBridge : IDisposable
             {
                 var code = record.EventCode switch
                 {
-                    V1.FeedbackEventCode.Warning when record.Severity == V1.FeedbackSeverity.Warning => FeedbackEventCode.NativeWarning,
-                    V1.FeedbackEventCode.Error when record.Severity == V1.FeedbackSeverity.Error => FeedbackEventCode.NativeError,
+                    V1.FeedbackEventCode.NativeWarning when record.Severity == V1.FeedbackSeverity.Warning => FeedbackEventCode.NativeWarning,
+                    V1.FeedbackEventCode.NativeError when record.Severity == V1.FeedbackSeverity.Error => FeedbackEventCode.NativeError,
                     _ => (FeedbackEventCode?)null
                 };
                 var component = record.Component switch
@@ -188,7 +188,7 @@ public sealed class NativeFeedbackBridge : IDisposable
                 + (result.Events.Count == PageSize ? DrainGap : ReadInterval);
         }
         catch (SoldaZaServiceException error) when (
-            error.Code is ErrorCode.UnsupportedProtocol or ErrorCode.OperationUnavailable)
+            error.Code is ErrorCode.ProtocolMismatch or ErrorCode.Unsupported)
         {
             // Reads stop for this connection generation and resume only after a reconnect.
             _unsupported = generation;

@@ -32,7 +32,7 @@ public sealed record GameTelemetryOwner(
         // Guest needs a finished restore that positively found no account; a null coordinator or
         // an unrequested restore stays Restoring.
         var guest = account != null && restoreRequested &&
-            account.Absence is AccountAbsence.SignedOut or AccountAbsence.NoAccount;
+            account.Absence is AccountAbsence.LoggedOut or AccountAbsence.NoAccount;
         return guest ? Guest : Restoring;
     }
 }
@@ -104,7 +104,7 @@ public sealed class GameTelemetryCoordinator : IAsyncDisposable
 
     /// <summary>The service reports that guest storage failed.</summary>
     public bool GuestStorageFailed => Guest && Ready && Enabled &&
-        State.GuestFailure == GameTelemetryFailure.GuestStorage;
+        State.GuestFailure == GameTelemetryFailure.Storage;
 
     /// <summary>Guest state is authoritative but no usable guest context exists.</summary>
     public bool GuestUnavailable => Guest && Ready && Enabled && _guest is null && !GuestStorageFailed;
@@ -393,7 +393,7 @@ public sealed class GameTelemetryCoordinator : IAsyncDisposable
                         Accept(state);
                     }
                     catch (SoldaZaServiceException exception) when (
-                        exception.Code is ErrorCode.TargetGone or ErrorCode.NotImplemented)
+                        exception.Code is ErrorCode.ProcessNotFound or ErrorCode.Unsupported)
                     {
                         LocalFailure = "Collector";
                         Publish();
@@ -461,7 +461,7 @@ public sealed class GameTelemetryCoordinator : IAsyncDisposable
                     // One offline or outdated extension instance never starves
                     // another install or an authenticated account.
                     if (guest != null &&
-                        result.Delivery is GameTelemetryDelivery.AuthRequired or GameTelemetryDelivery.ExtensionOutdated)
+                        result.Delivery is GameTelemetryDelivery.AuthRequired or GameTelemetryDelivery.Unavailable)
                     {
                         // The guest batch is not completed, so it stays pending in the service
                         // until the origin rests an hour.

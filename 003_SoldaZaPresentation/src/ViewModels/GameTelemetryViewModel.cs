@@ -21,9 +21,8 @@ public sealed class GameTelemetryViewModel : ObservableObject
     /// </summary>
     private GameTelemetryFailure VisibleFailure => Coordinator.Guest &&
         Coordinator.State.Failure is GameTelemetryFailure.AuthRequired
-            or GameTelemetryFailure.RateLimited
-            or GameTelemetryFailure.Offline
-            or GameTelemetryFailure.ServerError
+            or GameTelemetryFailure.Unavailable
+            or GameTelemetryFailure.RetryExhausted
         ? GameTelemetryFailure.None
         : Coordinator.State.Failure;
 
@@ -38,7 +37,7 @@ public sealed class GameTelemetryViewModel : ObservableObject
                 : VisibleFailure != GameTelemetryFailure.None
                     ? VisibleFailure.ToString()
                     : Coordinator.GuestStorageFailed
-                        ? nameof(GameTelemetryFailure.GuestStorage)
+                        ? nameof(GameTelemetryFailure.Storage)
                     : string.Empty;
             return code.Length > 0 ? Loc.Instance["GameTelemetry.Status." + code] : string.Empty;
         }
@@ -60,7 +59,7 @@ public sealed class GameTelemetryViewModel : ObservableObject
                         : Coordinator.Restoring
                             ? "Restoring"
                         : Coordinator.GuestStorageFailed
-                            ? nameof(GameTelemetryFailure.GuestStorage)
+                            ? nameof(GameTelemetryFailure.Storage)
                         : Coordinator.GuestUnavailable
                             ? nameof(GameTelemetryCollectionStatus.Unavailable)
                             : VisibleFailure != GameTelemetryFailure.None
