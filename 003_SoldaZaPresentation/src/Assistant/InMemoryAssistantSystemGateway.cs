@@ -124,7 +124,7 @@ public sealed class InMemoryAssistantSystemGateway : IAssistantSystemGateway
     public Task DeleteRuleAsync(string ruleId, CancellationToken cancellationToken)
     {
         Calls.Add($"DeleteRule {ruleId}");
-        // Deleting an unknown id throws RuleNotFound instead of doing nothing.
+        // Deleting an unknown id throws InvalidArgument instead of doing nothing.
         if (_rules.RemoveAll(rule => rule.RuleId == ruleId) == 0)
             throw Error(ErrorCode.InvalidArgument);
         return Task.CompletedTask;
