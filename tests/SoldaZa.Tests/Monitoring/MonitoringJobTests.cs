@@ -6,32 +6,23 @@ using SoldaZa.Contracts.V1;
 using SoldaZa.IpcClient;
 using SoldaZa.Presentation.Licensing;
 using SoldaZa.Presentation.Monitoring;
-using SoldaZa.Service;
 
 namespace SoldaZa.Tests.Monitoring;
 
 /// <summary>Jobs 10 and 11: the Monitoring page's view model over the pipe gateway and the service stand-in.</summary>
 public sealed class MonitoringJobTests : IAsyncLifetime
 {
-    private readonly CancellationTokenSource _stop = new();
-    private readonly string _pipeName = "SoldaZa.Tests." + Guid.NewGuid().ToString("N");
     private readonly TestHost _host = new() { CanUseRealtimeBoost = true };
-    private Task _service = Task.CompletedTask;
+    private StandInConnection _service = null!;
     private SoldaZaPipeClient _client = null!;
 
-    public Task InitializeAsync()
+    public async Task InitializeAsync()
     {
-        _service = ServiceStandIn.RunAsync(_pipeName, _stop.Token);
-        _client = new SoldaZaPipeClient(_pipeName);
-        return Task.CompletedTask;
+        _service = await StandInConnection.StartAsync();
+        _client = _service.Client;
     }
 
-    public async Task DisposeAsync()
-    {
-        await _client.DisposeAsync();
-        _stop.Cancel();
-        await _service;
-    }
+    public Task DisposeAsync() => _service.DisposeAsync().AsTask();
 
     private MonitorViewModel Monitor(IAiChatClient? ai = null, ISpeedTestClient? speed = null) =>
         new(new PipeMonitorGateway(_client, TimeSpan.FromSeconds(10)), _host, speed, ai, _host);

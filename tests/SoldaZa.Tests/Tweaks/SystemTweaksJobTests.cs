@@ -1,7 +1,6 @@
 using SoldaZa.Contracts.V1;
 using SoldaZa.IpcClient;
 using SoldaZa.Presentation.Tweaks;
-using SoldaZa.Service;
 
 namespace SoldaZa.Tests.Tweaks;
 
@@ -11,25 +10,20 @@ namespace SoldaZa.Tests.Tweaks;
 /// </summary>
 public sealed class SystemTweaksJobTests : IAsyncLifetime
 {
-    readonly CancellationTokenSource _stop = new();
-    readonly string _pipeName = "SoldaZa.Tests." + Guid.NewGuid().ToString("N");
     readonly string _folder = Directory.CreateTempSubdirectory("tweaks-").FullName;
     readonly MemoryTweakStore _store = new();
-    Task _service = Task.CompletedTask;
+    StandInConnection _service = null!;
     SoldaZaPipeClient _client = null!;
 
-    public Task InitializeAsync()
+    public async Task InitializeAsync()
     {
-        _service = ServiceStandIn.RunAsync(_pipeName, _stop.Token);
-        _client = new SoldaZaPipeClient(_pipeName);
-        return Task.CompletedTask;
+        _service = await StandInConnection.StartAsync();
+        _client = _service.Client;
     }
 
     public async Task DisposeAsync()
     {
-        await _client.DisposeAsync();
-        _stop.Cancel();
-        await _service;
+        await _service.DisposeAsync();
         Directory.Delete(_folder, recursive: true);
     }
 
