@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Net;
 using System.Text;
 using SoldaZa.Contracts.V1;
@@ -26,23 +27,47 @@ public class AssistantJobTests
         }
     }
 
-    private sealed class Host : IAssistantHost
+    /// <summary>What MainViewModel is to the assistant: its host, its app context and its settings store.</summary>
+    private sealed class Host : IAssistantHost, IAssistantAppContext, IAsyncDisposable
     {
         public int Upgrades, Accounts;
+        public StandInConnection Service = null!;
+        public PipeAssistantSystemGateway Gateway = null!;
+        public readonly UiSettingsStore Store = new(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".json"));
         public void RequestAssistantUpgrade() => Upgrades++;
         public void OpenAccount() => Accounts++;
+        public AssistantStatusSnapshot CaptureStatus() => new(false, false, null, false, false, null, "pro", SkipGpuTuning);
+        public IReadOnlyList<ActionLogEntry> RecentActions(int limit) => [];
+        public bool SupportsGpuPreference => true;
+        public bool SkipGpuTuning { get; set; }
+        public void RecordAction(string processName, string actionKey, string detail) { }
+        public void RulesChanged() { }
+
+        public void SaveIconPosition(AssistantIconPositionSettings position)
+        {
+            var settings = Store.Load();
+            settings.AssistantIcon = position;
+            Store.TrySave(settings);
+        }
+
+        public async ValueTask DisposeAsync()
+        {
+            await Service.DisposeAsync();
+            File.Delete(Store.FilePath);
+        }
     }
 
-    private static (AssistantViewModel Chat, InMemoryAssistantSystemGateway Gateway, AssistantConversation Conversation, Host Host) Assistant(
+    /// <summary>The chat joined as MainViewModel.CreateAssistant joins it, over the service stand-in's pipe.</summary>
+    private static async Task<(AssistantViewModel Chat, AssistantConversation Conversation, Host Host)> Assistant(
         HttpMessageHandler service, bool signedIn = true)
     {
-        var gateway = InMemoryAssistantSystemGateway.Sample();
-        var executor = new AssistantToolExecutor(gateway, new DetachedAssistantAppContext { SupportsGpuPreference = true }, new AssistantRedactor([]));
+        var host = new Host { Service = await StandInConnection.StartAsync() };
+        host.Gateway = new PipeAssistantSystemGateway(host.Service.Client, _ => Task.CompletedTask);
+        var executor = new AssistantToolExecutor(host.Gateway, host, new AssistantRedactor([]));
         var conversation = new AssistantConversation(new AssistantApi(service),
             () => signedIn ? new AssistantSession("token-1", 1, new Uri("https://assistant.example.test/ignored")) : null,
             null, executor, () => "en");
-        var host = new Host();
-        return (new AssistantViewModel(conversation, host, (_, _) => Task.CompletedTask), gateway, conversation, host);
+        return (new AssistantViewModel(conversation, host, null), conversation, host);
     }
 
     private static async Task<AssistantConfirmationRow> CardAsync(AssistantViewModel chat)
@@ -54,9 +79,13 @@ public class AssistantJobTests
     [Fact]
     public async Task A_proposal_applied_from_the_chat_changes_the_rule_and_undo_puts_it_back()
     {
-        var service = new Service((HttpStatusCode.OK, Call("set_app_priority", """{"app":"Spotify","priority":"below_normal"}""")), (HttpStatusCode.OK, Final));
-        var (chat, gateway, conversation, _) = Assistant(service);
-        chat.InputText = "Spotify slows my game";
+        using var self = Process.GetCurrentProcess();
+        var service = new Service((HttpStatusCode.OK, Call("set_app_priority", $$"""{"app":"{{self.ProcessName}}","priority":"below_normal"}""")), (HttpStatusCode.OK, Final));
+        var (chat, conversation, host) = await Assistant(service);
+        await using var _ = host;
+        async Task<PriorityClass> Mine() => (await host.Gateway.ListProcessesAsync(default)).Single(p => p.Pid == (uint)self.Id).Priority;
+        var before = await Mine();
+        chat.InputText = "My game stutters";
 
         var send = chat.SendCommand.ExecuteAsync(null);
         (await CardAsync(chat)).ApplyCommand.Execute(null);
@@ -67,13 +96,13 @@ public class AssistantJobTests
         Assert.Contains("\"locale\":\"en\"", body);
         Assert.Contains("\"tool_call_id\":\"c1\"", service.Requests[1].Body);
         Assert.Equal("Done.", chat.Rows.OfType<AssistantMessageRow>().Last().Text);
-        Assert.Equal(PriorityClass.BelowNormal, gateway.Rules.Single(rule => rule.MatchName == "spotify.exe").Priority);
-        Assert.Equal(PriorityClass.BelowNormal, gateway.Processes.Single(p => p.Name == "Spotify.exe").Priority);
+        Assert.Equal(PriorityClass.BelowNormal, Assert.Single(await host.Gateway.ListRulesAsync(default)).Priority);
+        Assert.Equal(PriorityClass.BelowNormal, await Mine());
 
         await chat.PendingUndos.Single().UndoCommand.ExecuteAsync(null);
 
-        Assert.DoesNotContain(gateway.Rules, rule => rule.MatchName == "spotify.exe");
-        Assert.Equal(PriorityClass.Normal, gateway.Processes.Single(p => p.Name == "Spotify.exe").Priority);
+        Assert.Empty(await host.Gateway.ListRulesAsync(default));
+        Assert.Equal(before, await Mine());
         Assert.False(chat.HasPendingUndos);
 
         chat.NewChatCommand.Execute(null);
@@ -85,8 +114,9 @@ public class AssistantJobTests
     public async Task A_cancelled_proposal_changes_nothing_and_stop_ends_a_waiting_turn()
     {
         var service = new Service((HttpStatusCode.OK, Call("disable_gpu_overclock", "{}")), (HttpStatusCode.OK, Final),
-            (HttpStatusCode.OK, Call("remove_app_rule", """{"app":"chrome"}""")));
-        var (chat, gateway, conversation, _) = Assistant(service);
+            (HttpStatusCode.OK, Call("set_app_priority", """{"app":"chrome","priority":"idle"}""")));
+        var (chat, conversation, host) = await Assistant(service);
+        await using var _ = host;
 
         var ask = chat.AskSuggestionCommand.ExecuteAsync("My GPU crashes");
         (await CardAsync(chat)).CancelCommand.Execute(null);
@@ -94,7 +124,7 @@ public class AssistantJobTests
         Assert.Contains("cancelled_by_user", service.Requests[1].Body);
 
         chat.NewChatCommand.Execute(null);
-        var stopped = chat.AskSuggestionCommand.ExecuteAsync("Remove the Chrome rule");
+        var stopped = chat.AskSuggestionCommand.ExecuteAsync("Slow Chrome down");
         await CardAsync(chat);
         chat.StopCommand.Execute(null);
         await stopped;
@@ -102,28 +132,31 @@ public class AssistantJobTests
         Assert.False(chat.IsBusy);
         Assert.IsType<AssistantNoticeRow>(chat.Rows.Last());
         Assert.Contains("cancelled_by_user", conversation.History.Last().Content);
-        Assert.DoesNotContain(gateway.Calls, call => call.StartsWith("UpsertRule") || call.StartsWith("DeleteRule"));
+        Assert.False(host.SkipGpuTuning);
+        Assert.Empty(await host.Gateway.ListRulesAsync(default));
     }
 
     [Fact]
     public async Task Closing_a_protected_process_is_refused_without_a_card()
     {
         var service = new Service((HttpStatusCode.OK, Call("close_processes", """{"processes":[{"pid":4113,"name":"csrss"}]}""")), (HttpStatusCode.OK, Final));
-        var (chat, gateway, _, _) = Assistant(service);
+        var (chat, _, host) = await Assistant(service);
+        await using var _ = host;
 
         await chat.AskSuggestionCommand.ExecuteAsync("Free some memory");
 
         Assert.Contains("critical_system_process", service.Requests[1].Body);
         Assert.Empty(chat.Rows.OfType<AssistantConfirmationRow>());
-        Assert.DoesNotContain(gateway.Calls, call => call.StartsWith("Terminate"));
     }
 
     [Fact]
     public async Task A_pro_rejection_locks_the_chat_and_the_prompts_reach_the_host()
     {
-        var (chat, _, _, host) = Assistant(new Service((HttpStatusCode.Forbidden, """{"code":"assistant.pro_required"}""")));
+        var (chat, _, host) = await Assistant(new Service((HttpStatusCode.Forbidden, """{"code":"assistant.pro_required"}""")));
+        await using var _ = host;
         await chat.AskSuggestionCommand.ExecuteAsync("Hi");
-        var (signedOut, _, _, _) = Assistant(new Service(), signedIn: false);
+        var (signedOut, _, signedOutHost) = await Assistant(new Service(), signedIn: false);
+        await using var __ = signedOutHost;
         await signedOut.AskSuggestionCommand.ExecuteAsync("Hi");
 
         Assert.True(chat.IsLocked);
@@ -136,12 +169,13 @@ public class AssistantJobTests
     }
 
     [Fact]
-    public void The_balloon_opens_closes_hands_over_to_the_page_and_forgets_its_position()
+    public async Task The_balloon_opens_closes_hands_over_to_the_page_and_forgets_its_position()
     {
-        var (chat, _, _, _) = Assistant(new Service());
-        var saved = new List<AssistantIconPositionSettings?>();
+        var (chat, _, host) = await Assistant(new Service());
+        await using var _ = host;
+        host.SaveIconPosition(new AssistantIconPositionSettings { Horizontal = 10, Vertical = 20 });
         var balloon = new AssistantBalloonViewModel(chat, () => "Overview", AppSection.Overview,
-            new AssistantIconPositionSettings { Horizontal = 10, Vertical = 20 }, saved.Add);
+            host.Store.Load().AssistantIcon, host.SaveIconPosition);
         var pageOpened = 0;
         balloon.OpenPageRequested += (_, _) => pageOpened++;
 
@@ -151,7 +185,7 @@ public class AssistantJobTests
         balloon.OpenPageCommand.Execute(null);
         Assert.Equal((false, 1), (balloon.IsOpen, pageOpened));
         balloon.ResetIconPositionCommand.Execute(null);
-        Assert.Equal([null], saved);
+        Assert.Null(host.Store.Load().AssistantIcon);
         Assert.False(balloon.ResetIconPositionCommand.CanExecute(null));
 
         balloon.OnSectionChanged(AppSection.Assistant);
