@@ -20,6 +20,7 @@ public class NetAccelViewModelTests
     private sealed class Gateway : INetAccelGateway
     {
         public readonly List<uint> Cursors = [];
+        public readonly List<bool> CaptureSent = [];
         public bool IsAvailable => true;
         public Task<RelayCatalogResult> GetCatalogAsync(GetRelayCatalogRequest command, CancellationToken token)
         {
@@ -35,7 +36,13 @@ public class NetAccelViewModelTests
             throw new SoldaZaServiceException(new ErrorResult { Code = ErrorCode.FeatureNotLicensed, Detail = "refused for " + remoteIp });
         public Task<NetAccelStateResult> SetEnabledAsync(ReadOnlyMemory<byte> e, bool enabled, CancellationToken t) => Task.FromResult(State());
         public Task<NetAccelStateResult> SetPinnedRelayAsync(ReadOnlyMemory<byte> e, uint relayId, CancellationToken t, bool migrateLiveFlows = false) => Task.FromResult(State());
-        public Task<NetAccelStateResult> SetOptionsAsync(ReadOnlyMemory<byte> e, bool a, bool b, bool c, CancellationToken t) => Task.FromResult(State());
+        public Task<NetAccelStateResult> SetOptionsAsync(ReadOnlyMemory<byte> e, bool a, bool b, bool c, CancellationToken t)
+        {
+            CaptureSent.Add(b);
+            var state = State();
+            state.CaptureRunningGame = b;
+            return Task.FromResult(state);
+        }
         public Task<NetAccelStateResult> ImportConfigAsync(ReadOnlyMemory<byte> e, string conf, string name, CancellationToken t) => Task.FromResult(State());
         public Task<NetAccelStateResult> RemoveRelayAsync(uint relayId, CancellationToken t) => Task.FromResult(State());
         public Task<NetAccelStateResult> ClearFlowChoiceAsync(ReadOnlyMemory<byte> e, string ip, uint port, CancellationToken t) => Task.FromResult(State());
@@ -85,5 +92,40 @@ public class NetAccelViewModelTests
         Assert.False(model.IsWorking);
         Assert.True(model.HasError);
         Assert.Equal(["Status.NetAccelSwitchFailed:FeatureNotLicensed:refused for 192.0.*.*"], host.Errors);
+    }
+
+    [Fact]
+    public async Task Capturing_a_running_game_waits_for_confirmation_and_cancel_sends_nothing()
+    {
+        var gateway = new Gateway();
+        var model = new NetAccelViewModel(new Host(), gateway);
+        await model.RefreshAsync(CancellationToken.None);
+
+        model.CaptureRunningGame = true;
+        Assert.True(model.IsCaptureConfirmOpen);
+        Assert.False(model.CaptureRunningGame);
+        model.CancelCaptureCommand.Execute(null);
+        Assert.False(model.IsCaptureConfirmOpen);
+        Assert.Empty(gateway.CaptureSent);
+
+        model.CaptureRunningGame = true;
+        model.ConfirmCaptureCommand.Execute(null);
+        await Task.Yield();
+
+        Assert.Equal([true], gateway.CaptureSent);
+        Assert.True(model.CaptureRunningGame);
+    }
+
+    [Fact]
+    public void The_rtt_chart_shares_one_scale_breaks_lines_at_losses_and_widens_a_flat_series()
+    {
+        var chart = NetAccelChartSeries.Build([new(0, 1000, null), new(5000, null, 2000), new(10000, 3000, 3000)]);
+
+        Assert.Equal((1000u, 3000u), (chart.MinUs, chart.MaxUs));
+        Assert.Equal([[new(0, 0)], [new(1, 1)]], chart.DirectSegments.Select(segment => segment.ToArray()).ToArray());
+        Assert.Equal([new(0.5, 0.5), new(1, 1)], chart.RelaySegments.Single());
+
+        var flat = NetAccelChartSeries.Build([new(0, 300, null)]);
+        Assert.Equal((0u, 800u), (flat.MinUs, flat.MaxUs));
     }
 }
