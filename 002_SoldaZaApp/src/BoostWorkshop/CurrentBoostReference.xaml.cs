@@ -20,7 +20,7 @@ public partial class CurrentBoostReference : BoostVariantControl
     /// </summary>
     protected override void ApplyStage(BoostWorkshopStage previous, BoostWorkshopStage stage, bool animate)
     {
-        ActionLabel.Foreground = stage == BoostWorkshopStage.Off
+        ActionLabel.Foreground = stage == BoostWorkshopStage.Ready
             ? WorkshopPalette.ActionText
             : WorkshopPalette.AccentBright;
     }

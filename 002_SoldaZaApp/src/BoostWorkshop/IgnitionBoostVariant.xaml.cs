@@ -97,7 +97,7 @@ public partial class IgnitionBoostVariant : BoostVariantControl
 
     protected override void ApplyStage(BoostWorkshopStage previous, BoostWorkshopStage stage, bool animate)
     {
-        var on = stage != BoostWorkshopStage.Off;
+        var on = stage != BoostWorkshopStage.Ready;
 
         ActionLabel.Text = on ? "BOOST" : "HIZLANDIR";
         ActionLabel.Foreground = on ? WorkshopPalette.AccentBright : WorkshopPalette.ActionText;

@@ -212,7 +212,7 @@ public partial class LaunchBoostVariant : BoostVariantControl
 
     protected override void ApplyStage(BoostWorkshopStage previous, BoostWorkshopStage stage, bool animate)
     {
-        var on = stage != BoostWorkshopStage.Off;
+        var on = stage != BoostWorkshopStage.Ready;
 
         // If the stage turns on from elsewhere during the countdown, the countdown is dropped and
         // the on state is shown.
@@ -232,7 +232,7 @@ public partial class LaunchBoostVariant : BoostVariantControl
         Eyebrow.Foreground = on ? WorkshopPalette.Accent : WorkshopPalette.Faint;
         ActionLabel.Text = stage switch
         {
-            BoostWorkshopStage.Off => "HIZLANDIR",
+            BoostWorkshopStage.Ready => "HIZLANDIR",
             BoostWorkshopStage.Active => "HIZLANIYOR",
             _ => "BOOST AÇIK",
         };
@@ -247,7 +247,7 @@ public partial class LaunchBoostVariant : BoostVariantControl
 
         var lines = stage switch
         {
-            BoostWorkshopStage.Off => 0.0,
+            BoostWorkshopStage.Ready => 0.0,
             BoostWorkshopStage.Active => 1,
             _ => 0.55,
         };

@@ -254,10 +254,10 @@ public partial class ThrottleBoostVariant : BoostVariantControl
 
     protected override void ApplyStage(BoostWorkshopStage previous, BoostWorkshopStage stage, bool animate)
     {
-        var on = stage != BoostWorkshopStage.Idle;
+        var on = stage != BoostWorkshopStage.Ready;
         ActionLabel.Text = stage switch
         {
-            BoostWorkshopStage.Idle => "HIZLANDIR",
+            BoostWorkshopStage.Ready => "HIZLANDIR",
             BoostWorkshopStage.Active => "TAM GAZ",
             _ => "BOOST AÇIK"
         };

@@ -154,14 +154,14 @@ namespace SoldaZa.App.BoostWorkshop
             return stage switch
             {
                 BoostWorkshopStage.Active => 0.75,
-                BoostWorkshopStage.Failed => 0,
+                BoostWorkshopStage.Ready => 0,
                 _ => 0.3,
             };
         }
 
         protected override void ApplyStage(BoostWorkshopStage previous, BoostWorkshopStage stage, bool animate)
         {
-            var active = stage != BoostWorkshopStage.Failed;
+            var active = stage != BoostWorkshopStage.Ready;
 
             ActionLabel.Text = active ? "TURBO AÇIK" : "HIZLANDIR";
             ActionLabel.Foreground = active ? WorkshopPalette.AccentBright : WorkshopPalette.ActionText;
@@ -194,7 +194,7 @@ namespace SoldaZa.App.BoostWorkshop
 
                 // Coming out of Failed into an active stage skips the glow animation, leaving the
                 // commit flash to settle the glow.
-                if (previous != BoostWorkshopStage.Failed || !active)
+                if (previous != BoostWorkshopStage.Ready || !active)
                 {
                     Animate(Glow, OpacityProperty, GlowOf(stage), 400);
                 }
