@@ -39,18 +39,18 @@ public static class UltraBoostDisplay
         // while idle.
         if (state.RecoveryPending)
         {
-            return state.Reason == UltraBoostReason.None
+            return state.Reason == UltraBoostReason.UltraReasonNone
                 ? Localization.Loc.Instance["UltraBoost.RecoveryPending"]
                 : Localization.Loc.Instance["UltraBoost.RecoveryPending"] + " · " + Reason(state.Reason);
         }
-        if (state.Phase is UltraBoostPhase.Preparing or UltraBoostPhase.Applying)
+        if (state.Phase is UltraBoostPhase.UltraBoostDiscovering or UltraBoostPhase.UltraBoostPreparing)
             return Localization.Loc.Instance["UltraBoost.Preparing"];
-        if (state.Phase == UltraBoostPhase.Restoring)
+        if (state.Phase == UltraBoostPhase.UltraBoostRestoring)
             return Localization.Loc.Instance["UltraBoost.Restoring"];
         // When Ultra Boost is not wanted only the reason is shown, which may be empty.
         if (!state.Desired)
-            return state.Reason == UltraBoostReason.None ? string.Empty : Reason(state.Reason);
-        var reason = state.Reason == UltraBoostReason.None ? string.Empty : Reason(state.Reason);
+            return state.Reason == UltraBoostReason.UltraReasonNone ? string.Empty : Reason(state.Reason);
+        var reason = state.Reason == UltraBoostReason.UltraReasonNone ? string.Empty : Reason(state.Reason);
         // Without details the per-game counts are hidden and the result may be an empty string.
         if (!showDetails) return reason;
 
@@ -59,35 +59,35 @@ public static class UltraBoostDisplay
         var prepared = string.Format(
             System.Globalization.CultureInfo.CurrentCulture,
             Localization.Loc.Instance["UltraBoost.Summary"],
-            state.Games.Count(g => g.Status == UltraGameStatus.Prepared),
-            state.Games.Count(g => g.Status == UltraGameStatus.Unsupported),
-            state.Games.Count(g => g.Status == UltraGameStatus.Failed));
+            state.Games.Count(g => g.Status == UltraGameStatus.UltraGameReady),
+            state.Games.Count(g => g.Status == UltraGameStatus.UltraGameSkipped),
+            state.Games.Count(g => g.Status == UltraGameStatus.UltraGameNonRetryable));
         return reason.Length > 0 ? prepared + " · " + reason : prepared;
     }
 
     /// <summary>True while Ultra Boost is desired and the state, a provider or a game is waiting for the GPU.</summary>
     public static bool IsWaitingForGpu(UltraBoostState state)
-        => state.Desired && (state.Reason == UltraBoostReason.GpuNotReady
-            || state.Providers.Any(p => p.Reason == UltraBoostReason.GpuNotReady)
-            || state.Games.Any(g => g.Reason == UltraBoostReason.GpuNotReady));
+        => state.Desired && (state.Reason == UltraBoostReason.UltraReasonGpuBusy
+            || state.Providers.Any(p => p.Reason == UltraBoostReason.UltraReasonGpuBusy)
+            || state.Games.Any(g => g.Reason == UltraBoostReason.UltraReasonGpuBusy));
 
     /// <summary>
     /// Listed reasons are expected or transient states; any reason not listed, including newly
     /// added ones, counts as a failure.
     /// </summary>
     public static bool IsFailure(UltraBoostReason reason) => reason is not (
-        UltraBoostReason.None
-        or UltraBoostReason.Unsupported
-        or UltraBoostReason.SelfUpdateInProgress
-        or UltraBoostReason.NoGamesDetected
-        or UltraBoostReason.GpuNotReady
-        or UltraBoostReason.InvalidTarget
-        or UltraBoostReason.ProviderPending
-        or UltraBoostReason.DisableSkipped
-        or UltraBoostReason.RadeonSuperResolutionUnavailable
-        or UltraBoostReason.VendorMismatch
-        or UltraBoostReason.MethodNotCompiled
-        or UltraBoostReason.GpuSelectionRequired);
+        UltraBoostReason.UltraReasonNone
+        or UltraBoostReason.UltraReasonNotApplicable
+        or UltraBoostReason.UltraReasonSelfUpdateInProgress
+        or UltraBoostReason.UltraReasonNoGamesDetected
+        or UltraBoostReason.UltraReasonGpuBusy
+        or UltraBoostReason.UltraReasonInvalidTarget
+        or UltraBoostReason.UltraReasonProviderPending
+        or UltraBoostReason.UltraReasonDisableSkipped
+        or UltraBoostReason.UltraReasonRadeonSuperResolutionUnavailable
+        or UltraBoostReason.UltraReasonVendorMismatch
+        or UltraBoostReason.UltraReasonMethodNotCompiled
+        or UltraBoostReason.UltraReasonGpuSelectionRequired);
 
     /// <summary>Persistent recovery notice; null while an error is shown or Ultra Boost is preparing, applying or restoring.</summary>
     public static UltraBoostNotice? Notice(UltraBoostState state, bool hasError)
@@ -95,7 +95,7 @@ public static class UltraBoostDisplay
         if (hasError) return null;
         // Returns null during transitions, an empty notice when no recovery is pending, and
         // otherwise the short summary without details.
-        return state.Phase is UltraBoostPhase.Preparing or UltraBoostPhase.Applying or UltraBoostPhase.Restoring
+        return state.Phase is UltraBoostPhase.UltraBoostDiscovering or UltraBoostPhase.UltraBoostPreparing or UltraBoostPhase.UltraBoostRestoring
             ? null
             : state.RecoveryPending ? new(RecoveryKey(state), Summary(state, false, false)) : UltraBoostNotice.None;
     }
@@ -121,19 +121,19 @@ public static class UltraBoostDisplay
         if (!showDetails) return Array.Empty<UltraBoostDetailRow>();
         // NotApplicable games are omitted; the ratio is basis points shown as a percentage, e.g.
         // 6667 becomes "66.7%".
-        var rows = state.Games.Where(g => g.Status != UltraGameStatus.NotApplicable).Select(g =>
+        var rows = state.Games.Where(g => g.Status != UltraGameStatus.UltraGameNotInstalled).Select(g =>
             new UltraBoostDetailRow(string.IsNullOrEmpty(g.Store) ? g.Title : $"{g.Title} ({g.Store})",
-                g.Status == UltraGameStatus.Prepared
+                g.Status == UltraGameStatus.UltraGameReady
                     ? $"{g.OriginalWidth}×{g.OriginalHeight} → {g.AppliedWidth}×{g.AppliedHeight} · {g.RatioBasisPoints / 100.0:0.#}% · {Method(g.Method)}{Output(g)} · {Localization.Loc.Instance["UltraBoost.Prepared"]}"
-                    : g.Status == UltraGameStatus.Restored
+                    : g.Status == UltraGameStatus.UltraGameRestored
                         ? Localization.Loc.Instance["UltraBoost.Restored"]
                         : Reason(g.Reason))).ToList();
         // Provider rows follow game rows; recovery outranks prepared, and no reason means
         // restored.
         rows.AddRange(state.Providers.Select(p => new UltraBoostDetailRow(p.Provider,
-            p.RecoveryPending ? Localization.Loc.Instance["UltraBoost.RecoveryPending"] : p.Prepared ? Localization.Loc.Instance["UltraBoost.Prepared"] : p.Reason == UltraBoostReason.None ? Localization.Loc.Instance["UltraBoost.Restored"] : Reason(p.Reason))));
+            p.RecoveryPending ? Localization.Loc.Instance["UltraBoost.RecoveryPending"] : p.Prepared ? Localization.Loc.Instance["UltraBoost.Prepared"] : p.Reason == UltraBoostReason.UltraReasonNone ? Localization.Loc.Instance["UltraBoost.Restored"] : Reason(p.Reason))));
         // The overall reason comes last, under a fixed label.
-        if (state.Reason != UltraBoostReason.None) rows.Add(new("Ultra Boost", Reason(state.Reason)));
+        if (state.Reason != UltraBoostReason.UltraReasonNone) rows.Add(new("Ultra Boost", Reason(state.Reason)));
         return rows;
     }
 
@@ -147,9 +147,9 @@ public static class UltraBoostDisplay
     /// </summary>
     private static string Method(UltraBoostMethod method) => method switch
     {
-        UltraBoostMethod.NvidiaNis => "NVIDIA NIS",
-        UltraBoostMethod.AmdRsr => "AMD RSR",
-        UltraBoostMethod.InGameFsr => Localization.Loc.Instance["UltraBoost.InGame"],
+        UltraBoostMethod.UltraMethodNvidiaNis => "NVIDIA NIS",
+        UltraBoostMethod.UltraMethodAmdRsr => "AMD RSR",
+        UltraBoostMethod.UltraMethodInGame => Localization.Loc.Instance["UltraBoost.InGame"],
         _ => "",
     };
 

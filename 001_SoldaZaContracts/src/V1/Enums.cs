@@ -117,6 +117,8 @@ public enum ErrorCode
     [OriginalName("ERROR_CODE_UNAVAILABLE")] Unavailable = 24,
     [OriginalName("ERROR_CODE_UNAUTHENTICATED")] Unauthenticated = 25,
     [OriginalName("ERROR_CODE_CANCELLED")] Cancelled = 26,
+    [OriginalName("ERROR_CODE_CHANNEL_GAP")] ChannelGap = 27,
+    [OriginalName("ERROR_CODE_WATCHER_GENERATION_CHANGED")] WatcherGenerationChanged = 28,
 }
 
 public enum FeedbackComponent

@@ -300,6 +300,15 @@ namespace SoldaZa.Contracts.V1 {
     [Google.Protobuf.Reflection.OriginalName("ULTRA_REASON_CONFIG_PENDING")] UltraReasonConfigPending = 25,
     [Google.Protobuf.Reflection.OriginalName("ULTRA_REASON_NON_RETRYABLE")] UltraReasonNonRetryable = 26,
     [Google.Protobuf.Reflection.OriginalName("ULTRA_REASON_RECOVERY_PENDING")] UltraReasonRecoveryPending = 27,
+    [Google.Protobuf.Reflection.OriginalName("ULTRA_REASON_SELF_UPDATE_IN_PROGRESS")] UltraReasonSelfUpdateInProgress = 28,
+    [Google.Protobuf.Reflection.OriginalName("ULTRA_REASON_NO_GAMES_DETECTED")] UltraReasonNoGamesDetected = 29,
+    [Google.Protobuf.Reflection.OriginalName("ULTRA_REASON_INVALID_TARGET")] UltraReasonInvalidTarget = 30,
+    [Google.Protobuf.Reflection.OriginalName("ULTRA_REASON_PROVIDER_PENDING")] UltraReasonProviderPending = 31,
+    [Google.Protobuf.Reflection.OriginalName("ULTRA_REASON_DISABLE_SKIPPED")] UltraReasonDisableSkipped = 32,
+    [Google.Protobuf.Reflection.OriginalName("ULTRA_REASON_RADEON_SUPER_RESOLUTION_UNAVAILABLE")] UltraReasonRadeonSuperResolutionUnavailable = 33,
+    [Google.Protobuf.Reflection.OriginalName("ULTRA_REASON_VENDOR_MISMATCH")] UltraReasonVendorMismatch = 34,
+    [Google.Protobuf.Reflection.OriginalName("ULTRA_REASON_METHOD_NOT_COMPILED")] UltraReasonMethodNotCompiled = 35,
+    [Google.Protobuf.Reflection.OriginalName("ULTRA_REASON_GPU_SELECTION_REQUIRED")] UltraReasonGpuSelectionRequired = 36,
   }
 
   /// <summary>

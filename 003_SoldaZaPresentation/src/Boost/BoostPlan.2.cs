@@ -65,7 +65,13 @@ public enum BoostDeclineReason
     /// enough to hold the rest: one cannot span both cache clusters and the
     /// other is too small (R9, R23).
     /// </summary>
-    NoDisjointCores
+    NoDisjointCores,
+
+    /// <summary>One of this product's own processes: placed, never put into efficiency mode.</summary>
+    SelfProduct,
+
+    /// <summary>An interactive side application that must stay responsive, so no efficiency mode.</summary>
+    NotBackground
 }
 
 /// <summary>

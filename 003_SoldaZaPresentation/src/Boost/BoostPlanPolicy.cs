@@ -2,6 +2,7 @@ using SoldaZa.Contracts.Licensing.V2;
 using SoldaZa.Contracts.V1;
 using SoldaZa.Presentation.Licensing;
 using SoldaZa.Presentation.Monitoring;
+using SideAppCategory = SoldaZa.Presentation.Monitoring.SideAppCategory;
 
 namespace SoldaZa.Presentation.Boost;
 
@@ -14,8 +15,8 @@ public static class BoostPlanPolicy
     /// Only used when the verified claims grant the raised level (claim value 2); otherwise the
     /// game stays at Normal priority.
     /// </summary>
-    public const PriorityClass GamePriority = PriorityClass.VeryHigh;
-    public const GpuPriority GameGpuPriority = GpuPriority.VeryHigh;
+    public const PriorityClass GamePriority = PriorityClass.High;
+    public const GpuPriority GameGpuPriority = GpuPriority.High;
 
     /// <summary>
     /// Returns an empty list when there is no verified policy, so callers never get null.
@@ -63,13 +64,13 @@ public static class BoostPlanPolicy
             // Placement is used only when the caller enabled it and the licensed mode is
             // controlled; an empty licensed set list also means no placement.
             var placementIds = inputs.GamePlacementEnabled &&
-                               placement.Mode != PlacementMode.Uncontrolled
+                               placement.Mode != PlacementMode.Preserve
                 ? placement.CpuSetIds.ToArray()
                 : [];
             // A nonzero mask turns the placement into an Affinity step with no set ids; a zero
             // mask keeps it a CpuSets step.
             var gameAffinity = placementIds.Length > 0 &&
-                               placement.Mode == PlacementMode.AffinityMask &&
+                               placement.Mode == PlacementMode.HardAffinity &&
                                placement.HasAffinityMask
                 ? placement.AffinityMask
                 : 0UL;
@@ -169,8 +170,8 @@ public static class BoostPlanPolicy
             var sidePlacement = claims.SidePlacement;
             // Side placement applies only to rows marked for it and only for pinned sets or
             // affinity mode.
-            var sideSets = policyRow.Placement == CategoryPlacement.SidePlacement
-                           && sidePlacement.Mode is PlacementMode.PinnedCpuSets or PlacementMode.AffinityMask
+            var sideSets = policyRow.Placement == CategoryPlacement.SidePool
+                           && sidePlacement.Mode is PlacementMode.CpuSets or PlacementMode.HardAffinity
                 ? sidePlacement.CpuSetIds.ToArray()
                 : [];
             // A move is needed when the app has no current sets or uses any set outside the
@@ -179,22 +180,22 @@ public static class BoostPlanPolicy
                          (candidate.CurrentCpuSetIds.Count == 0 ||
                           candidate.CurrentCpuSetIds.Any(id => !sideSets.AsSpan().Contains(id)));
             var sideAffinity = hasPin
-                && sidePlacement.Mode == PlacementMode.AffinityMask
+                && sidePlacement.Mode == PlacementMode.HardAffinity
                 && sidePlacement.HasAffinityMask
                 ? sidePlacement.AffinityMask
                 : 0UL;
             // Interactive categories never get efficiency mode; they still can be pinned.
             var interactive = candidate.Category is SideAppCategory.Launcher
-                or SideAppCategory.Communication
-                or SideAppCategory.Streaming
+                or SideAppCategory.VoiceChat
+                or SideAppCategory.Capture
                 or SideAppCategory.Overlay;
-            var efficiencyEnabled = policyRow.Efficiency == EfficiencyPolicy.CollectionOverride
+            var efficiencyEnabled = policyRow.Efficiency == EfficiencyPolicy.Enable
                 && !interactive
                 && !owned;
 
             if (hasPin)
             {
-                var kind = sidePlacement.Mode == PlacementMode.AffinityMask
+                var kind = sidePlacement.Mode == PlacementMode.HardAffinity
                     ? BoostStepKind.Affinity
                     : BoostStepKind.CpuSets;
                 // Affinity mode without a mask is skipped entirely, including its efficiency step,
@@ -211,8 +212,8 @@ public static class BoostPlanPolicy
                     kind == BoostStepKind.CpuSets ? sideSets : [],
                     PriorityClass.Normal,
                     inputs.Layout.IsHybrid
-                        ? BoostPlanReason.SideAppPassivePlacement
-                        : BoostPlanReason.SideAppLaunchPlacement)
+                        ? BoostPlanReason.SideAppToEfficiencyCores
+                        : BoostPlanReason.SideAppToReservedCores)
                 {
                     AffinityMask = sideAffinity
                 });

@@ -582,11 +582,11 @@ public sealed class BoostSessionEngine
             }
             BoostStepKind? kind = effect.Kind switch
             {
-                WatchedEffectKind.PriorityClassReplacement => BoostStepKind.Priority,
-                WatchedEffectKind.CpuSetAssignment => BoostStepKind.CpuSets,
-                WatchedEffectKind.PowerThrottlingOff => BoostStepKind.EfficiencyOn,
-                WatchedEffectKind.GpuPriorityReplacement => BoostStepKind.GpuPriority,
-                WatchedEffectKind.ProcessAffinitySet => BoostStepKind.Affinity,
+                WatchedEffectKind.PlanPriority => BoostStepKind.Priority,
+                WatchedEffectKind.PlanCpuSets => BoostStepKind.CpuSets,
+                WatchedEffectKind.PlanEfficiency => BoostStepKind.EfficiencyOn,
+                WatchedEffectKind.PlanGpuPriority => BoostStepKind.GpuPriority,
+                WatchedEffectKind.PlanAffinity => BoostStepKind.Affinity,
                 _ => null
             };
             if (kind == null)
@@ -620,9 +620,9 @@ public sealed class BoostSessionEngine
                 _capacityLatch = true;
                 monitoringLines.Add("latch: kapasite (LIMIT_EXCEEDED) — bu oturumda yeni eylem üretilmeyecek");
                 break;
-            case ErrorCode.NotEntitled:
-            case ErrorCode.ApplyAuthorityExpired:
-            case ErrorCode.SentinelNotLive:
+            case ErrorCode.FeatureNotLicensed:
+            case ErrorCode.EntitlementExpired:
+            case ErrorCode.ProcessNotFound:
                 _entitlementLatch = true;
                 monitoringLines.Add(FormattableString.Invariant($"latch: lease ({code}) — bu oturumda yeni eylem üretilmeyecek"));
                 break;

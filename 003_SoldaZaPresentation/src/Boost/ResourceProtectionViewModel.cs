@@ -25,7 +25,7 @@ public sealed class ResourceProtectionViewModel : ObservableObject
     /// <summary>
     /// An applied phase counts only when no later command failure is recorded.
     /// </summary>
-    public bool IsApplied => _failure is null && _state?.Phase is ResourceProtectionPhase.RESOURCE_PROTECTION_PHASE_APPLIED;
+    public bool IsApplied => _failure is null && _state?.Phase is ResourceProtectionPhase.Active;
 
     public string PhaseText
     {
@@ -36,8 +36,8 @@ public sealed class ResourceProtectionViewModel : ObservableObject
                 return Localization.Loc.Instance[
                     Localization.LocKeys.ForResourceProtectionPhase(
                         failure.Restoring
-                            ? ResourceProtectionPhase.RESOURCE_PROTECTION_PHASE_RESTORE_FAILED
-                            : ResourceProtectionPhase.RESOURCE_PROTECTION_PHASE_APPLY_FAILED)];
+                            ? ResourceProtectionPhase.Failed
+                            : ResourceProtectionPhase.Failed)];
             }
             if (!_read)
             {
@@ -92,9 +92,9 @@ public sealed class ResourceProtectionViewModel : ObservableObject
             // Protection that is active but owned by another client is flagged so this client does
             // not read it as its own.
             return _state is not null && !_state.OwnedByClient &&
-                _state.Phase is ResourceProtectionPhase.RESOURCE_PROTECTION_PHASE_APPLIED
-                    or ResourceProtectionPhase.RESOURCE_PROTECTION_PHASE_RESTORING
-                    or ResourceProtectionPhase.RESOURCE_PROTECTION_PHASE_RECOVERING
+                _state.Phase is ResourceProtectionPhase.Active
+                    or ResourceProtectionPhase.Restoring
+                    or ResourceProtectionPhase.RestorePending
                 ? Localization.Loc.Instance["ResourceProtection.OtherOwner"]
                 : string.Empty;
         }
@@ -134,15 +134,15 @@ public sealed class ResourceProtectionViewModel : ObservableObject
 
     public void CommandFailed(Exception error, bool restoring)
     {
-        var code = error is SoldaZaServiceException service ? service.Code : ErrorCode.ERROR_CODE_UNSPECIFIED;
+        var code = error is SoldaZaServiceException service ? service.Code : ErrorCode.Unspecified;
         var reason = error switch
         {
-            OperationCanceledException or TimeoutException => ResourceProtectionReason.RESOURCE_PROTECTION_REASON_IPC_FAILED,
-            SoldaZaServiceException { Code: ErrorCode.ERROR_CODE_UNSUPPORTED } =>
-                ResourceProtectionReason.RESOURCE_PROTECTION_REASON_UNSUPPORTED,
-            SoldaZaServiceException { Code: ErrorCode.ERROR_CODE_PERMISSION_DENIED or ErrorCode.ERROR_CODE_UNAUTHORIZED_CLIENT or ErrorCode.ERROR_CODE_ELEVATION_REQUIRED } =>
-                ResourceProtectionReason.RESOURCE_PROTECTION_REASON_PERMISSION_DENIED,
-            _ => ResourceProtectionReason.RESOURCE_PROTECTION_REASON_INTERNAL_ERROR
+            OperationCanceledException or TimeoutException => ResourceProtectionReason.Timeout,
+            SoldaZaServiceException { Code: ErrorCode.Unsupported } =>
+                ResourceProtectionReason.Unsupported,
+            SoldaZaServiceException { Code: ErrorCode.PermissionDenied or ErrorCode.Unauthenticated } =>
+                ResourceProtectionReason.AccessDenied,
+            _ => ResourceProtectionReason.Unspecified
         };
         _failure = (restoring, reason, code);
         RefreshLanguage();
@@ -163,16 +163,16 @@ public sealed class ResourceProtectionViewModel : ObservableObject
                 // Rows follow the fixed display order; a target without an action shows an unknown
                 // outcome.
                 var result = state?.Actions.FirstOrDefault(a => a.Target == target);
-                var outcome = result?.Outcome ?? ResourceProtectionOutcome.RESOURCE_PROTECTION_OUTCOME_UNKNOWN;
+                var outcome = result?.Outcome ?? ResourceProtectionOutcome.Unspecified;
                 var text = Localization.Loc.Instance[Localization.LocKeys.ForResourceProtectionOutcome(outcome)];
-                if (result is { Reason: not ResourceProtectionReason.RESOURCE_PROTECTION_REASON_UNSPECIFIED and
-                    not ResourceProtectionReason.RESOURCE_PROTECTION_REASON_SUCCESS })
+                if (result is { Reason: not ResourceProtectionReason.Unspecified and
+                    not ResourceProtectionReason.None })
                 {
                     // A meaningful reason carries its own error code; a bare error code is shown
                     // only when no reason explains it.
                     text += " · " + Describe(result.Reason, result.ErrorCode);
                 }
-                else if (result is { ErrorCode: not ErrorCode.ERROR_CODE_UNSPECIFIED })
+                else if (result is { ErrorCode: not ErrorCode.Unspecified })
                 {
                     text += " · " + result.ErrorCode.ToString();
                 }
@@ -185,7 +185,7 @@ public sealed class ResourceProtectionViewModel : ObservableObject
 
     private static string Describe(ResourceProtectionReason reason, ErrorCode code) =>
         Localization.Loc.Instance[Localization.LocKeys.ForResourceProtectionReason(reason)] +
-            (code == ErrorCode.ERROR_CODE_UNSPECIFIED ? string.Empty : $" ({code})");
+            (code == ErrorCode.Unspecified ? string.Empty : $" ({code})");
 }
 
 /// <summary>One localized row in the resource-protection manifest.</summary>

@@ -219,11 +219,11 @@ public static class SessionBoostPlanner
                 process.Name,
                 process.AverageCpuPercent,
                 ToSignedBytes(process.PeakWorkingSetBytes),
-                SustainedMemoryBytes: null);
+                GpuPercent: null);
             // isGame is always false here because the game was already skipped by name above.
             NeighborVerdict verdict = SessionNeighborPolicy.Judge(
                 observation,
-                isGame: false,
+                isTheGame: false,
                 cpuRival,
                 memoryRival,
                 inputs.Policy.Analysis);

@@ -66,8 +66,8 @@ public sealed class RetroProcessRow : ObservableObject
     public string NetText => _netMeasured
         ? Loc.Instance.Format(
             "Monitor.Retro.Heavy.NetFormat",
-            MonitorFormat.Mebibytes(_process.NetBytes, showZero: true),
-            MonitorFormat.Mebibytes(_process.NetUdpBytes, showZero: true))
+            MonitorFormat.Mebibytes(_process.NetBytes, measured: true),
+            MonitorFormat.Mebibytes(_process.NetUdpBytes, measured: true))
         : Loc.Instance["Monitor.Retro.Heavy.NetUnmeasured"];
 
     /// <summary>
@@ -197,7 +197,7 @@ public sealed class RetroRecommendationRow : ObservableObject
                 SessionRecommendationCode.CloseMemoryHog => Loc.Instance.Format(
                     key,
                     _recommendation.TargetName,
-                    MonitorFormat.Mebibytes(_recommendation.PeakPrivateBytes ?? 0, showZero: true)),
+                    MonitorFormat.Mebibytes(_recommendation.PeakPrivateBytes ?? 0, measured: true)),
                 SessionRecommendationCode.StutterRisk
                     or SessionRecommendationCode.DeferDefenderScan => Loc.Instance.Format(
                         key,
@@ -210,7 +210,7 @@ public sealed class RetroRecommendationRow : ObservableObject
                 SessionRecommendationCode.PauseDownloader => Loc.Instance.Format(
                     key,
                     _recommendation.TargetName,
-                    MonitorFormat.Mebibytes(_recommendation.NetBytes ?? 0, showZero: true)),
+                    MonitorFormat.Mebibytes(_recommendation.NetBytes ?? 0, measured: true)),
                 _ => Loc.Instance.Format(key, _recommendation.TargetName),
             };
         }

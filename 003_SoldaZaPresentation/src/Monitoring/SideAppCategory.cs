@@ -14,5 +14,7 @@ public enum SideAppCategory
     Overlay,
     Browser,
     /// <summary>This product: explicitly selectable (R20).</summary>
-    SelfProduct
+    SelfProduct,
+    /// <summary>The game itself, when a boost plan names it as a target.</summary>
+    Game
 }
