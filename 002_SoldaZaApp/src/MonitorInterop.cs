@@ -24,6 +24,18 @@ internal static class MonitorInterop
         return window != 0 && TryFor(MonitorOf(window), out work);
     }
 
+    /// <summary>Every connected monitor, in the order the system enumerates them.</summary>
+    internal static IReadOnlyList<MonitorWorkArea> All()
+    {
+        var monitors = new List<nint>();
+        NativeWindowing.EnumDisplayMonitors(0, 0, (monitor, _, _, _) => { monitors.Add(monitor); return true; }, 0);
+        var result = new List<MonitorWorkArea>(monitors.Count);
+        foreach (var monitor in monitors)
+            if (TryFor(monitor, out var work))
+                result.Add(work);
+        return result;
+    }
+
     private static bool TryFor(nint monitor, out MonitorWorkArea work)
     {
         work = default;

@@ -92,6 +92,12 @@ internal static class NativeWindowing
     [return: MarshalAs(UnmanagedType.Bool)]
     internal static extern bool PostMessage(nint window, uint message, nint wParam, nint lParam);
 
+    internal delegate bool MonitorEnumProc(nint monitor, nint hdc, nint rect, nint data);
+
+    [DllImport("user32.dll")]
+    [return: MarshalAs(UnmanagedType.Bool)]
+    internal static extern bool EnumDisplayMonitors(nint hdc, nint clip, MonitorEnumProc callback, nint data);
+
     internal static bool TryMonitorInfo(nint monitor, out MonitorInfoEx info)
     {
         info = new MonitorInfoEx { Size = Marshal.SizeOf<MonitorInfoEx>(), Device = string.Empty };

@@ -37,8 +37,8 @@ internal sealed record PromotionAccountState(
 		bool isRestorePending = account is not null
 			&& account.IsSessionRestorePending
 			&& account.Failure is not (
-				AccountFailure.InvalidKey
-				or AccountFailure.RateLimited);
+				AccountFailure.SessionInvalid
+				or AccountFailure.RequestRejected);
 		return new PromotionAccountState(
 			identity,
 			accessToken,

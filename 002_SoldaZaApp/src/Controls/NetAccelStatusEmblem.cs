@@ -55,39 +55,39 @@ public sealed class NetAccelStatusEmblem : FrameworkElement
     /// </summary>
     private static readonly Pen[] ArcPens =
     [
-        CreateArcPen(NetAccelEmblemMotion.ArcColor(NetAccelEmblemStage.Idle)),
-        CreateArcPen(NetAccelEmblemMotion.ArcColor(NetAccelEmblemStage.Routing)),
+        CreateArcPen(NetAccelEmblemMotion.ArcColor(NetAccelEmblemStage.Off)),
+        CreateArcPen(NetAccelEmblemMotion.ArcColor(NetAccelEmblemStage.Armed)),
         CreateArcPen(NetAccelEmblemMotion.ArcColor(NetAccelEmblemStage.On)),
     ];
 
     private static readonly Pen[] TickPens =
     [
-        CreateTickPen(NetAccelEmblemMotion.TickColor(NetAccelEmblemStage.Idle)),
-        CreateTickPen(NetAccelEmblemMotion.TickColor(NetAccelEmblemStage.Routing)),
+        CreateTickPen(NetAccelEmblemMotion.TickColor(NetAccelEmblemStage.Off)),
+        CreateTickPen(NetAccelEmblemMotion.TickColor(NetAccelEmblemStage.Armed)),
         CreateTickPen(NetAccelEmblemMotion.TickColor(NetAccelEmblemStage.On)),
     ];
 
     private static readonly Pen[] InnerStrokePens =
     [
-        CreateInnerStrokePen(NetAccelEmblemMotion.InnerStrokeColor(NetAccelEmblemStage.Idle)),
-        CreateInnerStrokePen(NetAccelEmblemMotion.InnerStrokeColor(NetAccelEmblemStage.Routing)),
+        CreateInnerStrokePen(NetAccelEmblemMotion.InnerStrokeColor(NetAccelEmblemStage.Off)),
+        CreateInnerStrokePen(NetAccelEmblemMotion.InnerStrokeColor(NetAccelEmblemStage.Armed)),
         CreateInnerStrokePen(NetAccelEmblemMotion.InnerStrokeColor(NetAccelEmblemStage.On)),
     ];
 
     private static readonly Pen[] GlobePens =
     [
-        CreateGlobePen(NetAccelEmblemMotion.GlobeColor(NetAccelEmblemStage.Idle)),
-        CreateGlobePen(NetAccelEmblemMotion.GlobeColor(NetAccelEmblemStage.Routing)),
+        CreateGlobePen(NetAccelEmblemMotion.GlobeColor(NetAccelEmblemStage.Off)),
+        CreateGlobePen(NetAccelEmblemMotion.GlobeColor(NetAccelEmblemStage.Armed)),
         CreateGlobePen(NetAccelEmblemMotion.GlobeColor(NetAccelEmblemStage.On)),
     ];
 
     private NetAccelEmblemStage _stage;
     private double _arcExtent = 90;
     private double _spinAngle;
-    private NetAccelEmblemRgb _arcColor = NetAccelEmblemMotion.ArcColor(NetAccelEmblemStage.Idle);
-    private NetAccelEmblemRgb _tickColor = NetAccelEmblemMotion.TickColor(NetAccelEmblemStage.Idle);
-    private NetAccelEmblemRgb _innerColor = NetAccelEmblemMotion.InnerStrokeColor(NetAccelEmblemStage.Idle);
-    private NetAccelEmblemRgb _globeColor = NetAccelEmblemMotion.GlobeColor(NetAccelEmblemStage.Idle);
+    private NetAccelEmblemRgb _arcColor = NetAccelEmblemMotion.ArcColor(NetAccelEmblemStage.Off);
+    private NetAccelEmblemRgb _tickColor = NetAccelEmblemMotion.TickColor(NetAccelEmblemStage.Off);
+    private NetAccelEmblemRgb _innerColor = NetAccelEmblemMotion.InnerStrokeColor(NetAccelEmblemStage.Off);
+    private NetAccelEmblemRgb _globeColor = NetAccelEmblemMotion.GlobeColor(NetAccelEmblemStage.Off);
 
     private bool _isTransitioning;
     private bool _isRendering;
@@ -97,14 +97,14 @@ public sealed class NetAccelStatusEmblem : FrameworkElement
     private long _colorStartTimestamp;
     private double _extentFrom = 90;
     private double _extentTo = 90;
-    private NetAccelEmblemRgb _arcFrom = NetAccelEmblemMotion.ArcColor(NetAccelEmblemStage.Idle);
-    private NetAccelEmblemRgb _arcTo = NetAccelEmblemMotion.ArcColor(NetAccelEmblemStage.Idle);
-    private NetAccelEmblemRgb _tickFrom = NetAccelEmblemMotion.TickColor(NetAccelEmblemStage.Idle);
-    private NetAccelEmblemRgb _tickTo = NetAccelEmblemMotion.TickColor(NetAccelEmblemStage.Idle);
-    private NetAccelEmblemRgb _innerFrom = NetAccelEmblemMotion.InnerStrokeColor(NetAccelEmblemStage.Idle);
-    private NetAccelEmblemRgb _innerTo = NetAccelEmblemMotion.InnerStrokeColor(NetAccelEmblemStage.Idle);
-    private NetAccelEmblemRgb _globeFrom = NetAccelEmblemMotion.GlobeColor(NetAccelEmblemStage.Idle);
-    private NetAccelEmblemRgb _globeTo = NetAccelEmblemMotion.GlobeColor(NetAccelEmblemStage.Idle);
+    private NetAccelEmblemRgb _arcFrom = NetAccelEmblemMotion.ArcColor(NetAccelEmblemStage.Off);
+    private NetAccelEmblemRgb _arcTo = NetAccelEmblemMotion.ArcColor(NetAccelEmblemStage.Off);
+    private NetAccelEmblemRgb _tickFrom = NetAccelEmblemMotion.TickColor(NetAccelEmblemStage.Off);
+    private NetAccelEmblemRgb _tickTo = NetAccelEmblemMotion.TickColor(NetAccelEmblemStage.Off);
+    private NetAccelEmblemRgb _innerFrom = NetAccelEmblemMotion.InnerStrokeColor(NetAccelEmblemStage.Off);
+    private NetAccelEmblemRgb _innerTo = NetAccelEmblemMotion.InnerStrokeColor(NetAccelEmblemStage.Off);
+    private NetAccelEmblemRgb _globeFrom = NetAccelEmblemMotion.GlobeColor(NetAccelEmblemStage.Off);
+    private NetAccelEmblemRgb _globeTo = NetAccelEmblemMotion.GlobeColor(NetAccelEmblemStage.Off);
 
     private long _spinStartTimestamp;
     private double _spinBaseAngle;
@@ -469,7 +469,7 @@ public sealed class NetAccelStatusEmblem : FrameworkElement
 
     private void UpdateSpinClock()
     {
-        if (_stage == NetAccelEmblemStage.Routing && CanAnimate())
+        if (_stage == NetAccelEmblemStage.Armed && CanAnimate())
         {
             // The clock is reset only on a start. Repeated calls while already spinning must not
             // restart timing, or the rotation would stutter.
@@ -488,7 +488,7 @@ public sealed class NetAccelStatusEmblem : FrameworkElement
     }
 
     private bool ShouldKeepRendering() =>
-        _isTransitioning || (_stage == NetAccelEmblemStage.Routing && CanAnimate());
+        _isTransitioning || (_stage == NetAccelEmblemStage.Armed && CanAnimate());
 
     /// <summary>
     /// Needs every one of these at once: loaded, visible, the property enabled, system client-area

@@ -198,10 +198,10 @@ public partial class DesktopAlertWindow : Window
         Complete(LocalAlertOutcome.Dismissed);
 
     private void OnPrimaryClick(object sender, RoutedEventArgs e) =>
-        Complete(LocalAlertOutcome.PrimaryAction);
+        Complete(LocalAlertOutcome.Primary);
 
     private void OnDontAskClick(object sender, RoutedEventArgs e) =>
-        Complete(LocalAlertOutcome.AppDismissed);
+        Complete(LocalAlertOutcome.DontAskDisplay);
 
     private void OnRemindClick(object sender, RoutedEventArgs e) =>
         Complete(LocalAlertOutcome.RemindTomorrow);

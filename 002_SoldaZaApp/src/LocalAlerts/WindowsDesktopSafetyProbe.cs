@@ -39,8 +39,8 @@ internal static class WindowsDesktopSafetyProbe
     /// </summary>
     internal static NotificationAcceptance Map(int result, int state) =>
         result < 0 ? NotificationAcceptance.Unknown
-        : state == QunsAcceptsNotifications ? NotificationAcceptance.Allowed
-        : NotificationAcceptance.Denied;
+        : state == QunsAcceptsNotifications ? NotificationAcceptance.Accepts
+        : NotificationAcceptance.Busy;
 
     private static NotificationAcceptance ReadNotificationState()
     {

@@ -30,7 +30,7 @@ public sealed class DesktopWidgetController {
         _viewModel = viewModel;
         settings.SettingsChanged += SettingsChanged;
         settings.ResetPlacementRequested += ResetPlacementRequested;
-        viewModel.Rows.CollectionChanged += RowsChanged;
+        ((System.Collections.Specialized.INotifyCollectionChanged)viewModel.Rows).CollectionChanged += RowsChanged;
         viewModel.PropertyChanged += ContextChanged;
         ApplySettings(settings.Settings);
     }
@@ -129,7 +129,7 @@ public sealed class DesktopWidgetController {
         _exiting = true;
         _settings.SettingsChanged -= SettingsChanged;
         _settings.ResetPlacementRequested -= ResetPlacementRequested;
-        _viewModel.Rows.CollectionChanged -= RowsChanged;
+        ((System.Collections.Specialized.INotifyCollectionChanged)_viewModel.Rows).CollectionChanged -= RowsChanged;
         _viewModel.PropertyChanged -= ContextChanged;
         CloseWindow();
     }
