@@ -20,6 +20,16 @@ internal static class WindowsMemoryHardwareReader
     [DllImport("kernel32.dll", SetLastError = true)]
     private static extern uint GetSystemFirmwareTable(uint provider, uint tableId, [Out] byte[] buffer, uint bufferSize);
 
+    /// <summary>Reads the raw SMBIOS table (size query first, then the table) and parses it.</summary>
+    internal static MemoryHardwareInfo Read()
+    {
+        var size = GetSystemFirmwareTable(RawSmbiosProvider, 0, [], 0);
+        if (size is 0 or > MaxBytes) return MemoryHardwareInfo.Unknown;
+        var buffer = new byte[size];
+        var read = GetSystemFirmwareTable(RawSmbiosProvider, 0, buffer, size);
+        return read == 0 || read > size ? MemoryHardwareInfo.Unknown : Parse(buffer.AsSpan(0, (int)read));
+    }
+
     internal static MemoryHardwareInfo Parse(ReadOnlySpan<byte> raw)
     {
         if (raw.Length is < 8 or > MaxBytes) return MemoryHardwareInfo.Unknown;
