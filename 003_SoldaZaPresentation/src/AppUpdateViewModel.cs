@@ -34,18 +34,18 @@ public sealed class AppUpdateViewModel : ObservableObject
     public bool CanDismiss => StartupResolved && !Required && !RecoveryBlocked;
     public bool RestartRequired => Status.RestartRequired || Status.Phase == AppUpdatePhase.RestartRequired;
     public bool HasUpdate => Status.UpdateAvailable || Required || RestartRequired || RecoveryBlocked;
-    public bool HasNewVersion => Status.UpdateAvailable && !RestartRequired && Status.Phase != AppUpdatePhase.Installed;
+    public bool HasNewVersion => Status.UpdateAvailable && !RestartRequired && Status.Phase != AppUpdatePhase.Completed;
     /// <summary>
     /// While unavailable a retry check is allowed whatever phase the last snapshot reported.
     /// </summary>
-    public bool CanCheck => StartupResolved && !IsBusy && (Unavailable || Status.Phase is not (AppUpdatePhase.Checking or AppUpdatePhase.Downloading or AppUpdatePhase.ReadyToClose or AppUpdatePhase.Installing or AppUpdatePhase.RollingBack));
+    public bool CanCheck => StartupResolved && !IsBusy && (Unavailable || Status.Phase is not (AppUpdatePhase.Checking or AppUpdatePhase.Downloading or AppUpdatePhase.PreparingInstall or AppUpdatePhase.Installing or AppUpdatePhase.RollingBack));
     public bool CanUpdateNow => HasNewVersion && CanInstall && !Unavailable && !RecoveryBlocked;
-    public bool CloseForInstall => Status.Phase is AppUpdatePhase.ReadyToClose or AppUpdatePhase.Installing;
+    public bool CloseForInstall => Status.Phase is AppUpdatePhase.PreparingInstall or AppUpdatePhase.Installing;
     /// <summary>
     /// Recovery and unavailability bypass the phase test so the user can always retry or repair.
     /// </summary>
     public bool CanInstall => StartupResolved && !IsBusy && (Unavailable || RecoveryBlocked ||
-        (!RestartRequired && Status.Phase is not (AppUpdatePhase.Checking or AppUpdatePhase.Downloading or AppUpdatePhase.Verifying or AppUpdatePhase.ReadyToClose or AppUpdatePhase.Installing or AppUpdatePhase.RollingBack)));
+        (!RestartRequired && Status.Phase is not (AppUpdatePhase.Checking or AppUpdatePhase.Downloading or AppUpdatePhase.Verifying or AppUpdatePhase.PreparingInstall or AppUpdatePhase.Installing or AppUpdatePhase.RollingBack)));
     /// <summary>
     /// Zero total means size unknown; reports 0 rather than dividing by zero. Example: 30 of 120
     /// bytes gives 25.

@@ -9,7 +9,6 @@ using SoldaZa.Presentation.Memory;
 using SoldaZa.Presentation.Monitoring;
 using SoldaZa.Presentation.Network;
 using SoldaZa.Presentation.Licensing;
-using SoldaZa.Presentation.Support;
 using SoldaZa.Presentation.Tweaks;
 
 namespace SoldaZa.Presentation;
@@ -96,7 +95,7 @@ public sealed partial class MainViewModel : ObservableObject,
     /// NetAccel enabled, or a preparation that is still being observed.
     /// </summary>
     internal bool NetAccelPollGateOpen => IsShellVisible &&
-        (SelectedSection == AppSection.NetworkTuning || (SelectedSection == AppSection.PrimePC && NetAccel.IsEnabled) || NetAccel.NeedsPreparationObservation);
+        (SelectedSection == AppSection.NetworkTuning || (SelectedSection == AppSection.Overview && NetAccel.IsEnabled) || NetAccel.NeedsPreparationObservation);
 
     internal async Task ReadRouteAfterGameChangeAsync()
     {
@@ -124,7 +123,7 @@ public sealed partial class MainViewModel : ObservableObject,
         if (NetAccelPollGateOpen) await NetAccel.PollAsync().ConfigureAwait(true);
         // Leaving both the PrimePC and Network Tuning views ends preparation observation, so the
         // gate can close on a later tick.
-        if (SelectedSection is not (AppSection.PrimePC or AppSection.NetworkTuning)) NetAccel.SuspendPreparationObservation();
+        if (SelectedSection is not (AppSection.Overview or AppSection.NetworkTuning)) NetAccel.SuspendPreparationObservation();
     }
 
     void RefreshSessionGameName() =>
@@ -137,7 +136,7 @@ public sealed partial class MainViewModel : ObservableObject,
     {
         // In online-licence mode a typed entitlement is never applied and is reported as service
         // unavailable.
-        if (_onlineLicenseGateway is not null) { LicenseStatus = LicenseStatus.Rejected(ErrorCode.ServiceUnavailable); return; }
+        if (_onlineLicenseGateway is not null) { LicenseStatus = LicenseStatus.Rejected(ErrorCode.Unavailable); return; }
         _licenseCheckCts?.Cancel(); _licenseCheckCts?.Dispose(); _licenseCheckCts = null;
         // Incrementing the revision makes every earlier UpdateLicenseAsync run stale; they compare
         // this value after each await and give up.
@@ -194,7 +193,7 @@ public sealed partial class MainViewModel : ObservableObject,
             LicenseStatus = LicenseStatus.Rejected(failure.Code);
             // Either of these two codes means retrying the same lease cannot succeed, so it is
             // dropped and later retries submit an empty lease.
-            if (_pendingEntitlement.Length != 0 && failure.Code is ErrorCode.LeaseOlderThanState or ErrorCode.StateRecoveryPending)
+            if (_pendingEntitlement.Length != 0 && failure.Code is ErrorCode.ReplayDetected or ErrorCode.FailedPrecondition)
             {
                 _pendingEntitlement = []; _pendingLicenseStatus = LicenseStatus;
             }
@@ -370,9 +369,9 @@ public sealed partial class MainViewModel : ObservableObject,
                 // A revert counts as incomplete while any watched effect outside game scope still
                 // targets the process; such a revert is queued again.
                 if ((await _client.GetWatcherStateAsync(cleanup.Token).ConfigureAwait(true)).Effects.Any(effect =>
-                    effect.SentinelPid == game.Pid && effect.SentinelStartTime == game.StartTime && effect.BoostScope != (uint)BoostScope.Game &&
-                    effect.Kind is WatchedEffectKind.AffinityChanged or WatchedEffectKind.HighPriorityApplied
-                    or WatchedEffectKind.PowerPlanImported or WatchedEffectKind.PowerPlanActivated or WatchedEffectKind.IoPriorityApplied))
+                    effect.SentinelPid == game.Pid && effect.SentinelStartTime == game.StartTime && effect.BoostScope != 1 &&
+                    effect.Kind is WatchedEffectKind.PlanAffinity or WatchedEffectKind.PlanPriority
+                    or WatchedEffectKind.PerformanceMode))
                 { QueueBoostRevert(game); SetStatus("Freemium.RecoveryPending"); }
             }
             catch (Exception) { QueueBoostRevert(game); SetStatus("Freemium.RecoveryPending"); }

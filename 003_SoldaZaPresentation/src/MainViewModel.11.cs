@@ -176,7 +176,7 @@ public sealed partial class MainViewModel
             }
             if (LicenseStatus.Kind == LicenseStatusKind.Valid)
             {
-                LicenseStatus = LicenseStatus.Rejected(ErrorCode.LicenseExpired);
+                LicenseStatus = LicenseStatus.Rejected(ErrorCode.EntitlementExpired);
             }
             // Do not call the general access application path; this expiry
             // must be an exact product-access invalidation.
@@ -260,7 +260,7 @@ public sealed partial class MainViewModel
                 if (readResponse.ResourceProtection is
                     {
                         OwnedByClient: true,
-                        Phase: not ResourceProtectionPhase.Suspended
+                        Phase: not ResourceProtectionPhase.Off
                     })
                 {
                     return;
@@ -287,7 +287,7 @@ public sealed partial class MainViewModel
         }
         catch (Exception exception)
         {
-            ResourceProtection.CommandFailed(exception, restored: false);
+            ResourceProtection.CommandFailed(exception, restoring: false);
         }
     }
 
@@ -312,7 +312,7 @@ public sealed partial class MainViewModel
         }
         catch (Exception exception)
         {
-            ResourceProtection.CommandFailed(exception, restored: true);
+            ResourceProtection.CommandFailed(exception, restoring: true);
         }
     }
 
@@ -363,9 +363,8 @@ public sealed partial class MainViewModel
         || _ultraBoostSession.State.Desired
         || _ultraBoostSession.State.RecoveryPending
         || _ultraBoostSession.HasError
-        || _ultraBoostSession.State.Phase is UltraBoostPhase.Degraded
-            or UltraBoostPhase.ReapplyRequired
-            or UltraBoostPhase.RecoveryRequired;
+        || _ultraBoostSession.State.Phase is UltraBoostPhase.UltraBoostPartial
+            or UltraBoostPhase.UltraBoostRecoveryPending;
     public string UltraBoostSummary =>
         UltraBoostDisplay.Summary(_ultraBoostSession.State, _ultraBoostSession.HasError);
 
@@ -561,7 +560,7 @@ public sealed partial class MainViewModel
             // not marked observed and no reconcile runs.
             if (!_ultraBoostSession.Observe(
                     state,
-                    isConnectionObservation: _ultraObservedConnection
+                    connectionChanged: _ultraObservedConnection
                         != connection,
                     observationVersion: observation))
             {
@@ -573,8 +572,8 @@ public sealed partial class MainViewModel
             return UltraRead.Answered;
         }
         catch (SoldaZa.IpcClient.SoldaZaServiceException exception)
-            when (exception.Code is ErrorCode.BepFeatureUnsupported
-                or ErrorCode.VdevBackendUnavailable)
+            when (exception.Code is ErrorCode.Unsupported
+                or ErrorCode.Unavailable)
         {
             if (connection != _client.ConnectionGeneration)
                 return UltraRead.Failed;
@@ -618,7 +617,7 @@ public sealed partial class MainViewModel
         // still published.
         var fields = budget.IsRefreshing && !budget.IsFunctionalOnly
             && !IsPaused
-            ? TelemetryFields.Actual
+            ? TelemetryFields.Cpu | TelemetryFields.Network
             : TelemetryFields.None;
         if (fields != TelemetryFields.None)
         {
@@ -700,12 +699,12 @@ public sealed partial class MainViewModel
             _telemetryHeldSinceMs = null;
             Clocks = SampleClocks(snapshot.Gpu);
             Temperatures = new SystemTemperatureSnapshot(
-                Sample(
+                TemperatureTrend(
                     WidgetMetric.CpuTemperature,
                     WidgetMetric.CpuTemperature1m,
                     WidgetMetric.CpuTemperature10m,
                     snapshot),
-                Sample(
+                TemperatureTrend(
                     WidgetMetric.GpuTemperature,
                     WidgetMetric.GpuTemperature1m,
                     WidgetMetric.GpuTemperature10m,
@@ -718,7 +717,7 @@ public sealed partial class MainViewModel
             HoldTelemetry(nowMilliseconds);
             // A held reading stays through its hold period; otherwise the
             // CPU temperature clears immediately.
-            if (snapshot.CpuThermalState is not (MetricState.Fresh or MetricState.Stale)
+            if (snapshot.CpuThermalState is not (MetricState.Fresh or MetricState.Paused)
                 || !ShellResourcePolicy.HoldsStaleReading(
                     nowMilliseconds,
                     _telemetryHeldSinceMs!.Value))

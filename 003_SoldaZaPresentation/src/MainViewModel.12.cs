@@ -32,7 +32,7 @@ public sealed partial class MainViewModel : ObservableObject
     [ObservableProperty] private string _activePowerProfileText = Loc.Instance["Tweaks.Power.NoProfileLoaded"];
     [ObservableProperty] private string _activeEffectsSummary = Loc.Instance["Tweaks.Effects.NoneLoaded"];
 
-    [ObservableProperty] private LicenseStatus _licenseStatus = NoLicense();
+    [ObservableProperty] private LicenseStatus _licenseStatus = LicenseStatus.Empty;
 
     public bool UpdateWidgetContext()
     {
@@ -56,7 +56,7 @@ public sealed partial class MainViewModel : ObservableObject
         // is unavailable or reports disabled or unknown.
         var state = hasRecovery ? BoostWidgetState.Error
             : _proBoostRevertsInFlight > 0 ? BoostWidgetState.Unknown
-            : _basicBoostEnabled && (!CanUseRealtimeBoost || runningState is BoostWidgetState.Disabled or BoostWidgetState.Unknown)
+            : _basicBoostEnabled && (!CanUseRealtimeBoost || runningState is BoostWidgetState.Off or BoostWidgetState.Unknown)
             ? BoostWidgetStatePolicy.For(_basicBoostSession, _basicBoostEnabled, game != null)
             : runningState;
         Widget.BoostState = state;

@@ -11,7 +11,6 @@ using SoldaZa.Presentation.Localization;
 using SoldaZa.Presentation.Tweaks;
 using SoldaZa.Presentation.Monitoring;
 using SoldaZa.Presentation.Network;
-using SoldaZa.Presentation.Services;
 
 namespace SoldaZa.Presentation;
 
@@ -58,7 +57,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
     {
         // Entering the Boost section, or regaining focus further down, clears this flag so the GPU
         // calibration data can be read again.
-        if (value == AppSection.Boost)
+        if (value == AppSection.Overview)
         {
             _gpuCalibrationReadAttempted = false;
         }
@@ -110,7 +109,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
         if (!value) IsGpuProfileMissingForBoost = false;
         // Turning boost off withdraws the ultra boost intent and forbids persisting it, so the
         // next start does not bring it back.
-        if (!value) _ultraBoostSession.SetIntent(false, 0, denyPersistence: true);
+        if (!value) _ultraBoostSession.SetIntent(false, 0, allowAutomaticRetry: false);
         OnPropertyChanged(nameof(HasGameDetectionConsumer));
         // The flag is raised only around the AutoApply call so SetBoostMode can offer GPU
         // calibration for a user toggle; a state sync turns boost on without that offer, and the

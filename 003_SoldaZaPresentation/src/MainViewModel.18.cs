@@ -89,7 +89,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
                      _restoreSmartRouteOnStartup && !CanUseSmartRoute &&
                      (startupAccount.Session.IsAutomaticRetryPending ||
                       startupAccount.Session.NativeStatus.ReconnectState ==
-                          OnlineReconnectState.Recovering))
+                          OnlineReconnectState.OnlineReconnectExhausted))
             {
                 // While the session is reconnecting, the saved choice is cleared only when the
                 // accelerator keeps it on its own side.

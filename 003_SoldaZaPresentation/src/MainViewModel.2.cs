@@ -161,8 +161,8 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
             return AssistantAccess.ProRequired;
         switch (account.DisplayState)
         {
-            case AccountDisplayState.NeedsSessionReview:
-            case AccountDisplayState.SessionUnavailable:
+            case AccountDisplayState.ActionRequired:
+            case AccountDisplayState.Reconnecting:
             case AccountDisplayState.SigningOut:
                 return AssistantAccess.Checking;
         }
@@ -176,7 +176,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
                 return AssistantAccess.SignInRequired;
             return AssistantAccess.Checking;
         }
-        if (account.DisplayState is AccountDisplayState.Degraded)
+        if (account.DisplayState is AccountDisplayState.RecoveryRequired)
             return AssistantAccess.SignInRequired;
         // Any non-free plan still reads as checking, because the final Pro decision is made
         // elsewhere.
@@ -203,14 +203,14 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
         GpuCalibrationState? cal = _gpuCalibrationState;
         // A calibration state maps to running, ready or not_ready. Without one, the value is
         // unsupported or null.
-        status.GpuCalibration = cal is not null
+        status = status with { GpuCalibration = cal is not null
             ? GpuCalibrationDisplay.IsRunning(cal)
                 ? "running"
                 : GpuCalibrationDisplay.IsReady(cal)
                     ? "ready"
                     : "not_ready"
-            : IsGpuCalibrationUnsupported ? "unsupported" : null;
-        status.Memory = new AssistantMemoryState(
+            : IsGpuCalibrationUnsupported ? "unsupported" : null };
+        status = status with { Memory = new AssistantMemoryState(
             Memory.WindowsEnabled,
             Memory.BrowserEnabled,
             Memory.BrowserConnected,
@@ -218,8 +218,8 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
             Memory.HasAutomaticWork,
             Memory.ProtectedApplicationCount,
             Memory.LastManual,
-            Memory.LastAutomatic);
-        status.WidgetEnabled = WidgetSettings?.Enabled;
+            Memory.LastAutomatic) };
+        status = status with { WidgetEnabled = WidgetSettings?.Enabled };
         return status;
     }
 
@@ -278,12 +278,12 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
     {
         await EnsureConnectedAsync(token).ConfigureAwait(true);
         var result = await _client.ApplyBasicBoostAsync(game.Pid, game.StartTime, token).ConfigureAwait(true);
-        var failure = result.Actions.FirstOrDefault(action => action.Code != ErrorCode.Ok);
-        if (failure is not null) SetStatusError("Status.BoostModeFailed", failure.Code);
+        var failure = result.Actions.FirstOrDefault(action => action.Code != ErrorCode.Unspecified);
+        if (failure is not null) SetStatusError("Status.BoostModeFailed", failure.Code, string.Empty);
         // An empty action list counts as a failure, even though no action reported an error. The
         // status line shows only the first failing code, while the result needs every action to be
         // Ok.
-        return result.Actions.Count != 0 && result.Actions.All(action => action.Code == ErrorCode.Ok);
+        return result.Actions.Count != 0 && result.Actions.All(action => action.Code == ErrorCode.Unspecified);
     }
 
     private async Task<bool> ReadBasicBoostAsync((uint Pid, long StartTime) game, CancellationToken token)
@@ -303,7 +303,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
             && effect.Kind == kind);
         // Both the priority effect and the affinity effect must be present, tied to this exact pid
         // and start time. A reused pid with a different start time does not match.
-        return Has(WatchedEffectKind.TargetPriority) && Has(WatchedEffectKind.InitialAffinity);
+        return Has(WatchedEffectKind.PlanPriority) && Has(WatchedEffectKind.PlanAffinity);
     }
 
     private async Task<bool> RevertBasicBoostAsync((uint Pid, long StartTime) game, CancellationToken token)
@@ -341,6 +341,120 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
         client,
         NullSystemTelemetrySampler.Instance)
     { }
+
+    /// <summary>
+    /// The hub every screen binds to. Anything left null falls back to its null stand-in, or to the
+    /// pipe-backed gateway over <paramref name="client"/>.
+    /// </summary>
+    public MainViewModel(
+        SoldaZa.IpcClient.SoldaZaPipeClient client,
+        ISystemTelemetrySampler systemTelemetrySampler,
+        ISystemHardwareProvider? systemHardwareProvider = null,
+        IGpuClockSampler? gpuClockSampler = null,
+        IShellActionProvider? shellActions = null,
+        IGpuPreferenceStore? gpuPreferenceStore = null,
+        IClipboardService? clipboard = null,
+        ITweakStore? tweakStore = null,
+        ITweakServiceGateway? tweakGateway = null,
+        ITweakBackupStore? tweakBackups = null,
+        INetAccelGateway? netAccelGateway = null,
+        INetworkCountersSampler? networkCountersSampler = null,
+        IDemoRelayConfigSource? demoRelays = null,
+        IForegroundWindowProbe? foregroundWindowProbe = null,
+        IGpuProcessUsageSampler? gpuProcessUsageSampler = null,
+        ISpeedTestClient? speedTestClient = null,
+        IAiChatClient? aiChatClient = null,
+        IMonitorGateway? monitorGateway = null,
+        IProductAccessGateway? productAccessGateway = null,
+        UiSettingsStore? uiSettingsStore = null,
+        IInterruptLoadSampler? interruptLoadSampler = null,
+        IDisplayRefreshProbe? displayRefreshProbe = null,
+        ICpuCalibrationSampler? cpuCalibrationSampler = null,
+        CpuProfileStore? cpuProfileStore = null,
+        BoostProfileStore? boostProfileStore = null,
+        BoostSessionLog? boostLog = null,
+        BoostBenchmarkCase? benchmarkCase = null,
+        KnownBoostGames? knownBoostGames = null,
+        GpuCalibrationReportWriter? gpuCalibrationReportWriter = null,
+        IBrowserMemoryOptimizer? browserMemory = null,
+        TimeProvider? accessTime = null,
+        TimeSpan? connectTimeout = null,
+        StartupSettingsViewModel? startup = null,
+        bool? gamePlacementEnabled = null)
+    {
+        _client = client;
+        _systemTelemetrySampler = systemTelemetrySampler ?? NullSystemTelemetrySampler.Instance;
+        _systemHardwareProvider = systemHardwareProvider ?? NullSystemHardwareProvider.Instance;
+        _gpuClockSampler = gpuClockSampler ?? NullGpuClockSampler.Instance;
+        _shellActions = shellActions ?? NullShellActionProvider.Instance;
+        _gpuPreferenceStore = gpuPreferenceStore ?? NullGpuPreferenceStore.Instance;
+        _clipboard = clipboard ?? NullClipboardService.Instance;
+        _networkCountersSampler = networkCountersSampler ?? NullNetworkCountersSampler.Instance;
+        _foregroundWindowProbe = foregroundWindowProbe ?? NullForegroundWindowProbe.Instance;
+        _gpuProcessUsageSampler = gpuProcessUsageSampler ?? NullGpuProcessUsageSampler.Instance;
+        _measuredQuarantine = interruptLoadSampler is not null;
+        _interruptLoadSampler = interruptLoadSampler ?? NullInterruptLoadSampler.Instance;
+        _displayRefreshProbe = displayRefreshProbe ?? NullDisplayRefreshProbe.Instance;
+        _cpuCalibrationSampler = cpuCalibrationSampler ?? NullCpuCalibrationSampler.Instance;
+        _uiSettingsStore = uiSettingsStore ?? UiSettingsStore.Default;
+        _accessTime = accessTime ?? TimeProvider.System;
+        _productAccessGateway = productAccessGateway ?? new PipeProductAccessGateway(client);
+        _cpuProfileStore = cpuProfileStore ?? new CpuProfileStore(CpuProfileStore.DefaultPath);
+        _boostProfileStore = boostProfileStore ?? new BoostProfileStore(BoostProfileStore.DefaultPath);
+        _boostLog = boostLog ?? new BoostSessionLog(Path.Combine(Environment.GetFolderPath(
+            Environment.SpecialFolder.LocalApplicationData), "SoldaZa", "BoostLogs"), true);
+        _knownBoostGames = knownBoostGames ?? new KnownBoostGames();
+        _gpuCalibrationReportWriter = gpuCalibrationReportWriter ?? new GpuCalibrationReportWriter(AppContext.BaseDirectory);
+        BenchmarkCase = benchmarkCase;
+        _boostEngine = new BoostSessionEngine(benchmarkCase, gamePlacementEnabled);
+        _totalPhysicalBytes = GC.GetGCMemoryInfo().TotalAvailableMemoryBytes;
+        _assistantRedactor = new AssistantRedactor([Environment.UserName, Environment.MachineName]);
+        _workSchedule = new ShellWorkSchedule();
+        _listTiming = new FrameTiming();
+        _cpuTemperatureHistory = new TemperatureHistory();
+        _gpuTemperatureHistory = new TemperatureHistory();
+        _networkThroughput = new NetworkThroughputTracker();
+        _gameDetector = new GameDetector();
+        _neighbors = new NeighborTracker();
+        _watchList = new SessionWatchList();
+        _optimizations = new OptimizationLedger();
+        _frameCounters = new FrameMeasurementTracker();
+        _boostProfilePaths = new BoostProfilePathResolver();
+        _routeGameEnd = new RouteGameEndWatch();
+        _ultraAnnounced = [];
+        _ultraDismissed = [];
+        _proWorkCts = new CancellationTokenSource();
+        _proWorkCts.Cancel();
+        _systemWorkCts = new CancellationTokenSource();
+        _systemWorkCts.Cancel();
+        _gpuBoostSession = new GpuBoostSession(SendGpuOverclockAsync);
+        _basicBoostSession = new BasicBoostSession(SendBasicBoostAsync, RevertBasicBoostAsync, ReadBasicBoostAsync, _accessTime);
+        _ultraBoostSession = new SoldaZa.Presentation.Boost.UltraBoostSession(SendUltraBoostAsync, _accessTime);
+        Processes = [];
+        Cores = [];
+        CoreUsages = [];
+        Rules = [];
+        PowerProfiles = [];
+        ActiveEffects = [];
+        ActionLog = [];
+        Priorities = [PriorityClass.Idle, PriorityClass.BelowNormal, PriorityClass.Normal, PriorityClass.AboveNormal, PriorityClass.High];
+        RulePriorities = [PriorityClass.Unspecified, .. Priorities];
+        IoPriorities = [IoPriority.VeryLow, IoPriority.Low, IoPriority.Normal, IoPriority.High];
+        MemoryPriorities = [MemoryPriority.Lowest, MemoryPriority.VeryLow, MemoryPriority.Low, MemoryPriority.Medium,
+            MemoryPriority.BelowNormal, MemoryPriority.Normal];
+        GpuPriorities = [GpuPriority.Idle, GpuPriority.BelowNormal, GpuPriority.Normal, GpuPriority.AboveNormal, GpuPriority.High];
+        BoostDurations = Enum.GetValues<BoostDuration>();
+        var timeout = connectTimeout ?? TimeSpan.FromSeconds(2);
+        Tweaks = new SystemTweaksViewModel(this, tweakStore, tweakGateway ?? new PipeTweakServiceGateway(client, timeout), null, tweakBackups);
+        NetAccel = new NetAccelViewModel(this, netAccelGateway ?? new PipeNetAccelGateway(client, timeout), demoRelays);
+        Monitor = new MonitorViewModel(monitorGateway ?? new PipeMonitorGateway(client, timeout), this,
+            speedTestClient, aiChatClient ?? new AiChatClient(), this);
+        Memory = new MemoryPanelViewModel(client, () => _activeEntitlement,
+            browserMemory ?? new UnavailableBrowserMemoryOptimizer(), _uiSettingsStore,
+            () => _foregroundWindowProbe.Read().Pid, () => CanUseRealtimeBoost);
+        Startup = startup;
+        InitializeWidgetPresentation();
+    }
 
     public SystemTweaksViewModel Tweaks { get; }
 

@@ -531,10 +531,10 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
             _cpuLayout, _gameAssignedSetIds, _latestProcessorUsages);
         var decision = _coreTrade.Tick(
             nowMilliseconds,
-            coresSaturated: coresSaturated,
-            assignedMeanLoad: assignedMeanLoad,
-            assignedMaxLoad: assignedMaxLoad,
-            frames: frames);
+            hasQuarantine: coresSaturated,
+            assignedLoadPercent: assignedMeanLoad,
+            peakAssignedCoreLoadPercent: assignedMaxLoad,
+            sample: frames);
         _coreTradeDecision = decision;
         CoreTradeText = BuildCoreTradeText(decision, _boostEngine.Interrupt);
         if (decision.Action == CoreTradeAction.None)
@@ -638,4 +638,17 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
             : verdict + " (" + loc.Format(
                 "Monitor.Boost.CoreTrade.ArmsFormat", quarantinedFps, releasedFps) + ")";
     }
+
+    /// <summary>Something needs the game detector: boost, recording, or game telemetry discovery.</summary>
+    public bool HasGameDetectionConsumer => IsBoostOn || Monitor.IsEnabled
+        || GameTelemetry?.Coordinator.WantsDiscovery == true;
+
+    /// <summary>Detection runs for a consumer, or while the Monitoring page shows it.</summary>
+    internal bool GameDetectionGateOpen => HasGameDetectionConsumer || MonitoringPageGateOpen;
+
+    /// <summary>CPU share since the previous snapshot of the same process instance; null without one.</summary>
+    private double? InstantCpuPercent(ProcessInfo process, long now)
+        => _lastCpuTimes is not null && _lastCpuTimes.TryGetValue((process.Pid, process.StartTime), out var previous)
+            ? CpuUsage.InstantPercent(process.CpuTime100Ns - previous, now - _lastCpuSampleFiletime, Environment.ProcessorCount)
+            : null;
 }

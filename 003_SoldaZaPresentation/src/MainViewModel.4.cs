@@ -233,10 +233,10 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
         SelectedCommandLine = string.Empty;
         ReadAffinityMask = 0;
         ReadSystemAffinityMask = 0;
-        ReadIoPriority = IoPriority.Unknown;
-        ReadMemoryPriority = MemoryPriority.Unknown;
-        ReadEfficiencyMode = EfficiencyMode.Unknown;
-        ReadGpuPriority = GpuPriority.Unknown;
+        ReadIoPriority = IoPriority.Unspecified;
+        ReadMemoryPriority = MemoryPriority.Unspecified;
+        ReadEfficiencyMode = EfficiencyMode.Unspecified;
+        ReadGpuPriority = GpuPriority.Unspecified;
         ReadGpuPreference = null;
         IsTerminateConfirmOpen = false;
         IsRestartConfirmOpen = false;
@@ -289,30 +289,30 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
                 // Each Unknown reading leaves the matching editable selection unchanged instead of
                 // resetting it. The Read* properties above still take the raw value, Unknown
                 // included.
-                if (state.Priority != PriorityClass.Unknown)
+                if (state.Priority != PriorityClass.Unspecified)
                 {
                     SelectedPriority = state.Priority;
                 }
                 // Critical is shown as read but never copied into the editable selection, so it
                 // can't be written back through SetIoPriority.
-                if (state.IoPriority is not (IoPriority.Unknown or IoPriority.Critical))
+                if (state.IoPriority is not (IoPriority.Unspecified or IoPriority.Critical))
                 {
                     SelectedIoPriority = state.IoPriority;
                 }
 
-                if (state.MemoryPriority != MemoryPriority.Unknown)
+                if (state.MemoryPriority != MemoryPriority.Unspecified)
                 {
                     SelectedMemoryPriority = state.MemoryPriority;
                 }
-                if (state.GpuPriority != GpuPriority.Unknown)
+                if (state.GpuPriority != GpuPriority.Unspecified)
                 {
                     SelectedGpuPriority = state.GpuPriority;
                 }
                 // Only a known mode drives the toggle: Eco turns it on, any other known mode turns
                 // it off.
-                if (state.EfficiencyMode != EfficiencyMode.Unknown)
+                if (state.EfficiencyMode != EfficiencyMode.Unspecified)
                 {
-                    IsEfficiencyModeRequested = state.EfficiencyMode == EfficiencyMode.Eco;
+                    IsEfficiencyModeRequested = state.EfficiencyMode == EfficiencyMode.On;
                 }
 
                 var appliedCpuSets = state.CpuSetIds.ToHashSet();
@@ -331,7 +331,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
                 _isSyncingSelectedState = false;
             }
 
-            var priorityText = state.Priority == PriorityClass.Unknown
+            var priorityText = state.Priority == PriorityClass.Unspecified
                 ? Loc.Instance["Status.SelectedStateUnknownPriority"]
                 : state.Priority.ToString();
             // An empty CPU set list means the process has no explicit sets and runs on the default
@@ -380,7 +380,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
                 target.Pid,
                 target.StartTime,
                 SelectedPriority,
-                cancellationToken: cancellationToken).ConfigureAwait(true);
+                ParseEntitlement(), cancellationToken).ConfigureAwait(true);
             _optimizations.RecordPriority(
                 target.Pid,
                 target.StartTime,
@@ -430,7 +430,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
                 target.Pid,
                 target.StartTime,
                 selected,
-                cancellationToken: cancellationToken).ConfigureAwait(true);
+                ParseEntitlement(), cancellationToken).ConfigureAwait(true);
             var appliedText = result.EffectiveCpuSetIds.Count == 0
                 ? Loc.Instance["Status.CpuSetsReset"]
                 : string.Join(", ", result.EffectiveCpuSetIds);
@@ -542,7 +542,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
                 target.Pid,
                 target.StartTime,
                 mask,
-                cancellationToken: cancellationToken).ConfigureAwait(true);
+                ParseEntitlement(), cancellationToken).ConfigureAwait(true);
             // The effective mask comes from the service and may differ from the requested one; it
             // is displayed and recorded instead of the local mask.
             ReadAffinityMask = result.EffectiveAffinityMask;
@@ -552,9 +552,9 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
                 target.Pid,
                 target.StartTime,
                 OptimizationSource.Manual,
-                previousValue: null,
-                appliedValue: maskText,
-                effectiveMask: result.EffectiveAffinityMask);
+                previousText: null,
+                appliedText: maskText,
+                appliedMask: result.EffectiveAffinityMask);
             SetStatus("Status.AffinitySet", target.Name, target.Pid, maskText);
             AppendActionLog(target.Name, "Log.ActionAffinity", maskText);
         }
@@ -590,7 +590,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
                 target.Pid,
                 target.StartTime,
                 SelectedIoPriority,
-                cancellationToken: cancellationToken).ConfigureAwait(true);
+                ParseEntitlement(), cancellationToken).ConfigureAwait(true);
             ReadIoPriority = result.Applied;
             _optimizations.RecordIoPriority(
                 target.Pid,
@@ -633,7 +633,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
                 target.Pid,
                 target.StartTime,
                 SelectedMemoryPriority,
-                cancellationToken: cancellationToken).ConfigureAwait(true);
+                ParseEntitlement(), cancellationToken).ConfigureAwait(true);
             ReadMemoryPriority = result.Applied;
             _optimizations.RecordMemoryPriority(
                 target.Pid,
@@ -667,7 +667,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
             return;
         }
 
-        var requested = IsEfficiencyModeRequested ? EfficiencyMode.Eco : EfficiencyMode.Default;
+        var requested = IsEfficiencyModeRequested ? EfficiencyMode.On : EfficiencyMode.Off;
         var previousEfficiency = ProcessValueText.EfficiencyText(ReadEfficiencyMode);
         var previousPriority = target.PriorityText;
         IsBusy = true;
@@ -678,7 +678,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
                 target.Pid,
                 target.StartTime,
                 requested,
-                cancellationToken: cancellationToken).ConfigureAwait(true);
+                ParseEntitlement(), cancellationToken).ConfigureAwait(true);
             ReadEfficiencyMode = result.Applied;
             _optimizations.RecordEfficiency(
                 target.Pid,
@@ -688,7 +688,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
                 ProcessValueText.EfficiencyText(result.Applied));
             // Changing efficiency mode may also change the priority class. A second record is
             // written only when the service reports a priority it actually applied.
-            if (result.AppliedPriority != PriorityClass.Unknown)
+            if (result.AppliedPriority != PriorityClass.Unspecified)
             {
                 _optimizations.RecordPriority(
                     target.Pid,
@@ -697,7 +697,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
                     previousPriority,
                     result.AppliedPriority);
             }
-            var priorityText = result.AppliedPriority == PriorityClass.Unknown
+            var priorityText = result.AppliedPriority == PriorityClass.Unspecified
                 ? Loc.Instance["Status.EfficiencyPriorityUnchanged"]
                 : result.AppliedPriority.ToString();
             SetStatus("Status.EfficiencyModeSet", target.Name, target.Pid, result.Applied, priorityText);
@@ -737,7 +737,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
                 target.Pid,
                 target.StartTime,
                 SelectedGpuPriority,
-                cancellationToken: cancellationToken).ConfigureAwait(true);
+                ParseEntitlement(), cancellationToken).ConfigureAwait(true);
             _optimizations.RecordGpuPriority(
                 target.Pid,
                 target.StartTime,
@@ -775,7 +775,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
         try
         {
             await EnsureConnectedAsync(cancellationToken).ConfigureAwait(true);
-            await _client.TrimMemoryAsync(target.Pid, target.StartTime, cancellationToken: cancellationToken)
+            await _client.TrimMemoryAsync(target.Pid, target.StartTime, ParseEntitlement(), cancellationToken)
                 .ConfigureAwait(true);
             SetStatus("Status.TrimMemoryDone", target.Name, target.Pid);
             AppendActionLog(target.Name, "Log.ActionTrimMemory", "EmptyWorkingSet");
@@ -813,7 +813,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
                 target.StartTime,
                 SelectedBoostPriority,
                 durationSeconds,
-                cancellationToken: cancellationToken).ConfigureAwait(true);
+                ParseEntitlement(), cancellationToken).ConfigureAwait(true);
             // The previous priority comes from the service's reply, so it matches what the boost
             // will restore when it ends.
             _optimizations.RecordPriority(
@@ -856,13 +856,13 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
         {
             await EnsureConnectedAsync(cancellationToken).ConfigureAwait(true);
             var desired = IsPreventSleepRequested
-                ? PowerEffectState.Active
-                : PowerEffectState.Released;
+                ? PowerEffectState.On
+                : PowerEffectState.Off;
             var result = await _client.SetPreventSleepAsync(
                 target.Pid,
                 target.StartTime,
                 desired,
-                cancellationToken: cancellationToken).ConfigureAwait(true);
+                ParseEntitlement(), cancellationToken).ConfigureAwait(true);
             var appliedText = StateText(result.Applied);
             SetStatus("Status.PreventSleepSet", target.Name, target.Pid, appliedText);
             AppendActionLog(target.Name, "Log.ActionPreventSleep", appliedText);

@@ -43,14 +43,14 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
             // Only successful applications are recorded. The summary still counts failures, e.g. 5
             // applications with 2 errors reads as 5 total, 3 succeeded, 2 failed.
             RecordRuleApplications(response.Applications);
-            var succeeded = response.Applications.Count(app => app.Error == ErrorCode.None);
+            var succeeded = response.Applications.Count(app => app.Error == ErrorCode.Unspecified);
             var failed = response.Applications.Count - succeeded;
             var summary = Loc.Instance.Format("Status.RulesApplied", response.Applications.Count, succeeded, failed);
             if (failed > 0)
             {
                 // Only the first failure is described, to keep the summary one line regardless of
                 // how many failed.
-                var firstFailure = response.Applications.First(app => app.Error != ErrorCode.None);
+                var firstFailure = response.Applications.First(app => app.Error != ErrorCode.Unspecified);
                 summary += Loc.Instance.Format("Status.RulesAppliedFirstError", firstFailure.Name, firstFailure.Pid, DescribeError(firstFailure.Error, firstFailure.Detail));
             }
             // The summary is already localized text, so it is stored verbatim. A language switch
@@ -79,8 +79,8 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
         {
             // Failed entries and entries that changed neither priority nor CPU sets leave no
             // optimization record.
-            if (application.Error != ErrorCode.None) continue;
-            var priorityApplied = application.AppliedPriority != PriorityClass.PriorityUnspecified;
+            if (application.Error != ErrorCode.Unspecified) continue;
+            var priorityApplied = application.AppliedPriority != PriorityClass.Unspecified;
             var cpuSetsApplied = application.AppliedCpuSetIds.Count > 0;
             if (!priorityApplied && !cpuSetsApplied) continue;
             // Pids that appear on more than one row map to null, so an ambiguous pid records
@@ -437,7 +437,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
         // inside the restore code.
         var completion = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
         FeatureStartupTask = completion.Task;
-        _ = RestoreFeatureStateCoreAsync(completion);
+        _ = StartFeatureWorkAsync(completion);
     }
 
     internal DateTimeOffset? FeatureMaintenanceAt { get; private set; }

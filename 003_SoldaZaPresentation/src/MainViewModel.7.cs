@@ -23,7 +23,6 @@ using SoldaZa.Presentation.Licensing;
 using SoldaZa.Presentation.Feedback;
 using SoldaZa.Presentation.Telemetry;
 using SoldaZa.Presentation.Tweaks;
-using SoldaZa.Presentation.Update;
 using SoldaZa.Presentation.Localization;
 
 namespace SoldaZa.Presentation;
@@ -327,7 +326,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
         GameTelemetry = new GameTelemetryViewModel(coordinator);
         coordinator.Changed += (_, _) => OnPropertyChanged(nameof(HasGameDetectionConsumer));
         // A game selected before telemetry was configured is passed on before Start.
-        if (ActiveGameIdentity is { } identity) coordinator.SelectGame(identity.GameId, identity.ShortcutId);
+        if (ActiveGameIdentity is { } identity) coordinator.SelectGame(identity.Pid, identity.StartTime);
         OnPropertyChanged(nameof(GameTelemetry));
         coordinator.Start();
     }
@@ -403,7 +402,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
     /// <summary>A pending restore, reported by the service or by the calibration phase.</summary>
     private bool IsGpuRestoreAttention =>
         IsGpuRestorePending ||
-        _gpuCalibrationState?.Phase == GpuCalibrationPhase.GpuChangeRestorePending;
+        _gpuCalibrationState?.Phase == GpuCalibrationPhase.RestorePending;
 
     /// <summary>A pending ultra restore, on the session or on any provider.</summary>
     private bool IsUltraRestoreAttention =>
@@ -477,7 +476,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
             // GPU tuning is switched off before the profile is read again, so the restore is not
             // retried under an applied overclock.
             await ApplyGpuOverclockAsync(PowerEffectState.Off, cancellationToken).ConfigureAwait(true);
-            await RunGpuCalibrationCommandAsync(GpuCalibrationAction.Refresh, cancellationToken)
+            await RunGpuCalibrationCommandAsync(GpuCalibrationAction.Status, cancellationToken)
                 .ConfigureAwait(true);
         }
 
@@ -524,7 +523,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
         if (BenchmarkCase is not null || SkipGpuTuning) return true;
 
         GpuCalibrationState? state = await RunGpuCalibrationCommandAsync(
-            GpuCalibrationAction.Refresh,
+            GpuCalibrationAction.Status,
             cancellationToken).ConfigureAwait(true);
         // A null state means the read failed; Boost goes on without tuning and a later poll looks
         // for the profile.
@@ -534,13 +533,13 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
             _waitingForGpuProfile = true;
             return true;
         }
-        if (GpuCalibrationDisplay.IsRunning(state) || state.Phase == GpuCalibrationPhase.GpuChangeRestorePending)
+        if (GpuCalibrationDisplay.IsRunning(state) || state.Phase == GpuCalibrationPhase.RestorePending)
         {
             // An earlier measurement under this config still owns the result;
             // reporting ready here would overclock against a different policy.
             _skipGpuForBoostSession = true;
             _waitingForGpuProfile = true;
-            if (state.Phase != GpuCalibrationPhase.GpuChangeRestorePending)
+            if (state.Phase != GpuCalibrationPhase.RestorePending)
                 SetStatus("GpuCalibration.WaitForMeasurement");
             return true;
         }
@@ -651,7 +650,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
                 // the same time.
                 _gpuCalibrationNextRead = Environment.TickCount64 + 5000L;
                 await RunGpuCalibrationCommandAsync(
-                    GpuCalibrationAction.Refresh,
+                    GpuCalibrationAction.Status,
                     CancellationToken.None).ConfigureAwait(true);
                 // A newer watchdog or shutdown cancels the token, so this one must not resume
                 // Boost with a stale read.
@@ -781,7 +780,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
         // Reads happen only in the foreground, on Home unless measuring, with no command running,
         // after the rate limit, and once unless measuring or reconciling.
         if (!IsForeground ||
-            (SelectedSection != AppSection.Home && !running) ||
+            (SelectedSection != AppSection.Overview && !running) ||
             _gpuCalibrationCommandRunning ||
             (Environment.TickCount64 < _gpuCalibrationNextRead) ||
             (_gpuCalibrationReadAttempted && !running && !reconcileEvidence))
@@ -792,7 +791,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
         // Only reconcile reads count against the retry limit, not reads of a running measurement.
         if (reconcileEvidence && !running)
             _gpuProfileStatusRetries++;
-        await RunGpuCalibrationCommandAsync(GpuCalibrationAction.Refresh, CancellationToken.None)
+        await RunGpuCalibrationCommandAsync(GpuCalibrationAction.Status, CancellationToken.None)
             .ConfigureAwait(true);
         ResumeBoostAfterGpuCalibration();
     }
@@ -817,7 +816,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
     [RelayCommand]
     private async Task RefreshGpuCalibrationAsync(CancellationToken cancellationToken)
     {
-        await RunGpuCalibrationCommandAsync(GpuCalibrationAction.Refresh, cancellationToken)
+        await RunGpuCalibrationCommandAsync(GpuCalibrationAction.Status, cancellationToken)
             .ConfigureAwait(true);
         ResumeBoostAfterGpuCalibration();
     }

@@ -38,7 +38,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
         {
             // Stopping is refused while boost is on or a game is tracked. Otherwise a running
             // boost session would lose the calibration it depends on.
-            if (action == GpuCalibrationAction.GpuCalibrationStop)
+            if (action == GpuCalibrationAction.Cancel)
             {
                 if (IsBoostOn || ActiveGameIdentity is not null)
                 {
@@ -67,7 +67,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
                 Action = action,
                 Pid = identity.Value.Pid,
                 ProcessStartTime = identity.Value.StartTime
-            }, cancellationToken: cancellationToken).ConfigureAwait(true);
+            }, ParseEntitlement(), cancellationToken).ConfigureAwait(true);
             GpuCalibrationText = GpuCalibrationDisplay.Format(state);
             // wasRunning must be read before _gpuCalibrationState is overwritten.
             // RecordGpuCalibration uses it to tell a run that just finished from one that was
@@ -98,7 +98,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
             // The report write happens after the display update. An unavailable or rejected
             // publication shows a status message but still returns the fresh state.
             if (_gpuCalibrationReportWriter is not null &&
-                await _gpuCalibrationReportWriter.UpdateAsync(state, cancellationToken).ConfigureAwait(true) is GpuCalibrationReportWriteResult.Unavailable or GpuCalibrationReportWriteResult.PublicationRejected)
+                await _gpuCalibrationReportWriter.UpdateAsync(state, cancellationToken).ConfigureAwait(true) is GpuCalibrationReportWriteResult.AccessDenied or GpuCalibrationReportWriteResult.IoError)
             {
                 SetStatus("GpuCalibration.ReportWriteFailed");
             }
@@ -107,13 +107,13 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
         catch (Exception ex) when (ex is not OperationCanceledException)
         {
             // Preserve the known prior state/progress when the service remains reachable.
-            if (action != GpuCalibrationAction.GpuCalibrationStatus)
+            if (action != GpuCalibrationAction.Status)
             {
                 SetStatus("GpuCalibration.ActionFailed");
                 AppendActionLog(Loc.Instance["GpuCalibration.Title"], "Log.ActionGpuCalibration", Loc.Instance["Log.GpuCalibration.Failed"],
                     new ActivityEvent("gpu_calibration", "manual", "failed") { At = DateTimeOffset.Now, Values = new Dictionary<string, object> { ["action"] = action.ToString().ToLowerInvariant() } });
             }
-            if (action == GpuCalibrationAction.GpuCalibrationStatus)
+            if (action == GpuCalibrationAction.Status)
             {
                 _gpuCalibrationState = null;
                 GpuCalibrationButtonText = Loc.Instance["GpuCalibration.Unknown"];
@@ -141,7 +141,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
     /// </summary>
     private bool IsLocalAlertUpdateVisible => _localAlertUpdate?.IsOpen == true && _localAlertWindowVisible();
     private static bool IsLocalAlertUpdateBusy(AppUpdateViewModel update) =>
-        update.Status.Phase is AppUpdatePhase.Applying or AppUpdatePhase.RestartPending or AppUpdatePhase.Cancelling or AppUpdatePhase.RollbackRequired;
+        update.Status.Phase is AppUpdatePhase.Installing or AppUpdatePhase.RestartRequired or AppUpdatePhase.PreparingCleanup or AppUpdatePhase.RollbackRequired;
 
     public LocalAlertSettingsViewModel LocalAlerts { get; } = new();
     public LocalAlertCoordinator? LocalAlertCoordinator { get; private set; }
@@ -192,7 +192,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
         if (LocalAlertCoordinator is not { } coordinator) return;
         var state = _ultraBoostSession.State;
         coordinator.SetDisplayWorkActive(state.RecoveryPending ||
-            state.Phase is UltraBoostPhase.Planned or UltraBoostPhase.Applying or UltraBoostPhase.Active);
+            state.Phase is UltraBoostPhase.UltraBoostDiscovering or UltraBoostPhase.UltraBoostPreparing or UltraBoostPhase.UltraBoostReady);
     }
 
     // ---- 通知中心 -----------------------------------------------------------------
@@ -422,6 +422,17 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
         // through the runner.
         await _onlineContextGate.WaitAsync(token).ConfigureAwait(true);
         try { await AdvanceOnlineContextsCoreAsync(token).ConfigureAwait(true); }
-        finally { Account?.Session.ScheduleContextRetry(_contextAttempts.Values.Where(a => a.Retryable).Select(a => a.Next).Append(NetAccel.AutomaticRecoveryAt).Min()); _onlineContextGate.Release(); }
+        finally { Account?.Session.ScheduleContextRetry(_contextAttempts.Values.Where(a => a.Pending && a.NotBefore is not null).Select(a => a.NotBefore).Append(NetAccel.AutomaticRecoveryAt).Min()); _onlineContextGate.Release(); }
+    }
+
+    /// <summary>Re-evaluates local alerts when the game or the assistant confirmation changed.</summary>
+    private void SignalLocalAlertGate()
+    {
+        var gameActive = ActiveGameIdentity is not null;
+        var assistantConfirm = _assistant?.IsAwaitingDecision == true;
+        if (gameActive == _localAlertGameActive && assistantConfirm == _localAlertAssistantConfirm) return;
+        _localAlertGameActive = gameActive;
+        _localAlertAssistantConfirm = assistantConfirm;
+        LocalAlertCoordinator?.RequestReevaluate();
     }
 }

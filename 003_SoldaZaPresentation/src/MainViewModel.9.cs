@@ -122,7 +122,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
             catch (Exception exception) when (exception is not OperationCanceledException || !token.IsCancellationRequested)
             {
                 if (_contextSession != sessionKey || accountGeneration != Account.Session.OperationGeneration) return;
-                var op = exception is AccountException account ? account.Failure : AccountFailure.Unavailable;
+                var op = exception is AccountException account ? account.Failure : AccountFailure.ServiceUnavailable;
                 var transient = AccountSessionCoordinator.IsTransient(op);
                 var automatic = op is AccountFailure.Network or AccountFailure.ServiceUnavailable;
                 var retryAt = ContextRetryAt(count, startedAt, automatic, transient);
@@ -179,7 +179,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
     /// The anchor joins the service instance with the highest relay access revision, or 0 when no
     /// relay policy exists, so it changes whenever relay authority is reissued.
     /// </summary>
-    string INetAccelHost.SmartRouteAuthorityAnchor => _onlineStatus.ServiceInstanceId + ":" + _onlineStatus.Policies.Where(p => p.Kind == OnlineContextKind.Relay).Select(p => p.AccessRevision).DefaultIfEmpty(0).Max();
+    string INetAccelHost.SmartRouteAuthorityAnchor => _onlineStatus.ServiceInstanceId + ":" + _onlineStatus.Policies.Where(p => p.Kind == OnlineContextKind.Relay).Select(p => p.AccessRevision).DefaultIfEmpty(0UL).Max();
     private void RequestGameContextForBinding()
     {
         if (Account?.HasSession != true || _gameDetector.Selection is not { } selected) return;
@@ -208,7 +208,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
             || (account.DisplayState == AccountDisplayState.Reconnecting
                 && (account.Session.IsAutomaticRetryPending || account.Session.NativeStatus.BackgroundReconnectSupported && account.Session.NativeStatus.HasReconnectAfterMs)))
         && account.Session.Failure is AccountFailure.None or AccountFailure.Network or AccountFailure.ServiceUnavailable
-        && (account.Session.NativeStatus.ReconnectState == OnlineReconnectState.Stopped
+        && (account.Session.NativeStatus.ReconnectState == OnlineReconnectState.OnlineReconnectExhausted
             || account.Session.NativeStatus.BackgroundReconnectSupported && account.Session.NativeStatus.HasReconnectAfterMs
             || account.Session.Failure is AccountFailure.Network or AccountFailure.ServiceUnavailable);
     private void TryPendingFeatureConnectionRetry()
@@ -247,7 +247,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
             _contextAttempts.Remove(key);
     }
     internal static bool IsAuthorityIntegrityStopped(OnlineLicenseStatusResult status)
-        => !status.Connected && status.ReconnectState == OnlineReconnectState.Stopped
+        => !status.Connected && status.ReconnectState == OnlineReconnectState.OnlineReconnectExhausted
             && AccountSessionCoordinator.IsIntegrityStop(status.StatusCode);
     /// <summary>
     /// Remaining time is capped at 900,000 ms (15 minutes) and reduced by the time since the status

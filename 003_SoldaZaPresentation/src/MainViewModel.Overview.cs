@@ -234,7 +234,7 @@ public sealed partial class MainViewModel
 
     /// <summary>How long a tick waits for an in-flight GPU sample before publishing nothing.</summary>
     internal TimeSpan GpuSampleWait { get; set; } = TimeSpan.FromMilliseconds(
-        ShellSamplingPolicy.DefaultGpuUsageWaitMs);
+        ShellResourcePolicy.DefaultGpuUsageWaitMs);
 
     /// <summary>
     /// Turns a <see cref="TimeoutException"/> from the bounded wait into the
@@ -375,7 +375,7 @@ public sealed partial class MainViewModel
             observation.OnePercentLowFps,
             observation.StutterCount,
             observation.StutterThresholdMs,
-            sampleCount: 0,
-            windowMs: observation.WindowMs);
+            measurementGaps: 0,
+            windowMilliseconds: observation.WindowMs);
     }
 }

@@ -25,8 +25,8 @@ public sealed partial class MainViewModel
             await EnsureConnectedAsync(cancellationToken).ConfigureAwait(true);
             var baselineScheme = ReadOnlyMemory<byte>.Empty;
             var requested = IsPerformanceModeRequested
-                ? PowerEffectState.Apply
-                : PowerEffectState.Revert;
+                ? PowerEffectState.On
+                : PowerEffectState.Off;
             var response = await _client
                 .SetPerformanceModeAsync(target.Pid, target.StartTime, requested, baselineScheme, cancellationToken)
                 .ConfigureAwait(true);
@@ -54,7 +54,7 @@ public sealed partial class MainViewModel
     [RelayCommand(CanExecute = nameof(CanReadPower))]
     private async Task SetBoostModeAsync(CancellationToken cancellationToken)
     {
-        var requested = IsBoostOn ? PowerEffectState.Apply : PowerEffectState.Revert;
+        var requested = IsBoostOn ? PowerEffectState.On : PowerEffectState.Off;
         // The calibration offer is consumed once per toggle: it is read and cleared before any
         // await, so a later toggle never reuses it.
         var offerGpuCalibration = _offerGpuCalibrationForBoost;
@@ -64,7 +64,7 @@ public sealed partial class MainViewModel
         _boostIntentRevision++;
         // Recorded before any await so overlapping session starts already see the Off and return
         // early.
-        _boostOffRequested = requested == PowerEffectState.Revert;
+        _boostOffRequested = requested == PowerEffectState.Off;
         if (_boostOffRequested)
         {
             RememberFeaturePreference(boost: false);
@@ -81,7 +81,7 @@ public sealed partial class MainViewModel
             _proWorkCts = new CancellationTokenSource();
         }
         if (BenchmarkCase == SoldaZa.Presentation.Boost.BoostBenchmarkCase.Idle &&
-            requested == PowerEffectState.Apply)
+            requested == PowerEffectState.On)
         {
             // The idle benchmark case never applies boost; the toggle is pushed back to off
             // without calling the service.
@@ -92,7 +92,7 @@ public sealed partial class MainViewModel
 
         // Off is the recovery path: it must still reach the service after the caller's token is
         // cancelled, but only within a finite cleanup window.
-        using var powerCleanup = requested == PowerEffectState.Revert
+        using var powerCleanup = requested == PowerEffectState.Off
             ? new CancellationTokenSource(System.TimeSpan.FromSeconds(5))
             : null;
         // An Off replaces the caller's token with a fresh five-second window, so a cancelled
@@ -105,13 +105,13 @@ public sealed partial class MainViewModel
             await EnsureConnectedAsync(cancellationToken).ConfigureAwait(true);
             // A failed or declined GPU preparation ends the On here with nothing sent; the finally
             // block does no cleanup because cleanup only runs for an Off.
-            if (requested == PowerEffectState.Apply && !await PrepareGpuForBoostAsync(cancellationToken, offerGpuCalibration).ConfigureAwait(true)) { return; }
+            if (requested == PowerEffectState.On && !await PrepareGpuForBoostAsync(cancellationToken, offerGpuCalibration).ConfigureAwait(true)) { return; }
             var target = await ResolveShellIdentityAsync(cancellationToken).ConfigureAwait(true);
             if (target is null)
             {
                 // Without the shell's (Pid, StartTime) identity the service cannot apply the
                 // mode: roll the toggle back and report the state as unknown.
-                SeedBoostToggle(!(requested == PowerEffectState.Apply));
+                SeedBoostToggle(!(requested == PowerEffectState.On));
                 var unknownState = Loc.Instance["Drawer.StateUnknown"];
                 SetStatus("Status.BoostModeFailed", unknownState);
                 return;
@@ -126,27 +126,27 @@ public sealed partial class MainViewModel
             powerApplied = true;
             // The toggle follows what the service applied rather than what was requested, so a
             // rejected Apply shows off.
-            SeedBoostToggle(response.Applied == PowerEffectState.Apply);
+            SeedBoostToggle(response.Applied == PowerEffectState.On);
             var activeName = SchemeText(response.Active);
             ActivePowerProfileText = activeName;
             SetStatus("Status.BoostModeSet", StateText(response.Applied), activeName);
             AppendActionLog(Loc.Instance["Drawer.GroupPower"], "Log.ActionBoostMode", activeName);
-            if (requested == PowerEffectState.Apply && response.Applied == PowerEffectState.Apply)
+            if (requested == PowerEffectState.On && response.Applied == PowerEffectState.On)
             {
                 RememberFeaturePreference(boost: true);
             }
 
-            if (requested == PowerEffectState.Apply && response.Applied == PowerEffectState.Apply)
+            if (requested == PowerEffectState.On && response.Applied == PowerEffectState.On)
             {
                 _basicBoostEnabled = true;
                 _monitoringSuppressedDuringBoost = false;
                 await ReconcileBasicBoostAsync(cancellationToken).ConfigureAwait(true);
-                await ApplyGpuOverclockAsync(PowerEffectState.Apply, cancellationToken).ConfigureAwait(true);
+                await ApplyGpuOverclockAsync(PowerEffectState.On, cancellationToken).ConfigureAwait(true);
                 await RefreshProductAccessAsync(cancellationToken).ConfigureAwait(true);
                 // Waits for the access transition started by the refresh, so the ultra-boost and
                 // entitlement checks below read the updated account state.
                 await _accessTransitionTask.WaitAsync(cancellationToken).ConfigureAwait(true);
-                await RefreshUltraBoostAsync(boundedByCurrentSession: true, cancellationToken).ConfigureAwait(true);
+                await RefreshUltraBoostAsync(true, cancellationToken).ConfigureAwait(true);
                 // Waits for the ultra-boost session work before the resource-protection and
                 // realtime-boost steps run.
                 await _ultraBoostSession.Work.WaitAsync(cancellationToken).ConfigureAwait(true);
@@ -169,7 +169,7 @@ public sealed partial class MainViewModel
             }
             // Observation, not caching: even a rejected/unknown result must show whether an
             // earlier successful Apply left an active claim behind.
-            if (requested == PowerEffectState.Apply)
+            if (requested == PowerEffectState.On)
             {
                 await RefreshActiveEffectsAsync(cancellationToken).ConfigureAwait(true);
             }
@@ -180,7 +180,7 @@ public sealed partial class MainViewModel
             {
                 // The toggle rolls back only when the service never confirmed the change;
                 // otherwise it keeps the confirmed state.
-                SeedBoostToggle(!(requested == PowerEffectState.Apply));
+                SeedBoostToggle(!(requested == PowerEffectState.On));
             }
             SetStatusError("Status.BoostModeFailed", exception.Code, exception.Detail);
         }
@@ -188,7 +188,7 @@ public sealed partial class MainViewModel
         {
             if (!powerApplied)
             {
-                SeedBoostToggle(!(requested == PowerEffectState.Apply));
+                SeedBoostToggle(!(requested == PowerEffectState.On));
             }
             SetStatus("Status.BoostModeFailed", exception.Message);
         }
@@ -197,13 +197,13 @@ public sealed partial class MainViewModel
             try
             {
                 // An Off must attempt cleanup on every path.
-                if (requested == PowerEffectState.Revert)
+                if (requested == PowerEffectState.Off)
                 {
                     // Cleanup order is GPU revert, memory automation stop, session stop, basic
                     // boost stop, resource-protection restore, then an effects refresh. Each step
                     // has its own five-second window and reports its own error, so one failure
                     // never skips the steps after it.
-                    await RunBoostCleanupAsync(ct => ApplyGpuOverclockAsync(PowerEffectState.Revert, ct),
+                    await RunBoostCleanupAsync(ct => ApplyGpuOverclockAsync(PowerEffectState.Off, ct),
                                                "Status.GpuOverclockFailed").ConfigureAwait(true);
                     await RunBoostCleanupAsync(Memory.StopAutomaticAsync, "Status.BoostModeFailed").ConfigureAwait(true);
                     await RunBoostCleanupAsync(StopBoostSessionAsync, "Status.BoostModeFailed").ConfigureAwait(true);
@@ -243,7 +243,7 @@ public sealed partial class MainViewModel
 
     private async Task ApplyGpuOverclockAsync(PowerEffectState state, CancellationToken cancellationToken)
     {
-        if (state == PowerEffectState.Apply)
+        if (state == PowerEffectState.On)
         {
             // The crash-reduction choice is captured at Apply so it stays fixed for the whole
             // boost session even if the setting changes later.
@@ -269,7 +269,7 @@ public sealed partial class MainViewModel
         // and no calibration command is already running.
         if (_waitingForGpuProfile && IsBoostOn && ActiveGameIdentity.HasValue && !_gpuCalibrationCommandRunning)
         {
-            await RunGpuCalibrationCommandAsync(GpuCalibrationAction.ApplyNow, cancellationToken).ConfigureAwait(true);
+            await RunGpuCalibrationCommandAsync(GpuCalibrationAction.ValidateGame, cancellationToken).ConfigureAwait(true);
         }
         await _gpuBoostSession.ReconcileAsync(cancellationToken).ConfigureAwait(true);
     }
@@ -304,9 +304,9 @@ public sealed partial class MainViewModel
                 .ConfigureAwait(true);
             GpuOverclock = GpuOverclockInfo.From(gpu);
             return gpu.Status is GpuOverclockStatus.Applied
-                or GpuOverclockStatus.NotApplied
-                or GpuOverclockStatus.DriverAbsent
-                or GpuOverclockStatus.Unchanged;
+                or GpuOverclockStatus.Idle
+                or GpuOverclockStatus.Unsupported
+                or GpuOverclockStatus.Disabled;
         }
         catch (SoldaZaServiceException exception)
         {
@@ -322,7 +322,7 @@ public sealed partial class MainViewModel
 
     [RelayCommand]
     private Task RevertGpuOverclockAsync(CancellationToken cancellationToken)
-        => ApplyGpuOverclockAsync(PowerEffectState.Revert, cancellationToken);
+        => ApplyGpuOverclockAsync(PowerEffectState.Off, cancellationToken);
 
     private void PersistSkipGpuTuning(bool value)
     {
@@ -389,7 +389,7 @@ public sealed partial class MainViewModel
         ResourceProtection.Capture(state.ResourceProtection);
         var shellPid = (uint)System.Environment.ProcessId;
         var recovered = state.Effects.Any(effect =>
-            effect.Kind == WatchedEffectKind.PerformanceAcrossSessions && effect.Pid == shellPid);
+            effect.Kind == WatchedEffectKind.PerformanceMode && effect.Pid == shellPid);
         // Resource-protection ownership is kept only when boost was recovered and the service
         // reports the client as owner outside the Restoring phase, or an attempt was already
         // noted.
@@ -435,8 +435,7 @@ public sealed partial class MainViewModel
             // With no recovered boost, GPU and PBO2 effects left in the journal are orphans. They
             // are grouped by sentinel identity so each sentinel gets exactly one revert.
             foreach (var group in state.Effects
-                .Where(effect => effect.Kind is WatchedEffectKind.Pbo2
-                    or WatchedEffectKind.NvidiaUndervoltalyzer or WatchedEffectKind.AmdGpuOverclock)
+                .Where(effect => effect.Kind is WatchedEffectKind.GpuOverclock)
                 .GroupBy(effect => (effect.SentinelPid, effect.SentinelStartTime)))
             {
                 QueueBoostRevert(new BoostTarget(group.Key.SentinelPid, group.Key.SentinelStartTime, string.Empty));
@@ -690,8 +689,24 @@ public sealed partial class MainViewModel
 
     private static string StateText(PowerEffectState state) => state switch
     {
-        PowerEffectState.Revert => Loc.Instance["Drawer.StateOff"],
-        PowerEffectState.Apply => Loc.Instance["Drawer.StateOn"],
+        PowerEffectState.Off => Loc.Instance["Drawer.StateOff"],
+        PowerEffectState.On => Loc.Instance["Drawer.StateOn"],
         _ => Loc.Instance["Drawer.StateUnknown"],
     };
+
+    /// <summary>Publishes the boost engine's and the basic session's state to the bound flags.</summary>
+    private void UpdateBoostSessionState()
+    {
+        IsBoostArmed = _boostEngine.IsArmed;
+        HasActiveBoostSession = _boostEngine.HasActiveSession || _basicBoostSession.HasAppliedGame;
+        HasAppliedGameBoost = _boostEngine.HasAppliedGameActions || _basicBoostSession.HasAppliedGame;
+        RefreshSessionGameName();
+    }
+
+    /// <summary>Boost work started under an intent and access revision may continue only while
+    /// both are still current and the work was not cancelled.</summary>
+    private bool StillCurrentBoostWork(long intentRevision, uint ownerPid, ulong accessRevision, CancellationToken cancellationToken)
+        => intentRevision == _boostIntentRevision && !_boostOffRequested && CanUseRealtimeBoost
+            && accessRevision == CurrentGameAccessRevision && ownerPid == (uint)Environment.ProcessId
+            && !cancellationToken.IsCancellationRequested;
 }

@@ -254,7 +254,7 @@ public sealed partial class MainViewModel
             // Each Service call is limited to 5 seconds and is also cancelled by the shared work
             // token.
             proFlushCts.CancelAfter(TimeSpan.FromSeconds(5));
-            BoostApplyResult engineResult;
+            BoostBatchOutcome engineResult;
             try
             {
                 var response = await _client.ApplyBoostPlanAsync(
@@ -277,8 +277,8 @@ public sealed partial class MainViewModel
                 engineResult = _boostEngine.OnBatchResult(
                     batch,
                     response,
-                    handledError: null,
-                    completedUtc: DateTime.UtcNow);
+                    requestError: null,
+                    nowUtc: DateTime.UtcNow);
             }
             catch (SoldaZa.IpcClient.SoldaZaServiceException ex)
             {
@@ -289,10 +289,10 @@ public sealed partial class MainViewModel
 
                 engineResult = _boostEngine.OnBatchResult(
                     batch,
-                    response: null,
-                    handledError: ex.Code,
-                    completedUtc: DateTime.UtcNow,
-                    handledErrorDetail: ex.Detail);
+                    result: null,
+                    requestError: ex.Code,
+                    nowUtc: DateTime.UtcNow,
+                    requestDetail: ex.Detail);
                 // Only the first failure's text is kept for the status.
                 failureText ??= ex.Code.ToString();
             }
@@ -397,7 +397,7 @@ public sealed partial class MainViewModel
                     _optimizations.RecordEfficiency(
                         pid, startTime, OptimizationSource.BoostPlan,
                         ProcessValueText.EfficiencyText(result.PreviousEfficiencyMode),
-                        ProcessValueText.EfficiencyText(EfficiencyMode.PowerThrottled));
+                        ProcessValueText.EfficiencyText(EfficiencyMode.On));
                     // The efficiency step also sets Normal priority; it is journaled when
                     // the Service reported a previous priority.
                     if (result.PreviousPriority != PriorityClass.Unspecified)

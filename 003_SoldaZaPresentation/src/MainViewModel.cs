@@ -64,7 +64,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
     [NotifyCanExecuteChangedFor(nameof(RequestPowerProfileCommand))]
     private PowerSchemeRow? _selectedPowerProfile;
     /// <summary>The per-app GPU preference being edited/applied.</summary>
-    [ObservableProperty] private GpuPreferenceMode _selectedGpuPreference = GpuPreferenceMode.Unchanged;
+    [ObservableProperty] private GpuPreferenceMode _selectedGpuPreference = GpuPreferenceMode.SystemDecides;
     /// <summary>
     /// Null is kept distinct from Unchanged. Every change also refreshes ReadGpuPreferenceText.
     /// </summary>
@@ -114,23 +114,23 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
     [ObservableProperty] private ulong _readSystemAffinityMask;
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(ReadIoPriorityText))]
-    private IoPriority _readIoPriority = IoPriority.IOPRIO_UNKNOWN;
+    private IoPriority _readIoPriority = IoPriority.Unspecified;
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(ReadMemoryPriorityText))]
-    private MemoryPriority _readMemoryPriority = MemoryPriority.MEMORY_UNKNOWN;
+    private MemoryPriority _readMemoryPriority = MemoryPriority.Unspecified;
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(ReadEfficiencyModeText))]
-    private EfficiencyMode _readEfficiencyMode = EfficiencyMode.Unchanged;
+    private EfficiencyMode _readEfficiencyMode = EfficiencyMode.Unspecified;
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(ReadGpuPriorityText))]
-    private GpuPriority _readGpuPriority = GpuPriority.GPU_PRIORITY_UNKNOWN;
+    private GpuPriority _readGpuPriority = GpuPriority.Unspecified;
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(SelectedCommandLineText))]
     private string? _selectedCommandLine;
     /// <summary>How many boosted processes were actually optimized, for the overview card.</summary>
     [ObservableProperty] private int _optimizedProcessCount;
     /// <summary>Latest adaptive monitor summary.</summary>
-    [ObservableProperty] private OverviewMetrics _overview = new(0, "—", "—");
+    [ObservableProperty] private OverviewMetrics _overview = OverviewMetrics.Empty;
     /// <summary>Latest read-only static hardware identity/capability snapshot.</summary>
     [ObservableProperty] private SystemHardwareSnapshot? _hardware;
     /// <summary>Latest system clock snapshot.</summary>
@@ -185,7 +185,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
     /// <summary>
     /// Defaults to the first supported language in the catalog.
     /// </summary>
-    [ObservableProperty] private LanguageInfo _selectedLanguage = LanguageCatalog.Supported.First();
+    [ObservableProperty] private LanguageInfo _selectedLanguage = Loc.Instance.AvailableLanguages.FirstOrDefault();
     [ObservableProperty] private string? _selectedImagePath;
     /// <summary>
     /// Selecting or clearing a rule re-evaluates DeleteRuleCommand.
@@ -391,13 +391,13 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
     [ObservableProperty] private bool _isAccountOpen;
 
     private IOnlineLicenseGateway? _onlineLicenseGateway;
-    private VerifiedBoostPolicy _verifiedGamePolicy = VerifiedBoostPolicy.None;
-    private VerifiedBoostPolicy _verifiedSystemPolicy = VerifiedBoostPolicy.None;
+    private VerifiedBoostPolicy _verifiedGamePolicy = null;
+    private VerifiedBoostPolicy _verifiedSystemPolicy = null;
     private CancellationTokenSource? _systemWorkCts;
     private string? _relayRevisionKey;
     private CpuCalibration? _rawCpuCalibration;
     private ulong _onlinePreferencesRevision;
-    private ProductAccessPolicy _onlineAccess = ProductAccessPolicy.None;
+    private ProductAccessPolicy _onlineAccess = ProductAccessPolicy.Free;
     private OnlineLicenseStatusResult? _lastOnlineStatus;
     private OnlineLicenseStatusResult? _onlineStatus;
     private long _onlineStatusObserved;
@@ -406,7 +406,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
     /// Per-key retry state: the failure count, the earliest next attempt (null when none is
     /// scheduled), the online status observation it was based on, and a context flag.
     /// </summary>
-    private readonly Dictionary<string, (int Failures, DateTimeOffset? NextAttempt, long OnlineStatusObserved, bool Context)> _contextAttempts = [];
+    private readonly Dictionary<string, (int Attempts, DateTimeOffset? NotBefore, long StartedAt, bool Pending)> _contextAttempts = [];
     private int _offlineContextFailures;
     private long _contextAccountGeneration;
     private long? _relayAuthorizationGeneration;

@@ -12,6 +12,8 @@ public static class ShellResourcePolicy
     public static readonly TimeSpan HiddenFunctionalRefreshInterval = TimeSpan.FromSeconds(10);
     public static readonly TimeSpan GameForegroundRefreshInterval = TimeSpan.FromSeconds(10);
     public static readonly TimeSpan StaleReadingHold = TemperatureMath.LongWindow;
+    /// <summary>How long a tick waits for an in-flight GPU usage sample, in milliseconds.</summary>
+    public const int DefaultGpuUsageWaitMs = 250;
 
     /// <summary>
     /// Null means no refresh at all while hidden; a visible window refreshes every 30 s in the

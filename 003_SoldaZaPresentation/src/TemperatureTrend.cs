@@ -16,6 +16,9 @@ public sealed record TemperatureTrend(int? CurrentCelsius, double? ShortAverageC
 {
     public static TemperatureTrend Unknown { get; } = new(null, null, null);
 
+    /// <summary>Any of the three values is known.</summary>
+    public bool HasReading => CurrentCelsius.HasValue || ShortAverageCelsius.HasValue || LongAverageCelsius.HasValue;
+
     /// <summary>
     /// The current reading shows a dash when absent, while an absent average becomes an empty
     /// string so that DetailText can drop it.

@@ -23,6 +23,7 @@ public enum AppUpdateError
     [OriginalName("APP_UPDATE_ERROR_INSTALLER_UNCERTAIN")] InstallerUncertain = 13,
     [OriginalName("APP_UPDATE_ERROR_TARGET_MISMATCH")] TargetMismatch = 14,
     [OriginalName("APP_UPDATE_ERROR_INTEGRITY")] Integrity = 15,
+    [OriginalName("APP_UPDATE_ERROR_RECOVERY_REQUIRED")] RecoveryRequired = 16,
 }
 
 /// <summary>
@@ -41,6 +42,11 @@ public enum AppUpdatePhase
     [OriginalName("APP_UPDATE_PHASE_FAILED")] Failed = 8,
     [OriginalName("APP_UPDATE_PHASE_RESTART_REQUIRED")] RestartRequired = 9,
     [OriginalName("APP_UPDATE_PHASE_PREPARING_CLEANUP")] PreparingCleanup = 10,
+    [OriginalName("APP_UPDATE_PHASE_VERIFYING")] Verifying = 11,
+    [OriginalName("APP_UPDATE_PHASE_ROLLING_BACK")] RollingBack = 12,
+    [OriginalName("APP_UPDATE_PHASE_ROLLBACK_REQUIRED")] RollbackRequired = 13,
+    [OriginalName("APP_UPDATE_PHASE_REGISTERED")] Registered = 14,
+    [OriginalName("APP_UPDATE_PHASE_READY")] Ready = 15,
 }
 
 public enum DesktopTelemetryField
