@@ -12,7 +12,7 @@ namespace SoldaZa.App;
 /// memory modules from the SMBIOS table. A part that cannot be read is left unknown; the rest is
 /// still described.
 /// </summary>
-public sealed class WindowsSystemHardwareProvider : ISystemHardwareProvider
+public sealed class WindowsSystemHardwareProvider : ISystemHardwareProvider, IDisplayChangeAware
 {
     private const string ProcessorKey = @"HARDWARE\DESCRIPTION\System\CentralProcessor\0";
     private const string DisplayAdapterClassKey = @"SYSTEM\CurrentControlSet\Control\Class\{4d36e968-e325-11ce-bfc1-08002be10318}";
@@ -32,6 +32,12 @@ public sealed class WindowsSystemHardwareProvider : ISystemHardwareProvider
                 Memory = Try(WindowsMemoryHardwareReader.Read, MemoryHardwareInfo.Unknown)
             };
         }
+    }
+
+    /// <summary>A display change can bring other modes, so the cached refresh maxima are read again.</summary>
+    public void InvalidateDisplays()
+    {
+        lock (_maxRefresh) _maxRefresh.Clear();
     }
 
     private static T Try<T>(Func<T> read, T fallback)
