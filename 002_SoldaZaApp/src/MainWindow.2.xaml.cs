@@ -104,7 +104,7 @@ public partial class MainWindow {
             ViewModel.UpdateNotificationVisibility(false, false);
             _refreshTimer.Stop(); ShellBrandLogo.IsAnimationEnabled = false;
             ShellNeuralMesh.IsAnimationSuspended = true;
-            _telemetryCoordinator.UpdateDemand(TelemetryConsumer.Foreground,
+            _telemetryCoordinator.UpdateDemand(TelemetryConsumer.MainWindow,
                 new(TelemetryFields.None, TimeSpan.FromSeconds(2)));
             UpdateForegroundHook(false);
             return;
@@ -128,12 +128,12 @@ public partial class MainWindow {
         ViewModel.IsShellVisible = IsVisible && WindowState != WindowState.Minimized && !_sessionLocked;
         ViewModel.NetAccel.UpdateCatalogVisibility(budget.IsRefreshing &&
             !budget.IsFunctionalOnly && SessionAvailable &&
-            ViewModel.SelectedSection == AppSection.NetAccel);
+            ViewModel.SelectedSection == AppSection.NetworkTuning);
         ViewModel.UpdateNotificationVisibility(
             IsVisible && WindowState != WindowState.Minimized && SessionAvailable,
             budget.IsForeground);
         ViewModel.ApplyWorkBudget(budget.IsWorkSpread, budget.WorkPeriodFloor);
-        _telemetryCoordinator.UpdateDemand(TelemetryConsumer.Foreground,
+        _telemetryCoordinator.UpdateDemand(TelemetryConsumer.MainWindow,
             SessionAvailable ? ViewModel.GetTelemetryDemand(budget)
                 : new(TelemetryFields.None, budget.RefreshInterval));
         if (ViewModel.UpdateWidgetContext()) {
@@ -171,6 +171,22 @@ public partial class MainWindow {
             _foregroundHook = hook;
         }
         return _foregroundHook is not null;
+    }
+    /// <summary>
+    /// Runs the foreground hook while the budget refreshes and something detects games, or while
+    /// local alerts wait for foreground changes; hidden-game detection is armed only in the first
+    /// case and only while the hook runs.
+    /// </summary>
+    private void UpdateForegroundHook(bool wanted) {
+        var detect = wanted && ViewModel.HasGameDetectionConsumer;
+        if (detect || LocalAlertsWantForeground) {
+            detect &= TryStartForegroundHook();
+        } else {
+            _foregroundHook?.Dispose();
+            _foregroundHook = null;
+        }
+        _hiddenDetectionArmed = detect;
+        _hiddenGameDetection.SetEnabled(detect);
     }
     /// <summary>
     /// The callback may come from outside normal dispatch, so monitoring is rescheduled on the

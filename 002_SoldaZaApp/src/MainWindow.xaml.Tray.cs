@@ -12,6 +12,8 @@ using SoldaZa.Presentation.Localization;
 using SoldaZa.Presentation.Memory;
 using SoldaZa.Presentation.Telemetry;
 using SoldaZa.Presentation.Widget;
+using FeedbackComponent = SoldaZa.Presentation.Feedback.FeedbackComponent;
+using FeedbackEventCode = SoldaZa.Presentation.Feedback.FeedbackEventCode;
 
 namespace SoldaZa.App;
 
@@ -292,7 +294,7 @@ public partial class MainWindow {
         PublishWidget(Environment.TickCount64, true);
     }
     private void OnMemoryPropertyChanged(object? sender, PropertyChangedEventArgs e) {
-        if (e.PropertyName == nameof(BrowserMemoryViewModel.IsCardVisible)) UpdateMonitoring();
+        if (e.PropertyName == nameof(MemoryPanelViewModel.IsCardVisible)) UpdateMonitoring();
     }
     /// <summary>
     /// Widget telemetry is requested, and publishing enabled, only while the widget is visible, the
@@ -308,7 +310,7 @@ public partial class MainWindow {
             TelemetryDemandPolicy.ForWidget(settings, _widgetController.IsVisible, SessionAvailable));
         _telemetryPump.SetWidgetPublicationEnabled(
             _widgetController.IsVisible && SessionAvailable &&
-            settings.Metrics != WidgetMetrics.None);
+            settings.Metrics != WidgetMetric.None);
     }
     private void OnSourceUpdated(SourceReading reading) =>
         _telemetryState.Accept(reading, Environment.TickCount64);
@@ -330,7 +332,7 @@ public partial class MainWindow {
     }
     private void OnTelemetryFailure(Exception error) {
         _feedbackReporter?.Queue(
-            FeedbackEventCode.TelemetryFailed,
+            FeedbackEventCode.UiOperationError,
             FeedbackComponent.Telemetry);
         ReportCleanup(error);
     }
@@ -338,24 +340,24 @@ public partial class MainWindow {
         object? sender, UltraBoostFailureReport report) {
         foreach (var diagnostic in report.Codes) {
             _feedbackReporter?.QueueScoped(
-                report.Scope, FeedbackEventCode.EngineFailure,
-                FeedbackComponent.Engine, diagnostic);
+                report.Scope, FeedbackEventCode.NativeError,
+                FeedbackComponent.Service, diagnostic);
         }
     }
 
     private void OnGpuFailuresObserved(object? sender, GpuFailureReport report) {
         foreach (var diagnostic in report.Codes) {
             _feedbackReporter?.QueueScoped(
-                report.Scope, FeedbackEventCode.EngineFailure,
-                FeedbackComponent.Engine, diagnostic);
+                report.Scope, FeedbackEventCode.NativeError,
+                FeedbackComponent.Service, diagnostic);
         }
     }
 
     private void OnIpcDiagnosticFault(ErrorCode? code) {
         _feedbackReporter?.Queue(
-            code is ErrorCode.NotInstalled or ErrorCode.AuthMismatch
-                ? FeedbackEventCode.ServiceUnavailable
-                : FeedbackEventCode.IpcFailed,
+            code is ErrorCode.Unsupported or ErrorCode.Unauthenticated
+                ? FeedbackEventCode.NativeError
+                : FeedbackEventCode.IpcError,
             FeedbackComponent.Service,
             FeedbackDiagnosticCodes.FromIpc(code));
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
@@ -233,7 +234,7 @@ public partial class MainWindow : Window {
                     // stops. It stays stopped until ReviveUpdateWatch is called with newConnection
                     // set.
                     if (error is UnauthorizedAccessException or SoldaZaServiceException {
-                        Code: ErrorCode.NotInstalled or ErrorCode.AuthMismatch
+                        Code: ErrorCode.Unsupported or ErrorCode.Unauthenticated
                     }) {
                         _updateWatchTerminal = true;
                         break;
@@ -641,7 +642,7 @@ public partial class MainWindow : Window {
             return false;
         }
         switch (candidate.Kind) {
-        case Presentation.LocalAlerts.LocalAlertKind.AppUpdate:
+        case Presentation.LocalAlerts.LocalAlertKind.UpdatePending:
             ShowFromTray();
             AppUpdate.Show();
             ApplyUpdatePresentation();
@@ -654,8 +655,8 @@ public partial class MainWindow : Window {
             } catch (Exception error) when (error is System.ComponentModel.Win32Exception or InvalidOperationException) {
                 return false;
             }
-        case Presentation.LocalAlerts.LocalAlertKind.TrialExpiring:
-        case Presentation.LocalAlerts.LocalAlertKind.TrialFinal:
+        case Presentation.LocalAlerts.LocalAlertKind.ProExpiry72h:
+        case Presentation.LocalAlerts.LocalAlertKind.ProExpiry24h:
             ShowFromTray();
             ViewModel.IsAccountOpen = true;
             return true;
@@ -686,7 +687,7 @@ public partial class MainWindow : Window {
         var candidates = new List<Presentation.LocalAlerts.LocalAlertCandidate>();
         foreach (var name in demo.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)) {
             Presentation.LocalAlerts.LocalAlertCandidate? candidate = name switch {
-                "update-14d" => new(Presentation.LocalAlerts.LocalAlertKind.AppUpdate, "demo:update") {
+                "update-14d" => new(Presentation.LocalAlerts.LocalAlertKind.UpdatePending, "demo:update") {
                     LatestVersion = "1.0.210"
                 },
                 "display-low-hz" => new(Presentation.LocalAlerts.LocalAlertKind.DisplayRefresh,
@@ -695,11 +696,11 @@ public partial class MainWindow : Window {
                     CurrentHz = 60,
                     MaxHz = display?.MaxRefreshHz is > 60 and var max ? max : 144
                 },
-                "pro-72h" => new(Presentation.LocalAlerts.LocalAlertKind.TrialExpiring,
+                "pro-72h" => new(Presentation.LocalAlerts.LocalAlertKind.ProExpiry72h,
                     "demo:pro72") { ExpiresAt = expiry + TimeSpan.FromHours(53) },
-                "pro-24h" => new(Presentation.LocalAlerts.LocalAlertKind.TrialExpiring,
+                "pro-24h" => new(Presentation.LocalAlerts.LocalAlertKind.ProExpiry24h,
                     "demo:pro24") { ExpiresAt = expiry + TimeSpan.FromHours(20) },
-                "sample" => new(Presentation.LocalAlerts.LocalAlertKind.Announcement,
+                "sample" => new(Presentation.LocalAlerts.LocalAlertKind.Sample,
                     "demo:sample"),
                 _ => null
             };
