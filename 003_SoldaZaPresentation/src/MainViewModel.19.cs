@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -9,6 +10,60 @@ namespace SoldaZa.Presentation;
 
 public sealed partial class MainViewModel
 {
+    /// <summary>
+    /// One pass of the window's refresh timer. A resting (cleanup-only) tick only flushes pending
+    /// cleanup when due. Otherwise: connect, read the CPU layout and the rules once, list processes
+    /// with what the open gates ask for, follow the monitor's game binding, merge the rows, refresh
+    /// clocks and temperatures, flush queued boost work and poll calibration and NetAccel.
+    /// Overlapping ticks are dropped; a failure is shown once until a tick reads normally again.
+    /// </summary>
+    public async Task AutoRefreshTickAsync()
+    {
+        if (_autoRefreshRunning) return;
+        _autoRefreshRunning = true;
+        try
+        {
+            if (IsCleanupOnlyTick)
+            {
+                if (HasPendingCleanup && CleanupOnlyTickDue())
+                {
+                    await EnsureConnectedAsync(CancellationToken.None).ConfigureAwait(true);
+                    await RunCleanupOnlyTickAsync().ConfigureAwait(true);
+                }
+                return;
+            }
+            await EnsureConnectedAsync(CancellationToken.None).ConfigureAwait(true);
+            if (!_firstRefreshDone) await EnsureTopologyAsync(CancellationToken.None).ConfigureAwait(true);
+            _firstRefreshDone = true;
+            if (!_rulesLoadedOnce) await LoadRulesAsync(CancellationToken.None).ConfigureAwait(true);
+            _rulesLoadedOnce = true;
+            var gpuSample = StartGpuUsageSampling();
+            var listed = await _client.ListProcessesAsync(CancellationToken.None,
+                ThermalGateOpen, GpuOverclockGateOpen, NetCountersGateOpen).ConfigureAwait(true);
+            var gpuByPid = gpuSample is null ? null : await AwaitGpuUsageAsync(gpuSample).ConfigureAwait(true);
+            var live = listed.Processes.Select(process => (process.Pid, process.StartTime)).ToHashSet();
+            CaptureCpuThermal(listed);
+            CaptureGpuOverclock(listed);
+            SynchronizeGameBinding(live);
+            CaptureFrames(listed);
+            MergeObservedProcessRows(listed.Processes, listed.NetMonitorActive, listed.NetEventsDropped, gpuByPid,
+                new ProcessSnapshotContext(DateTime.UtcNow.ToFileTimeUtc(), Stopwatch.GetTimestamp(), GameDetectionGateOpen, live));
+            RefreshClocksAndTemperatures();
+            await FlushBoostPlanAsync().ConfigureAwait(true);
+            await PollGpuCalibrationIfVisibleAsync().ConfigureAwait(true);
+            await ReadRouteAfterGameChangeAsync().ConfigureAwait(true);
+            await PollNetAccelIfNeededAsync().ConfigureAwait(true);
+            if (_lastAutoRefreshError is not null) SetStatus("Status.Reconnected");
+            _lastAutoRefreshError = null;
+        }
+        catch (Exception error) when (error is not OutOfMemoryException)
+        {
+            if (_lastAutoRefreshError != error.Message) SetStatus("Status.AutoRefreshFailed", error.Message);
+            _lastAutoRefreshError = error.Message;
+        }
+        finally { _autoRefreshRunning = false; }
+    }
+
     /// <summary>
     /// The probe step of <see cref="HiddenGameDetectionCoordinator"/>: the foreground window's
     /// process as a game observation. Stops when discovery is not allowed or a game is already

@@ -82,7 +82,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
             var coreText = FormatCpuSets(process.CpuSetIds, cpuSetsByIndex);
             var totalIoBytes = TotalIoBytes(process);
             double? ioKilobytesPerSecond = null;
-            if (_lastIoBytes.TryGetValue(identity, out var previousIoBytes))
+            if (_lastIoBytes is not null && _lastIoBytes.TryGetValue(identity, out var previousIoBytes))
             {
                 // A counter that went down or stayed the same counts as zero. For example, 5000
                 // bytes before and 3000 now gives 0, not a wrapped unsigned value. 6144 new bytes
@@ -251,7 +251,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
         }
         else
         {
-            _lastNetBytes.Clear();
+            _lastNetBytes?.Clear();
             _lastNetSampleTicks = 0;
         }
         // If the selection was cleared during this pass, the game GPU value is dropped so the

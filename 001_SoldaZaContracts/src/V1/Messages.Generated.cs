@@ -14984,6 +14984,8 @@ namespace SoldaZa.Contracts.V1 {
       cpuCoreTemperatures_ = other.cpuCoreTemperatures_.Clone();
       gpuOverclock_ = other.gpuOverclock_ != null ? other.gpuOverclock_.Clone() : null;
       frames_ = other.frames_ != null ? other.frames_.Clone() : null;
+      netMonitorActive_ = other.netMonitorActive_;
+      netEventsDropped_ = other.netEventsDropped_;
       _unknownFields = pb::UnknownFieldSet.Clone(other._unknownFields);
     }
 
@@ -15063,6 +15065,33 @@ namespace SoldaZa.Contracts.V1 {
       }
     }
 
+    /// <summary>Field number for the "net_monitor_active" field.</summary>
+    public const int NetMonitorActiveFieldNumber = 7;
+    private bool netMonitorActive_;
+    /// <summary>
+    /// Whether the per-process network monitor ran for this list, and its dropped-event counter.
+    /// </summary>
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public bool NetMonitorActive {
+      get { return netMonitorActive_; }
+      set {
+        netMonitorActive_ = value;
+      }
+    }
+
+    /// <summary>Field number for the "net_events_dropped" field.</summary>
+    public const int NetEventsDroppedFieldNumber = 8;
+    private ulong netEventsDropped_;
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
+    [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
+    public ulong NetEventsDropped {
+      get { return netEventsDropped_; }
+      set {
+        netEventsDropped_ = value;
+      }
+    }
+
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute]
     [global::System.CodeDom.Compiler.GeneratedCode("protoc", null)]
     public override bool Equals(object other) {
@@ -15084,6 +15113,8 @@ namespace SoldaZa.Contracts.V1 {
       if(!cpuCoreTemperatures_.Equals(other.cpuCoreTemperatures_)) return false;
       if (!object.Equals(GpuOverclock, other.GpuOverclock)) return false;
       if (!object.Equals(Frames, other.Frames)) return false;
+      if (NetMonitorActive != other.NetMonitorActive) return false;
+      if (NetEventsDropped != other.NetEventsDropped) return false;
       return Equals(_unknownFields, other._unknownFields);
     }
 
@@ -15097,6 +15128,8 @@ namespace SoldaZa.Contracts.V1 {
       hash ^= cpuCoreTemperatures_.GetHashCode();
       if (gpuOverclock_ != null) hash ^= GpuOverclock.GetHashCode();
       if (frames_ != null) hash ^= Frames.GetHashCode();
+      if (NetMonitorActive != false) hash ^= NetMonitorActive.GetHashCode();
+      if (NetEventsDropped != 0UL) hash ^= NetEventsDropped.GetHashCode();
       if (_unknownFields != null) {
         hash ^= _unknownFields.GetHashCode();
       }
@@ -15136,6 +15169,14 @@ namespace SoldaZa.Contracts.V1 {
         output.WriteRawTag(50);
         output.WriteMessage(Frames);
       }
+      if (NetMonitorActive != false) {
+        output.WriteRawTag(56);
+        output.WriteBool(NetMonitorActive);
+      }
+      if (NetEventsDropped != 0UL) {
+        output.WriteRawTag(64);
+        output.WriteUInt64(NetEventsDropped);
+      }
       if (_unknownFields != null) {
         _unknownFields.WriteTo(ref output);
       }
@@ -15158,6 +15199,12 @@ namespace SoldaZa.Contracts.V1 {
       }
       if (frames_ != null) {
         size += 1 + pb::CodedOutputStream.ComputeMessageSize(Frames);
+      }
+      if (NetMonitorActive != false) {
+        size += 1 + 1;
+      }
+      if (NetEventsDropped != 0UL) {
+        size += 1 + pb::CodedOutputStream.ComputeUInt64Size(NetEventsDropped);
       }
       if (_unknownFields != null) {
         size += _unknownFields.CalculateSize();
@@ -15190,6 +15237,12 @@ namespace SoldaZa.Contracts.V1 {
           Frames = new global::SoldaZa.Contracts.V1.FrameStats();
         }
         Frames.MergeFrom(other.Frames);
+      }
+      if (other.NetMonitorActive != false) {
+        NetMonitorActive = other.NetMonitorActive;
+      }
+      if (other.NetEventsDropped != 0UL) {
+        NetEventsDropped = other.NetEventsDropped;
       }
       _unknownFields = pb::UnknownFieldSet.MergeFrom(_unknownFields, other._unknownFields);
     }
@@ -15241,6 +15294,14 @@ namespace SoldaZa.Contracts.V1 {
               Frames = new global::SoldaZa.Contracts.V1.FrameStats();
             }
             input.ReadMessage(Frames);
+            break;
+          }
+          case 56: {
+            NetMonitorActive = input.ReadBool();
+            break;
+          }
+          case 64: {
+            NetEventsDropped = input.ReadUInt64();
             break;
           }
         }

@@ -52,9 +52,15 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task Tuning_commands_reach_the_service_and_copy_goes_through_the_clipboard()
+    public async Task The_tick_lists_processes_and_the_selected_one_is_tuned_and_copied()
     {
-        var row = Select();
+        await _vm.AutoRefreshTickAsync();
+        var row = _vm.SelectedProcess = _vm.Processes.Single(process => process.Pid == (uint)_target.Id);
+        await _vm.LoadSelectedStateCommand.ExecutionTask!;
+        _vm.SelectPerformanceCoresCommand.Execute(null);
+        await _vm.SetCpuSetsCommand.ExecuteAsync(null);
+        _vm.SelectAllAffinityCommand.Execute(null);
+        await _vm.SetAffinityCommand.ExecuteAsync(null);
         _vm.SelectedPriority = PriorityClass.High;
         await _vm.SetPriorityCommand.ExecuteAsync(null);
         _vm.SelectedIoPriority = IoPriority.Low;
@@ -69,21 +75,23 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
         await _vm.BoostProcessCommand.ExecuteAsync(null);
 
         var state = await _standIn.Client.GetProcessStateAsync(row.Pid, row.StartTime, CancellationToken.None);
-        Assert.Equal((IoPriority.Low, MemoryPriority.Low, GpuPriority.High, EfficiencyMode.On),
-            (state.IoPriority, state.MemoryPriority, state.GpuPriority, state.EfficiencyMode));
+        Assert.Equal((Environment.ProcessorCount, IoPriority.Low, MemoryPriority.Low, GpuPriority.High, EfficiencyMode.On),
+            (state.CpuSetIds.Count, state.IoPriority, state.MemoryPriority, state.GpuPriority, state.EfficiencyMode));
+        Assert.Equal(_vm.Cores.Count, System.Numerics.BitOperations.PopCount(state.AffinityMask));
         _vm.CopyProcessPidCommand.Execute(null);
         Assert.Equal(row.Pid.ToString(), _clipboard.Text);
         Assert.Equal(LicenseStatusKind.Empty, _vm.LicenseStatus.Kind);
     }
 
     [Fact]
-    public async Task Rules_are_made_saved_applied_copied_pasted_and_removed_for_the_selected_process()
+    public async Task Rules_are_made_saved_excluded_applied_copied_pasted_and_removed_for_the_selected_process()
     {
         Select();
         _vm.NewRuleFromSelectedCommand.Execute(null);
         await _vm.SaveRuleCommand.ExecuteAsync(null);
-        await _vm.LoadRulesCommand.ExecuteAsync(null);
-        Assert.Equal(["sleep"], _vm.Rules.Select(rule => rule.MatchName));
+        _vm.IsExcludeFromAutoBalanceRequested = true;
+        await _vm.SetExcludeFromAutoBalanceCommand.ExecutionTask!;
+        Assert.True(Assert.Single(_vm.Rules).Rule.ExcludeFromAutoBalance);
         await _vm.ApplyRulesCommand.ExecuteAsync(null);
         _vm.CopyRulesForSelectedCommand.Execute(null);
         var exported = _clipboard.Text;
@@ -102,22 +110,36 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
         await _vm.LoadRulesCommand.ExecuteAsync(null);
         _vm.SelectedRule = Assert.Single(_vm.Rules);
         await _vm.DeleteRuleCommand.ExecuteAsync(null);
-        await _vm.LoadRulesCommand.ExecuteAsync(null);
-        Assert.Empty(_vm.Rules);
+        _vm.NewRuleCommand.Execute(null);
+        _vm.RuleMatchName = "other.exe";
+        await _vm.SaveRuleCommand.ExecuteAsync(null);
+        Assert.Equal(["other.exe"], _vm.Rules.Select(rule => rule.MatchName));
     }
 
     [Fact]
-    public async Task Power_profile_performance_mode_prevent_sleep_and_watcher_state_reach_the_service()
+    public async Task Prevent_sleep_performance_mode_power_profile_and_boost_mode_reach_the_service_and_show_in_the_watcher_state()
     {
         var row = Select();
         _vm.IsPreventSleepRequested = true;
         await _vm.SetPreventSleepCommand.ExecuteAsync(null);
+        _vm.IsPerformanceModeRequested = true;
+        _vm.RequestPerformanceModeCommand.Execute(null);
+        await _vm.SetPerformanceModeCommand.ExecuteAsync(null);
+        Assert.False(_vm.IsPerformanceModeConfirmOpen);
+        var scheme = Guid.NewGuid().ToString("D");
+        _vm.SelectedPowerProfile = new PowerSchemeRow(scheme, "plan", false);
+        await _vm.ApplyPowerProfileCommand.ExecuteAsync(null);
         await _vm.LoadPowerProfilesCommand.ExecuteAsync(null);
+        Assert.True(Assert.Single(_vm.PowerProfiles).IsActive);
+
+        _vm.IsBoostOn = true;
+        await _vm.SetBoostModeCommand.ExecutionTask!;
         await _vm.LoadWatcherStateCommand.ExecuteAsync(null);
-        var status = _vm.StatusText;
-        Assert.False(string.IsNullOrEmpty(status));
-        var state = await _standIn.Client.GetProcessStateAsync(row.Pid, row.StartTime, CancellationToken.None);
-        Assert.NotNull(state);
+        var watched = (await _standIn.Client.GetWatcherStateAsync(CancellationToken.None)).Effects
+            .Where(effect => effect.Kind == WatchedEffectKind.PerformanceMode).Select(effect => effect.Pid);
+        Assert.Equal(new[] { row.Pid, (uint)Environment.ProcessId }.Order(), watched.Order());
+        Assert.True(_vm.IsBoostOn);
+        Assert.Contains(_vm.ActiveEffects, effect => effect.Kind == WatchedEffectKind.PreventSleep);
     }
 
     [Fact]
@@ -126,6 +148,19 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
         await _vm.RefreshGpuCalibrationCommand.ExecuteAsync(null);
         await _vm.MeasureGpuCommand.ExecuteAsync(null);
         Assert.False(_vm.IsGpuCalibrationRunning);
+    }
+
+    [Fact]
+    public async Task A_locked_paid_feature_opens_the_upgrade_prompt_and_stays_off()
+    {
+        await _vm.RefreshProductAccessAsync(CancellationToken.None);
+        _vm.IsUltraBoostSelected = true;
+        Assert.True(_vm.IsUpgradePromptOpen);
+        Assert.Equal("Ultra Boost", _vm.UpgradeFeatureName);
+        Assert.False(_vm.IsUltraBoostSelected);
+        Assert.False(_vm.ShowProBadge);
+        _vm.CloseUpgradeCommand.Execute(null);
+        Assert.False(_vm.IsUpgradePromptOpen);
     }
 
     [Fact]
