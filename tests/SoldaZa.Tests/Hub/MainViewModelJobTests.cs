@@ -19,8 +19,29 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
         public string? TryGetText() => Text;
     }
 
+    sealed class Shell : IShellActionProvider, IGpuPreferenceStore
+    {
+        public readonly List<RelaunchRequest> Relaunched = [];
+        public readonly Dictionary<string, GpuPreferenceMode> Preferences = [];
+        public bool IsAvailable => true;
+        public ShellActionResult RevealInExplorer(string? imagePath) => ShellActionResult.Ok();
+        public ShellActionResult CloseMainWindows(uint pid, long processStartTime) => ShellActionResult.Ok(1);
+        public Task<ShellActionResult> RelaunchAsync(RelaunchRequest request, CancellationToken cancellationToken)
+        {
+            Relaunched.Add(request);
+            return Task.FromResult(ShellActionResult.Ok());
+        }
+        public GpuPreferenceMode? Read(string imagePath) => Preferences.TryGetValue(imagePath, out var mode) ? mode : null;
+        public ShellActionResult Write(string imagePath, GpuPreferenceMode mode)
+        {
+            Preferences[imagePath] = mode;
+            return ShellActionResult.Ok();
+        }
+    }
+
     readonly string _folder = Directory.CreateTempSubdirectory("hub-").FullName;
     readonly Clipboard _clipboard = new();
+    readonly Shell _shell = new();
     Process _target = null!;
     StandInConnection _standIn = null!;
     MainViewModel _vm = null!;
@@ -30,6 +51,7 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
         _target = Process.Start("sleep", "60");
         _standIn = await StandInConnection.StartAsync();
         _vm = new MainViewModel(_standIn.Client, NullSystemTelemetrySampler.Instance, clipboard: _clipboard,
+            shellActions: _shell, gpuPreferenceStore: _shell,
             uiSettingsStore: new UiSettingsStore(Path.Combine(_folder, "settings.json")),
             cpuProfileStore: new(Path.Combine(_folder, "cpu.json")), boostProfileStore: new(Path.Combine(_folder, "boost.json")),
             boostLog: new(_folder, false), gpuCalibrationReportWriter: new(_folder));
@@ -81,6 +103,34 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
         _vm.CopyProcessPidCommand.Execute(null);
         Assert.Equal(row.Pid.ToString(), _clipboard.Text);
         Assert.Equal(LicenseStatusKind.Empty, _vm.LicenseStatus.Kind);
+    }
+
+    [Fact]
+    public async Task Restart_and_terminate_go_through_their_confirmation_and_the_gpu_preference_and_copies_reach_their_stores()
+    {
+        await _vm.AutoRefreshTickAsync();
+        var row = _vm.SelectedProcess = _vm.Processes.Single(process => process.Pid == (uint)_target.Id);
+        await _vm.LoadSelectedStateCommand.ExecutionTask!;
+        Assert.EndsWith("sleep", _vm.SelectedImagePath);
+
+        _vm.SelectedGpuPreference = GpuPreferenceMode.HighPerformance;
+        _vm.ApplyGpuPreferenceCommand.Execute(null);
+        Assert.Equal(GpuPreferenceMode.HighPerformance, _shell.Preferences[_vm.SelectedImagePath]);
+        _vm.CopyProcessPathCommand.Execute(null);
+        Assert.Equal(_vm.SelectedImagePath, _clipboard.Text);
+        _vm.CopyProcessSummaryCommand.Execute(null);
+        Assert.Equal("Clipboard.SummaryFormat", _clipboard.Text);
+
+        _vm.RequestRestartCommand.Execute(null);
+        Assert.True(_vm.IsRestartConfirmOpen);
+        await _vm.RestartProcessCommand.ExecuteAsync(null);
+        Assert.False(_vm.IsRestartConfirmOpen);
+        Assert.Equal((row.Pid, _vm.SelectedImagePath), (_shell.Relaunched.Single().PreviousPid, _shell.Relaunched.Single().ImagePath));
+
+        _vm.RequestTerminateCommand.Execute(null);
+        await _vm.TerminateProcessCommand.ExecuteAsync(null);
+        Assert.False(_vm.IsTerminateConfirmOpen);
+        Assert.Equal("Status.TerminateDone", _vm.StatusText);
     }
 
     [Fact]
