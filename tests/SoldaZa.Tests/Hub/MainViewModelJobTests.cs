@@ -226,8 +226,10 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
         _vm.SelectedPriority = PriorityClass.High;
         await _vm.SetPriorityCommand.ExecuteAsync(null);
         Assert.Equal("Status.PriorityFailed", _vm.StatusText);
-        await _vm.EnsureConnectedAsync(CancellationToken.None);
-        var state = await _standIn.Client.GetProcessStateAsync(row.Pid, row.StartTime, CancellationToken.None);
+        // Read on a connection of its own: the view model may still be cancelling its selection read on the shared one.
+        await using var check = _standIn.Client.CreateIndependentConnection();
+        await check.ConnectAsync(TimeSpan.FromSeconds(10), CancellationToken.None);
+        var state = await check.GetProcessStateAsync(row.Pid, row.StartTime, CancellationToken.None);
         Assert.NotEqual(PriorityClass.High, state.Priority);
     }
 }
