@@ -1,24 +1,14 @@
 using System.Net;
-using System.Text;
 using SoldaZa.Campaigns;
+using SoldaZa.Tests.Feedback;
 
 namespace SoldaZa.Tests.Installer;
 
 public class PromotionClientTests
 {
-    private sealed class Service(Func<HttpRequestMessage, HttpResponseMessage> answer) : HttpMessageHandler
-    {
-        public List<(Uri Uri, string Body)> Requests { get; } = [];
+    private static ScriptedHandler Service(Func<HttpRequestMessage, HttpResponseMessage> answer) => new((request, _) => answer(request));
 
-        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
-        {
-            Requests.Add((request.RequestUri!, await request.Content!.ReadAsStringAsync(cancellationToken)));
-            return answer(request);
-        }
-    }
-
-    private static HttpResponseMessage Json(string json) =>
-        new(HttpStatusCode.OK) { Content = new StringContent(json, Encoding.UTF8, "application/json") };
+    private static HttpResponseMessage Json(string json) => ScriptedHandler.Json(HttpStatusCode.OK, json);
 
     private static readonly Uri Api = new("https://api.promotions.test/");
     private static readonly Uri Site = new("https://site.promotions.test/");
@@ -26,14 +16,14 @@ public class PromotionClientTests
     [Fact]
     public async Task The_uninstall_offer_link_is_issued_by_the_promotion_service()
     {
-        var service = new Service(_ => Json("""{"url":"https://site.promotions.test/offer/abc"}"""));
+        var service = Service(_ => Json("""{"url":"https://site.promotions.test/offer/abc"}"""));
         using var client = new PromotionClient(Api, Site, service);
 
         var link = await client.IssueAsync("uninstall", "en", null, CancellationToken.None);
 
         Assert.Equal("https://site.promotions.test/offer/abc", link.ToString());
-        var (uri, body) = Assert.Single(service.Requests);
-        Assert.Equal("https://api.promotions.test/api/desktop/promotions/issue", uri.ToString());
+        var (request, body) = Assert.Single(service.Requests);
+        Assert.Equal("https://api.promotions.test/api/desktop/promotions/issue", request.RequestUri!.ToString());
         Assert.Contains("\"campaign\":\"uninstall\"", body);
     }
 
@@ -42,7 +32,7 @@ public class PromotionClientTests
     {
         async Task<PromotionFailure> Fail(Uri? api, Uri? site, Func<HttpRequestMessage, HttpResponseMessage> answer)
         {
-            using var client = new PromotionClient(api, site, new Service(answer));
+            using var client = new PromotionClient(api, site, Service(answer));
             return (await Assert.ThrowsAsync<PromotionException>(() => client.IssueAsync("uninstall", "en", null, CancellationToken.None))).Failure;
         }
 

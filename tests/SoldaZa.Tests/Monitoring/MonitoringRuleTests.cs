@@ -1,9 +1,9 @@
 using System.Net;
-using System.Text;
 using SoldaZa.Contracts.V1;
 using SoldaZa.Presentation;
 using SoldaZa.Presentation.Licensing;
 using SoldaZa.Presentation.Monitoring;
+using SoldaZa.Tests.Feedback;
 
 namespace SoldaZa.Tests.Monitoring;
 
@@ -165,7 +165,7 @@ public class MonitoringRuleTests
     [Fact]
     public async Task The_chat_client_returns_the_error_body_message_and_sends_nothing_without_a_key()
     {
-        var handler = new ErrorHandler();
+        var handler = new ScriptedHandler((_, _) => ScriptedHandler.Json(HttpStatusCode.TooManyRequests, "{\"error\":{\"message\":\"Rate limited\"}}"));
         using var client = new AiChatClient(handler, new Uri("http://chat.test/v1/"));
         var request = new AiChatRequest("m", [new AiChatMessage(AiChatRoles.User, "hi")]);
 
@@ -174,7 +174,7 @@ public class MonitoringRuleTests
 
         Assert.Equal(AiChatReply.Failure("Rate limited"), limited);
         Assert.Null(keyless);
-        Assert.Equal(1, handler.Calls);
+        Assert.Single(handler.Requests);
     }
 
     [Fact]
@@ -200,18 +200,4 @@ public class MonitoringRuleTests
         },
         Processes = { new MonitorProcessSample { Pid = 3, StartTime = 30, Name = "x.exe", CpuTimeDelta100Ns = 10_000_000 } },
     };
-
-    private sealed class ErrorHandler : HttpMessageHandler
-    {
-        public int Calls { get; private set; }
-
-        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
-        {
-            Calls++;
-            return Task.FromResult(new HttpResponseMessage(HttpStatusCode.TooManyRequests)
-            {
-                Content = new StringContent("{\"error\":{\"message\":\"Rate limited\"}}", Encoding.UTF8, "application/json"),
-            });
-        }
-    }
 }
