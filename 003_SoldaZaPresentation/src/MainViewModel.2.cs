@@ -453,6 +453,14 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
             browserMemory ?? new UnavailableBrowserMemoryOptimizer(), _uiSettingsStore,
             () => _foregroundWindowProbe.Read().Pid, () => CanUseRealtimeBoost);
         Startup = startup;
+        RefreshDisplaysForLocalAlerts();
+        _onlineStatus = new OnlineLicenseStatusResult();
+        _accessTransitionTask = _routeResumeTask = _onlineContextTask = Task.CompletedTask;
+        GpuCalibrationText = GpuCalibrationRemainingText = string.Empty;
+        GpuCalibrationButtonText = Loc.Instance["GpuCalibration.Unknown"];
+        Clocks = SystemClockSnapshot.Empty;
+        Temperatures = SystemTemperatureSnapshot.Empty;
+        GpuOverclock = GpuOverclockInfo.None;
         InitializeWidgetPresentation();
     }
 

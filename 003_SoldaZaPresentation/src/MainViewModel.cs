@@ -183,9 +183,9 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
     /// </summary>
     private long? _telemetryHeldSinceMs;
     /// <summary>
-    /// Defaults to the first supported language in the catalog.
+    /// Starts on the language Loc has loaded.
     /// </summary>
-    [ObservableProperty] private LanguageInfo _selectedLanguage = Loc.Instance.AvailableLanguages.FirstOrDefault();
+    [ObservableProperty] private LanguageInfo _selectedLanguage = Loc.Instance.AvailableLanguages.FirstOrDefault(language => language.Code == Loc.Instance.CurrentLanguage);
     [ObservableProperty] private string? _selectedImagePath;
     /// <summary>
     /// Selecting or clearing a rule re-evaluates DeleteRuleCommand.

@@ -1,7 +1,9 @@
 using System.Diagnostics;
 using SoldaZa.Contracts.V1;
 using SoldaZa.Presentation;
+using SoldaZa.Presentation.Accounts;
 using SoldaZa.Presentation.Licensing;
+using SoldaZa.Presentation.Telemetry;
 
 namespace SoldaZa.Tests.Hub;
 
@@ -55,6 +57,11 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
             uiSettingsStore: new UiSettingsStore(Path.Combine(_folder, "settings.json")),
             cpuProfileStore: new(Path.Combine(_folder, "cpu.json")), boostProfileStore: new(Path.Combine(_folder, "boost.json")),
             boostLog: new(_folder, false), gpuCalibrationReportWriter: new(_folder));
+        // What MainWindow hands in besides the constructor, with the account store and browser kept in memory.
+        var accounts = new Accounts.AccountService();
+        _vm.ConfigureOnlineAccount(new PipeOnlineLicenseGateway(_standIn.Client), new Accounts.MemoryStore(), accounts,
+            origin => new DesktopAccountApi(origin, accounts));
+        _vm.AttachTelemetry(new DesktopTelemetryState());
     }
 
     public async Task DisposeAsync()
@@ -189,7 +196,20 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
             .Where(effect => effect.Kind == WatchedEffectKind.PerformanceMode).Select(effect => effect.Pid);
         Assert.Equal(new[] { row.Pid, (uint)Environment.ProcessId }.Order(), watched.Order());
         Assert.True(_vm.IsBoostOn);
+        Assert.NotEqual("Status.BoostModeFailed", _vm.StatusText);
         Assert.Contains(_vm.ActiveEffects, effect => effect.Kind == WatchedEffectKind.PreventSleep);
+    }
+
+    [Fact]
+    public async Task The_start_restores_no_account_refreshes_telemetry_and_turns_smart_route_on()
+    {
+        await _vm.AccessTransitionTask;
+        Assert.NotEqual("Status.BoostModeFailed", _vm.StatusText);
+        await _vm.RestoreAccountAsync();
+        Assert.Equal(AccountDisplayState.SignedOut, _vm.Account!.DisplayState);
+        _vm.RefreshSharedTelemetry(Environment.TickCount64);
+        _vm.NetAccel.IsEnabled = true;
+        await _vm.NetAccel.SetEnabledCommand.ExecutionTask!;
     }
 
     [Fact]
