@@ -1022,7 +1022,8 @@ public partial class MainWindow : Window {
             FileTweakBackupStore.Default,
             null,
             _networkCountersSampler,
-            null,
+            new FolderDemoRelayConfigSource(Path.Combine(Environment.GetFolderPath(
+                Environment.SpecialFolder.LocalApplicationData), "SoldaZa", "DemoRelays")),
             _foregroundWindowProbe,
             _gpuProcessUsageSampler,
             _speedTestClient,

@@ -48,6 +48,9 @@ public sealed partial class MainViewModel
             CaptureFrames(listed);
             MergeObservedProcessRows(listed.Processes, listed.NetMonitorActive, listed.NetEventsDropped, gpuByPid,
                 new ProcessSnapshotContext(DateTime.UtcNow.ToFileTimeUtc(), Stopwatch.GetTimestamp(), GameDetectionGateOpen, live));
+            Memory.Observe([.. Processes], ActiveGameIdentity is { } game
+                ? new SoldaZa.Contracts.V1.ProcessRef { Pid = game.Pid, ProcessStartTime = game.StartTime } : null);
+            UpdateCpuCalibration();
             RefreshClocksAndTemperatures();
             await FlushBoostPlanAsync().ConfigureAwait(true);
             await PollGpuCalibrationIfVisibleAsync().ConfigureAwait(true);

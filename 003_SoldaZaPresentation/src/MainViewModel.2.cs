@@ -446,7 +446,10 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
         BoostDurations = Enum.GetValues<BoostDuration>();
         var timeout = connectTimeout ?? TimeSpan.FromSeconds(2);
         Tweaks = new SystemTweaksViewModel(this, tweakStore, tweakGateway ?? new PipeTweakServiceGateway(client, timeout), null, tweakBackups);
-        NetAccel = new NetAccelViewModel(this, netAccelGateway ?? new PipeNetAccelGateway(client, timeout), demoRelays);
+        NetAccel = new NetAccelViewModel(this, netAccelGateway ?? new PipeNetAccelGateway(client, timeout, new NetAccelCatalogClient(
+            () => SoldaZa.Presentation.GameTelemetry.GameTelemetrySession.FromAccount(Account?.Session),
+            _ => Account?.Session.RefreshAsync(CancellationToken.None) ?? Task.CompletedTask,
+            (request, token) => client.NetAccelCatalogAsync(ParseEntitlement(), request, token))), demoRelays);
         Monitor = new MonitorViewModel(monitorGateway ?? new PipeMonitorGateway(client, timeout), this,
             speedTestClient, aiChatClient ?? new AiChatClient(), this);
         Memory = new MemoryPanelViewModel(client, () => _activeEntitlement,

@@ -260,7 +260,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
         _onlineTime = time;
         var session = new AccountSessionCoordinator(gateway, store, browser, apiFactory, time);
         Account = new AccountViewModel(session, time);
-        ConfigureNotifications(session, browser, time, notificationApiFactory!);
+        ConfigureNotifications(session, browser, time, notificationApiFactory ?? (origin => new NotificationApi(origin)));
         Account.RetryRequested += (_, _) => RetryOnlineContexts();
         session.ContextRetryDue += (_, _) =>
         {

@@ -25,7 +25,7 @@ public sealed class UiSettings
     public bool SkipGpuTuning { get; set; }
     public bool ReduceGpuAfterGameCrash { get; set; }
     public bool RestoreMonitoringOffAfterBoost { get; set; }
-    public bool WindowsMemoryEnabled { get; set; }
+    public bool WindowsMemoryEnabled { get; set; } = true;
     public bool BrowserMemoryEnabled { get; set; }
     public bool BrowserSetupAcknowledged { get; set; }
     public string MemoryExcludedApplications { get; set; } = string.Empty;

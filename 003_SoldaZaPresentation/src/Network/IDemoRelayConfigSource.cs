@@ -28,3 +28,15 @@ public sealed class NullDemoRelayConfigSource : IDemoRelayConfigSource
 
     public IReadOnlyList<DemoRelayConfig> Load() => [];
 }
+
+/// <summary>Source that reads the demo relays from the *.json files of one folder, one relay each.</summary>
+public sealed class FolderDemoRelayConfigSource(string folderPath) : IDemoRelayConfigSource
+{
+    public string FolderPath { get; } = folderPath;
+
+    public IReadOnlyList<DemoRelayConfig> Load() => Directory.Exists(FolderPath)
+        ? Directory.EnumerateFiles(FolderPath, "*.json").Order(StringComparer.OrdinalIgnoreCase)
+            .Select(file => JsonSerializer.Deserialize<DemoRelayConfig>(File.ReadAllText(file))!)
+            .Where(config => config is { Name.Length: > 0, WgQuickConf.Length: > 0 }).ToArray()
+        : [];
+}

@@ -81,6 +81,23 @@ public sealed class NotificationTests
     }
 
     [Fact]
+    public async Task The_signed_in_program_reads_its_notifications_through_the_account_it_configured()
+    {
+        await using var standIn = await StandInConnection.StartAsync();
+        var vm = new Presentation.MainViewModel(standIn.Client, Presentation.NullSystemTelemetrySampler.Instance);
+        var account = new Accounts.AccountService();
+        vm.ConfigureOnlineAccount(new Accounts.FakeNative(), new Accounts.MemoryStore(), account,
+            origin => new Presentation.Accounts.DesktopAccountApi(origin, account));
+        await vm.Account!.LoginCommand.ExecuteAsync(null);
+        vm.SelectedSection = Presentation.AppSection.Notifications;
+        vm.UpdateNotificationVisibility(visible: true, foreground: true);
+
+        await vm.Notifications!.PulseAsync();
+        // The account's API origin is a test name that no resolver answers: the real client tried it.
+        Assert.Equal(NotificationFailure.Network, vm.Notifications.Failure);
+    }
+
+    [Fact]
     public async Task A_hidden_shell_reads_nothing_and_a_new_session_never_sees_the_old_list()
     {
         var service = new Service();

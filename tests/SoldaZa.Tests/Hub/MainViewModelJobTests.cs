@@ -3,6 +3,7 @@ using SoldaZa.Contracts.V1;
 using SoldaZa.Presentation;
 using SoldaZa.Presentation.Accounts;
 using SoldaZa.Presentation.Licensing;
+using SoldaZa.Presentation.Localization;
 using SoldaZa.Presentation.Telemetry;
 
 namespace SoldaZa.Tests.Hub;
@@ -56,7 +57,8 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
             shellActions: _shell, gpuPreferenceStore: _shell,
             uiSettingsStore: new UiSettingsStore(Path.Combine(_folder, "settings.json")),
             cpuProfileStore: new(Path.Combine(_folder, "cpu.json")), boostProfileStore: new(Path.Combine(_folder, "boost.json")),
-            boostLog: new(_folder, false), gpuCalibrationReportWriter: new(_folder));
+            boostLog: new(_folder, false), gpuCalibrationReportWriter: new(_folder),
+            demoRelays: new Presentation.Network.FolderDemoRelayConfigSource(Path.Combine(_folder, "relays")));
         // What MainWindow hands in besides the constructor, with the account store and browser kept in memory.
         var accounts = new Accounts.AccountService();
         _vm.ConfigureOnlineAccount(new PipeOnlineLicenseGateway(_standIn.Client), new Accounts.MemoryStore(), accounts,
@@ -210,6 +212,35 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
         _vm.RefreshSharedTelemetry(Environment.TickCount64);
         _vm.NetAccel.IsEnabled = true;
         await _vm.NetAccel.SetEnabledCommand.ExecutionTask!;
+    }
+
+    [Fact]
+    public async Task The_refresh_tick_runs_the_cpu_calibration_in_the_foreground_and_keeps_it()
+    {
+        _vm.IsForeground = true;
+        await _vm.AutoRefreshTickAsync();
+        await _vm.AutoRefreshTickAsync();
+        Assert.True(File.Exists(Path.Combine(_folder, "cpu.json")));
+    }
+
+    [Fact]
+    public async Task Demo_relays_are_read_from_their_folder_and_offered_to_the_service()
+    {
+        Directory.CreateDirectory(Path.Combine(_folder, "relays"));
+        File.WriteAllText(Path.Combine(_folder, "relays", "a.json"), "{\"name\":\"demo-a\",\"wgQuickConf\":\"[Interface]\"}");
+        await _vm.NetAccel.LoadDemoRelaysCommand.ExecuteAsync(null);
+        // The stand-in refuses relays, a paid feature, so the one config read is reported as failed.
+        Assert.Equal(Loc.Instance.Format("NetAccel.DemoFailedFormat", Loc.Instance.Format("NetAccel.DemoLoadedFormat", 0, 1), "demo-a"),
+            _vm.NetAccel.ErrorText);
+    }
+
+    [Fact]
+    public void The_assistant_balloon_opens_and_hands_over_to_the_assistant_page()
+    {
+        _vm.AssistantBalloon.ToggleCommand.Execute(null);
+        Assert.True(_vm.AssistantBalloon.IsOpen);
+        _vm.AssistantBalloon.OpenPageCommand.Execute(null);
+        Assert.Equal(AppSection.Assistant, _vm.SelectedSection);
     }
 
     [Fact]

@@ -10,8 +10,11 @@ namespace SoldaZa.Tests.Memory;
 /// Job 8 through MemoryPanelViewModel (its Windows side is the pipe client to the service
 /// stand-in) and BrowserSetupViewModel, joined the way the main window joins them.
 /// </summary>
-public sealed class MemoryJobTests : IAsyncLifetime
+public sealed class MemoryJobTests : IAsyncLifetime, Presentation.Monitoring.IForegroundWindowProbe
 {
+    /// <summary>This test process stands in the foreground, as the window does when its user clicks.</summary>
+    public Presentation.Monitoring.ForegroundWindowSnapshot Read() => new((uint)_self.Id, null, null);
+
     readonly string _folder = Directory.CreateTempSubdirectory("memory-").FullName;
     readonly Process _self = Process.GetCurrentProcess();
     Process _sideApp = null!;
@@ -22,7 +25,10 @@ public sealed class MemoryJobTests : IAsyncLifetime
     {
         _settings = new UiSettingsStore(Path.Combine(_folder, "settings.json"));
         _settings.Save(new UiSettings { WindowsMemoryEnabled = true });
-        _sideApp = Process.Start("sleep", "60");
+        // A launcher the optimizer may trim: this machine's sleep under a launcher's image name.
+        var launcher = Path.Combine(_folder, "lghub.exe");
+        File.CreateSymbolicLink(launcher, "/bin/sleep");
+        _sideApp = Process.Start(launcher, "60");
         _standIn = await StandInConnection.StartAsync();
     }
 
@@ -49,9 +55,14 @@ public sealed class MemoryJobTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task Optimize_now_trims_the_running_side_app_through_the_service()
+    public async Task Optimize_now_trims_the_running_side_app_that_the_refresh_tick_lists()
     {
-        var panel = Panel();
+        var main = new MainViewModel(_standIn.Client, NullSystemTelemetrySampler.Instance,
+            uiSettingsStore: new UiSettingsStore(Path.Combine(_folder, "fresh.json")), cpuProfileStore: new(Path.Combine(_folder, "cpu.json")),
+            boostProfileStore: new(Path.Combine(_folder, "boost.json")), boostLog: new(_folder, false), foregroundWindowProbe: this);
+        await main.AutoRefreshTickAsync();
+        await main.AutoRefreshTickAsync();
+        var panel = main.Memory;
         await panel.OptimizeCommand.ExecuteAsync(null);
 
         var record = panel.LastManual!;
