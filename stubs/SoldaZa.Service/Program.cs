@@ -14,7 +14,8 @@ namespace SoldaZa.Service;
 public static class ServiceStandIn
 {
     /// <summary>
-    /// Usage: SoldaZa.Service [pipe name]. Runs until Ctrl+C.
+    /// Usage: SoldaZa.Service [pipe name]. Runs until Ctrl+C. The environment variable
+    /// SOLDAZA_GAME_TELEMETRY_ORIGIN is the game telemetry upload origin it reports (none when unset).
     /// </summary>
     public static async Task Main(string[] args)
     {

@@ -55,6 +55,7 @@ public class DesktopServicesTests
         var snapshot = state.Capture(Environment.TickCount64);
         Assert.Equal(60d, snapshot[WidgetMetric.CpuUsage].Value);
         Assert.NotNull(snapshot.Service?.Memory);
+        Assert.Equal(MetricState.Fresh, snapshot[WidgetMetric.MemoryUsage].State);
         Assert.Equal(MetricState.Unavailable, snapshot[WidgetMetric.GpuUsage].State);
         await coordinator.StopAsync(CancellationToken.None);
     }

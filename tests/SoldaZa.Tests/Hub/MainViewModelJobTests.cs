@@ -126,6 +126,7 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
         await _vm.RestartProcessCommand.ExecuteAsync(null);
         Assert.False(_vm.IsRestartConfirmOpen);
         Assert.Equal((row.Pid, _vm.SelectedImagePath), (_shell.Relaunched.Single().PreviousPid, _shell.Relaunched.Single().ImagePath));
+        Assert.Equal("60", CommandLineText.ArgumentsAfterExecutable(_shell.Relaunched.Single().CommandLine));
 
         _vm.RequestTerminateCommand.Execute(null);
         await _vm.TerminateProcessCommand.ExecuteAsync(null);
@@ -176,11 +177,11 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
         _vm.RequestPerformanceModeCommand.Execute(null);
         await _vm.SetPerformanceModeCommand.ExecuteAsync(null);
         Assert.False(_vm.IsPerformanceModeConfirmOpen);
-        var scheme = Guid.NewGuid().ToString("D");
-        _vm.SelectedPowerProfile = new PowerSchemeRow(scheme, "plan", false);
+        await _vm.LoadPowerProfilesCommand.ExecuteAsync(null);
+        var scheme = (_vm.SelectedPowerProfile = _vm.PowerProfiles.First(profile => !profile.IsActive)).Guid;
         await _vm.ApplyPowerProfileCommand.ExecuteAsync(null);
         await _vm.LoadPowerProfilesCommand.ExecuteAsync(null);
-        Assert.True(Assert.Single(_vm.PowerProfiles).IsActive);
+        Assert.Equal(scheme, _vm.PowerProfiles.Single(profile => profile.IsActive).Guid);
 
         _vm.IsBoostOn = true;
         await _vm.SetBoostModeCommand.ExecutionTask!;
@@ -197,7 +198,13 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
     {
         await _vm.RefreshGpuCalibrationCommand.ExecuteAsync(null);
         await _vm.MeasureGpuCommand.ExecuteAsync(null);
-        Assert.False(_vm.IsGpuCalibrationRunning);
+        Assert.True(_vm.IsGpuCalibrationRunning);
+        await _vm.RefreshGpuCalibrationCommand.ExecuteAsync(null);
+        await _vm.RefreshGpuCalibrationCommand.ExecuteAsync(null);
+        Assert.True(_vm.CanResetGpuCalibration);
+        Assert.Contains("BOOST ile kullanıma hazır: Evet", File.ReadAllText(Path.Combine(_folder, "offsets.bin")));
+        await _vm.ResetGpuCalibrationCommand.ExecuteAsync(null);
+        Assert.False(_vm.CanResetGpuCalibration || _vm.IsGpuCalibrationRunning);
     }
 
     [Fact]

@@ -52,6 +52,11 @@ public sealed class MemoryJobTests : IAsyncLifetime
     public async Task Optimize_now_trims_the_running_side_app_through_the_service()
     {
         var panel = Panel();
+        panel.SetCardVisible(true);
+        await panel.RefreshCardAsync(foreground: true, CancellationToken.None);
+        var kb = File.ReadLines("/proc/meminfo").Select(line => line.Split(':')).ToDictionary(f => f[0], f => double.Parse(f[1].Trim().Split(' ')[0]));
+        Assert.False(panel.Telemetry.IsStale);
+        Assert.Equal(100 * (1 - kb["MemAvailable"] / kb["MemTotal"]), panel.Telemetry.Percent, 3d);
         await panel.OptimizeCommand.ExecuteAsync(null);
 
         var record = panel.LastManual!;
