@@ -63,6 +63,11 @@ public sealed class MemoryJobTests : IAsyncLifetime, Presentation.Monitoring.IFo
         await main.AutoRefreshTickAsync();
         await main.AutoRefreshTickAsync();
         var panel = main.Memory;
+        panel.SetCardVisible(true);
+        await panel.RefreshCardAsync(foreground: true, CancellationToken.None);
+        var kb = File.ReadLines("/proc/meminfo").Select(line => line.Split(':')).ToDictionary(f => f[0], f => double.Parse(f[1].Trim().Split(' ')[0]));
+        Assert.False(panel.Telemetry.IsStale);
+        Assert.Equal(100 * (1 - kb["MemAvailable"] / kb["MemTotal"]), panel.Telemetry.Percent, 3d);
         await panel.OptimizeCommand.ExecuteAsync(null);
 
         var record = panel.LastManual!;
