@@ -121,7 +121,7 @@ internal sealed class InstallerApplication : BootstrapperApplication
     protected override void Run()
     {
         engine.Log(LogLevel.Verbose, $"SoldaZa BA UI apartment: {Thread.CurrentThread.GetApartmentState()}");
-        Application.SetHighDpiMode(HighDpiMode.PerMonitorV2);
+        // Per-monitor DPI awareness (PerMonitorV2) comes from app.config and app.manifest.
         Application.EnableVisualStyles();
         progress = CreateProgress(command.Action, InstallerMode.Interactive, tr);
         productVersion = engine.GetVariableString("ProductVersion");

@@ -132,8 +132,7 @@ public sealed class InstallerProgress(InstallerOperation operation, bool turkish
     /// </summary>
     public InstallerStepState GetStepState(int index)
     {
-        ArgumentOutOfRangeException.ThrowIfNegative(index);
-        ArgumentOutOfRangeException.ThrowIfGreaterThan(index, 3);
+        if (index is < 0 or > 3) throw new ArgumentOutOfRangeException(nameof(index), index, null);
         if (Succeeded) return InstallerStepState.Completed;
         if (stage == Stage.Unavailable) return InstallerStepState.AwaitingResult;
         if (index == 0 && systemChecked || index == 1 && preparationCompleted)

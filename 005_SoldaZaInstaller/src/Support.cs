@@ -5,6 +5,7 @@ using System.Security.AccessControl;
 using System.Security.Cryptography;
 using System.Security.Principal;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using Microsoft.Win32;
 using Microsoft.Win32.SafeHandles;
 
@@ -111,9 +112,9 @@ public static class Prerequisites
         var library = Path.Combine(vendorDir, "PawnIOLib.dll");
         // Service ImagePath values often start with \SystemRoot\, which is expanded to the Windows
         // folder so File.Exists can test it.
-        var imagePath = Read(RegistryView.Registry64, pawnService, "ImagePath")?
-            .Replace(@"\SystemRoot\", Environment.GetFolderPath(Environment.SpecialFolder.Windows) + "\\",
-                StringComparison.OrdinalIgnoreCase);
+        var imagePath = Read(RegistryView.Registry64, pawnService, "ImagePath") is { } image
+            ? Regex.Replace(image, @"\\SystemRoot\\", _ => Environment.GetFolderPath(Environment.SpecialFolder.Windows) + "\\",
+                RegexOptions.IgnoreCase) : null;
         // Readiness needs all of these together: an uninstall location equal to the Program Files
         // folder, the library at version 2.2.0 or later, and a fully qualified driver image that
         // exists.
@@ -122,7 +123,7 @@ public static class Prerequisites
                 .TrimEnd('\\'), vendorDir, StringComparison.OrdinalIgnoreCase) && File.Exists(library) &&
             Version.TryParse(System.Diagnostics.FileVersionInfo.GetVersionInfo(library).FileVersion?.Split(' ')[0],
                 out var libraryVersion) && libraryVersion >= new Version("2.2.0") &&
-            imagePath != null && Path.IsPathFullyQualified(imagePath) && File.Exists(imagePath);
+            imagePath != null && Regex.IsMatch(imagePath, @"^([A-Za-z]:[\\/]|[\\/][\\/?])") && File.Exists(imagePath);
         var pawnReady = !Policy.NeedsPrerequisite(eventLogVendor, libraryReady, pawnMinimum);
         return (redistReady, pawnReady);
     }
@@ -215,7 +216,11 @@ public sealed class UpdateSession : IDisposable
         {
             // The ACL is applied at creation, so the file never exists with inherited permissions.
             // CreateNew fails rather than reuse an existing path.
+#if NETFRAMEWORK
+            using (var output = new FileStream(temp,
+#else
             using (var output = new FileInfo(temp).Create(
+#endif
                 FileMode.CreateNew, FileSystemRights.CreateFiles | FileSystemRights.AppendData |
                 FileSystemRights.WriteExtendedAttributes | FileSystemRights.WriteAttributes |
                 FileSystemRights.Synchronize, FileShare.None, 4096, FileOptions.WriteThrough, security))

@@ -330,9 +330,9 @@ public sealed class WindowsApplicationControl : IApplicationControl
             // disposing this wait handle leaves the caller's handle open.
             if (
                 !DuplicateHandle(
-                    new nint(-1),
+                    new IntPtr(-1),
                     process,
-                    new nint(-1),
+                    new IntPtr(-1),
                     out SafeWaitHandle target,
                     0,
                     false,

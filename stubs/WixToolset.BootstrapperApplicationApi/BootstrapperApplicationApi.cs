@@ -196,7 +196,7 @@ internal sealed record StandInCommand(LaunchAction Action, Display Display, stri
                 case "/passive" or "-passive": display = Display.Passive; break;
                 default: rest.Add(argument); break;
             }
-        return new StandInCommand(action, display, string.Join(' ', rest), RelationType.None);
+        return new StandInCommand(action, display, string.Join(" ", rest), RelationType.None);
     }
 }
 

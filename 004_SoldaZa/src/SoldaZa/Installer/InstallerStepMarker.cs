@@ -56,4 +56,9 @@ internal sealed class InstallerStepMarker : Control
                 break;
         }
     }
+
+    /// <summary>
+    /// Control's own on Windows; see InstallerTheme.DeviceUnits.
+    /// </summary>
+    private new int LogicalToDeviceUnits(int value) => InstallerTheme.DeviceUnits(this, value);
 }

@@ -54,6 +54,18 @@ internal sealed class InstallerTheme : IDisposable
         return image;
     }
 
+    /// <summary>
+    /// Control.LogicalToDeviceUnits where the runtime has it (.NET Framework 4.7 and later); Mono's
+    /// Windows Forms lacks it and a method that calls it does not compile there, so under Mono the
+    /// 96-DPI logical size is kept.
+    /// </summary>
+    public static int DeviceUnits(Control control, int value) => mono ? value : ScaledUnits(control, value);
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    private static int ScaledUnits(Control control, int value) => control.LogicalToDeviceUnits(value);
+
+    private static readonly bool mono = Type.GetType("Mono.Runtime") is not null;
+
     public void Dispose()
     {
         foreach (var font in fonts.Values) font.Dispose();

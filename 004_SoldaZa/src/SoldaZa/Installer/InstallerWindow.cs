@@ -611,6 +611,8 @@ internal sealed class InstallerWindow : Form
     protected override void OnHandleCreated(EventArgs e)
     {
         base.OnHandleCreated(e);
+        // Other systems (Mono here) have no dwmapi.dll and keep their own frame.
+        if (!OperatingSystem.IsWindows()) return;
         int dark = 1;
         int corners = 2;
         int captionColor = ColorTranslator.ToWin32(InstallerTheme.Surface);
@@ -635,4 +637,9 @@ internal sealed class InstallerWindow : Form
     }
 
     private string Pick(string tr, string en) => turkish ? tr : en;
+
+    /// <summary>
+    /// Control's own on Windows; see InstallerTheme.DeviceUnits.
+    /// </summary>
+    private new int LogicalToDeviceUnits(int value) => InstallerTheme.DeviceUnits(this, value);
 }

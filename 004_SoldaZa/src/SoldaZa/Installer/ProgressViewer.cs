@@ -43,7 +43,7 @@ internal static class ProgressViewer
             return 1;
         }
         var turkish = CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "tr";
-        Application.SetHighDpiMode(HighDpiMode.PerMonitorV2);
+        // Per-monitor DPI awareness (PerMonitorV2) comes from app.config and app.manifest.
         Application.EnableVisualStyles();
         using var window = new InstallerWindow(turkish, "", readOnly: true);
         window.Render(new InstallerProgress(InstallerOperation.Update, turkish));
