@@ -462,6 +462,9 @@ public partial class ProcessTuningView : UserControl
     {
         if (_viewModel is not null)
         {
+            // The panel opens on a draft rule for the selected process.
+            if (_viewModel.NewRuleFromSelectedCommand.CanExecute(null))
+                _viewModel.NewRuleFromSelectedCommand.Execute(null);
             _isDetailsOpen = false;
             _viewModel.IsRulesPanelOpen = true;
             UpdatePanelOverlay();
