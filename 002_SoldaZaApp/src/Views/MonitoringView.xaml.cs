@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Controls;
 using SoldaZa.Presentation;
 using SoldaZa.Presentation.Monitoring;
@@ -25,6 +26,21 @@ public partial class MonitoringView
         }
 
         SampleGrid.ScrollIntoView(selected);
+    }
+
+    /// <summary>
+    /// Binds the process picked in the game picker as the recorded game; the picker lists the
+    /// process rows, which carry no image path, so the row is made from name, PID and start time.
+    /// </summary>
+    private void OnChooseGameClick(object sender, RoutedEventArgs e)
+    {
+        if (DataContext is not MainViewModel viewModel || GamePicker.SelectedItem is not ProcessRow process)
+        {
+            return;
+        }
+
+        viewModel.Monitor.ChooseGameCommand.Execute(
+            new MonitorGamePickerRow(process.Pid, process.StartTime, process.Name, string.Empty));
     }
 
     private void OnAiConversationScrollChanged(object sender, ScrollChangedEventArgs e)
