@@ -79,4 +79,16 @@ public sealed class StartupAndLanguageJobTests
         restarted.SetLanguage("xx");
         Assert.Equal("Widget", restarted[LocKeys.NavWidget]);
     }
+
+    [Fact]
+    public void ShippedLanguagesAreListedAndSwitchingToTurkishChangesTheStrings()
+    {
+        // The files shipped beside the program, read as Loc reads them; a service of its own keeps
+        // the shared Loc.Instance, which other tests read, in English.
+        var strings = new LocalizationService([Path.Combine(AppContext.BaseDirectory, "locales")]);
+        Assert.Equal(["en", "tr"], strings.AvailableLanguages.Select(language => language.Code));
+        var english = strings[LocKeys.NavSettings];
+        strings.SetLanguage("tr");
+        Assert.NotEqual(english, strings[LocKeys.NavSettings]);
+    }
 }

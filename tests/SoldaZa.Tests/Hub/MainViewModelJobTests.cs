@@ -119,7 +119,7 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
         _vm.CopyProcessPathCommand.Execute(null);
         Assert.Equal(_vm.SelectedImagePath, _clipboard.Text);
         _vm.CopyProcessSummaryCommand.Execute(null);
-        Assert.Equal("Clipboard.SummaryFormat", _clipboard.Text);
+        Assert.All(new[] { row.Name, row.Pid.ToString(), _vm.SelectedImagePath }, part => Assert.Contains(part, _clipboard.Text));
 
         _vm.RequestRestartCommand.Execute(null);
         Assert.True(_vm.IsRestartConfirmOpen);
@@ -130,7 +130,7 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
         _vm.RequestTerminateCommand.Execute(null);
         await _vm.TerminateProcessCommand.ExecuteAsync(null);
         Assert.False(_vm.IsTerminateConfirmOpen);
-        Assert.Equal("Status.TerminateDone", _vm.StatusText);
+        Assert.Equal(Presentation.Localization.Loc.Instance.Format("Status.TerminateDone", row.Name, row.Pid), _vm.StatusText);
     }
 
     [Fact]
@@ -225,7 +225,7 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
             0, null, "", 0, false, null, null, null, []);
         _vm.SelectedPriority = PriorityClass.High;
         await _vm.SetPriorityCommand.ExecuteAsync(null);
-        Assert.Equal("Status.PriorityFailed", _vm.StatusText);
+        Assert.StartsWith(Presentation.Localization.Loc.Instance.Format("Status.PriorityFailed", ""), _vm.StatusText);
         // Read on a connection of its own: the view model may still be cancelling its selection read on the shared one.
         await using var check = _standIn.Client.CreateIndependentConnection();
         await check.ConnectAsync(TimeSpan.FromSeconds(10), CancellationToken.None);
