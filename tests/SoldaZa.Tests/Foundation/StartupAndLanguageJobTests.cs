@@ -92,3 +92,31 @@ public sealed class StartupAndLanguageJobTests
         Assert.NotEqual(english, strings[LocKeys.NavSettings]);
     }
 }
+
+[CollectionDefinition(nameof(SharedLanguage), DisableParallelization = true)]
+public sealed class SharedLanguage;
+
+/// <summary>Job 21 through MainViewModel, which switches the shared Loc.Instance: it runs alone.</summary>
+[Collection(nameof(SharedLanguage))]
+public sealed class LanguageChoiceJobTests
+{
+    [Fact]
+    public void The_selector_starts_on_the_loaded_language_and_choosing_another_switches_and_saves_it()
+    {
+        using var dir = new TempDirectory();
+        var store = new UiSettingsStore(dir.File("settings.json"));
+        Loc.Instance.SetLanguage("tr");
+        try
+        {
+            var vm = new MainViewModel(new SoldaZa.IpcClient.SoldaZaPipeClient("SoldaZa.Tests.unused"),
+                NullSystemTelemetrySampler.Instance, uiSettingsStore: store);
+            Assert.Equal("tr", vm.SelectedLanguage.Code);
+            vm.SelectedLanguage = vm.Languages.First(language => language.Code == "en");
+            Assert.Equal(("en", "en"), (Loc.Instance.CurrentLanguage, store.Load().Language));
+        }
+        finally
+        {
+            Loc.Instance.SetLanguage("en");
+        }
+    }
+}

@@ -199,7 +199,7 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
             .Where(effect => effect.Kind == WatchedEffectKind.PerformanceMode).Select(effect => effect.Pid);
         Assert.Equal(new[] { row.Pid, (uint)Environment.ProcessId }.Order(), watched.Order());
         Assert.True(_vm.IsBoostOn);
-        Assert.NotEqual("Status.BoostModeFailed", _vm.StatusText);
+        Assert.DoesNotContain(Loc.Instance.Format("Status.BoostModeFailed", ""), _vm.StatusText);
         Assert.Contains(_vm.ActiveEffects, effect => effect.Kind == WatchedEffectKind.PreventSleep);
     }
 
@@ -207,7 +207,7 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
     public async Task The_start_restores_no_account_refreshes_telemetry_and_turns_smart_route_on()
     {
         await _vm.AccessTransitionTask;
-        Assert.NotEqual("Status.BoostModeFailed", _vm.StatusText);
+        Assert.DoesNotContain(Loc.Instance.Format("Status.BoostModeFailed", ""), _vm.StatusText);
         await _vm.RestoreAccountAsync();
         Assert.Equal(AccountDisplayState.SignedOut, _vm.Account!.DisplayState);
         _vm.RefreshSharedTelemetry(Environment.TickCount64);
@@ -229,6 +229,7 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
     {
         Directory.CreateDirectory(Path.Combine(_folder, "relays"));
         File.WriteAllText(Path.Combine(_folder, "relays", "a.json"), "{\"name\":\"demo-a\",\"wgQuickConf\":\"[Interface]\"}");
+        await _vm.AccessTransitionTask;
         await _vm.NetAccel.LoadDemoRelaysCommand.ExecuteAsync(null);
         // The stand-in refuses relays, a paid feature, so the one config read is reported as failed.
         Assert.Equal(Loc.Instance.Format("NetAccel.DemoFailedFormat", Loc.Instance.Format("NetAccel.DemoLoadedFormat", 0, 1), "demo-a"),
@@ -281,6 +282,7 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
 
         _vm.SelectedProcess = new ProcessRow(new ProcessInfo { Pid = row.Pid, Name = "sleep", StartTime = row.StartTime + 1 },
             0, null, "", 0, false, null, null, null, []);
+        await (_vm.LoadSelectedStateCommand.ExecutionTask ?? Task.CompletedTask);
         _vm.SelectedPriority = PriorityClass.High;
         await _vm.SetPriorityCommand.ExecuteAsync(null);
         Assert.StartsWith(Presentation.Localization.Loc.Instance.Format("Status.PriorityFailed", ""), _vm.StatusText);
