@@ -1,10 +1,6 @@
-using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Data;
-using System.Windows.Media;
 using System.Windows.Threading;
-using SoldaZa.Presentation.Network;
 
 namespace SoldaZa.App.Views;
 
@@ -78,34 +74,4 @@ public partial class NetworkTuningView
             WorkspaceTabs.Height = height;
         }
     }
-}
-
-/// <summary>
-/// Turns one segment of the RTT chart (X and Y normalized to 0..1, Y growing with latency) into
-/// the points of the 400 x 120 chart box, so a higher latency sits higher.
-/// </summary>
-public sealed class ChartPointsConverter : IValueConverter
-{
-    private const double ChartWidth = 400d;
-    private const double ChartHeight = 120d;
-
-    public object? Convert(object? value, Type targetType, object parameter, CultureInfo culture)
-    {
-        if (value is not IReadOnlyList<NetAccelChartPoint> segment)
-        {
-            return null;
-        }
-
-        PointCollection points = new(segment.Count);
-        foreach (NetAccelChartPoint point in segment)
-        {
-            points.Add(new Point(point.X * ChartWidth, (1d - point.Y) * ChartHeight));
-        }
-
-        points.Freeze();
-        return points;
-    }
-
-    public object? ConvertBack(object? value, Type targetType, object parameter, CultureInfo culture)
-        => throw new NotSupportedException();
 }
