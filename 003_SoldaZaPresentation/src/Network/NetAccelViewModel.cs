@@ -149,7 +149,9 @@ public sealed partial class NetAccelViewModel : ObservableObject
         nameof(RetryRelaySetupCommand), nameof(RemoveRelayCommand),
         nameof(LoadDemoRelaysCommand),
         nameof(SetPinnedRelayCommand), nameof(SetPinnedFlowCommand),
-        nameof(SetRegionPinCommand))]
+        nameof(SetRegionPinCommand), nameof(RequestSwitchFlowCommand),
+        nameof(RequestSwitchRelayCommand), nameof(ConfirmSwitchCommand),
+        nameof(ClearFlowChoiceCommand))]
     private bool _isWorking;
 
     [ObservableProperty]

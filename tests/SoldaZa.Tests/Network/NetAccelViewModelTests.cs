@@ -78,11 +78,13 @@ public class NetAccelViewModelTests
     }
 
     [Fact]
-    public async Task A_refused_switch_reports_the_code_with_the_address_masked_and_frees_the_page()
+    public async Task A_refused_switch_reports_the_code_with_the_address_masked_and_frees_the_page_and_its_flow_buttons()
     {
         var host = new Host();
         var model = new NetAccelViewModel(host, new Gateway());
         await model.RefreshAsync(CancellationToken.None);
+        var clearChoiceRequeried = 0;
+        model.ClearFlowChoiceCommand.CanExecuteChanged += (_, _) => clearChoiceRequeried++;
 
         model.RequestSwitchFlowCommand.Execute(model.Flows.Single());
         Assert.True(model.IsSwitchConfirmOpen);
@@ -90,6 +92,7 @@ public class NetAccelViewModelTests
 
         Assert.False(model.IsSwitchConfirmOpen);
         Assert.False(model.IsWorking);
+        Assert.Equal(2, clearChoiceRequeried);
         Assert.True(model.HasError);
         Assert.Equal(["Status.NetAccelSwitchFailed:FeatureNotLicensed:refused for 192.0.*.*"], host.Errors);
     }
