@@ -74,11 +74,12 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
         Directory.Delete(_folder, recursive: true);
     }
 
-    ProcessRow Select()
+    async Task<ProcessRow> SelectAsync()
     {
         var row = new ProcessRow(new ProcessInfo { Pid = (uint)_target.Id, Name = "sleep",
             StartTime = _target.StartTime.ToUniversalTime().ToFileTimeUtc() }, 0, null, "", 0, false, null, null, null, []);
         _vm.SelectedProcess = row;
+        await _vm.LoadSelectedStateCommand.ExecutionTask!;
         return row;
     }
 
@@ -146,7 +147,7 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
     [Fact]
     public async Task Rules_are_made_saved_excluded_applied_copied_pasted_and_removed_for_the_selected_process()
     {
-        Select();
+        await SelectAsync();
         _vm.NewRuleFromSelectedCommand.Execute(null);
         await _vm.SaveRuleCommand.ExecuteAsync(null);
         _vm.IsExcludeFromAutoBalanceRequested = true;
@@ -179,7 +180,7 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
     [Fact]
     public async Task Prevent_sleep_performance_mode_power_profile_and_boost_mode_reach_the_service_and_show_in_the_watcher_state()
     {
-        var row = Select();
+        var row = await SelectAsync();
         _vm.IsPreventSleepRequested = true;
         await _vm.SetPreventSleepCommand.ExecuteAsync(null);
         _vm.IsPerformanceModeRequested = true;
@@ -275,7 +276,7 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
     [Fact]
     public async Task A_refused_command_shows_the_service_error_and_a_cancelled_terminate_sends_nothing()
     {
-        var row = Select();
+        var row = await SelectAsync();
         _vm.RequestTerminateCommand.Execute(null);
         _vm.CancelTerminateCommand.Execute(null);
         Assert.False(_vm.IsTerminateConfirmOpen);
