@@ -59,7 +59,7 @@ internal sealed class TrayIconService : ITrayIconService
             _widgetItem.IsChecked = _widgetEnabled;
             WidgetToggleRequested?.Invoke(this, EventArgs.Empty);
         };
-        _updateItem = new MenuItem { Header = Loc.Instance["Update.NewVersion"] };
+        _updateItem = new MenuItem { Header = Loc.Instance["Update.Available"] };
         _updateItem.Click += (_, _) => UpdateRequested?.Invoke(this, EventArgs.Empty);
         var exit = new MenuItem { Header = Loc.Instance["Tray.Exit"] };
         exit.Click += (_, _) => ExitRequested?.Invoke(this, EventArgs.Empty);
