@@ -31,7 +31,7 @@ public sealed class IntelGpuClockSampler : IGpuClockSampler, IAsyncDisposable
     private const int OffsetTemperaturePropertiesType = 16;
     private const int OffsetTemperaturePropertiesOnSubdevice = 20;
     private const int OffsetTemperaturePropertiesMax = 32;
-    private const int OffsetTemperatureStateValue = 16;
+    private const int OffsetTemperatureStateValue = 0;
 
     private const int BufferSize = 512;
     private const uint MaxHandles = 64;
