@@ -38,10 +38,10 @@ internal sealed class WindowsBrowserSetupService : IBrowserSetupService
             if (_preparation == null || _preparation.IsCompleted)
             {
                 _storeUri = null;
-                _preparation = Task.Run(() => Prepare(token), token);
+                _preparation = Task.Run(() => Prepare(CancellationToken.None));
             }
             // WaitAsync lets this caller stop waiting on its own token without cancelling the
-            // shared work started with the first caller's token.
+            // shared work, which no single caller's token can stop.
             return _preparation.WaitAsync(token);
         }
     }
