@@ -525,9 +525,9 @@ public sealed class WindowsCpuCalibrationSampler : ICpuCalibrationSampler
 
         var mask = (nuint)(1L << (int)logicalIndex);
         var thread = GetCurrentThread();
-        // Group 0 uses the plain affinity mask. Other groups need SetThreadGroupAffinity to carry
-        // the group number.
-        if (group == 0)
+        // A single-group system uses the plain affinity mask. Otherwise SetThreadGroupAffinity
+        // carries the group number, since the thread may start in any group.
+        if (group == 0 && GetActiveProcessorGroupCount() <= 1)
             return SetThreadAffinityMask(thread, mask) != 0;
 
         var affinity = new GroupAffinity { Mask = mask, Group = (ushort)group };
