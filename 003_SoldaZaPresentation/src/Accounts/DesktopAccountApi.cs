@@ -275,8 +275,8 @@ public sealed class DesktopAccountApi : IDesktopAccountApi, IDisposable
                 terminal = t.GetBoolean();
         }
         // A server that marks the rejection non-terminal is always treated as a transient failure,
-        // whatever the status.
-        if (terminal == false) return new(AccountFailure.Network);
+        // whatever the status. A server error status without the flag is transient as well.
+        if (terminal == false || (terminal is null && (int)status >= 500)) return new(AccountFailure.Network);
         // A 403 or a revocation reason invalidates the session; other terminal rejections mean the
         // account is not ready.
         return new(status == HttpStatusCode.Forbidden || reason is

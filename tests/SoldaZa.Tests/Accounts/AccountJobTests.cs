@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.Http.Json;
 using SoldaZa.Contracts.V1;
 using SoldaZa.Presentation.Accounts;
 using SoldaZa.Presentation.Localization;
@@ -121,6 +122,19 @@ public sealed class AccountJobTests : IAsyncLifetime
         Assert.False(_account.HasSession);
         Assert.True(_account.ShowLogin);
         Assert.Equal(Loc.Instance["Account.Error.SessionInvalid"], _account.StatusText);
+    }
+
+    [Fact]
+    public async Task A_server_error_on_token_refresh_is_a_network_failure_not_an_ended_account()
+    {
+        _store.Saved = new RememberedSession(DesktopAuthProtocol.RandomSecret(), _service.SessionId,
+            DateTimeOffset.UtcNow.AddDays(30), AccountService.Origin.AbsoluteUri);
+        _service.Override = path => path == "refresh" ? new HttpResponseMessage(HttpStatusCode.ServiceUnavailable)
+            { Content = JsonContent.Create(new { details = new { reason = "maintenance" } }) } : null;
+
+        await _session.RestoreAsync();
+
+        Assert.Equal(AccountFailure.Network, _session.Failure);
     }
 
     [Fact]
