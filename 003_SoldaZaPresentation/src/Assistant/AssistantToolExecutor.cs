@@ -739,7 +739,7 @@ public sealed partial class AssistantToolExecutor
                 closed,
                 failed,
                 refused,
-                applied = false,
+                applied = closed.Count > 0,
             }),
             summary,
             null);

@@ -150,6 +150,22 @@ public class AssistantJobTests
     }
 
     [Fact]
+    public async Task Closing_a_running_process_through_its_card_tells_the_model_it_was_applied()
+    {
+        using var sleeper = Process.Start("sleep", "60");
+        var service = new Service((HttpStatusCode.OK, Call("close_processes", $$"""{"processes":[{"pid":{{sleeper.Id}},"name":"sleep"}]}""")), (HttpStatusCode.OK, Final));
+        var (chat, conversation, host) = await Assistant(service);
+        await using var _ = host;
+
+        var ask = chat.AskSuggestionCommand.ExecuteAsync("Free some memory");
+        (await CardAsync(chat)).ApplyCommand.Execute(null);
+        await ask;
+        sleeper.Kill();
+
+        Assert.Contains("\"applied\":true", conversation.History.Single(message => message.Role == "tool").Content);
+    }
+
+    [Fact]
     public async Task A_pro_rejection_locks_the_chat_and_the_prompts_reach_the_host()
     {
         var (chat, _, host) = await Assistant(new Service((HttpStatusCode.Forbidden, """{"code":"assistant.pro_required"}""")));
