@@ -241,11 +241,8 @@ public sealed partial class AssistantViewModel : ObservableObject, IAssistantTur
     private void Stop()
     {
         // Cancels the in-flight request and releases a confirmation card that is
-        // still waiting.
-        _turn?.Cancel();
-        // Abandoning the card resolves its Decision, so ConfirmAsync can see the cancellation and
-        // finish.
-        _pending?.Abandon();
+        // still waiting; a change being applied reports its outcome first (see EndTurn).
+        EndTurn();
     }
 
     [RelayCommand(CanExecute = nameof(CanStartNewChat))]
