@@ -579,8 +579,9 @@ public sealed class LocalAlertCoordinator : IDisposable
                     _document.MutedDisplays.Add(candidate.DisplayStableId);
                 result = "muted";
                 break;
-            // A timeout writes no record, so the same card can appear again.
+            // A timeout clears the record, so the same card can appear again.
             case LocalAlertOutcome.TimedOut:
+                if (!candidate.Synthetic) _document.Records.Remove(candidate.DedupeKey);
                 result = "timed_out";
                 break;
             default:

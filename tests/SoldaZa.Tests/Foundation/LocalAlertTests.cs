@@ -50,6 +50,12 @@ public sealed class LocalAlertTests
         alerts.Reevaluate();
         Assert.Equal(2, presenter.Shown.Count);
         Assert.Equal(card.Title, presenter.Shown[1].Card.Title);
+
+        // A card that times out unanswered comes back once the limits allow another.
+        presenter.Shown[1].Closed(LocalAlertOutcome.TimedOut);
+        clock.Now = clock.Now.AddHours(2);
+        alerts.Reevaluate();
+        Assert.Equal(3, presenter.Shown.Count);
     }
 
     [Fact]
