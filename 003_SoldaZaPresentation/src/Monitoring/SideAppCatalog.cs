@@ -169,7 +169,8 @@ public static class SideAppCatalog
 
         foreach (var name in StoreCompanionNames)
         {
-            if (stem.Equals(name.AsSpan(), StringComparison.OrdinalIgnoreCase))
+            if (stem.Equals(name.AsSpan(), StringComparison.OrdinalIgnoreCase)
+                || imageName!.AsSpan().Trim().Equals(name.AsSpan(), StringComparison.OrdinalIgnoreCase))
             {
                 return true;
             }
@@ -206,6 +207,11 @@ public static class SideAppCatalog
         // Same stem rule as ImageStem, applied to a string because the dictionary lookup needs
         // one.
         var name = imageName.Trim();
+        if (Entries.TryGetValue(name, out var whole))
+        {
+            return whole;
+        }
+
         var extension = name.LastIndexOf('.');
         if (extension > 0)
         {
