@@ -378,14 +378,16 @@ internal sealed class InstallerWindow : Form
         primary.Text = progress.ActionText;
         // Wider button when it carries the longer close-application text.
         primary.Width = LogicalToDeviceUnits(progress.CanCloseApplication ? 200 : 146);
-        primary.Visible = !readOnly && (progress.CanBegin || progress.IsFinished || progress.CanCloseApplication);
-        primary.Enabled = primary.Visible;
-        recheck.Visible = !readOnly && progress.ApplicationChoiceRequired;
-        recheck.Enabled = recheck.Visible;
+        var showPrimary = !readOnly && (progress.CanBegin || progress.IsFinished || progress.CanCloseApplication);
+        primary.Visible = showPrimary;
+        primary.Enabled = showPrimary;
+        var showRecheck = !readOnly && progress.ApplicationChoiceRequired;
+        recheck.Visible = showRecheck;
+        recheck.Enabled = showRecheck;
         // While the application choice is pending, Enter triggers recheck rather than the primary
         // action.
         AcceptButton = readOnly ? null : progress.ApplicationChoiceRequired ? recheck :
-            primary.Enabled ? primary : null;
+            showPrimary ? primary : null;
         cancel.Width = LogicalToDeviceUnits(progress.ApplicationChoiceRequired ? 110 : 146);
         cancel.Visible = !readOnly && !progress.IsFinished;
         // Disabled while a cancellation is pending so repeated clicks do not raise duplicate
