@@ -83,6 +83,19 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
         return row;
     }
 
+    /// <summary>
+    /// A selector change applies through its command at once, as the page's control does, and the
+    /// page then reads the process state back; running the command again would cancel the first.
+    /// </summary>
+    async Task ApplyAsync(Action change, CommunityToolkit.Mvvm.Input.IAsyncRelayCommand command)
+    {
+        var read = _vm.LoadSelectedStateCommand.ExecutionTask;
+        change();
+        await command.ExecutionTask!;
+        while (_vm.LoadSelectedStateCommand.ExecutionTask == read) await Task.Delay(10);
+        await _vm.LoadSelectedStateCommand.ExecutionTask!;
+    }
+
     [Fact]
     public async Task The_tick_lists_processes_and_the_selected_one_is_tuned_and_copied()
     {
@@ -93,16 +106,11 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
         await _vm.SetCpuSetsCommand.ExecuteAsync(null);
         _vm.SelectAllAffinityCommand.Execute(null);
         await _vm.SetAffinityCommand.ExecuteAsync(null);
-        _vm.SelectedPriority = PriorityClass.High;
-        await _vm.SetPriorityCommand.ExecuteAsync(null);
-        _vm.SelectedIoPriority = IoPriority.Low;
-        await _vm.SetIoPriorityCommand.ExecuteAsync(null);
-        _vm.SelectedMemoryPriority = MemoryPriority.Low;
-        await _vm.SetMemoryPriorityCommand.ExecuteAsync(null);
-        _vm.SelectedGpuPriority = GpuPriority.High;
-        await _vm.SetGpuPriorityCommand.ExecuteAsync(null);
-        _vm.IsEfficiencyModeRequested = true;
-        await _vm.SetEfficiencyModeCommand.ExecuteAsync(null);
+        await ApplyAsync(() => _vm.SelectedPriority = PriorityClass.High, _vm.SetPriorityCommand);
+        await ApplyAsync(() => _vm.SelectedIoPriority = IoPriority.Low, _vm.SetIoPriorityCommand);
+        await ApplyAsync(() => _vm.SelectedMemoryPriority = MemoryPriority.Low, _vm.SetMemoryPriorityCommand);
+        await ApplyAsync(() => _vm.SelectedGpuPriority = GpuPriority.High, _vm.SetGpuPriorityCommand);
+        await ApplyAsync(() => _vm.IsEfficiencyModeRequested = true, _vm.SetEfficiencyModeCommand);
         await _vm.TrimMemoryCommand.ExecuteAsync(null);
         await _vm.BoostProcessCommand.ExecuteAsync(null);
 
@@ -181,8 +189,7 @@ public sealed class MainViewModelJobTests : IAsyncLifetime
     public async Task Prevent_sleep_performance_mode_power_profile_and_boost_mode_reach_the_service_and_show_in_the_watcher_state()
     {
         var row = await SelectAsync();
-        _vm.IsPreventSleepRequested = true;
-        await _vm.SetPreventSleepCommand.ExecuteAsync(null);
+        await ApplyAsync(() => _vm.IsPreventSleepRequested = true, _vm.SetPreventSleepCommand);
         _vm.IsPerformanceModeRequested = true;
         _vm.RequestPerformanceModeCommand.Execute(null);
         await _vm.SetPerformanceModeCommand.ExecuteAsync(null);
