@@ -39,7 +39,7 @@ internal static class WindowsMemoryHardwareReader
 
         var table = raw[8..];
         var records = new List<(int start, int length)>();
-        var arrayCapacities = new Dictionary<ushort, byte>();
+        var arrayUses = new Dictionary<ushort, byte>();
 
         // Walk every structure and its null-terminated string area before evaluating memory fields.
         for (var position = 0; position < table.Length;)
@@ -60,7 +60,7 @@ internal static class WindowsMemoryHardwareReader
             {
                 // Type 16 records map an array handle to its Use byte; a duplicate handle makes
                 // the table ambiguous and is rejected.
-                if (length < 6 || !arrayCapacities.TryAdd(BinaryPrimitives.ReadUInt16LittleEndian(record[2..]), record[5]))
+                if (length < 6 || !arrayUses.TryAdd(BinaryPrimitives.ReadUInt16LittleEndian(record[2..]), record[5]))
                     return MemoryHardwareInfo.Unknown;
             }
 
@@ -68,8 +68,8 @@ internal static class WindowsMemoryHardwareReader
             if (record[0] == 127) break; // End-of-Table Indicator is final in the standard, but fields already parsed are preserved.
         }
 
-        uint? capacity = null;
-        var ecc = true;
+        uint? configuredSpeed = null;
+        var isDdr = true;
         var anyPopulated = false;
         MemoryProfileState? profile = null;
         foreach (var (start, length) in records)
@@ -79,27 +79,27 @@ internal static class WindowsMemoryHardwareReader
             if (length < 21) return MemoryHardwareInfo.Unknown;
             // A size of zero marks an empty slot, which is skipped.
             if (BinaryPrimitives.ReadUInt16LittleEndian(record[12..]) == 0) continue;
-            if (!arrayCapacities.TryGetValue(BinaryPrimitives.ReadUInt16LittleEndian(record[4..]), out var arrayUse) ||
+            if (!arrayUses.TryGetValue(BinaryPrimitives.ReadUInt16LittleEndian(record[4..]), out var arrayUse) ||
                 arrayUse is < 3 or > 7) return MemoryHardwareInfo.Unknown;
             if (arrayUse != 3) continue;
 
             if (length < 34) return MemoryHardwareInfo.Unknown;
-            uint raw32 = BinaryPrimitives.ReadUInt16LittleEndian(record[32..]);
-            // 0xFFFF means the size is held in the 32-bit extended field at offset 88.
-            if (raw32 == 0xFFFF)
+            uint rawConfiguredSpeed = BinaryPrimitives.ReadUInt16LittleEndian(record[32..]);
+            // 0xFFFF means the speed is held in the 32-bit extended field at offset 88.
+            if (rawConfiguredSpeed == 0xFFFF)
             {
                 if (length < 92) return MemoryHardwareInfo.Unknown;
-                raw32 = BinaryPrimitives.ReadUInt32LittleEndian(record[88..]);
-                if (raw32 > int.MaxValue) return MemoryHardwareInfo.Unknown;
+                rawConfiguredSpeed = BinaryPrimitives.ReadUInt32LittleEndian(record[88..]);
+                if (rawConfiguredSpeed > int.MaxValue) return MemoryHardwareInfo.Unknown;
             }
 
-            // Every populated module must report the same size, otherwise the capacity is reported
-            // as unknown.
-            if (raw32 == 0 || capacity is uint observed && observed != raw32) return MemoryHardwareInfo.Unknown;
-            capacity = raw32;
+            // Every populated module must report the same configured speed, otherwise the speed is
+            // reported as unknown.
+            if (rawConfiguredSpeed == 0 || configuredSpeed is uint observed && observed != rawConfiguredSpeed) return MemoryHardwareInfo.Unknown;
+            configuredSpeed = rawConfiguredSpeed;
             anyPopulated = true;
-            // ECC stays true only while every module's type is in this list.
-            ecc = ecc && record[18] is
+            // DDR stays true only while every module's type is in this list.
+            isDdr = isDdr && record[18] is
                 18 or   // DDR
                 19 or   // DDR2
                 20 or   // DDR2 FB-DIMM
@@ -117,7 +117,7 @@ internal static class WindowsMemoryHardwareReader
                 rawSpeed = length >= 88 ? BinaryPrimitives.ReadUInt32LittleEndian(record[84..]) : 0;
             if (rawSpeed > int.MaxValue) rawSpeed = 0;
             var rawVoltage = length >= 40 ? BinaryPrimitives.ReadUInt16LittleEndian(record[38..]) : (ushort)0;
-            var module = MemoryProfileEstimator.Estimate(record[18], raw32, rawSpeed, rawVoltage);
+            var module = MemoryProfileEstimator.Estimate(record[18], rawConfiguredSpeed, rawSpeed, rawVoltage);
             // The profile is kept only while every module gives the same estimate, and any
             // mismatch makes it Unknown.
             profile = profile is not { } observedProfile
@@ -126,7 +126,7 @@ internal static class WindowsMemoryHardwareReader
         }
 
         return anyPopulated
-            ? new MemoryHardwareInfo(capacity, ecc, profile ?? MemoryProfileState.Unknown)
+            ? new MemoryHardwareInfo(configuredSpeed, isDdr, profile ?? MemoryProfileState.Unknown)
             : MemoryHardwareInfo.Unknown;
     }
 }

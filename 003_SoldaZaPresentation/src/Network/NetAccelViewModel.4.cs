@@ -26,11 +26,11 @@ public sealed partial class NetAccelViewModel : ObservableObject
         var applied = RegionPinOptionFor(
             row.HasUserRelay,
             row.UserRelayId);
-        // Relay id is 0 for any non-relay option; Auto sends direct as true.
+        // Relay id is 0 for any non-relay option; Auto clears the pin, and Direct pins relay 0.
         var relayId = option.Kind == NetAccelRegionPinKind.Relay
             ? option.RelayId
             : 0u;
-        var direct = option.Kind == NetAccelRegionPinKind.Auto;
+        var clearPin = option.Kind == NetAccelRegionPinKind.Auto;
         IsWorking = true;
         using var busy = _host.BeginBusy();
         try
@@ -43,7 +43,7 @@ public sealed partial class NetAccelViewModel : ObservableObject
                     _host.Entitlement,
                     row.Region,
                     relayId,
-                    direct,
+                    clearPin,
                     cancellationToken)
                 .ConfigureAwait(true);
             ApplyState(state, epoch);
