@@ -7,7 +7,7 @@ using SoldaZa.Presentation.Localization;
 namespace SoldaZa.Tests.Accounts;
 
 /// <summary>
-/// Job 16, the account: the view model over the session coordinator, the loopback login and the
+/// The account: the view model over the session coordinator, the loopback login and the
 /// account HTTP client, with the native licence side faked.
 /// </summary>
 public sealed class AccountJobTests : IAsyncLifetime

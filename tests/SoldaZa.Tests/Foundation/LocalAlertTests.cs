@@ -3,7 +3,7 @@ using SoldaZa.Presentation.Monitoring;
 
 namespace SoldaZa.Tests.Foundation;
 
-/// <summary>Job 15: local alerts, and the gate and limits they rest on.</summary>
+/// <summary>Local alerts, and the gate and limits they rest on.</summary>
 public sealed class LocalAlertTests
 {
     private sealed class Clock(DateTimeOffset now) : TimeProvider

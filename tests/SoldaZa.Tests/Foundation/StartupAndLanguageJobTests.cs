@@ -4,7 +4,7 @@ using SoldaZa.Presentation.Startup;
 
 namespace SoldaZa.Tests.Foundation;
 
-/// <summary>Job 21: start with Windows and the language choice.</summary>
+/// <summary>Start with Windows and the language choice.</summary>
 public sealed class StartupAndLanguageJobTests
 {
     private sealed class Registration(StartupRegistrationState state) : IStartupRegistration
@@ -96,7 +96,7 @@ public sealed class StartupAndLanguageJobTests
 [CollectionDefinition(nameof(SharedLanguage), DisableParallelization = true)]
 public sealed class SharedLanguage;
 
-/// <summary>Job 21 through MainViewModel, which switches the shared Loc.Instance: it runs alone.</summary>
+/// <summary>The language choice through MainViewModel, which switches the shared Loc.Instance: it runs alone.</summary>
 [Collection(nameof(SharedLanguage))]
 public sealed class LanguageChoiceJobTests
 {

@@ -4,7 +4,7 @@ using SoldaZa.Presentation.Widget;
 
 namespace SoldaZa.Tests.Foundation;
 
-/// <summary>Jobs 2 (overview telemetry) and 14 (desktop widget and its settings).</summary>
+/// <summary>Overview telemetry, and the desktop widget and its settings.</summary>
 public sealed class TelemetryAndWidgetJobTests
 {
     /// <summary>Stands in for the Windows sampler: two logical cores at 40 % and 60 %.</summary>

@@ -9,7 +9,7 @@ using SoldaZa.Presentation.Telemetry;
 namespace SoldaZa.Tests.Hub;
 
 /// <summary>
-/// Jobs 3, 4, 5 and 7 through MainViewModel's commands, built the way the main window builds it,
+/// Process tuning, rules, power and effects, and GPU calibration through MainViewModel's commands, built the way the main window builds it,
 /// against the service stand-in.
 /// </summary>
 public sealed class MainViewModelJobTests : IAsyncLifetime

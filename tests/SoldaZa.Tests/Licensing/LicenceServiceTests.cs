@@ -7,7 +7,7 @@ using SoldaZa.Tests.Accounts;
 namespace SoldaZa.Tests.Licensing;
 
 /// <summary>
-/// Job 16, the licence: the pipe gateways against the service stand-in, which refuses every
+/// The licence: the pipe gateways against the service stand-in, which refuses every
 /// licence and product-access command, so nothing paid unlocks.
 /// </summary>
 public sealed class LicenceServiceTests

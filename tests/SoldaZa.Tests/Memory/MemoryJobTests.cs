@@ -7,7 +7,7 @@ using SoldaZa.Presentation.Memory;
 namespace SoldaZa.Tests.Memory;
 
 /// <summary>
-/// Job 8 through MemoryPanelViewModel (its Windows side is the pipe client to the service
+/// Memory through MemoryPanelViewModel (its Windows side is the pipe client to the service
 /// stand-in) and BrowserSetupViewModel, joined the way the main window joins them.
 /// </summary>
 public sealed class MemoryJobTests : IAsyncLifetime, Presentation.Monitoring.IForegroundWindowProbe

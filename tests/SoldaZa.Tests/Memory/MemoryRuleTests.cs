@@ -5,7 +5,7 @@ using SoldaZa.Presentation.Memory;
 
 namespace SoldaZa.Tests.Memory;
 
-/// <summary>The rules under job 8: when pressure counts, what may be trimmed, and a trim the service refuses.</summary>
+/// <summary>The memory rules: when pressure counts, what may be trimmed, and a trim the service refuses.</summary>
 public sealed class MemoryRuleTests
 {
     sealed class ManualClock : TimeProvider

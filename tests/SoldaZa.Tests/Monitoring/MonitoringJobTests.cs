@@ -9,7 +9,7 @@ using SoldaZa.Presentation.Monitoring;
 
 namespace SoldaZa.Tests.Monitoring;
 
-/// <summary>Jobs 10 and 11: the Monitoring page's view model over the pipe gateway and the service stand-in.</summary>
+/// <summary>Monitoring and the speed test: the Monitoring page's view model over the pipe gateway and the service stand-in.</summary>
 public sealed class MonitoringJobTests : IAsyncLifetime
 {
     private readonly TestHost _host = new() { CanUseRealtimeBoost = true };

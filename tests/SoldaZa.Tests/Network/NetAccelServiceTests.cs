@@ -6,7 +6,7 @@ using SoldaZa.Tests.Feedback;
 
 namespace SoldaZa.Tests.Network;
 
-/// <summary>Job 9 through the pipe gateway against the service stand-in, which holds no relay and sells no route.</summary>
+/// <summary>Network acceleration through the pipe gateway against the service stand-in, which holds no relay and sells no route.</summary>
 public class NetAccelServiceTests
 {
     private sealed class Host(bool licensed) : INetAccelHost

@@ -5,7 +5,7 @@ using SoldaZa.Presentation.Tweaks;
 namespace SoldaZa.Tests.Tweaks;
 
 /// <summary>
-/// Job 13 through SystemTweaksViewModel: machine rows through the pipe gateway to the service
+/// System tweaks through SystemTweaksViewModel: machine rows through the pipe gateway to the service
 /// stand-in, user rows through an in-memory hive, backups in a file of their own.
 /// </summary>
 public sealed class SystemTweaksJobTests : IAsyncLifetime

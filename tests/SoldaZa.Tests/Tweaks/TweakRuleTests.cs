@@ -4,7 +4,7 @@ using SoldaZa.Presentation.Tweaks;
 namespace SoldaZa.Tests.Tweaks;
 
 /// <summary>
-/// The rules under job 13, on the user-hive side with the catalogue as the program holds it; the
+/// The system tweak rules, on the user-hive side with the catalogue as the program holds it; the
 /// machine rows stay locked because no service is attached.
 /// </summary>
 public sealed class TweakRuleTests : IDisposable
