@@ -1,6 +1,6 @@
 // Stand-in for the WiX Burn engine's bootstrapper application (BA) API. The Burn engine is the
 // host program that loads the setup bundle's BA; no registry here serves it, so this project holds
-// only the types and members that 004 SoldaZa.Setup uses. ManagedBootstrapperApplication.Run plays
+// only the types and members that SoldaZa.Setup uses. ManagedBootstrapperApplication.Run plays
 // the engine's part plainly: it creates the BA, runs it, and answers Detect, Plan and Apply with
 // the engine's callbacks in order on its own thread. It installs nothing.
 
