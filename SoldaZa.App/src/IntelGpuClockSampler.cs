@@ -49,9 +49,9 @@ public sealed class IntelGpuClockSampler : IGpuClockSampler, IAsyncDisposable
     private nint _gpuFrequency;
     private nint _memoryFrequency;
     private nint _temperatureSensor;
-    private ZesFrequencyGet? _getProperties;
-    private ZesFrequencyGet? _getState;
-    private ZesFrequencyGet? _getTemperatureState;
+    private ZesHandleQuery? _getProperties;
+    private ZesHandleQuery? _getState;
+    private ZesHandleQuery? _getTemperatureState;
 
     private int? _coreMaxMhz;
     private int? _memoryMaxMhz;
@@ -169,14 +169,14 @@ public sealed class IntelGpuClockSampler : IGpuClockSampler, IAsyncDisposable
         // no effect on that path.
         Environment.SetEnvironmentVariable("ZES_ENABLE_SYSMAN", "1");
         ZesEnumerate? enumDomains = GetExport<ZesEnumerate>(_library, "zesDeviceEnumFrequencyDomains");
-        _getProperties = GetExport<ZesFrequencyGet>(_library, "zesFrequencyGetProperties");
-        _getState = GetExport<ZesFrequencyGet>(_library, "zesFrequencyGetState");
+        _getProperties = GetExport<ZesHandleQuery>(_library, "zesFrequencyGetProperties");
+        _getState = GetExport<ZesHandleQuery>(_library, "zesFrequencyGetState");
         if (enumDomains is null || _getProperties is null || _getState is null)
         {
             return false;
         }
 
-        _getTemperatureState = GetExport<ZesFrequencyGet>(_library, "zesTemperatureGetState");
+        _getTemperatureState = GetExport<ZesHandleQuery>(_library, "zesTemperatureGetState");
         _readBuffer = Marshal.AllocHGlobal(BufferSize);
         // The zesInit entry points are tried first; if they are missing or fail, the older zeInit
         // path is used, which relies on the variable set above.
@@ -267,7 +267,7 @@ public sealed class IntelGpuClockSampler : IGpuClockSampler, IAsyncDisposable
 
     private (int Domain, int? MaxMhz)? ReadDomainProperties(nint frequency)
     {
-        ZesFrequencyGet? getProperties = _getProperties;
+        ZesHandleQuery? getProperties = _getProperties;
         if (getProperties is null)
         {
             return null;
@@ -306,7 +306,7 @@ public sealed class IntelGpuClockSampler : IGpuClockSampler, IAsyncDisposable
     private void CacheTemperatureSensor(nint device)
     {
         ZesEnumerate? enumerate = GetExport<ZesEnumerate>(_library, "zesDeviceEnumTemperatureSensors");
-        ZesFrequencyGet? getProperties = GetExport<ZesFrequencyGet>(_library, "zesTemperatureGetProperties");
+        ZesHandleQuery? getProperties = GetExport<ZesHandleQuery>(_library, "zesTemperatureGetProperties");
         if (enumerate is null || getProperties is null || _getTemperatureState is null)
         {
             return;
@@ -339,7 +339,7 @@ public sealed class IntelGpuClockSampler : IGpuClockSampler, IAsyncDisposable
         _temperatureSensor = globalSensor;
     }
 
-    private int? ReadSensorType(ZesFrequencyGet getProperties, nint sensor)
+    private int? ReadSensorType(ZesHandleQuery getProperties, nint sensor)
     {
         ZeroReadBuffer();
         if (getProperties(sensor, _readBuffer) != ZeSuccess)
@@ -371,7 +371,7 @@ public sealed class IntelGpuClockSampler : IGpuClockSampler, IAsyncDisposable
             : TemperatureMath.ToPlausibleCelsius(ReadDouble(OffsetTemperatureStateValue));
     }
 
-    private FrequencyState ReadFrequency(ZesFrequencyGet getState, nint frequency)
+    private FrequencyState ReadFrequency(ZesHandleQuery getState, nint frequency)
     {
         if (frequency == nint.Zero)
         {
@@ -533,5 +533,5 @@ public sealed class IntelGpuClockSampler : IGpuClockSampler, IAsyncDisposable
     private delegate int ZesEnumerate(nint parent, ref uint count, nint handles);
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-    private delegate int ZesFrequencyGet(nint frequency, nint output);
+    private delegate int ZesHandleQuery(nint handle, nint output);
 }

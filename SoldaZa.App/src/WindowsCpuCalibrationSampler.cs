@@ -209,8 +209,8 @@ public sealed class WindowsCpuCalibrationSampler : ICpuCalibrationSampler
             var index = 0;
             for (ushort group = 0; group < groupCount; group++)
             {
-                var groupCount2 = (int)GetActiveProcessorCount(group);
-                for (var logical = 0; logical < groupCount2; logical++)
+                var processorsInGroup = (int)GetActiveProcessorCount(group);
+                for (var logical = 0; logical < processorsInGroup; logical++)
                 {
                     // The power interface returns one 24-byte record per active processor, laid
                     // out group after group. With groups of 64 and 32 processors, group 1's
@@ -226,7 +226,7 @@ public sealed class WindowsCpuCalibrationSampler : ICpuCalibrationSampler
                         result[(group, (uint)logical)] = maxMhz;
                 }
 
-                index += groupCount2;
+                index += processorsInGroup;
             }
 
             return result;
@@ -326,7 +326,7 @@ public sealed class WindowsCpuCalibrationSampler : ICpuCalibrationSampler
                 return result;
 
             var length = (int)needed;
-            var pointerSize = IntPtr.Size == 8 ? 16 : 12; // GROUP_AFFINITY: KAFFINITY + 4 × USHORT
+            var groupAffinityStride = IntPtr.Size == 8 ? 16 : 12; // GROUP_AFFINITY: KAFFINITY + 4 × USHORT
             var offset = 0;
             // Records are variable-length and chained by their Size field. A non-positive size or
             // one running past the buffer stops the walk, which keeps the loop from spinning or
@@ -341,7 +341,7 @@ public sealed class WindowsCpuCalibrationSampler : ICpuCalibrationSampler
                 // A record shorter than the 40-byte header cannot hold a group mask, so it is not
                 // parsed.
                 if (relationship == RelationCache && offset + 40 <= length)
-                    ReadCacheRecord(buffer, offset, size, pointerSize, result);
+                    ReadCacheRecord(buffer, offset, size, groupAffinityStride, result);
 
                 offset += size;
             }

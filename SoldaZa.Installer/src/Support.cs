@@ -97,12 +97,12 @@ public static class Prerequisites
         // The runtime counts as a library only if the DLL's file version meets the minimum.
         // Otherwise any registry version forces an install or a refusal.
         var redistReady = !Policy.NeedsPrerequisite(versions.FirstOrDefault()?.ToString(), runtimeCurrent, minimum);
-        var eventLogVendor = Read(RegistryView.Registry64,
+        var pawnDisplayVersion = Read(RegistryView.Registry64,
             @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\PawnIO", "DisplayVersion");
         // DisplayVersion below 2.1.0 stops the install. A missing or unparseable value falls
         // through.
-        if (eventLogVendor is not null &&
-            Version.TryParse(eventLogVendor, out var installed) && installed < new Version("2.1.0"))
+        if (pawnDisplayVersion is not null &&
+            Version.TryParse(pawnDisplayVersion, out var installed) && installed < new Version("2.1.0"))
             throw new InvalidOperationException(
                 "Legacy PawnIO must be upgraded through its supported vendor migration before SoldaZa can continue");
         const string pawnMinimum = "2.2.0.0";
@@ -124,7 +124,7 @@ public static class Prerequisites
             Version.TryParse(System.Diagnostics.FileVersionInfo.GetVersionInfo(library).FileVersion?.Split(' ')[0],
                 out var libraryVersion) && libraryVersion >= new Version("2.2.0") &&
             imagePath != null && Regex.IsMatch(imagePath, @"^([A-Za-z]:[\\/]|[\\/][\\/?])") && File.Exists(imagePath);
-        var pawnReady = !Policy.NeedsPrerequisite(eventLogVendor, libraryReady, pawnMinimum);
+        var pawnReady = !Policy.NeedsPrerequisite(pawnDisplayVersion, libraryReady, pawnMinimum);
         return (redistReady, pawnReady);
     }
 

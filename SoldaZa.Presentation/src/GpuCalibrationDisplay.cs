@@ -177,13 +177,13 @@ public static class GpuCalibrationDisplay
         if (state.ProviderCapabilities is { Provider: GpuTuningProvider.AmdAdlx } amdProviders)
         {
             // A reason-derived key always wins over the phase-based choice.
-            var amd = reasonKey ?? (IsReady(state) ? "GpuCalibration.Ready" :
+            var amdKey = reasonKey ?? (IsReady(state) ? "GpuCalibration.Ready" :
                 IsRunning(state) ? "GpuCalibration.UserMeasuring" :
                 state.Reason == "AMD_PRODUCT_TEMPERATURE_LIMIT" ? "GpuCalibration.AmdTemperatureStop" :
                 IsSkippedFirstRun(state) ? "GpuCalibration.Skipped" :
                 state.Phase == GpuCalibrationPhase.Stopped &&
                 state.Reason is not ("" or "CALIBRATION_REQUIRED" or "RESET") ? "GpuCalibration.Stopped" : "GpuCalibration.Idle");
-            var amdBase = Localization.Loc.Instance[amd];
+            var amdBase = Localization.Loc.Instance[amdKey];
             var amdScope = amdProviders.CoreOnly
                 ? " · " + Localization.Loc.Instance["GpuCalibration.CoreOnly"]
                 : string.Empty;

@@ -61,12 +61,12 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
                 {
                     // Each half gets its own attempt budget linked to the startup lifetime, so a
                     // slow watcher read cannot use up the ultra half's time.
-                    using var decodeTimeout = new CancellationTokenSource(
+                    using var watcherBudget = new CancellationTokenSource(
                         ServiceResyncAttemptBudget,
                         _accessTime);
                     using var read = CancellationTokenSource.CreateLinkedTokenSource(
                         _featureStartupLifetime.Token,
-                        decodeTimeout.Token);
+                        watcherBudget.Token);
                     await EnsureConnectedAsync(read.Token).ConfigureAwait(true);
                     await SyncBoostFromWatcherAsync(read.Token).ConfigureAwait(true);
                     synced = true;
@@ -208,11 +208,11 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
         {
             // The delay is rounded up and padded by one millisecond so the wake lands at or after
             // the due time, never a tick early.
-            double walkMs = Math.Max(
+            double delayMs = Math.Max(
                 0d,
                 Math.Ceiling((wake - _accessTime.GetUtcNow()).TotalMilliseconds));
             await Task.Delay(
-                TimeSpan.FromMilliseconds(walkMs + 1d),
+                TimeSpan.FromMilliseconds(delayMs + 1d),
                 _accessTime,
                 wait.Token)
                 .ConfigureAwait(true);

@@ -474,7 +474,7 @@ public sealed partial class MainViewModel
 
         // Snapshots of the intent revision and the account revision, taken before the awaits
         // below, let each later check detect an Off or an account change that happened meanwhile.
-        var priorityIntent = _boostIntentRevision;
+        var intentRevision = _boostIntentRevision;
         // The account session is part of ownership: an Off or a later account change while the
         // monitor refresh below is awaited abandons the start entirely.
         var accessRevision = CurrentGameAccessRevision;
@@ -493,7 +493,7 @@ public sealed partial class MainViewModel
             return;
         }
         if (!StillCurrentBoostWork(
-                priorityIntent,
+                intentRevision,
                 (uint)Environment.ProcessId,
                 accessRevision,
                 cancellationToken) ||
@@ -508,7 +508,7 @@ public sealed partial class MainViewModel
         _restoreMonitoringOffAfterBoost = true;
         PersistRestoreMonitoringFlag(true);
         if (await Monitor.SetEnabledForBoostAsync(true, cancellationToken).ConfigureAwait(true) &&
-            StillCurrentBoostWork(priorityIntent, (uint)Environment.ProcessId, accessRevision, cancellationToken))
+            StillCurrentBoostWork(intentRevision, (uint)Environment.ProcessId, accessRevision, cancellationToken))
         {
             SetStatus("Status.BoostRecordingStarted");
         }

@@ -81,13 +81,13 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
                 logicalCpus);
             var coreText = FormatCpuSets(process.CpuSetIds, cpuSetsByIndex);
             var totalIoBytes = TotalIoBytes(process);
-            double? ioKilobytesPerSecond = null;
+            double? ioDeltaKb = null;
             if (_lastIoBytes is not null && _lastIoBytes.TryGetValue(identity, out var previousIoBytes))
             {
                 // A counter that went down or stayed the same counts as zero. For example, 5000
                 // bytes before and 3000 now gives 0, not a wrapped unsigned value. 6144 new bytes
                 // gives 6.0.
-                ioKilobytesPerSecond = (totalIoBytes > previousIoBytes
+                ioDeltaKb = (totalIoBytes > previousIoBytes
                     ? totalIoBytes - previousIoBytes
                     : 0) / 1024.0;
             }
@@ -158,11 +158,11 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
             }
             else
             {
-                IReadOnlyList<ProcessOptimization>? rollbackRequired;
-                rowOptimizations = _optimizations.Reconcile(process, out rollbackRequired);
-                if (rollbackRequired is not null)
+                IReadOnlyList<ProcessOptimization>? refuted;
+                rowOptimizations = _optimizations.Reconcile(process, out refuted);
+                if (refuted is not null)
                 {
-                    foreach (var optimization in rollbackRequired)
+                    foreach (var optimization in refuted)
                     {
                         AppendActionLog(
                             process.Name,
@@ -193,7 +193,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
                     cpuPercent,
                     lifetimeCpuPercent,
                     coreText,
-                    ioKilobytesPerSecond,
+                    ioDeltaKb,
                     isRule,
                     networkInMegabitsPerSecond,
                     networkOutMegabitsPerSecond,
@@ -207,7 +207,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
                     cpuPercent,
                     lifetimeCpuPercent,
                     coreText,
-                    ioKilobytesPerSecond,
+                    ioDeltaKb,
                     isRule,
                     networkInMegabitsPerSecond,
                     networkOutMegabitsPerSecond,
@@ -313,7 +313,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
         _watchList.Synchronize(Monitor.WatchedNames);
         // EndTick must follow every Observe call of this pass. Its result reports whether the
         // confirmed rivals changed, which drives the log entry below.
-        var selectionChanged = _neighbors.EndTick();
+        var rivalsChanged = _neighbors.EndTick();
         _pendingWatchedNames = _watchList.ComposePending(_neighbors.ConfirmedNames);
         Monitor.ApplyDetection(_gameDetector.Snapshot, selectedGameGpuPercent);
         Monitor.ApplyNeighbors(_neighbors.Snapshot);
@@ -329,7 +329,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
             {
                 _boostLog.AppendMonitoring(boostGame.Name, line);
             }
-            if (selectionChanged)
+            if (rivalsChanged)
             {
                 var names = string.Join(", ", _neighbors.Snapshot.Confirmed.Select(
                     neighbor => neighbor.Name));
@@ -521,9 +521,9 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
             return;
         }
         var frames = _frameSample;
-        // Cores count as saturated only when the interrupt core is quarantined and the game
-        // already has CPU sets assigned.
-        var coresSaturated = _boostEngine.Interrupt.IsQuarantined
+        // A quarantine counts only when the interrupt core is quarantined and the game already
+        // has CPU sets assigned.
+        var hasQuarantine = _boostEngine.Interrupt.IsQuarantined
             && _gameAssignedSetIds.Count > 0;
         var assignedMeanLoad = CoreTradeExperiment.MeanAssignedCoreLoad(
             _cpuLayout, _gameAssignedSetIds, _latestProcessorUsages);
@@ -531,7 +531,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
             _cpuLayout, _gameAssignedSetIds, _latestProcessorUsages);
         var decision = _coreTrade.Tick(
             nowMilliseconds,
-            hasQuarantine: coresSaturated,
+            hasQuarantine: hasQuarantine,
             assignedLoadPercent: assignedMeanLoad,
             peakAssignedCoreLoadPercent: assignedMaxLoad,
             sample: frames);

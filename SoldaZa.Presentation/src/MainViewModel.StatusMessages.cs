@@ -345,8 +345,8 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
         {
             StatusText = status.Code is { } errorCode
                 ? Loc.Instance.Format(status.Key, DescribeError(errorCode, status.Detail ?? string.Empty))
-                : status.ShellStatus is { } unavailableStatus
-                    ? Loc.Instance.Format(status.Key, DescribeShellFailure(unavailableStatus, status.Detail ?? string.Empty))
+                : status.ShellStatus is { } shellStatus
+                    ? Loc.Instance.Format(status.Key, DescribeShellFailure(shellStatus, status.Detail ?? string.Empty))
                     : Loc.Instance.Format(status.Key, status.Args);
         }
         foreach (var row in Processes) row.RefreshLocalization();

@@ -101,8 +101,8 @@ public sealed partial class MainViewModel
     {
         // A null task means no run is in progress; a non-null one is either still running or
         // waiting to be harvested.
-        var completed = _cpuCalibrationTask;
-        if (completed is null)
+        var calibrationTask = _cpuCalibrationTask;
+        if (calibrationTask is null)
         {
             if (!_cpuCalibrationSettled && IsCpuCalibrationGateOpen)
             {
@@ -118,7 +118,7 @@ public sealed partial class MainViewModel
             return;
         }
 
-        if (!completed.IsCompleted)
+        if (!calibrationTask.IsCompleted)
         {
             if (IsCpuCalibrationGateOpen)
             {
@@ -136,7 +136,7 @@ public sealed partial class MainViewModel
         }
 
         // A completed task is harvested whether it succeeded, faulted or was cancelled.
-        HarvestCpuCalibration(completed);
+        HarvestCpuCalibration(calibrationTask);
     }
 
     /// <summary>

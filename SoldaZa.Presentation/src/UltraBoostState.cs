@@ -56,13 +56,13 @@ public static class UltraBoostDisplay
 
         // Format arguments are in order prepared, unsupported, failed; e.g. 3, 1, 0 fills
         // placeholders 0, 1 and 2.
-        var prepared = string.Format(
+        var summary = string.Format(
             System.Globalization.CultureInfo.CurrentCulture,
             Localization.Loc.Instance["UltraBoost.Summary"],
             state.Games.Count(g => g.Status == UltraGameStatus.UltraGameReady),
             state.Games.Count(g => g.Status == UltraGameStatus.UltraGameSkipped),
             state.Games.Count(g => g.Status == UltraGameStatus.UltraGameNonRetryable));
-        return reason.Length > 0 ? prepared + " · " + reason : prepared;
+        return reason.Length > 0 ? summary + " · " + reason : summary;
     }
 
     /// <summary>True while Ultra Boost is desired and the state, a provider or a game is waiting for the GPU.</summary>

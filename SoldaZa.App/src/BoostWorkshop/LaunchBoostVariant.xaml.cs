@@ -296,14 +296,14 @@ public partial class LaunchBoostVariant : BoostVariantControl
             var span = LaneWidth + width;
             // Loop lengths differ by index mod 3 (×1, ×1.22, ×1.44), so the lines don't move in
             // lockstep.
-            var moment = TimeSpan.FromMilliseconds(period * (1 + (index % 3) * 0.22));
+            var loopDuration = TimeSpan.FromMilliseconds(period * (1 + (index % 3) * 0.22));
 
             // Çizginin soldan çıktığı an; ardından sağdan yeniden girer.
             var wake = (home + width) / span;
 
             var animation = new DoubleAnimationUsingKeyFrames
             {
-                Duration = moment,
+                Duration = loopDuration,
                 RepeatBehavior = RepeatBehavior.Forever,
             };
             animation.KeyFrames.Add(new LinearDoubleKeyFrame(home, KeyTime.FromPercent(0)));

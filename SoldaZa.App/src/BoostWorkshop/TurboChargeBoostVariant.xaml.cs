@@ -103,10 +103,10 @@ namespace SoldaZa.App.BoostWorkshop
             };
             ChargeArc.BeginAnimation(RingArc.SweepAngleProperty, arc);
 
-            var from0 = Spin.Angle;
+            var spinFrom = Spin.Angle;
             // Turning on spins up with an accelerating 420 degrees; turning off coasts through 90
             // degrees and slows.
-            Spin.BeginAnimation(RotateTransform.AngleProperty, new DoubleAnimation(from0 + (_target ? 420 : 90), duration)
+            Spin.BeginAnimation(RotateTransform.AngleProperty, new DoubleAnimation(spinFrom + (_target ? 420 : 90), duration)
             {
                 EasingFunction = new QuadraticEase
                 {

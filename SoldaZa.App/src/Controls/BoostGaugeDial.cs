@@ -174,7 +174,7 @@ public sealed class BoostGaugeDial : FrameworkElement
     }
 
     // Draws the activation pulse and the glows only when this flag is true.
-    var highContrast = !SystemParameters.HighContrast;
+    var drawGlow = !SystemParameters.HighContrast;
     // The dial fits the smaller side. For example, 500x300 gives a scale of 300 / 250 = 1.2.
     var scale = Math.Min(width, height) / DesignSize;
 
@@ -187,15 +187,15 @@ public sealed class BoostGaugeDial : FrameworkElement
       drawingContext.PushTransform(new ScaleTransform(scale, scale));
     }
 
-    if (highContrast)
+    if (drawGlow)
     {
       DrawActivationPulse(drawingContext);
     }
 
     // Paint order is ticks, then arc, then needle, then hub, so the hub covers the needle's base.
-    DrawTicks(drawingContext, highContrast);
+    DrawTicks(drawingContext, drawGlow);
     DrawRedArc(drawingContext);
-    DrawNeedle(drawingContext, highContrast);
+    DrawNeedle(drawingContext, drawGlow);
     DrawHub(drawingContext);
 
     if (scale != 1d)

@@ -435,12 +435,12 @@ public sealed class NetAccelStatusEmblem : FrameworkElement
             }
             else
             {
-                var visual = NetAccelEmblemMotion.ColorCurve(colorProgress);
+                var easedColorProgress = NetAccelEmblemMotion.ColorCurve(colorProgress);
 
-                _arcColor = NetAccelEmblemMotion.Lerp(_arcFrom, _arcTo, visual);
-                _tickColor = NetAccelEmblemMotion.Lerp(_tickFrom, _tickTo, visual);
-                _innerColor = NetAccelEmblemMotion.Lerp(_innerFrom, _innerTo, visual);
-                _globeColor = NetAccelEmblemMotion.Lerp(_globeFrom, _globeTo, visual);
+                _arcColor = NetAccelEmblemMotion.Lerp(_arcFrom, _arcTo, easedColorProgress);
+                _tickColor = NetAccelEmblemMotion.Lerp(_tickFrom, _tickTo, easedColorProgress);
+                _innerColor = NetAccelEmblemMotion.Lerp(_innerFrom, _innerTo, easedColorProgress);
+                _globeColor = NetAccelEmblemMotion.Lerp(_globeFrom, _globeTo, easedColorProgress);
             }
 
             if (extentProgress >= 1 && colorProgress >= 1)

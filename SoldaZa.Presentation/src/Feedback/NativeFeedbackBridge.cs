@@ -169,11 +169,11 @@ public sealed class NativeFeedbackBridge : IDisposable
                 };
                 // Records whose code and severity disagree, or whose component is unknown, are
                 // skipped but still move the cursor.
-                if (code is { } recordCode && component is { } owner)
+                if (code is { } recordCode && component is { } recordComponent)
                 {
                     try
                     {
-                        _coordinator.RecordAutomatic(recordCode, owner,
+                        _coordinator.RecordAutomatic(recordCode, recordComponent,
                             DateTimeOffset.FromUnixTimeMilliseconds(record.OccurredAtMs));
                     }
                     catch (ArgumentOutOfRangeException)

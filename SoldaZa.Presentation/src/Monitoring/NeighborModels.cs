@@ -198,13 +198,13 @@ public sealed class NeighborTracker
 
         // StartTime is part of the key so that a new process reusing a freed Pid starts a fresh
         // streak.
-        var pid = (observation.Pid, observation.StartTime);
+        var identity = (observation.Pid, observation.StartTime);
         // Every accepted Observe call adds one, so the same process seen twice in one tick
         // advances its streak twice.
-        int streak = _streaks.TryGetValue(pid, out StreakEntry entry) ? entry.Streak + 1 : 1;
+        int streak = _streaks.TryGetValue(identity, out StreakEntry entry) ? entry.Streak + 1 : 1;
         // The current tick is stored so that EndTick can drop any streak not refreshed in this
         // tick. One missed tick starts the count again from 1.
-        _streaks[pid] = new StreakEntry(streak, _tick);
+        _streaks[identity] = new StreakEntry(streak, _tick);
         // The null-forgiving operator relies on _tickOpen, which is only true when BeginTick
         // received a policy.
         if (streak >= _policy!.NeighborSustainSamples)

@@ -488,7 +488,7 @@ public sealed class SessionRetrospective
         public (bool Evaluated, bool Active) Recompute(MonitorSystemSample system, SessionAnalysisParameters? policy)
         {
             // An unmapped value maps to no leg; the pressure legs are unevaluable without a policy.
-            bool? below = WireCode switch
+            bool? isOver = WireCode switch
             {
                 MonitorAdvisoryCode.CpuPerformanceLimited
                     => MonitorMath.IsPerformanceLimited(
@@ -506,7 +506,7 @@ public sealed class SessionRetrospective
                             : null,
                 _ => null,
             };
-            if (below is not { } over)
+            if (isOver is not { } over)
             {
                 // An unmapped leg or an unevaluable sample resets the streak.
                 _recomputeStreak = 0;

@@ -926,8 +926,8 @@ public sealed partial class NetAccelViewModel : ObservableObject
     private async Task ImportConfigAsync(CancellationToken cancellationToken)
     {
         var epoch = _stateEpoch;
-        var configUrl = ConfigDraft;
-        // The display name is trimmed but the URL is sent as typed; drafts are cleared only after
+        var wgQuickConf = ConfigDraft;
+        // The display name is trimmed but the config text is sent as typed; drafts are cleared only after
         // a successful import.
         var displayName = DisplayNameDraft.Trim();
         IsWorking = true;
@@ -938,7 +938,7 @@ public sealed partial class NetAccelViewModel : ObservableObject
             _host.SetStatus("Status.NetAccelImporting");
             var state = await _gateway.ImportConfigAsync(
                     _host.Entitlement,
-                    configUrl,
+                    wgQuickConf,
                     displayName,
                     cancellationToken)
                 .ConfigureAwait(true);

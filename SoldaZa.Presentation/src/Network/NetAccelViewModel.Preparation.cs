@@ -471,8 +471,8 @@ public sealed partial class NetAccelViewModel : ObservableObject
             }
             if (!IsPrimaryRouted)
             {
-                var preparation = _preparation?.Phase;
-                if (preparation is NetAccelPreparationPhase.Direct or NetAccelPreparationPhase.Relay)
+                var phase = _preparation?.Phase;
+                if (phase is NetAccelPreparationPhase.Direct or NetAccelPreparationPhase.Relay)
                 {
                     return NetAccelPreparationText.Phase(_preparation!.Phase);
                 }

@@ -660,7 +660,7 @@ public sealed partial class NetAccelViewModel : ObservableObject
         var rows = Regions.ToDictionary(row => row.Region, StringComparer.Ordinal);
         // Repositioning is skipped while any region picker is open, for the same reason the relay
         // picker holds its order.
-        var repositionOpenRows = Regions.Any(row => row.IsPickerOpen);
+        var anyPickerOpen = Regions.Any(row => row.IsPickerOpen);
         var index = 0;
         foreach (var snapshot in incoming)
         {
@@ -680,7 +680,7 @@ public sealed partial class NetAccelViewModel : ObservableObject
             {
                 row.Update(snapshot, automaticRelayName, userRelayName, RelayNameById);
                 var currentIndex = Regions.IndexOf(row);
-                if (currentIndex != index && !repositionOpenRows)
+                if (currentIndex != index && !anyPickerOpen)
                 {
                     Regions.Move(currentIndex, index);
                 }
@@ -726,7 +726,7 @@ public sealed partial class NetAccelViewModel : ObservableObject
             RegionPinOptions[1].Text = directText;
         }
 
-        var anchorOpen = Regions.Any(row => row.IsPickerOpen);
+        var anyPickerOpen = Regions.Any(row => row.IsPickerOpen);
         var existing = new Dictionary<uint, NetAccelRegionPinOption>();
         for (var index = 2; index < RegionPinOptions.Count; index++)
         {
@@ -745,7 +745,7 @@ public sealed partial class NetAccelViewModel : ObservableObject
             if (existing.TryGetValue(relay.RelayId, out var option))
             {
                 option.Text = text;
-                if (!anchorOpen)
+                if (!anyPickerOpen)
                 {
                     var currentIndex = RegionPinOptions.IndexOf(option);
                     if (currentIndex != pickerIndex)

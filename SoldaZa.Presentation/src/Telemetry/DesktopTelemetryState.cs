@@ -329,7 +329,7 @@ public sealed class DesktopTelemetryState
         WidgetMetric current, WidgetMetric shortMetric, WidgetMetric longMetric,
         TemperatureTrend history)
     {
-        var state = values.TryGetValue(current, out var current_) ? current_.State : MetricState.Unavailable;
+        var state = values.TryGetValue(current, out var currentValue) ? currentValue.State : MetricState.Unavailable;
         values[shortMetric] = new(state == MetricState.Fresh ? history.ShortAverageCelsius : null, state);
         values[longMetric] = new(state == MetricState.Fresh ? history.LongAverageCelsius : null, state);
     }

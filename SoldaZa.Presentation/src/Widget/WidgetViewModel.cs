@@ -120,16 +120,16 @@ public sealed class WidgetViewModel : ObservableObject
             }
 
             var value = snapshot[metric];
-            var state2 = value.State;
+            var metricState = value.State;
             var formatted = Format(metric, value);
-            var detail = Loc.Instance[LocKeys.ForWidgetState(state2)];
+            var detail = Loc.Instance[LocKeys.ForWidgetState(metricState)];
             // Boost status ignores the telemetry value: its text, state and detail come from
             // BoostState and BoostDetail pushed by the host. Unknown maps to Unavailable, Error to
             // Error, every other state to Fresh.
             if (metric == WidgetMetric.BoostStatus)
             {
                 formatted = Loc.Instance[LocKeys.ForWidgetBoostState(BoostState)];
-                state2 = BoostState switch
+                metricState = BoostState switch
                 {
                     BoostWidgetState.Error => MetricState.Error,
                     BoostWidgetState.Unknown => MetricState.Unavailable,
@@ -138,7 +138,7 @@ public sealed class WidgetViewModel : ObservableObject
                 // An empty or whitespace BoostDetail falls back to the generic text for the mapped
                 // state.
                 detail = string.IsNullOrWhiteSpace(BoostDetail)
-                    ? Loc.Instance[LocKeys.ForWidgetState(state2)] : BoostDetail;
+                    ? Loc.Instance[LocKeys.ForWidgetState(metricState)] : BoostDetail;
             }
 
             if (metric == WidgetMetric.Responsiveness)
@@ -158,13 +158,13 @@ public sealed class WidgetViewModel : ObservableObject
 
             // The service-update hint replaces, rather than appends to, any detail built above, so
             // it wins over the temperature suffixes.
-            if (state2 == MetricState.Unsupported && snapshot.ServiceRequiresUpdate &&
+            if (metricState == MetricState.Unsupported && snapshot.ServiceRequiresUpdate &&
                 metric is WidgetMetric.Fps or WidgetMetric.OnePercentLowFps or WidgetMetric.CpuTemperature or WidgetMetric.CpuTemperature1m
                     or WidgetMetric.CpuTemperature10m or WidgetMetric.MemoryUsage)
             {
                 detail = Loc.Instance["Widget.ServiceUpdateRequired"];
             }
-            else if (state2 == MetricState.Unavailable && metric is WidgetMetric.Fps or WidgetMetric.OnePercentLowFps)
+            else if (metricState == MetricState.Unavailable && metric is WidgetMetric.Fps or WidgetMetric.OnePercentLowFps)
             {
                 detail = Loc.Instance["Widget.NoGameMeasurement"];
             }
@@ -176,7 +176,7 @@ public sealed class WidgetViewModel : ObservableObject
             // The frame window is shown in seconds; a faint parenthetical keeps
             // the 1%-low-FPS derivation discoverable while the value is fresh.
             if (metric is WidgetMetric.Fps or WidgetMetric.OnePercentLowFps
-                && state2 == MetricState.Fresh
+                && metricState == MetricState.Fresh
                 && snapshot.FrameWindowMs is { } frameMs and > 0)
             {
                 var s = (frameMs / 1000d).ToString("0.###", Loc.Instance.Culture);
@@ -184,7 +184,7 @@ public sealed class WidgetViewModel : ObservableObject
                 displayLabel = Loc.Instance.Format("Widget.FrameWindowLabel", displayLabel, s);
             }
 
-            normalized.Add(new WidgetMetricRow(metric, label, formatted, state2, detail) { DisplayLabel = displayLabel });
+            normalized.Add(new WidgetMetricRow(metric, label, formatted, metricState, detail) { DisplayLabel = displayLabel });
         }
 
         SyncRows(_rows, normalized, static row => row.Metric);

@@ -24,8 +24,8 @@ internal static class ProgressUserSession
     /// </summary>
     public static SafeAccessTokenHandle? Open(UpdateUiSession session)
     {
-        using var process = WindowsIdentity.GetCurrent();
-        if (!process.IsSystem) throw new UnauthorizedAccessException("Progress launch requires SYSTEM");
+        using var currentIdentity = WindowsIdentity.GetCurrent();
+        if (!currentIdentity.IsSystem) throw new UnauthorizedAccessException("Progress launch requires SYSTEM");
         if (!WTSQueryUserToken(session.SessionId, out var raw))
         {
             var error = Marshal.GetLastWin32Error();
@@ -131,15 +131,15 @@ internal static class ProgressUserSession
         var buffer = new byte[(int)needed];
         if (!GetKernelObjectSecurity(process, 4, buffer, needed, out _))
             throw new Win32Exception();
-        var acl = new RawSecurityDescriptor(buffer, 0);
-        if (acl.DiscretionaryAcl is not { } dacl)
+        var descriptor = new RawSecurityDescriptor(buffer, 0);
+        if (descriptor.DiscretionaryAcl is not { } dacl)
             throw new UnauthorizedAccessException("Missing process DACL");
         // Appended at the end of the DACL, so any deny entries that come before it still apply;
         // the mask is SYNCHRONIZE plus limited query, enough to wait on and identify this process.
         dacl.InsertAce(dacl.Count, new CommonAce(AceFlags.None, AceQualifier.AccessAllowed,
             0x0010_0000 | 0x00001000, new SecurityIdentifier(sid), false, null));
-        buffer = new byte[acl.BinaryLength];
-        acl.GetBinaryForm(buffer, 0);
+        buffer = new byte[descriptor.BinaryLength];
+        descriptor.GetBinaryForm(buffer, 0);
         if (!SetKernelObjectSecurity(process, 4, buffer)) throw new Win32Exception();
     }
     public static Process Launch(SafeAccessTokenHandle token, string pipeName)
