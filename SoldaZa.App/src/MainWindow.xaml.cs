@@ -843,7 +843,6 @@ public partial class MainWindow : Window {
         var relative = UiScalePolicy.Decide(monitorInput with {
             NavPreference = _navPreference
         }).Scale / oldScale.Scale;
-        var input = monitorInput;
         var normal = WindowState == WindowState.Normal;
         // Maximized or minimized windows keep their actual width and are not resized.
         var fittedWidth = normal ? Math.Min(Width * relative, monitorInput.WorkWidth) : ActualWidth;
@@ -858,7 +857,7 @@ public partial class MainWindow : Window {
         if (normal) {
             (Width, Height) = UiScalePolicy.FitSize(
                 Width * relative, Height * relative, MinWidth, MinHeight,
-                input.WorkWidth, input.WorkHeight);
+                monitorInput.WorkWidth, monitorInput.WorkHeight);
         }
     }
     /// <summary>

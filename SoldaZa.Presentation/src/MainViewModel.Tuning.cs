@@ -486,7 +486,7 @@ public sealed partial class MainViewModel
             .Where(candidate => confirmed.ContainsKey(candidate.Target.Name))
             .Select(candidate => candidate with { Category = confirmed[candidate.Target.Name] })
             .ToArray();
-        var preview = BoostBenchmarkPolicy.Restrict(
+        return BoostBenchmarkPolicy.Restrict(
             BoostPlanPolicy.Build(new BoostPlanInputs(
                 _cpuLayout,
                 foregroundTarget,
@@ -499,6 +499,5 @@ public sealed partial class MainViewModel
             }),
             foregroundTarget,
             BenchmarkCase);
-        return preview;
     }
 }

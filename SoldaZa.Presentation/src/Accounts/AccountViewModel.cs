@@ -174,9 +174,8 @@ public sealed partial class AccountViewModel : ObservableObject
             // Empty once the device is available, so the countdown disappears rather than going
             // negative.
             if (_session.DeviceAvailableAt <= now) return string.Empty;
-            var seconds = Loc.Instance.Format("Account.Handover",
+            return Loc.Instance.Format("Account.Handover",
                 Format(_session.DeviceAvailableAt - now));
-            return seconds;
         }
     }
 

@@ -88,7 +88,7 @@ public sealed class FeedbackApi : IFeedbackApi, IDisposable
         var value = response.Headers.RetryAfter;
         // Prefers a relative delay and falls back to the absolute date minus now, which can be
         // negative.
-        var delay = value?.Delta ?? ((DateTimeOffset?)value?.Date - DateTimeOffset.UtcNow);
+        var delay = value?.Delta ?? (value?.Date - DateTimeOffset.UtcNow);
         // Clamped to 1 s to 1 h, so a past date yields 1 second and a huge value yields 3600.
         return delay is { } span ? TimeSpan.FromSeconds(Math.Clamp(span.TotalSeconds, 1, 3600)) : null;
     }

@@ -36,11 +36,11 @@ public class NetAccelViewModelTests
             throw new SoldaZaServiceException(new ErrorResult { Code = ErrorCode.FeatureNotLicensed, Detail = "refused for " + remoteIp });
         public Task<NetAccelStateResult> SetEnabledAsync(ReadOnlyMemory<byte> e, bool enabled, CancellationToken t) => Task.FromResult(State());
         public Task<NetAccelStateResult> SetPinnedRelayAsync(ReadOnlyMemory<byte> e, uint relayId, CancellationToken t, bool migrateLiveFlows = false) => Task.FromResult(State());
-        public Task<NetAccelStateResult> SetOptionsAsync(ReadOnlyMemory<byte> e, bool a, bool b, bool c, CancellationToken t)
+        public Task<NetAccelStateResult> SetOptionsAsync(ReadOnlyMemory<byte> e, bool routeAllTraffic, bool captureRunningGame, bool debugJournal, CancellationToken t)
         {
-            CaptureSent.Add(b);
+            CaptureSent.Add(captureRunningGame);
             var state = State();
-            state.CaptureRunningGame = b;
+            state.CaptureRunningGame = captureRunningGame;
             return Task.FromResult(state);
         }
         public Task<NetAccelStateResult> ImportConfigAsync(ReadOnlyMemory<byte> e, string conf, string name, CancellationToken t) => Task.FromResult(State());

@@ -288,7 +288,7 @@ internal sealed class InstallerWindow : Form
         footerHint = Label("", 10F, InstallerTheme.Muted);
         footerHint.Dock = DockStyle.Fill;
         footerHint.TextAlign = ContentAlignment.MiddleLeft;
-        var choice = new CheckBox
+        launch = new CheckBox
         {
             Text = Pick("SoldaZa uygulamasını aç", "Launch SoldaZa"),
             Checked = true,
@@ -299,7 +299,6 @@ internal sealed class InstallerWindow : Form
             ForeColor = InstallerTheme.Text,
             TabIndex = 3
         };
-        launch = choice;
         hint.Controls.Add(footerHint);
         hint.Controls.Add(launch);
         footer.Controls.Add(hint, 0, 0);
