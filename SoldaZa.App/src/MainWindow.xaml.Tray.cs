@@ -28,7 +28,7 @@ public partial class MainWindow {
         }
         _trayTransition = true;
         try {
-            _trayFailed = _tray.TryEnsureVisible() != 0;
+            _trayFailed = _tray.TryEnsureVisible() != TrayVisibilityResult.Visible;
             UpdateRuntimeError();
             if (_trayFailed) {
                 ShowFromTray();

@@ -55,7 +55,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
                     // to a retry per service instance.
                     DiagnosticTrail.Note("startup",
                         $"boost restore unconfirmed attempt={_boostRestoreAttempts}" +
-                        (_boostRestoreAttempts < 5
+                        (_boostRestoreAttempts < MaxBoostRestoreAttempts
                             ? " retry=scheduled" : " retry=service_instance"));
                 }
             }

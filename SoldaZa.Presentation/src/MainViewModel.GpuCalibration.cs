@@ -93,7 +93,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
                     DiagnosticTrail.Note(
                         component,
                         $"watcher resync failed attempt={_serviceResyncAttempts}" +
-                        (_serviceResyncAttempts < 5
+                        (_serviceResyncAttempts < MaxServiceResyncAttempts
                             ? " retry=scheduled"
                             : " retry=service_instance"));
                 }
@@ -138,7 +138,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
                 DiagnosticTrail.Note(
                     component,
                     $"ultra resync failed attempt={_serviceResyncAttempts}" +
-                    (_serviceResyncAttempts < 5
+                    (_serviceResyncAttempts < MaxServiceResyncAttempts
                         ? " retry=scheduled"
                         : " retry=service_instance"));
             }
@@ -173,14 +173,14 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
         if (!_featureStartupLifetime.IsCancellationRequested && !IsAppUpdateBlocking)
         {
             if (_serviceResyncInstance is not null &&
-                _serviceResyncAttempts < 5)
+                _serviceResyncAttempts < MaxServiceResyncAttempts)
             {
                 Consider(_serviceResyncRetryAt ?? now, _serviceResyncRunning);
             }
 
             if (_featureStartupStarted &&
                 _restoreBoostOnStartup &&
-                _boostRestoreAttempts < 5)
+                _boostRestoreAttempts < MaxBoostRestoreAttempts)
             {
                 // A Boost restore is held while feature startup runs or another command is busy,
                 // then retried up to five times.

@@ -68,14 +68,13 @@ public sealed partial class MainViewModel : ObservableObject,
             // ConfigureAwait(true) resumes on the captured context, since the code after each
             // await sets bound properties.
             await EnsureConnectedAsync(cancellationToken).ConfigureAwait(true);
-            const uint exitCode = 1;
             // The start time is sent with the pid so the request refers to this particular run of
             // the process.
             await _client.TerminateProcessAsync(
-                target.Pid, target.StartTime, exitCode, ReadOnlyMemory<byte>.Empty, cancellationToken).ConfigureAwait(true);
+                target.Pid, target.StartTime, TerminateExitCode, ReadOnlyMemory<byte>.Empty, cancellationToken).ConfigureAwait(true);
             IsTerminateConfirmOpen = false;
             SetStatus("Status.TerminateDone", target.Name, target.Pid);
-            AppendActionLog(target.Name, "Log.ActionTerminate", $"exit {exitCode}");
+            AppendActionLog(target.Name, "Log.ActionTerminate", $"exit {TerminateExitCode}");
         }
         catch (SoldaZaServiceException ex)
         {
@@ -358,7 +357,7 @@ public sealed partial class MainViewModel : ObservableObject,
             // has been accepted. If it throws, nothing is relaunched and the catch blocks report
             // the failure.
             await _client.TerminateProcessAsync(
-                target.Pid, target.StartTime, 1, ReadOnlyMemory<byte>.Empty, cancellationToken)
+                target.Pid, target.StartTime, TerminateExitCode, ReadOnlyMemory<byte>.Empty, cancellationToken)
                 .ConfigureAwait(true);
 
             // 終了要求が受理された時点で確認を閉じる。対象プロセスは既に
@@ -600,9 +599,9 @@ public sealed partial class MainViewModel : ObservableObject,
                 RuleTransferStatus.TooMany => "Status.PasteRulesTooMany",
                 _ => "Status.PasteRulesInvalid",
             };
-            // 64 is passed as the format argument so the too-many message can state the limit. The
+            // The limit is passed as the format argument so the too-many message can state it. The
             // other messages receive it as well.
-            SetRuleStatus(key, 64);
+            SetRuleStatus(key, RuleTransfer.MaxRules);
             return;
         }
 

@@ -373,7 +373,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
     /// <summary>
     /// At most 5 restore attempts are made, each waiting for its retry time when one is set.
     /// </summary>
-    private bool BoostRestoreDue => _restoreBoostOnStartup && _boostRestoreAttempts < 5
+    private bool BoostRestoreDue => _restoreBoostOnStartup && _boostRestoreAttempts < MaxBoostRestoreAttempts
         && (_boostRestoreRetryAt is not { } retryAt || _accessTime.GetUtcNow() >= retryAt);
     internal bool IsBoostRestorePending => _restoreBoostOnStartup;
     private void ResetBoostRestoreBudget() { _boostRestoreAttempts = 0; _boostRestoreRetryAt = null; }
@@ -444,7 +444,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
 
     internal bool IsServiceResyncPending => _serviceResyncInstance is not null;
     internal Task? ServiceResyncTask { get; private set; }
-    private bool ServiceResyncDue => _serviceResyncInstance is not null && _serviceResyncAttempts < 5
+    private bool ServiceResyncDue => _serviceResyncInstance is not null && _serviceResyncAttempts < MaxServiceResyncAttempts
         && (_serviceResyncRetryAt is not { } retryAt || _accessTime.GetUtcNow() >= retryAt);
 
     private void RequestServiceResync(string instance)

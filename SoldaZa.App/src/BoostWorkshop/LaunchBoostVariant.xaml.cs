@@ -35,8 +35,8 @@ public partial class LaunchBoostVariant : BoostVariantControl
     private static readonly double[] LineWidths = [64, 96, 42, 74, 112, 52, 84, 46, 100];
     private static readonly double[] LineTops = [6, 16, 27, 38, 47, 57, 66, 76, 86];
 
-    private readonly WpfPath[] _chevrons = new WpfPath[3];
-    private readonly Brush[] _litChevrons = new Brush[3];
+    private readonly WpfPath[] _chevrons = new WpfPath[ArmSteps];
+    private readonly Brush[] _litChevrons = new Brush[ArmSteps];
     private readonly TranslateTransform[] _lineShifts = new TranslateTransform[LineWidths.Length];
     private readonly double[] _lineHome = new double[LineWidths.Length];
 

@@ -38,13 +38,13 @@ public partial class AssistantBalloon : UserControl
     private Point _pressIcon;
     private bool _dragging;
 
-    private AssistantBalloonPlacement.Slot _slot = new(72, 20);
+    private AssistantBalloonPlacement.Slot _slot = new(AssistantBalloonPlacement.Right, AssistantBalloonPlacement.Bottom);
 
     private AssistantIconLayout.Anchored _icon = new(
         HorizontalAlignment.Right,
-        72,
+        AssistantBalloonPlacement.Right,
         VerticalAlignment.Bottom,
-        20);
+        AssistantBalloonPlacement.Bottom);
 
     static AssistantBalloon()
     {

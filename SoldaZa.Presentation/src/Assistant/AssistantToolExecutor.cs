@@ -1004,5 +1004,5 @@ public sealed partial class AssistantToolExecutor
     /// Every result passes through the redactor, capped at 6000 characters, including refusals and
     /// error results.
     /// </summary>
-    private string Serialize(object value) => _redactor.Redact(JsonSerializer.Serialize(value, Json), 6000);
+    private string Serialize(object value) => _redactor.Redact(JsonSerializer.Serialize(value, Json), AssistantRedactor.DefaultMaxChars);
 }

@@ -923,10 +923,10 @@ public sealed class BoostSessionEngine
 
     private static IEnumerable<IReadOnlyList<BoostPlanStep>> ChunkSteps(List<BoostPlanStep> steps)
     {
-        for (var offset = 0; offset < steps.Count; offset += 24)
+        for (var offset = 0; offset < steps.Count; offset += BoostPlanWire.MaxActionsPerRequest)
         {
             yield return steps.GetRange(offset, Math.Min(
-                24, steps.Count - offset));
+                BoostPlanWire.MaxActionsPerRequest, steps.Count - offset));
         }
     }
 

@@ -40,7 +40,7 @@ public static class LocalAlertRules
     {
         // Rejects zero, negative and implausibly far-future detection times, so a bad timestamp
         // never becomes a key.
-        if (facts is null || facts.FirstDetectedAtMs is <= 0 or > 7258118400000L ||
+        if (facts is null || facts.FirstDetectedAtMs is <= 0 or > LocalAlertDocument.MaxTimestampMs ||
             !(facts.Pending || facts.Available) || string.IsNullOrWhiteSpace(facts.LatestVersion))
             return null;
         // The key depends only on the first-detection time, so a newer version found later keeps

@@ -167,8 +167,8 @@ public sealed class GameDetector
     private static GameEvidence EvidenceOf(GameObservation observation) => new(
         ForegroundCoversScreen: observation.CoversScreen == true,
         InGameLibraryPath: GameDetectionPolicy.IsGameLibraryPath(observation.ImagePath),
-        SustainedUdp: observation.UdpBytesPerSecond >= 8192,
-        SustainedCpu: observation.CpuPercent >= 5,
+        SustainedUdp: observation.UdpBytesPerSecond >= GameDetectionPolicy.UdpBytesPerSecondThreshold,
+        SustainedCpu: observation.CpuPercent >= GameDetectionPolicy.CpuPercentThreshold,
         KnownNonGame: GameDetectionPolicy.IsKnownNonGame(observation.Name));
 
     private void ResetStreak()
