@@ -131,7 +131,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
         // releases that wait at once instead of leaving boost blocked.
         if (value && IsBoostWaitingForGpuCalibration && SkipGpuCalibrationCommand.CanExecute(null))
             SkipGpuCalibrationCommand.Execute(null);
-        // [SPEC.md 23.1/23.3/23.4] desativar o tuning da GPU tem, além de persistir, dois efeitos
+        // desativar o tuning da GPU tem, além de persistir, dois efeitos
         // imediatos dentro da sessão: interromper a calibração em curso do passo 2 e reverter o
         // overclock que já está aplicado — senão o usuário ficaria preso ao OC que acabou de pedir
         // para não usar até reiniciar.
@@ -155,7 +155,7 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
     {
         Memory.Hardware = value.Memory;
         // Avisos de limite de quadro entram pela espinha que já trava o Iniciar da Estação de
-        // Jogo [SPEC.md 30.7].
+        // Jogo.
         LocalAlertCoordinator?.SetDisplays(value.Displays);
     }
 

@@ -7,7 +7,7 @@ using System.Windows.Input;
 
 namespace SoldaZa.App.Views;
 
-/// <summary>X-129 / X-130 / X-131 — 总览主控台的三档滚动响应布局。</summary>
+/// <summary>总览主控台的三档滚动响应布局。</summary>
 public partial class OverviewView : UserControl
 {
     private const double Gap = 16;
@@ -38,7 +38,7 @@ public partial class OverviewView : UserControl
             CloseBoostDetails();
             Reflow();
         };
-        // 加速倍率 ：滚动或离开视口时收起明细气泡，避免浮在别的内容上方。
+        // 加速倍率：滚动或离开视口时收起明细气泡，避免浮在别的内容上方。
         OverviewScroll.ScrollChanged += (_, e) =>
         {
             // A ScrollChanged raised only by a viewport or extent change does not close the popup.
@@ -63,7 +63,7 @@ public partial class OverviewView : UserControl
         Unloaded += (_, _) => CloseBoostDetails();
         // 重绑数据（切页、换账号）时收起气泡，避免过期内容残留。
         DataContextChanged += (_, _) => CloseBoostDetails();
-        // 气泡打开后把焦点送进它，Escape / Tab 即归属于明细而非后台滚动（X-130 无障碍）。
+        // 气泡打开后把焦点送进它，Escape / Tab 即归属于明细而非后台滚动（无障碍）。
         BoostDetailsPopup.Opened += (_, _) => BoostDetailsCloseButton.Focus();
         // 关闭后焦点必须回到触发按钮（键盘 Escape / X / 再点按钮关闭均适用）
         BoostDetailsPopup.Closed += (_, _) =>
@@ -167,7 +167,7 @@ public partial class OverviewView : UserControl
             }
 
             // 宽档：Live Rail 单列两行，显示器卡移到主网格第二行；
-            // 中档：Live Rail 两列，显示器卡横跨下一行；窄档：单列堆叠 智敌 → 内存 → 显示器。
+            // 中档：Live Rail 两列，显示器卡横跨下一行；窄档：单列堆叠 智能路由 → 内存 → 显示器。
             if (wide)
             {
                 Configure(LiveRail, new double[] { 1 }, 2);
@@ -191,7 +191,7 @@ public partial class OverviewView : UserControl
             }
             else
             {
-                Configure(LiveRail, new double[] { 1 }, 3); // Compact：智敌 → 内存 → 显示器 一列堆叠
+                Configure(LiveRail, new double[] { 1 }, 3); // Compact：智能路由 → 内存 → 显示器 一列堆叠
                 Place(SmartRouteCard, 0, 0);
                 Place(MemoryColumn, 1, 0);
                 Place(DisplaysHardwareCard, 2, 0);

@@ -13,7 +13,7 @@ public enum GameBoostMode
 }
 
 /// <summary>
-/// The willingness result translated into user language (R26). A refusal always
+/// The willingness result translated into user language. A refusal always
 /// names why, and never implies that opening Synapse makes the game faster.
 /// </summary>
 public enum BoostDeclineReason
@@ -24,12 +24,12 @@ public enum BoostDeclineReason
     /// </summary>
     NoTopology = 1,
 
-    /// <summary>Discovery found candidates but none of them is a game (R2).</summary>
+    /// <summary>Discovery found candidates but none of them is a game.</summary>
     NoGame,
 
     /// <summary>
     /// The session offers one logical processor to share. Splitting it cannot
-    /// change what runs; `SPEC.md` R3.
+    /// change what runs.
     /// </summary>
     TooFewCores,
 
@@ -42,22 +42,22 @@ public enum BoostDeclineReason
     /// </summary>
     AudioSafety,
 
-    /// <summary>Already on an exclusion, a trade-off or the quarantine (R16).</summary>
+    /// <summary>Already on an exclusion, a trade-off or the quarantine.</summary>
     AlreadyPlaced,
 
-    /// <summary>The limits are off, or the hot one carries no game (R16).</summary>
+    /// <summary>The limits are off, or the hot one carries no game.</summary>
     GameUntouched,
 
-    /// <summary>The interrupt scan has not decided yet (R15).</summary>
+    /// <summary>The interrupt scan has not decided yet.</summary>
     InterruptScanPending,
 
     /// <summary>The app has already spent its adaptation budget for this hour.</summary>
     SelfBudget,
 
-    /// <summary>Affinity refused every candidate this time (R22).</summary>
+    /// <summary>Affinity refused every candidate this time.</summary>
     AffinityUnsupported,
 
-    /// <summary>A Store companion is left untouched (R23).</summary>
+    /// <summary>A Store companion is left untouched.</summary>
     StoreCompanion,
 
     /// <summary>
@@ -76,7 +76,7 @@ public enum BoostDeclineReason
 
 /// <summary>
 /// Why a session got this plan, for the history entry and the widget's active
-/// state (R25). One game process drained must never read as "small app moved".
+/// state. One game process drained must never read as "small app moved".
 /// </summary>
 public enum BoostPlanReason
 {
@@ -86,13 +86,13 @@ public enum BoostPlanReason
     /// <summary>The game keeps every core; the whole group takes the Pro window (R11, R12).</summary>
     SideAppToReservedCores,
 
-    /// <summary>The Free route: only Windows' efficiency mode (R27).</summary>
+    /// <summary>The Free route: only Windows' efficiency mode.</summary>
     SideAppEfficiencyMode,
 
     /// <summary>Main work splits between the two fastest SMT pairs and their cache.</summary>
     GameToPerformanceCores,
 
-    /// <summary>High rather than realtime, on cores that relay and shell saturation cannot occupy (R9).</summary>
+    /// <summary>High rather than realtime, on cores that relay and shell saturation cannot occupy.</summary>
     GamePriority,
 
     /// <summary>
@@ -101,13 +101,13 @@ public enum BoostPlanReason
     /// </summary>
     GameGpuPriority,
 
-    /// <summary>Moves game CPU time off the relay's cores (R11).</summary>
+    /// <summary>Moves game CPU time off the relay's cores.</summary>
     GameAwayFromReservedCores,
 
     /// <summary>The Windows-assigned GPU interrupt core keeps only non-game work.</summary>
     GameAwayFromInterruptCore,
 
-    /// <summary>The stronger-rated cache cluster when the rating was decisive (R13).</summary>
+    /// <summary>The stronger-rated cache cluster when the rating was decisive.</summary>
     GameToLargeCacheCluster,
 
     /// <summary>
@@ -116,7 +116,7 @@ public enum BoostPlanReason
     /// </summary>
     GameToAllCores,
 
-    /// <summary>A previously quarantined core that now belongs to the game again (R16).</summary>
+    /// <summary>A previously quarantined core that now belongs to the game again.</summary>
     GameQuarantineCoreReturned,
 
     /// <summary>One specific windowed application, group moved off the game.</summary>

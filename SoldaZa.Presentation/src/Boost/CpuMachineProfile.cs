@@ -1,10 +1,9 @@
 namespace SoldaZa.Presentation.Boost;
 
-/// <summary>The per-machine 0.7/0.8 verdict cached in ~/.soldaza/cpu-profile.json (SERVICES.md
-/// "Per-machine calibration, persisted") -- what P-3.1's mask assembly + P-3.2's culprit selection
-/// actually consume (via <see cref="ProfileCpuTopologySource"/>'s CpuLayout enrichment) in place
-/// of the ADR-007 layout-only fallback. <see cref="IsMeasured"/> = False means "no usable data" --
-/// a caller treats that exactly like having no profile at all (the P-3.1/P-3.2 layout-only
+/// <summary>The per-machine frequency and cache verdict cached in ~/.soldaza/cpu-profile.json --
+/// what the mask assembly and the culprit selection actually consume (via the CpuLayout
+/// enrichment) in place of the layout-only fallback. <see cref="IsMeasured"/> = False means "no
+/// usable data" -- a caller treats that exactly like having no profile at all (the layout-only
 /// fallback), without a special case.</summary>
 public sealed record CpuMachineProfile(
     bool IsMeasured,
@@ -19,7 +18,7 @@ public sealed record CpuMachineProfile(
     public PhysicalCoreKey? SoleFastestCore { get; init; }
 
     /// <summary>True when this exact (group, core) tested frequency-favored on this machine
-    /// (SERVICES.md 0.7 "11% frequency spread"). Always False for <see cref="Unmeasured"/>.</summary>
+    /// (an 11% frequency spread). Always False for <see cref="Unmeasured"/>.</summary>
     public bool IsFavored(uint group, uint coreIndex)
         => IsMeasured && FavoredCores.Contains(new PhysicalCoreKey(group, coreIndex));
 

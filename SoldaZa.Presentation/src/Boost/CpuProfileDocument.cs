@@ -1,8 +1,8 @@
 namespace SoldaZa.Presentation.Boost;
 
 // ------------------------------------------------------------------
-// Persisted document shape for soldaza's OWN ~/.soldaza/cpu-profile.json
-// (SERVICES.md "Per-machine calibration, persisted"). Deliberately kept
+// Persisted document shape for soldaza's OWN ~/.soldaza/cpu-profile.json,
+// the per-machine calibration. Deliberately kept
 // separate from the lemonade.exe manifests: that external contract's binding
 // shape is mirrored from the derived specimens in LemonadeBoostManifestMirror.
 // These types are soldaza's own wire format; they do not need the specimen

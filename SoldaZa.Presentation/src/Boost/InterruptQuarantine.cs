@@ -1,6 +1,6 @@
 namespace SoldaZa.Presentation.Boost;
 
-/// <summary>A completed interrupt-loss measurement and its decision (`SPEC.md` R18).</summary>
+/// <summary>A completed interrupt-loss measurement and its decision.</summary>
 public enum InterruptQuarantineStatus
 {
     /// <summary>

@@ -1,7 +1,7 @@
 namespace SoldaZa.Presentation.Boost;
 
-/// <summary>A no-op <see cref="ICpuCalibrationSampler"/> -- the P-3.1/P-3.2 tests' "no
-/// calibration data" value, and a V2 caller's way to disable sampling outright. A shared
+/// <summary>A no-op <see cref="ICpuCalibrationSampler"/> -- the "no calibration data" value,
+/// and a caller's way to disable sampling outright. A shared
 /// `Instance` singleton, matching NoOpCpuAffinity's own convention.</summary>
 public sealed class NullCpuCalibrationSampler : ICpuCalibrationSampler
 {

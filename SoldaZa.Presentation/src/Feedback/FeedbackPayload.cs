@@ -28,7 +28,7 @@ public enum FeedbackComponent
 /// <summary>
 /// Closed, provenance-tagged event vocabulary. Free text, file names, tokens,
 /// paths, hardware identifiers and arbitrary numeric errors are unreachable by
-/// construction; adding a value is a deliberate schema change. `Spec 41e`
+/// construction; adding a value is a deliberate schema change.
 /// </summary>
 public enum FeedbackEventCode
 {
@@ -46,7 +46,7 @@ public enum FeedbackEventCode
 /// <summary>
 /// Stable diagnostic codes copied single-hop from the native diagnostic store.
 /// The order is wire exclusive and append-only; an unreadable row carries no
-/// code rather than renumbering the list. `Spec 41h`
+/// code rather than renumbering the list.
 /// </summary>
 public enum FeedbackDiagnosticCode
 {
@@ -102,7 +102,7 @@ public enum FeedbackDiagnosticCode
 ///
 /// Stored rows are durable drafts and deliberately carry no submission state at
 /// all: a report reaches a machine only through a visible action that changes
-/// this value. `Spec 41d`
+/// this value.
 /// </summary>
 public enum FeedbackSubmission
 {
@@ -137,10 +137,10 @@ public enum FeedbackFailure
     /// </summary>
     None,
 
-    /// <summary>Transport failure, including a request with an unknown outcome (R-§7.2).</summary>
+    /// <summary>Transport failure, including a request with an unknown outcome.</summary>
     Network,
 
-    /// <summary>Rate limited (worker `0014`).</summary>
+    /// <summary>Rate limited.</summary>
     RateLimited,
 
     /// <summary>
@@ -155,7 +155,7 @@ public enum FeedbackFailure
     /// <summary>Missing, mistyped or out-of-bounds response fields; mirrors the native transport discipline.</summary>
     InvalidResponse,
 
-    /// <summary>The encrypted outbox could not be read or written (R-§7.3).</summary>
+    /// <summary>The encrypted outbox could not be read or written.</summary>
     StorageUnavailable,
 
     /// <summary>Local retention cap reached.</summary>

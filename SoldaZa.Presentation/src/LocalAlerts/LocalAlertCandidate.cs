@@ -1,6 +1,6 @@
 namespace SoldaZa.Presentation.LocalAlerts;
 
-/// <summary>A locally synthesized scenario candidate (ADR-0008 §10.3), shared by both platforms.
+/// <summary>A locally synthesized scenario candidate, shared by both platforms.
 /// Every field is already-held state. The dedupe key identifies the candidate; all participants
 /// derive identical keys.</summary>
 public sealed record LocalAlertCandidate(LocalAlertKind Kind, string DedupeKey)
@@ -65,13 +65,13 @@ public sealed record UpdateAlertFacts(bool Pending, long FirstDetectedAtMs, stri
     public bool Busy { get; init; }
 }
 
-/// <summary>The facts for the subscription expiry candidates (ADR-0008 §10.3), shared by both
+/// <summary>The facts for the subscription expiry candidates, shared by both
 /// platforms.</summary>
 /// <param name="AccountScope">The lease's account scope, or null for a device lease.</param>
 /// <param name="ExpiresAt">When the lease lapses.</param>
 public sealed record SubscriptionAlertFacts(string? AccountScope, DateTimeOffset ExpiresAt);
 
-/// <summary>The desktop's safety sources as last observed (ADR-0008 §10.6): notification acceptance,
+/// <summary>The desktop's safety sources as last observed: notification acceptance,
 /// the monitored window's presentation state, whether the foreground window covers the monitored
 /// device's monitor (null when unprovable), session lock and suspend.</summary>
 public sealed record DesktopSafetySnapshot(
@@ -90,7 +90,7 @@ public sealed record AlertGateInput(
     DesktopSafetySnapshot Desktop, bool GameActive, bool UpdateBusy, bool MainModalOpen,
     bool ForegroundWatched)
 {
-    /// <summary>Inside quiet hours (ADR-0008 §10.5). False when unobserved.</summary>
+    /// <summary>Inside quiet hours. False when unobserved.</summary>
     public bool QuietHours { get; init; }
 
     /// <summary>The assistant confirmation window is up. False when unobserved.</summary>

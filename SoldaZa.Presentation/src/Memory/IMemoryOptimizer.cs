@@ -2,7 +2,7 @@ using SoldaZa.Contracts.V1;
 
 namespace SoldaZa.Presentation.Memory;
 
-/// <summary>What Memory Optimization is allowed to act on (`SPEC.md` R13).</summary>
+/// <summary>What Memory Optimization is allowed to act on.</summary>
 public enum MemoryScope
 {
     /// <summary>Windows' own trim and system cache only; no browser at all.</summary>
@@ -15,7 +15,7 @@ public enum MemoryScope
     All
 }
 
-/// <summary>Who asked (`SPEC.md` R13); automatic work never overrides either strict rule.</summary>
+/// <summary>Who asked; automatic work never overrides either strict rule.</summary>
 public enum MemoryTrigger
 {
     /// <summary>Entitlement-driven automation: pressure, source eligibility and idle.</summary>
@@ -49,7 +49,7 @@ public interface IMemoryOptimizer
         MemoryTrigger trigger, MemoryContext context, CancellationToken token);
 
     /// <summary>
-    /// Read-only, mutation-free (`SPEC.md` R16). Feeds the settings cards and
+    /// Read-only, mutation-free. Feeds the settings cards and
     /// the tray while the settings window is closed.
     /// </summary>
     MemoryOptimizationStatus GetMemoryOptimizationStatus();

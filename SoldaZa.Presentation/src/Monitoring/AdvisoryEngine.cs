@@ -41,7 +41,7 @@ public enum GpuThrottleFlags
 }
 
 /// <summary>
-/// Advisory-only choices from the Service-exclusive catalog (`SPEC.md` R31).
+/// Advisory-only choices from the Service-exclusive catalog.
 /// </summary>
 public enum SessionRecommendationCode
 {

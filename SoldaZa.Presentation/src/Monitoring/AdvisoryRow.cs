@@ -13,9 +13,8 @@ namespace SoldaZa.Presentation.Monitoring;
 ///
 /// Deliberately not <see cref="IRecipient{TMessage}"/> on
 /// <see cref="PresentationMessages.CultureChanged"/>: a RelayCommand's WeakReferenceMessenger
-/// registration is strong enough to pin it for the VM's lifetime — the exact leak the Settings AI
-/// panel audit (2026-07-13) and the token mismatch audit (2026-07-14, finding 3) found — and the
-/// rows are rebuilt per run, unbounded. The owning view model hears the change once, through
+/// registration is strong enough to pin it for the VM's lifetime, and the rows are rebuilt per
+/// run, unbounded. The owning view model hears the change once, through
 /// <see cref="MessengerExtensions.SafeRegister{TMessage}(CommunityToolkit.Mvvm.Messaging.IMessenger, object, System.Action{object, TMessage})"/>,
 /// and calls <see cref="RaiseDerived"/> on its own (weak-registered) recipient.
 /// </summary>

@@ -14,13 +14,13 @@ namespace SoldaZa.Presentation.Monitoring;
 public sealed record AiChatMessage(string Role, string Content);
 
 /// <summary>Everything one completion needs besides the credential, which never travels on a
-/// request: <c>AuthEntry</c> (AGENTS.md §2) makes it the one piece of the object graph the Terminal
+/// request: <c>AuthEntry</c> makes it the one piece of the object graph the Terminal
 /// cannot see, so it must arrive as a separate argument.</summary>
 public sealed record AiChatRequest(string Model, IReadOnlyList<AiChatMessage> Messages);
 
 /// <summary>A completed turn, or why there is none: exactly one of the two is null, and the failure
 /// wording is already in the active language (<c>ErrorHttp</c>) — the backend contributes a status
-/// code, never a sentence (AGENTS.md §4.7), and the one non-translated detail the JSON error body
+/// code, never a sentence, and the one non-translated detail the JSON error body
 /// carries is shown verbatim on its own, as the OpenRouter message.</summary>
 public sealed record AiChatReply(string? Content, string? ErrorDetail)
 {
@@ -39,7 +39,7 @@ public sealed record AiChatReply(string? Content, string? ErrorDetail)
 
 /// <summary>The seam the advisory chat cuts at, so its behaviour is tested without a network:
 /// production is <see cref="AiChatClient"/>, which is <c>primaryHandler</c>-injectable for the same
-/// reason the patch client takes a <c>manifestSource</c> (the AI panel audit, 2026-07-13, finding 4),
+/// reason the patch client takes a <c>manifestSource</c>,
 /// and a redirect would replay the credential to wherever it points next.
 ///
 /// Never throws for any server, network, cancellation or body-shape outcome: a missing key, a 429,
@@ -156,7 +156,7 @@ public static class AiChatHistoryPolicy
 /// The role text and error flag are derived here rather than by the view, because the view cannot
 /// look a <see cref="AiChatRowKind"/> up: that enum lives in
 /// <c>SoldaZa.Presentation.Monitoring</c>, which sits above <c>SoldaZa.Workbench.Views</c> in
-/// the layering (AGENTS.md §3). The view binds the two strings instead.
+/// the layering. The view binds the two strings instead.
 ///
 /// <see cref="Kind"/> is fixed for the row's whole life, so the two derived strings take no change
 /// notification — only <see cref="Text"/>, the property a <c>TextBlock</c> actually binds for a

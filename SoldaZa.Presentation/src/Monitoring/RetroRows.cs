@@ -5,7 +5,7 @@ using SoldaZa.Presentation.Localization;
 namespace SoldaZa.Presentation.Monitoring;
 
 /// <summary>
-/// "What weighed" 表的一行（MON-021）。
+/// "What weighed" 表的一行。
 /// </summary>
 public sealed class RetroProcessRow : ObservableObject
 {
@@ -132,7 +132,7 @@ public sealed class RetroProcessRow : ObservableObject
     }
 }
 
-/// <summary>「什么时候压上去的」表的一行（MON-021）。</summary>
+/// <summary>「什么时候压上去的」表的一行。</summary>
 public sealed class RetroEpisodeRow : ObservableObject
 {
     private readonly AdvisoryEpisodeReport _episode;
@@ -163,7 +163,7 @@ public sealed class RetroEpisodeRow : ObservableObject
     public void RaiseDerived() => OnPropertyChanged(nameof(LineText));
 }
 
-/// <summary>「建议复盘」表的一行（MON-021/MON-027）。</summary>
+/// <summary>「建议复盘」表的一行。</summary>
 public sealed class RetroRecommendationRow : ObservableObject
 {
     private readonly SessionRecommendation _recommendation;

@@ -13,7 +13,7 @@ public enum SideAppCategory
     Launcher,
     Overlay,
     Browser,
-    /// <summary>This product: explicitly selectable (R20).</summary>
+    /// <summary>This product: explicitly selectable.</summary>
     SelfProduct,
     /// <summary>The game itself, when a boost plan names it as a target.</summary>
     Game
