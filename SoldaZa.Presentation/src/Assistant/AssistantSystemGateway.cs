@@ -173,7 +173,7 @@ public sealed class PipeAssistantSystemGateway : IAssistantSystemGateway
     public async Task<GpuCalibrationState> GetGpuCalibrationAsync(CancellationToken cancellationToken)
     {
         await _ensureConnected(cancellationToken).ConfigureAwait(true);
-        // The calibration call with the GetState action reads state without starting calibration.
+        // The calibration call with the Status action reads state without starting calibration.
         return await _client.GpuCalibrationAsync(
             new GpuCalibrationRequest { Action = GpuCalibrationAction.Status },
             ReadOnlyMemory<byte>.Empty,

@@ -376,7 +376,7 @@ public sealed partial class NetAccelViewModel : ObservableObject
         }
     }
     /// <summary>
-    /// The Fallback status counts as having no tunnel, even if a relay row still reports its tunnel
+    /// The TunnelDown status counts as having no tunnel, even if a relay row still reports its tunnel
     /// as up.
     /// </summary>
     private bool HasRelayTunnel => Status != NetAccelStatus.TunnelDown
@@ -400,7 +400,7 @@ public sealed partial class NetAccelViewModel : ObservableObject
         // no longer shown.
         if (GameRunning || Status is NetAccelStatus.Active or NetAccelStatus.Degraded) return PreparationStep.None;
         var continuity = Status is not NetAccelStatus.TunnelDown;
-        // A completed preparation counts as Ready only while the status is not Fallback; otherwise
+        // A completed preparation counts as Ready only while the status is not TunnelDown; otherwise
         // it drops back to Connecting.
         if (_preparation is { Phase: not NetAccelPreparationPhase.Unspecified and var phase })
             return phase is NetAccelPreparationPhase.Complete

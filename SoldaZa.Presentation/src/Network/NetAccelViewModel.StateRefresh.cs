@@ -621,7 +621,7 @@ public sealed partial class NetAccelViewModel : ObservableObject
             }
         }
 
-        // When there is no target, rows get a direct RTT of 0 and NotProbed evidence.
+        // When there is no target, rows get a direct RTT of 0 and Unspecified evidence.
         var directRttUs = target?.DirectRttUs ?? 0;
         var evidence = target?.Evidence ?? NetAccelEvidence.Unspecified;
         var evidenceRegion = target?.EvidenceRegion ?? string.Empty;
