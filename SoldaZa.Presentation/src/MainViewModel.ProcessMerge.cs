@@ -229,24 +229,26 @@ public sealed partial class MainViewModel : ObservableObject, IAssistantAppConte
             }
         }
         // Baselines are replaced by this snapshot as a whole, so a process that is missing now has
-        // no delta next time and gets a null rate instead.
-        _lastCpuTimes = observationRows.GroupBy(process => (process.Pid, process.StartTime)).ToDictionary(
-            group => group.Key,
-            group => group.First().CpuTime100Ns);
-        _lastIoBytes = observationRows.GroupBy(process => (process.Pid, process.StartTime)).ToDictionary(
-            group => group.Key,
-            group => TotalIoBytes(group.First()));
+        // no delta next time and gets a null rate instead. A duplicate identity keeps its first
+        // entry, as in the loop above.
+        var baselineRows = observationRows.DistinctBy(process => (process.Pid, process.StartTime)).ToList();
+        _lastCpuTimes = baselineRows.ToDictionary(
+            process => (process.Pid, process.StartTime),
+            process => process.CpuTime100Ns);
+        _lastIoBytes = baselineRows.ToDictionary(
+            process => (process.Pid, process.StartTime),
+            TotalIoBytes);
         _lastCpuSampleFiletime = now;
         // When network monitoring is off, the byte baselines and the tick baseline are both
         // cleared. The next active sample then yields null rates instead of a delta spanning the
         // gap.
         if (netMonitorActive)
         {
-            _lastNetBytes = observationRows.GroupBy(process => (process.Pid, process.StartTime)).ToDictionary(
-                group => group.Key,
-                group => new NetCounterSnapshot(
-                    group.First().NetRecvBytes, group.First().NetSendBytes,
-                    group.First().NetUdpRecvBytes, group.First().NetUdpSendBytes));
+            _lastNetBytes = baselineRows.ToDictionary(
+                process => (process.Pid, process.StartTime),
+                process => new NetCounterSnapshot(
+                    process.NetRecvBytes, process.NetSendBytes,
+                    process.NetUdpRecvBytes, process.NetUdpSendBytes));
             _lastNetSampleTicks = snapshotTicks;
         }
         else
