@@ -38,7 +38,7 @@ internal sealed class WindowsBrowserSetupService : IBrowserSetupService
             if (_preparation == null || _preparation.IsCompleted)
             {
                 _storeUri = null;
-                _preparation = Task.Run(() => Prepare(CancellationToken.None));
+                _preparation = Task.Run(Prepare);
             }
             // WaitAsync lets this caller stop waiting on its own token without cancelling the
             // shared work, which no single caller's token can stop.
@@ -46,7 +46,7 @@ internal sealed class WindowsBrowserSetupService : IBrowserSetupService
         }
     }
 
-    private BrowserSetupPreparation Prepare(CancellationToken token)
+    private BrowserSetupPreparation Prepare()
     {
         try
         {
@@ -70,9 +70,7 @@ internal sealed class WindowsBrowserSetupService : IBrowserSetupService
             // The ID must be exactly 32 letters a to p; \z rejects a trailing newline that $ would
             // allow.
             if (id == null || !Regex.IsMatch(id, "^[a-p]{32}\\z")) return new(false, "BROWSER_MANIFEST_INVALID");
-            token.ThrowIfCancellationRequested();
             var result = _register(_productRoot);
-            token.ThrowIfCancellationRequested();
             // Any other registration result is reported as usable but failed, with no store URI
             // set.
             if (result != "BROWSER_REGISTERED" && result != "BROWSER_PARTIALLY_REGISTERED") return new(true, result);
@@ -80,7 +78,6 @@ internal sealed class WindowsBrowserSetupService : IBrowserSetupService
             _bridge.SetEnabled(true);
             return new(true, result == "BROWSER_PARTIALLY_REGISTERED" ? result : null);
         }
-        catch (OperationCanceledException) when (token.IsCancellationRequested) { throw; }
         catch (Exception e) when (e is not OutOfMemoryException) { return new(false, "BROWSER_REGISTRATION_FAILED"); }
     }
 
