@@ -137,10 +137,6 @@ public sealed class NativeFeedbackBridge : IDisposable
             }
             var result = await _gateway.ReadAsync(_instance, _sequence, PageSize, linked.Token).ConfigureAwait(true);
             if (!Current(epoch, generation, token) || !_desired) return;
-            // More records than requested, or a cursor moving backwards, count as an invalid
-            // response.
-            if (result.Events.Count > PageSize || result.LastSequence < _sequence)
-                throw new FeedbackException(FeedbackFailure.InvalidResponse);
             // A different instance id means the service restarted; consent is requested again on
             // the next pulse.
             if (result.ServiceInstanceId != _instance)
@@ -150,6 +146,10 @@ public sealed class NativeFeedbackBridge : IDisposable
                 _sequence = 0;
                 return;
             }
+            // More records than requested, or a cursor moving backwards, count as an invalid
+            // response.
+            if (result.Events.Count > PageSize || result.LastSequence < _sequence)
+                throw new FeedbackException(FeedbackFailure.InvalidResponse);
             foreach (var record in result.Events)
             {
                 var code = record.EventCode switch

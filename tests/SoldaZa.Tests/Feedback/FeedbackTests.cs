@@ -66,6 +66,25 @@ public sealed class FeedbackTests
     }
 
     [Fact]
+    public async Task A_service_restart_with_a_lower_cursor_asks_consent_again_and_reads_the_new_instance_from_the_start()
+    {
+        var (coordinator, _, time, _) = Coordinator((_, _) => ScriptedHandler.Json(HttpStatusCode.Created, Receipt("automatic")), automatic: true);
+        var gateway = new RestartingGateway { LastSequence = 5 };
+        using var bridge = new NativeFeedbackBridge(gateway, coordinator, time);
+
+        await bridge.PulseAsync();
+        var first = gateway.Instance;
+        gateway.Instance = Guid.NewGuid().ToString("D");
+        gateway.LastSequence = 0;
+        time.Now += TimeSpan.FromMinutes(1);
+        await bridge.PulseAsync();
+        time.Now += TimeSpan.FromMinutes(1);
+        await bridge.PulseAsync();
+
+        Assert.Equal([(first, 0UL), (first, 5UL), (gateway.Instance, 0UL)], gateway.Reads);
+    }
+
+    [Fact]
     public async Task Diagnostics_are_stored_and_sent_only_with_consent_and_withdrawing_it_discards_them()
     {
         var (coordinator, handler, _, outbox) = Coordinator((_, _) => ScriptedHandler.Json(HttpStatusCode.Created, Receipt("automatic")));
@@ -128,6 +147,25 @@ public sealed class FeedbackTests
         await coordinator.PulseAsync();
         Assert.Equal(3, handler.Requests.Count);
         Assert.True(Assert.Single(outbox.Entries).Failed);
+    }
+
+    /// <summary>A service whose instance id and cursor the test sets, as after a restart.</summary>
+    private sealed class RestartingGateway : IFeedbackDiagnosticsGateway
+    {
+        public string Instance { get; set; } = Guid.NewGuid().ToString("D");
+        public ulong LastSequence { get; set; }
+        public List<(string Instance, ulong Sequence)> Reads { get; } = [];
+        public bool IsConnected => true;
+        public long ConnectionGeneration => 1;
+
+        public Task<FeedbackConsentResult> SetConsentAsync(bool enabled, CancellationToken token) =>
+            Task.FromResult(new FeedbackConsentResult { Enabled = enabled, ServiceInstanceId = Instance });
+
+        public Task<FeedbackDiagnosticsResult> ReadAsync(string instance, ulong sequence, uint limit, CancellationToken token)
+        {
+            Reads.Add((instance, sequence));
+            return Task.FromResult(new FeedbackDiagnosticsResult { ServiceInstanceId = Instance, LastSequence = LastSequence });
+        }
     }
 
     private sealed class RecordingGateway(IFeedbackDiagnosticsGateway inner) : IFeedbackDiagnosticsGateway
